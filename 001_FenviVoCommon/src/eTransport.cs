@@ -1,0 +1,7 @@
+namespace FenviVo.Common
+{
+    /// <summary>
+    /// Transport a media stream is delivered over.
+    /// </summary>
+    public enum eTransport { tcp, udp, wap }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Windows.Forms;
+using FenviVo.Common;
+
+namespace FenviVo.Grabber
+{
+	/// <summary>
+	/// Log row of time, state name and description, coloured by state from shared UI settings.
+	/// </summary>
+	public class GrabberStateItem : System.Windows.Forms.ListViewItem
+	{
+		private UISettings			_settings;
+		private eGrabberState		_state;
+
+		public GrabberStateItem(eGrabberState state,string description,UISettings settings)
+		{
+			base.SubItems.Clear();
+			// Time is taken once, at creation, in the local culture format.
+			base.Text = DateTime.Now.ToString();
+			base.SubItems.Add(SystemDefinitions.GrabberStateToString(state));
+			base.SubItems.Add(description);
+			_state = state;
+			_settings = settings;
+			// Every row subscribes to the settings, so the settings keep each row alive until they
+			// are released.
+			_settings.Modified += new EventHandler(OnSettingsModified);
+			Recolor();
+		}
+		private void OnSettingsModified(object sender, EventArgs e)
+		{
+			Recolor();
+		}
+
+		private void Recolor()
+		{
+			// States without a case keep the default background.
+			switch(_state) {
+				case eGrabberState.Stopping:  base.BackColor = _settings.ColorStopping;   break;
+				case eGrabberState.Idle:      base.BackColor = _settings.ColorIdle;       break;
+				case eGrabberState.Preprocessing: base.BackColor = _settings.ColorPreprosess; break;
+				case eGrabberState.Starting:  base.BackColor = _settings.ColorStarting;   break;
+				case eGrabberState.Running:   base.BackColor = _settings.ColorRunning;    break;
+				case eGrabberState.Paused:    base.BackColor = _settings.ColorPaused;     break;
+				case eGrabberState.Pausing:   base.BackColor = _settings.ColorPausing;    break;
+				case eGrabberState.Error:	  base.BackColor = _settings.ColorError;      break;
+			}
+		}
+	}
+}

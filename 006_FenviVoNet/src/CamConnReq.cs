@@ -1,0 +1,91 @@
+using System;
+using System.Text;
+using FenviVo.Common;
+using FenviVo.Generic;
+
+namespace FenviVo.Net
+{
+    /// <summary>
+    /// Mediator -> Cam
+    /// This message is a cam connection request.
+    /// Permission to connect to the cam  will be filtered out by CamId (GUID) and Mobile UserId.
+    /// </summary>
+    public class CamConnReq : NetMessage
+    {
+        /// <summary>
+        /// Payload size without the owner: 4-byte packet length, 16-byte GUID, 1-byte owner length.
+        /// Example: owner "cam1" makes the payload 25 bytes after the 3-byte header.
+        /// </summary>
+        private const int MIN_DATA_LENGTH = 4 + 16 + 1;
+
+        private int _packetLength = 0;
+        private Guid _guid = Guid.Empty;
+        private string _owner = "";
+
+        public CamConnReq(eOriginatorType originatorType, int packetLength, Guid guid, string owner) :
+            base((ushort)NetMessage.ID_CAM_CONNECTION_REQUEST, originatorType)
+        {
+            _packetLength = packetLength;
+            _guid = guid;
+            _owner = owner;
+        }
+
+        public CamConnReq(byte[] msg)
+        {
+            DeSerialize(msg);
+        }
+
+        /// <summary>
+        /// No DeSerialize override exists here, so the byte[] constructor reads only the header.
+        /// </summary>
+        public override byte[] Serialize()
+        {
+            byte[] baseData = base.Serialize();
+
+            byte[] raw = new byte[baseData.Length + MIN_DATA_LENGTH + Encoding.UTF8.GetByteCount(_owner)];
+
+            int count = 0;
+            Util.CopyArray(baseData, 0, raw, count, baseData.Length);
+            count += baseData.Length;
+
+            Util.CopyArray(BitConverter.GetBytes(_packetLength), 0, raw, count, sizeof(Int32));
+            count += sizeof(Int32);
+
+            Util.CopyArray(_guid.ToByteArray(), 0, raw, count, 16);
+            count += 16;
+
+            // The owner length is one byte, so owners longer than 255 UTF-8 bytes do not fit this
+            // field.
+            raw[count] = (byte) Encoding.UTF8.GetByteCount(_owner);
+            count++;
+            if(Encoding.UTF8.GetByteCount(_owner) > 0)
+            {
+                Util.CopyArray(Encoding.UTF8.GetBytes(_owner), 0, raw, count, Encoding.UTF8.GetByteCount(_owner));
+                count += Encoding.UTF8.GetByteCount(_owner);
+            }
+
+            return raw;
+        }
+
+        public int PacketLength
+        {
+            get { return _packetLength; }
+        }
+
+        public string Owner
+        {
+            get { return _owner; }
+        }
+
+        public Guid Guid
+        {
+            get { return _guid; }
+        }
+
+        public override string ToString()
+        {
+            return string.Format("CamConnReq: {0}; owner: {1}, packet length: {2}, guid: {3}",
+                                  base.ToString(), _owner, _packetLength, _guid.ToString().ToUpper());
+        }
+    }
+}

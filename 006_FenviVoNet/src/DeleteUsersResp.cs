@@ -1,0 +1,86 @@
+using System;
+using System.Collections;
+using System.Text;
+using Common = FenviVo.Common;
+using Generic = FenviVo.Generic;
+using Xml = System.Xml;
+
+namespace FenviVo.Net {
+	/// <summary>
+	/// The reply to DeleteUsersReq. Message code 62. It uses the same "user_lst" layout.
+	/// </summary>
+	public class DeleteUsersResp : NetMessage {
+		private ArrayList _userList = null;
+		public DeleteUsersResp(Common.eOriginatorType originatorType, ArrayList userList)
+			: base(62, originatorType) {
+			_userList = userList;
+		}
+
+		public DeleteUsersResp(byte[] msg) { DeSerialize(msg); }
+
+		protected override int DeSerialize(byte[] msg) {
+			int index = base.DeSerialize(msg);
+			if (index > 0 && msg.Length - index > 0) {
+				// _isValid is set to true however parsing goes. Bad XML gives an empty list.
+				_userList = XmlToUserList(msg, index, msg.Length - index);
+				_isValid = true;
+				return index;
+			}
+			return -1;
+		}
+		public override byte[] Serialize() {
+			byte[] baseSer = base.Serialize();
+			byte[] serData = UserListToXml();
+			byte[] serialized = new byte[baseSer.Length + serData.Length];
+			int istr = 0;
+			Generic.Util.CopyArray(baseSer, 0, serialized, istr, baseSer.Length);
+			istr += baseSer.Length;
+			Generic.Util.CopyArray(serData, 0, serialized, istr, serData.Length);
+			istr += serData.Length;
+			return serialized;
+		}
+
+		public ArrayList UserList { get { return _userList; } }
+
+		public override string ToString() {
+			return String.Format("DeleteUsersResp:{0},users={1}", base.ToString(), _userList.Count);
+		}
+
+		private byte[] UserListToXml() {
+			byte[] serialize = null;
+			try {
+				Xml.XmlDocument doc = new Xml.XmlDocument();
+				doc.LoadXml(String.Format("<{0}></{1}>", "user_lst", "user_lst"));
+
+				foreach (Common.UserInfo user in _userList) {
+					user.ToXmlNode(doc, doc.DocumentElement);
+				}
+
+				serialize = Encoding.UTF8.GetBytes(doc.OuterXml);
+			} catch (Exception ex) {
+				Console.WriteLine("### " + ex.Message);
+				serialize = null;
+			}
+			return serialize;
+		}
+		public ArrayList XmlToUserList(byte[] raw, int index, int count) {
+			ArrayList userList = new ArrayList();
+			try {
+				Xml.XmlDocument doc = new Xml.XmlDocument();
+				doc.XmlResolver = null;
+				string xml = Encoding.UTF8.GetString(raw, index, count);
+				doc.LoadXml(xml);
+				// The root name is not checked. Only direct "user_inf" children are read.
+				foreach (Xml.XmlNode node in doc.DocumentElement.ChildNodes) {
+					if (node.Name.Equals("user_inf")) {
+						Common.UserInfo user = new Common.UserInfo(node.OuterXml);
+						userList.Add(user);
+					}
+				}
+			} catch (Exception ex) {
+				Console.WriteLine("### " + ex.Message);
+			}
+			return userList;
+		}
+	}
+}

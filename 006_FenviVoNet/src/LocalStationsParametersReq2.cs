@@ -1,0 +1,105 @@
+using FenviVo.Common;
+using FenviVo.Generic;
+using System;
+using System.Xml;
+
+namespace FenviVo.Net
+{
+    /// <summary>
+    /// LocalStationsParametersReq2 message
+    /// </summary>
+    public class LocalStationsParametersReq2 : NetMessage
+    {
+        /// <summary>
+        /// Message type 67 on the wire, distinct from type 46 though the body is the same empty
+        /// data element.
+        /// </summary>
+        public LocalStationsParametersReq2(eOriginatorType originatorType)
+            : base(67, originatorType)
+        {
+        }
+
+        public LocalStationsParametersReq2(byte[] msg)
+        {
+            DeSerialize(msg);
+        }
+
+        protected override int DeSerialize(byte[] msg)
+        {
+            int index = base.DeSerialize(msg);
+
+            if (index > 0)
+            {
+                // A header-only message returns -1, because Serialize always appends the empty
+                // data element.
+                if (msg.Length - index > 0)
+                {
+                    _isValid = XmlToData(msg, index, (msg.Length - index));
+                    return index;
+                }
+            }
+
+            return -1;
+        }
+
+        public override byte[] Serialize()
+        {
+            byte[] head = base.Serialize();
+            byte[] data = DataToXml();
+
+            byte[] buf = new byte[head.Length + data.Length];
+            int i = 0;
+
+            Util.CopyArray(head, 0, buf, i, head.Length);
+            i += head.Length;
+
+            Util.CopyArray(data, 0, buf, i, data.Length);
+            i += data.Length;
+
+            return buf;
+        }
+
+        protected byte[] DataToXml()
+        {
+            try
+            {
+                XmlDocument xdoc = new XmlDocument();
+                xdoc.LoadXml(String.Format("<{0}></{1}>", "data", "data"));
+
+                return System.Text.UTF8Encoding.UTF8.GetBytes(xdoc.OuterXml);
+            }
+            catch (Exception err)
+            {
+                Console.WriteLine("### " + err.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Validity means only that the payload is well-formed XML; nothing is read from it.
+        /// </summary>
+        protected bool XmlToData(byte[] raw, int index, int count)
+        {
+            try
+            {
+                XmlDocument xdoc = new XmlDocument();
+                xdoc.XmlResolver = null;
+                string str = System.Text.UTF8Encoding.UTF8.GetString(raw, index, count);
+                xdoc.LoadXml(str);
+
+                return true;
+            }
+            catch (Exception err)
+            {
+                Console.WriteLine("### " + err.Message);
+            }
+
+            return false;
+        }
+
+        public override string ToString()
+        {
+            return String.Format("LocalStationsParametersReq22:{0}", base.ToString());
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System.Net.Sockets;
+using FenviVo.Generic;
+using FenviVo.Common;
+
+namespace FenviVo.Net
+{
+	/// <summary>
+	/// Header-only request with no body.
+	/// </summary>
+	public class MobileExternalIPReq : NetMessage
+	{
+		public MobileExternalIPReq(eOriginatorType originatorType):
+			base(NetOperations.MobileExternalIPReq, originatorType)
+		{
+		}
+
+		public MobileExternalIPReq(byte[] msg)
+		{
+			DeSerialize(msg);
+		}
+		#region Public methods
+
+		protected override int DeSerialize(byte[] msg)
+		{
+			int ind = base.DeSerialize(msg);
+			// Set valid regardless of the header result.
+			_isValid = true;
+			return ind;
+		}
+
+		public override byte[] Serialize()
+		{
+			byte[] msgBase = base.Serialize();
+			return msgBase;
+		}
+		#endregion
+		#region Overrides
+
+		public override string ToString()
+		{
+			return string.Format("MobileExternalIPReq:{0}", base.ToString());
+		}
+		#endregion 
+	}
+}

@@ -1,0 +1,44 @@
+using FenviVo.Generic;
+using FenviVo.Common;
+
+namespace FenviVo.Net
+{
+	/// <summary>
+	/// Summary description for MobileMediaFrameAck.
+	/// </summary>
+	public class MobileMediaFrameAck : NetMessage
+	{
+		/// <summary>
+		/// Initialize message to send
+		/// </summary>
+		public MobileMediaFrameAck(eOriginatorType originatorType) : base(224, originatorType)
+		{
+		}
+		/// <summary>
+		/// Initialize message received
+		/// </summary>
+		public MobileMediaFrameAck(byte[] msg)
+		{
+			DeSerialize(msg);
+		}
+
+		protected override int DeSerialize(byte [] msg)
+		{
+			int index = base.DeSerialize(msg);
+
+			// The message is marked valid even when the base header reports failure; callers
+			// should check the returned index.
+			_isValid = true;
+			return index;
+		}
+		public override byte[] Serialize()
+		{
+			return base.Serialize();
+		}
+
+		public override string ToString()
+		{
+			return string.Format("MobileMediaFrameAck:{0}", base.ToString());
+		}
+	}
+}

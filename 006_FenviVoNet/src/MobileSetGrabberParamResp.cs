@@ -1,0 +1,108 @@
+using System;
+using System.Text;
+using FenviVo.Generic;
+using FenviVo.Common;
+
+namespace FenviVo.Net
+{
+	/// <summary>
+	/// Summary description for MobileSetGrabberParamResp.
+	/// </summary>
+	public class MobileSetGrabberParamResp : NetMessage
+	{
+		/// <summary>
+		/// 16-byte Guid, 1-byte state and 1-byte text length, 16 + 1 + 1 = 18 bytes before the
+		/// error text.
+		/// </summary>
+		private const int MIN_DATA_LENGTH = 18;
+
+		private Guid _grabber = Guid.Empty;
+		private eGrabberState _state = eGrabberState.Unavailable;
+		private string _errorDescription = "";
+
+		/// <summary>
+		/// Initialize message to send
+		/// </summary>
+		public MobileSetGrabberParamResp(eOriginatorType originatorType, Guid grabber, eGrabberState state, string errorDescription) : base(231, originatorType)
+		{
+			_grabber = grabber;
+			_state = state;
+			_errorDescription = errorDescription;
+		}
+		/// <summary>
+		/// Initialize message to send
+		/// </summary>
+		public MobileSetGrabberParamResp(eOriginatorType originatorType, Guid grabber, eGrabberState state) : base(231, originatorType)
+		{
+			_grabber = grabber;
+			// The error text stays empty and is sent with a zero length byte.
+			_state = state;
+		}
+		/// <summary>
+		/// Initialize message received
+		/// </summary>
+		public MobileSetGrabberParamResp(byte[] msg)
+		{
+			// This class does not override DeSerialize, so only the base header is read and the
+			// grabber, state and error text keep their defaults.
+			DeSerialize(msg);
+		}
+
+		/// <summary>
+		/// Serialize message to send
+		/// </summary>
+		/// <returns>null if can't serialize</returns>
+        public override byte[] Serialize()
+        {
+            byte[] src = base.Serialize();
+            lock(this)
+            {
+                // 16-byte Guid, state byte, length byte and the UTF-8 error text; a null
+                // description throws here.
+                byte[] res = new byte[src.Length + 16 + 1 + 1 + Encoding.UTF8.GetByteCount(_errorDescription)];
+                int index = 0;
+                Util.CopyArray(src, 0, res, index, src.Length);
+                index += src.Length;
+                Util.CopyArray(_grabber.ToByteArray(), 0, res, index, 16);
+                index += 16;
+                res[index] = (byte)_state;
+                index += 1;
+                // The length byte keeps only the low 8 bits, so error text over 255 UTF-8 bytes
+                // gets a wrong prefix.
+                res[index] = (byte)Encoding.UTF8.GetByteCount(_errorDescription);
+                index += 1;
+                Util.CopyArray(Encoding.UTF8.GetBytes(_errorDescription), 0, res, index, Encoding.UTF8.GetByteCount(_errorDescription));
+                index += Encoding.UTF8.GetByteCount(_errorDescription);
+				return res;
+			}
+		}
+
+		public string ErrorDescription
+		{
+			get
+			{
+				return _errorDescription;
+			}
+		}
+		public eGrabberState State
+		{
+			get
+			{
+				return _state;
+			}
+		}
+		public Guid Grabber
+		{
+			get
+			{
+				return _grabber;
+			}
+		}
+
+		public override string ToString()
+		{
+            return string.Format("MobileSetGrabberParamResp:{0};grabber={1};state={2};error={3}", 
+				base.ToString(), _grabber, SystemDefinitions.GrabberStateToString(_state), _errorDescription);
+		}
+	}
+}

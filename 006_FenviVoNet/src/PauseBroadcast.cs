@@ -1,0 +1,44 @@
+using FenviVo.Generic;
+using FenviVo.Common;
+
+namespace FenviVo.Net
+{
+	/// <summary>
+	/// Summary description for PauseBroadcast.
+	/// </summary>
+	public class PauseBroadcast : NetMessage
+	{
+		/// <summary>
+		/// Initialize message to send
+		/// </summary>
+		public PauseBroadcast(eOriginatorType originatorType) : base(303, originatorType)
+		{
+		}
+		/// <summary>
+		/// Initialize message received
+		/// </summary>
+		public PauseBroadcast(byte[] msg)
+		{
+			DeSerialize(msg);
+		}
+
+		protected override int DeSerialize(byte [] msg)
+		{
+			int index = base.DeSerialize(msg);
+
+			// The message is marked valid even when the base header reports failure; callers
+			// should check the returned index.
+			_isValid = true;
+			return index;
+		}
+		public override byte[] Serialize()
+		{
+			return base.Serialize();
+		}
+
+		public override string ToString()
+		{
+			return string.Format("PauseBroadcast:{0}", base.ToString());
+		}
+	}
+}

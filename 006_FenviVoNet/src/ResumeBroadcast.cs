@@ -1,0 +1,41 @@
+namespace FenviVo.Net
+{
+	/// <summary>
+	/// Summary description for ResumeBroadcast.
+	/// </summary>
+	public class ResumeBroadcast : NetMessage {
+
+        #region Ctor
+		/// <summary>
+		/// Header-only message: no XML payload is written or expected.
+		/// </summary>
+		public ResumeBroadcast(Common.eOriginatorType originatorType) : 
+            base(304, originatorType)	{
+		}
+
+        public ResumeBroadcast(byte[] msg)	{
+            this.DeSerialize(msg);
+		}
+
+        /// <summary>
+        /// Always marked valid, even if the base header parse returned a failure value.
+        /// </summary>
+        protected override int DeSerialize(byte[] msg)	{
+            int l = base.DeSerialize(msg);
+            this._isValid = true;
+            return l;
+		}
+        #endregion
+
+        #region Methods
+        public override byte[] Serialize()	{
+            return base.Serialize();
+        }
+
+        public override string ToString()	{
+            return string.Format("ResumeBroadcast:{0}", 
+                base.ToString());
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Xml;
+using FenviVo.Common;
+
+namespace FenviVo.Net
+{
+    /// <summary>
+    /// Response to an update of one user, carrying a UserInfo as XML.
+    /// </summary>
+    public class UpdateUserInfoResp : NetMessage
+    {
+        private FenviVo.Common.UserInfo _user = null;
+       public UpdateUserInfoResp(FenviVo.Common.eOriginatorType originatorType,FenviVo.Common.UserInfo user)
+           :base((ushort)eNetMessageTypeIndex.UpdateUserInfoResp, originatorType)
+       {
+           // The user is stored by reference; null is accepted here but fails at Serialize.
+           _user = user;
+       }
+
+       public UpdateUserInfoResp(byte[] msg)
+       {
+           DeSerialize(msg);
+       }
+
+       #region ISerializable Members
+
+       protected override int DeSerialize(byte[] msg)
+       {
+           int finger = base.DeSerialize(msg);
+           if (finger > 0 && ((msg.Length - finger) > 0))
+           {
+               _user = XmlToData(msg, finger, msg.Length - finger);
+               // Set regardless of the parse result, so a valid response can still hold a null
+               // User.
+               _isValid = true;
+               return finger;
+           }
+           return -1;
+       }
+
+       public override byte[] Serialize()
+       {
+           byte[] result = base.Serialize();
+           byte[] xmlData = DataToXml();
+
+           byte[] temp = new byte[result.Length + xmlData.Length];
+           int finger = 0;
+           Generic.Util.CopyArray(result, 0, temp, finger, result.Length);
+           finger += result.Length;
+           Generic.Util.CopyArray(xmlData, 0, temp, finger, xmlData.Length);
+           finger += xmlData.Length;
+
+           return temp;
+       }
+
+       #endregion
+
+       #region Property
+
+        public FenviVo.Common.UserInfo User { get { return _user; } }
+
+       #endregion
+
+       public override string ToString()
+       {
+            return string.Format("UpdateUserInfoResp:{0},user={1}",
+               base.ToString(),
+               this._user);
+        }
+
+       #region Xml 操作
+
+        private byte[] DataToXml()
+        {
+            try
+            {
+                XmlDocument doc = new System.Xml.XmlDocument();
+                doc.LoadXml(string.Format("<{0}></{1}>", "data", "data"));
+
+                // A null user throws, DataToXml returns null, and Serialize then fails when
+                // reading its length.
+                _user.ToXmlNode(doc, doc.DocumentElement);
+
+                return System.Text.Encoding.UTF8.GetBytes(doc.OuterXml);
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("### " + ex.Message);
+                return null;
+            }
+        }
+
+
+        /// <summary>
+        /// Any parse error gives null after it is written to the console.
+        /// </summary>
+        public UserInfo XmlToData(byte[] raw, int index, int count)
+        {
+            try
+            {
+                XmlDocument doc = new System.Xml.XmlDocument();
+                doc.XmlResolver = null;
+                string xml = (System.Text.Encoding.UTF8.GetString(raw, index, count));
+                doc.LoadXml(xml);
+                // The body is expected as data wrapping one user element; that element's markup is
+                // passed to UserInfo.
+                return new UserInfo(doc.DocumentElement.InnerXml);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("### " + ex.Message);
+
+            }
+            return null;
+        }
+        #endregion
+    }
+}

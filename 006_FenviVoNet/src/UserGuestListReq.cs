@@ -1,0 +1,114 @@
+using System;
+using System.Xml;
+using System.Text;
+using FenviVo.Common;
+using FenviVo.Generic;
+using FenviVo.Net;
+
+namespace FenviVo.Net
+{
+	/// <summary>
+	/// Request for the guest list of one user, carried as a LOGIN element under a DATA root.
+	/// </summary>
+	public class UserGuestListReq : NetMessage
+	{
+		#region Data Member
+		private string _user = "";
+		#endregion
+
+		#region Construction
+		public UserGuestListReq(eOriginatorType originatorType, string user)
+			: base(NetMessageType.USER_GUEST_LIST_REQ, originatorType)
+		{
+			_user = user;
+		}
+
+		public UserGuestListReq(byte[] msg)
+		{
+			DeSerialize(msg);
+		}
+		#endregion
+
+		#region Serialization
+		protected override int DeSerialize(byte[] msg)
+		{
+			int index = base.DeSerialize(msg);
+			if(index > 0 && msg.Length - index > 0)
+			{
+				// Validity follows only whether the XML parsed; a missing LOGIN element does not
+				// make the message invalid.
+				_isValid = this.XmlToData(msg, index, msg.Length - index);
+				return index;
+			}
+			return -1;
+		}
+
+		public override byte[] Serialize()
+		{
+			byte[] data1 = base.Serialize();
+			// A null result from the XML build makes the Length read below throw.
+			byte[] data2 = this.DataToXml();
+			byte[] result = new byte[data1.Length + data2.Length];
+			int index = 0;
+			Util.CopyArray(data1, 0, result, index, data1.Length);
+			index += data1.Length;
+			Util.CopyArray(data2, 0, result, index, data2.Length);
+			index += data2.Length;
+			return(result);
+		}
+
+		protected byte[] DataToXml()
+		{
+			try
+			{
+				XmlDocument xmlDoc = new XmlDocument();
+				xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.DATA, NetMessageTag.DATA));
+				XmlNode userNode = xmlDoc.CreateElement(NetMessageTag.LOGIN);
+				userNode.InnerText = _user;
+				xmlDoc.DocumentElement.AppendChild(userNode);
+				return (System.Text.Encoding.UTF8.GetBytes(xmlDoc.OuterXml));
+			}
+			catch(Exception e)
+			{
+				Console.WriteLine("### " + e.Message);
+				return null;
+			}
+		}
+
+		protected bool XmlToData(byte[] raw, int index, int count)
+		{
+			try
+			{
+				XmlDocument xmlDoc = new XmlDocument();
+				xmlDoc.XmlResolver = null;
+				string xml = System.Text.Encoding.UTF8.GetString(raw, index, count);
+				xmlDoc.LoadXml(xml);
+				// The path is absolute from the document, so the root must be DATA for the login
+				// to be found.
+				_user = Util.GetXmlNodeData(xmlDoc, "/" + NetMessageTag.DATA + "/" + NetMessageTag.LOGIN);
+				return true;
+			}
+			catch(Exception e)
+			{
+				Console.WriteLine("### " + e.Message);
+			}
+			return false;
+		}
+		#endregion
+
+		#region Property
+		public string User
+		{
+			get
+			{
+				return _user;
+			}
+		}
+
+		public override string ToString()
+		{
+			return (String.Format("UserGuestListReq:{0};user={1}", base.ToString(), _user));
+		}
+		#endregion
+	}
+}
