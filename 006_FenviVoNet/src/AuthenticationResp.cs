@@ -12,7 +12,7 @@ namespace FenviVo.Net
     /// </summary>
     public class AuthenticationResp : NetMessage
     {
-        private eAuthenticationResult _authResult = eAuthenticationResult.UNKNOWN_ERROR;
+        private eAuthenticationResult _authResult = eAuthenticationResult.rInvalidLogin;
         private string _errorDescription = "";
 
         public AuthenticationResp(eOriginatorType originatorType, eAuthenticationResult authResult, string errorDescription) : 
@@ -117,8 +117,8 @@ namespace FenviVo.Net
                 // FirstChild is the <data> element only when the XML has no declaration or leading
                 // node, which DataToXml never writes.
                 XmlNode root = doc.FirstChild;
-                // A missing or unparseable auth_res falls back to UNKNOWN_ERROR.
-                _authResult = (eAuthenticationResult) Util.GetXmlNodeData(root, "auth_res", (byte) eAuthenticationResult.UNKNOWN_ERROR);
+                // A missing or unparseable auth_res falls back to rInvalidLogin, never to rOk.
+                _authResult = (eAuthenticationResult) Util.GetXmlNodeData(root, "auth_res", (byte) eAuthenticationResult.rInvalidLogin);
                 _errorDescription = Util.GetXmlNodeData(root, "descr");
                 return true;
             }

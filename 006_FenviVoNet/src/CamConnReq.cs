@@ -35,9 +35,40 @@ namespace FenviVo.Net
             DeSerialize(msg);
         }
 
-        /// <summary>
-        /// No DeSerialize override exists here, so the byte[] constructor reads only the header.
-        /// </summary>
+        protected override int DeSerialize(byte[] msg)
+        {
+            int offset = base.DeSerialize(msg);
+
+            try
+            {
+                if (offset > 0 && msg.Length - offset >= MIN_DATA_LENGTH)
+                {
+                    _packetLength = BitConverter.ToInt32(msg, offset);
+                    offset += sizeof(Int32);
+
+                    byte[] guid = new byte[16];
+                    Util.CopyArray(msg, offset, guid, 0, 16);
+                    _guid = new Guid(guid);
+                    offset += 16;
+
+                    int len = msg[offset]; offset++;
+                    if (len > 0)
+                    {
+                        _owner = Encoding.UTF8.GetString(msg, offset, len);
+                        offset += len;
+                    }
+
+                    _isValid = true;
+                    return offset;
+                }
+            }
+            catch(Exception ex)
+            {
+                Console.WriteLine("### " + ex.Message);
+            }
+            return -1;
+        }
+
         public override byte[] Serialize()
         {
             byte[] baseData = base.Serialize();

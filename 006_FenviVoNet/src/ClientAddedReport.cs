@@ -160,7 +160,7 @@ namespace FenviVo.Net
                 // the message stays invalid.
                 _client = new ClientInfo(new System.Net.IPEndPoint(System.Net.IPAddress.Parse(Util.GetXmlNodeData(doc.DocumentElement, "ip/addr")),
                                                 int.Parse(Util.GetXmlNodeData(doc.DocumentElement, "ip/port"))),
-                                (eOriginatorType)Util.GetXmlNodeData(doc.DocumentElement, "type", (byte)eOriginatorType.NONE),
+                                (eOriginatorType)Util.GetXmlNodeData(doc.DocumentElement, "type", (byte)eOriginatorType.undefined),
                                 new DateTime(Util.GetXmlNodeData(doc.DocumentElement, "last_seen", DateTime.Now.Ticks)),
                                 Util.GetXmlNodeData(doc.DocumentElement, "login"));
                 _client.Authenticated = Util.GetXmlNodeData(doc.DocumentElement, "auth", false);

@@ -6,7 +6,7 @@ using Xml = System.Xml;
 
 namespace FenviVo.Net {
 	public class ClientListReq : NetMessage {
-		private Common.eOriginatorType _clientType = Common.eOriginatorType.UNKNOWN;
+		private Common.eOriginatorType _clientType = Common.eOriginatorType.undefined;
 		public ClientListReq(Common.eOriginatorType originatorType, Common.eOriginatorType listType)
 			: base(6, originatorType) {
 			_clientType = listType;

@@ -16,9 +16,9 @@ namespace FenviVo.Net
 		#region	Member Vars
 		
 		/// <summary>
-		/// Set by the description-only constructor; it keeps Unknown unless a type is given.
+		/// Set by the description-only constructor; it keeps eCommon unless a type is given.
 		/// </summary>
-		eErrorType	_type			= eErrorType.Unknown;
+		eErrorType	_type			= eErrorType.eCommon;
 		string		_description	= "";
 
 		#endregion
@@ -32,7 +32,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ErrorResp( eOriginatorType originatorType, String description ) :
-			base( (ushort)NetMessageType.ErrorResp, originatorType )
+			base( (ushort)NetMessage.ID_ERROR_RESP, originatorType )
 		{
 			// Passing null here gives an empty "descr" element once serialized.
 			_description = description;
@@ -45,7 +45,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ErrorResp( eOriginatorType originatorType, eErrorType type ) : 
-			base( (ushort)NetMessageType.ErrorResp, originatorType )
+			base( (ushort)NetMessage.ID_ERROR_RESP, originatorType )
 		{
 			_type = type;
 		}
@@ -57,7 +57,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ErrorResp( eOriginatorType originatorType, eErrorType type, String description ) : 
-			base( (ushort)NetMessageType.ErrorResp, originatorType )
+			base( (ushort)NetMessage.ID_ERROR_RESP, originatorType )
 		{
 			_type			= type;
 			_description	= description;

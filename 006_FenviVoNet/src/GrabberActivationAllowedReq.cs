@@ -20,8 +20,8 @@ namespace FenviVo.Net
 		/// </summary>
 		int						_bitrate		= 0;
 		Guid					_guid			= Guid.Empty;
-		eActivationType			_activationType	= eActivationType.Activation;
-		eGrabberMode			_grabberMode	= eGrabberMode.distribution;
+		eActivationType			_activationType	= eActivationType.local;
+		eGrabberMode			_grabberMode	= eGrabberMode.web;
 
 		#endregion
 
@@ -33,7 +33,7 @@ namespace FenviVo.Net
 		/// <param name="bitrate"> total session bitrate </param>
 		/// <param name="guid"> source guid </param>
 		public GrabberActivationAllowedReq( eOriginatorType originatorType, int bitrate, Guid guid, eActivationType activationType, eGrabberMode mode ) :
-			base( (ushort)NetMessageType.GrabberActivationAllowedReq, originatorType )
+			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_ALLOWED_REQ, originatorType )
 		{
 			_bitrate		= bitrate;
 			_guid			= guid;

@@ -15,11 +15,11 @@ namespace FenviVo.Net
 	{
 		#region Member Vars
 
-		eActivationType		_activationType	= eActivationType.Activation;
+		eActivationType		_activationType	= eActivationType.local;
 		Guid				_guid			= Guid.Empty;
 		bool				_allowed		= false;
 		String				_reason			= "";
-		eGrabberMode		_grabberMode	= eGrabberMode.distribution;
+		eGrabberMode		_grabberMode	= eGrabberMode.web;
 
 		#endregion
 
@@ -29,7 +29,7 @@ namespace FenviVo.Net
 		/// Constructor used when composing the message to serialize
 		/// </summary>
 		public GrabberActivationAllowedResp( eOriginatorType originatorType, Guid guid, eActivationType activationType, eGrabberMode mode ) :
-			base( (ushort)NetMessageType.GrabberActivationAllowedResp, originatorType )
+			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_ALLOWED_RESP, originatorType )
 		{
 			// This constructor always means permission granted, with an empty reason.
 			_guid			= guid;
@@ -44,7 +44,7 @@ namespace FenviVo.Net
 		/// </summary>
 		/// <param name="reason">if allowed is false, this will be the reason</param>
 		public GrabberActivationAllowedResp( eOriginatorType originatorType, Guid guid, eActivationType activationType, eGrabberMode mode, String reason ) :
-			base( (ushort)NetMessageType.GrabberActivationAllowedResp, originatorType )
+			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_ALLOWED_RESP, originatorType )
 		{
 			_guid			= guid;
 			_activationType	= activationType;

@@ -15,12 +15,12 @@ namespace FenviVo.Net
 		#region Member Vars
 		
 		String				_grabber			= "";
-		eActivationType		_activationType		= eActivationType.None;
-		eMode				_mode				= eMode.None;	
+		eActivationType		_activationType		= eActivationType.local;
+		eMode				_mode				= eMode.off;	
 		int					_bitrate			= 0;
 		String				_publishPoint		= "";
 		bool				_public				= false;
-		eGrabberMode		_grabberMode		= eGrabberMode.distribution;
+		eGrabberMode		_grabberMode		= eGrabberMode.web;
 
 		#endregion
 
@@ -40,7 +40,7 @@ namespace FenviVo.Net
 			String				publishPoint,
 			bool				publik,
 			eGrabberMode		grabberMode ) : 
-		base( (ushort)NetMessageType.GrabberActivationReport, originatorType )
+		base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REPORT, originatorType )
 		{
 			_grabber			= grabber;
 			_activationType		= activationType;

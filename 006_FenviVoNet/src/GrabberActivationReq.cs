@@ -21,12 +21,12 @@ namespace FenviVo.Net
 		/// </summary>
 		IPEndPoint				_originatorIP	= null;
 		String					_grabber		= "";
-		eMode					_mode			= eMode.None;
+		eMode					_mode			= eMode.off;
 
 		bool					_capture		= false;
 		bool					_public			= false;
 
-		eGrabberMode			_grabberMode	= eGrabberMode.distribution;
+		eGrabberMode			_grabberMode	= eGrabberMode.web;
 
 		#endregion
 		
@@ -38,13 +38,13 @@ namespace FenviVo.Net
 		/// <param name="originatorIP"> Origin IP address. Only needed when requesting activation </param>
 		/// <param name="grabber"> grabber in _grabber://address format </param>
 		public GrabberActivationReq( eOriginatorType originatorType, IPEndPoint originatorIP, String grabber ) :
-			base( (ushort)NetMessageType.GrabberActivationReq, originatorType )
+			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
 		{
 			_originatorIP	= originatorIP;
 			_grabber		= grabber;
-			// This constructor sets Capture mode with capture and public left false and grab mode
+			// This constructor sets mode on with capture and public left false and grab mode
 			// at its default.
-			_mode			= eMode.Capture;
+			_mode			= eMode.on;
 		}
 
 		/// <summary>
@@ -56,13 +56,13 @@ namespace FenviVo.Net
 		/// <param name="capture">whether to capture the session [private sessions only]</param>
 		/// <param name="publik">whether the session is public</param>
 		public GrabberActivationReq( eOriginatorType originatorType, IPEndPoint originatorIP, String grabber, eMode mode, bool capture, bool publik ) :
-			base( (ushort)NetMessageType.GrabberActivationReq, originatorType )
+			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
 		{
 			_originatorIP	= originatorIP;
 			_grabber		= grabber;
 			_mode			= mode;
-			// The mode-based constructor always sets distribution, whatever mode is passed.
-			_grabberMode	= eGrabberMode.distribution;
+			// The mode-based constructor always sets web, whatever mode is passed.
+			_grabberMode	= eGrabberMode.web;
 			_capture		= capture;
 			_public			= publik;
 		}
@@ -74,12 +74,12 @@ namespace FenviVo.Net
 		/// <param name="grabber"> grabber in _grabber://address format </param>
 		/// <param name="grabberMode">the grabber's operating mode</param>
 		public GrabberActivationReq( eOriginatorType originatorType, IPEndPoint originatorIP, String grabber, eGrabberMode grabberMode ) :
-			base( (ushort)NetMessageType.GrabberActivationReq, originatorType )
+			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
 		{
 			_originatorIP	= originatorIP;
 			_grabber		= grabber;
-			// The grab-mode constructor leaves eMode at None; the reader should use GrabberMode.
-			_mode			= eMode.None;
+			// The grab-mode constructor sets eMode on (activate) for readers that know only eMode.
+			_mode			= eMode.on;
 			_grabberMode	= grabberMode;
 			_capture		= false;
 			_public			= false;

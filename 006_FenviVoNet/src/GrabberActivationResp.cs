@@ -11,7 +11,7 @@ namespace FenviVo.Net
     public class GrabberActivationResp : NetMessage
     {
         private string _grabber = "";
-        private eGrabberState _state = eGrabberState.Unknown;
+        private eGrabberState _state = eGrabberState.idle;
         private string _errorDescription = "";
 
         /// <summary>

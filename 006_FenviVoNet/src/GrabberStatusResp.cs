@@ -250,7 +250,7 @@ namespace FenviVo.Net
 
                 foreach (XmlNode node in statusList)
                 {
-                    // Defaults apply only to the flagged fields: transport Unknown, always_on
+                    // Defaults apply only to the flagged fields: transport tcp, always_on
                     // true, state 5, mode 0, capture and public false; guid, address, port and
                     // preview must be present and well formed.
                     GrabberStatus status = new GrabberStatus(
@@ -260,7 +260,7 @@ namespace FenviVo.Net
                         FenviVo.Generic.Util.GetXmlNodeData(node, "host"),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "alias"),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "grab"),
-                        (eTransport) FenviVo.Generic.Util.GetXmlNodeData(node, "media_transport", (byte)eTransport.Unknown),
+                        (eTransport) FenviVo.Generic.Util.GetXmlNodeData(node, "media_transport", (byte)eTransport.tcp),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "pub_pt"),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "on"),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "off"),

@@ -17,7 +17,7 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public LocalStationsParametersResp2(eOriginatorType originatorType, ArrayList paramz): 
-			base(NetOperations.LocalStationsParametersResp2, originatorType)
+			base(NetMessage.ID_LOCAL_STATION_PARAMETERS_RESP_2, originatorType)
 		{
 			// Copies the caller's entries, so later changes to the passed list do not reach this
 			// message.
@@ -74,8 +74,6 @@ namespace FenviVo.Net
 			try
 			{
 				XmlDocument doc = new XmlDocument();
-				// The root element is named "data" here, while XmlToData selects
-				// "/local_station_params" nodes, so the two sides do not share one root name.
 				doc.LoadXml(string.Format("<{0}></{1}>", "data", "data"));
 
 				foreach (LocalStationParameters prm in _params)
@@ -100,7 +98,7 @@ namespace FenviVo.Net
 
 				// The leading slash makes this an absolute path from the document root, whatever
 				// node it is called on.
-				XmlNodeList node_lst = doc.FirstChild.SelectNodes("/local_station_params");
+				XmlNodeList node_lst = doc.FirstChild.SelectNodes("/data/local_station_params");
 
 				foreach (XmlNode node in node_lst)
 				{

@@ -27,7 +27,7 @@ namespace FenviVo.Net
 
 		private IPEndPoint _originatorIP = null;
 		private string _name = "";
-		private ePlayerCommand _command = ePlayerCommand.PlayerCommand_STOP;
+		private ePlayerCommand _command = ePlayerCommand.stop;
 		private long _position = 0;
 
 		#endregion
@@ -35,7 +35,7 @@ namespace FenviVo.Net
 
 		public MobileArchivePlayerCmdReq(eOriginatorType originatorType, IPEndPoint originatorIP, string name, 
 			ePlayerCommand command, long position):
-			base(NetOperations.MobileArchivePlayerCmdReq, originatorType)
+			base(NetMessage.ID_MOBILE_ARCHIVE_PLAYER_CMD_REQ, originatorType)
 		{
 			_originatorIP = originatorIP;
 			_name = name;

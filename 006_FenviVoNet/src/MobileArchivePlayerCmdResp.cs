@@ -23,7 +23,7 @@ namespace FenviVo.Net
 		#region Private members
 
 		private string _name = "";
-		private ePlayerCommand _command = ePlayerCommand.PlayerCommand_STOP;
+		private ePlayerCommand _command = ePlayerCommand.stop;
 		private string _errorDescription = "";
 
 		#endregion
@@ -31,7 +31,7 @@ namespace FenviVo.Net
 
 		public MobileArchivePlayerCmdResp(eOriginatorType originatorType, string name, 
 			ePlayerCommand command, string errorDescription):
-			base(NetOperations.MobileArchivePlayerCmdResp, originatorType)
+			base(NetMessage.ID_MOBILE_ARCHIVE_PLAYER_CMD_RESP, originatorType)
 		{
 			_name = name;
 			_command = command;

@@ -21,7 +21,7 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileAuthenticationReq(eOriginatorType originatorType, string login, string password, string imei): 
-			base(NetOperations.MobileAuthenticationReq, originatorType)
+			base(NetMessage.ID_MOBILE_AUTHENTICATION_REQ, originatorType)
 		{
 			_login = login;
 			_password = password;

@@ -12,7 +12,7 @@ namespace FenviVo.Net
 		{
 		#region Private members
 
-		private eAuthenticationResult _authResult = eAuthenticationResult.AuthResult_ERROR;
+		private eAuthenticationResult _authResult = eAuthenticationResult.rInvalidLogin;
 		private string _errorDescription = "";
 		#endregion
 
@@ -20,7 +20,7 @@ namespace FenviVo.Net
 
 		public MobileAuthenticationResp(eOriginatorType originatorType, 
 			eAuthenticationResult authResult, string errorDescription): 
-			base(NetOperations.MobileAuthenticationResp, originatorType)
+			base(NetMessage.ID_MOBILE_AUTHENTICATION_RESP, originatorType)
 		{
 			_authResult = authResult;
 			_errorDescription = errorDescription;
@@ -28,7 +28,7 @@ namespace FenviVo.Net
 
 		public MobileAuthenticationResp(eOriginatorType originatorType, 
 			eAuthenticationResult authResult):
-			base(NetOperations.MobileAuthenticationResp, originatorType)
+			base(NetMessage.ID_MOBILE_AUTHENTICATION_RESP, originatorType)
 		{
 			_authResult = authResult;
 		}

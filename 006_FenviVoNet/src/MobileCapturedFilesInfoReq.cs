@@ -29,7 +29,7 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileCapturedFilesInfoReq(eOriginatorType originatorType, IPEndPoint originatorIP):
-			base(NetOperations.MobileCapturedFilesInfoReq, originatorType)
+			base(NetMessage.ID_MOBILE_CAPTURED_FILES_INFO_REQ, originatorType)
 		{
 			_originatorIP = originatorIP;
 		}

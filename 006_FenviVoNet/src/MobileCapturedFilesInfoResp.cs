@@ -21,7 +21,7 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileCapturedFilesInfoResp(eOriginatorType originatorType, GrabberStatus device, ArrayList info):
-			base(NetOperations.MobileCapturedFilesInfoResp, originatorType)
+			base(NetMessage.ID_MOBILE_CAPTURED_FILES_INFO_RESP, originatorType)
 		{
 			// Keeps the caller's list itself, so later changes to it show up in Serialize.
 			_device = device;

@@ -25,7 +25,7 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileClientIpReport(eOriginatorType originatorType, IPEndPoint ip):
-			base(NetOperations.MobileClientIpReport, originatorType)
+			base(NetMessage.ID_MOBILE_CLIENT_IP_REPORT, originatorType)
 		{
 			_ip = ip;
 		}

@@ -12,7 +12,7 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileEndOfVideoSession(eOriginatorType originatorType):
-			base(NetOperations.MobileEndOfVideoSession, originatorType)
+			base(NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION, originatorType)
 		{
 		}
 

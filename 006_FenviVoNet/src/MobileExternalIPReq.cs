@@ -10,7 +10,7 @@ namespace FenviVo.Net
 	public class MobileExternalIPReq : NetMessage
 	{
 		public MobileExternalIPReq(eOriginatorType originatorType):
-			base(NetOperations.MobileExternalIPReq, originatorType)
+			base(NetMessage.ID_MOBILE_EXTERNAL_IP_REQ, originatorType)
 		{
 		}
 

@@ -25,7 +25,7 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileExternalIPResp(eOriginatorType originatorType, IPEndPoint ip):
-			base(NetOperations.MobileExternalIPResp, originatorType)
+			base(NetMessage.ID_MOBILE_EXTERNAL_IP_RESP, originatorType)
 		{
 			_ip = ip;
 		}

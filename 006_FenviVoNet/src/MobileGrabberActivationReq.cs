@@ -24,7 +24,7 @@ namespace FenviVo.Net
 		#region Private members
 
 		private IPEndPoint _originatorIP = null;
-		private eMode _mode = eMode.WATCHING;
+		private eMode _mode = eMode.on;
 		private bool _capture = false;
 		private bool _public = false;
 		private Guid _grabber = Guid.Empty;
@@ -33,23 +33,23 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileGrabberActivationReq(eOriginatorType originatorType, IPEndPoint originatorIP, Guid grabber): 
-			base(NetOperations.MobileGrabberActivationReq, originatorType)
+			base(NetMessage.ID_MOBILE_GRABBER_ACTIVATION_REQ, originatorType)
 		{
 			_originatorIP = originatorIP;
 			_grabber = grabber;
-			// This constructor always selects broadcast mode; the capture and public flags stay
+			// This constructor always selects off (deactivate); the capture and public flags stay
 			// false.
-			_mode = eMode.BROADCAST;
+			_mode = eMode.off;
 		}
 
 		public MobileGrabberActivationReq(eOriginatorType originatorType, IPEndPoint originatorIP, Guid grabber, 
 			bool capture, bool publik): 
-			base(NetOperations.MobileGrabberActivationReq, originatorType)
+			base(NetMessage.ID_MOBILE_GRABBER_ACTIVATION_REQ, originatorType)
 		{
 			_originatorIP = originatorIP;
 			_grabber = grabber;
-			// The flag-taking constructor always selects watching mode.
-			_mode = eMode.WATCHING;
+			// The flag-taking constructor always selects on (activate).
+			_mode = eMode.on;
 			_capture = capture;
 			_public = publik;
 		}
@@ -60,6 +60,46 @@ namespace FenviVo.Net
 		}
 		#endregion 
 		#region Public methods
+
+		protected override int DeSerialize(byte[] msg)
+		{
+			int ind = base.DeSerialize(msg);
+
+			try
+			{
+				if (ind > 0 && (msg.Length - ind) >= MIN_DATA_LENGTH)
+				{
+					long longIp = BitConverter.ToUInt32(msg, ind);
+					ind += 4;
+					_originatorIP = new IPEndPoint(new IPAddress(longIp), BitConverter.ToUInt16(msg, ind));
+					ind += 2;
+
+					_mode = (eMode)msg[ind];
+					ind++;
+
+					_capture = msg[ind] != 0;
+					ind++;
+
+					_public = msg[ind] != 0;
+					ind++;
+
+					byte[] guid = new byte[16];
+					Util.CopyArray(msg, ind, guid, 0, 16);
+					_grabber = new Guid(guid);
+					ind += 16;
+
+					_isValid = true;
+
+					return ind;
+				}
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("### " + e.Message);
+			}
+		
+			return -1;
+		}
 
 		public override byte[] Serialize()
 		{

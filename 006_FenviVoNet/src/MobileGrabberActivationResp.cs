@@ -21,7 +21,7 @@ namespace FenviVo.Net
 		#region Private members
 
 		private Guid _grabber = Guid.Empty;
-		private eGrabberState _state = eGrabberState.GRABBER_STATE_ERROR;
+		private eGrabberState _state = eGrabberState.error;
 		private string _errorDescription = "";
 
 		#endregion
@@ -30,7 +30,7 @@ namespace FenviVo.Net
 
 		public MobileGrabberActivationResp(eOriginatorType originatorType, Guid grabber, 
 			eGrabberState state, string errorDescription): 
-			base(NetOperations.MobileGrabberActivationResp, originatorType)
+			base(NetMessage.ID_MOBILE_GRABBER_ACTIVATION_RESP, originatorType)
 		{
 			_grabber = grabber;
 			_state = state;
@@ -39,7 +39,7 @@ namespace FenviVo.Net
 
 		public MobileGrabberActivationResp(eOriginatorType originatorType, Guid grabber, 
 			eGrabberState state):
-			base(NetOperations.MobileGrabberActivationResp, originatorType)
+			base(NetMessage.ID_MOBILE_GRABBER_ACTIVATION_RESP, originatorType)
 		{
 			_grabber = grabber;
 			_state = state;

@@ -18,13 +18,13 @@ namespace FenviVo.Net
 		#region Constructors
 
 		public MobileGrabberStatusChangedNotif(eOriginatorType originatorType, GrabberStatus status):
-			base(NetOperations.MobileGrabberStatusChangedNotif, originatorType)
+			base(NetMessage.ID_MOBILE_GRABBER_STATUS_CHANGED_NOTIF, originatorType)
 		{
 			_status = status;
 		}
 
 		public MobileGrabberStatusChangedNotif(eOriginatorType originatorType, GrabberStatus status, bool removed):
-			base(NetOperations.MobileGrabberStatusChangedNotif, originatorType)
+			base(NetMessage.ID_MOBILE_GRABBER_STATUS_CHANGED_NOTIF, originatorType)
 		{
 			_status = status;
 			_removed = removed;

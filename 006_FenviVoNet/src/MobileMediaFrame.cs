@@ -18,7 +18,7 @@ namespace FenviVo.Net
 		private long	_timestamp = 0;			// media timestamp
 		private byte	_serial = 0;			// fragment number (0...total)
 		private byte	_total = 0;				// total number of fragments
-		private eFrameFormat	_format = eFrameFormat.BMP;		// frame format
+		private eFrameFormat	_format = eFrameFormat.bmp;		// frame format
 		private byte[] _data = new byte[0];		// media data
 
 		/// <summary>

@@ -20,7 +20,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// This transport value is kept when the received message stops after the platform string.
 		/// </summary>
-		private eTransport _transport = eTransport.INFRARED;
+		private eTransport _transport = eTransport.tcp;
 
 		/// <summary>
 		/// Initialize message to send

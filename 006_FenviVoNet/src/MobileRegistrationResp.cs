@@ -10,7 +10,7 @@ namespace FenviVo.Net
 	/// </summary>
 	public class MobileRegistrationResp : NetMessage
 	{
-		private eUserAccountStatus	_userAccountStatus = eUserAccountStatus.Disabled;
+		private eUserAccountStatus	_userAccountStatus = eUserAccountStatus.sDisabled;
         /// <summary>
         /// Stays empty when the sending constructor without a description is used or the received
         /// message has no description.

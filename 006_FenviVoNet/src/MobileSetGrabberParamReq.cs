@@ -17,7 +17,7 @@ namespace FenviVo.Net
 		private const int MIN_DATA_LENGTH = 25;
 
 		private IPEndPoint _originatorIP = null;
-		private eMode _mode = eMode.Auto;
+		private eMode _mode = eMode.on;
 		private bool _capture = false;
 		private bool _public = false;
 		private Guid _grabber = Guid.Empty;
@@ -29,9 +29,9 @@ namespace FenviVo.Net
 		{
 			_originatorIP = originatorIP;
 			_grabber = grabber;
-			// This constructor always sets Manual mode, so the capture and public flags go out as
+			// This constructor always sets mode off, so the capture and public flags go out as
 			// 0.
-			_mode = eMode.Manual;
+			_mode = eMode.off;
 		}
 		/// <summary>
 		/// Initialize message to send
@@ -40,9 +40,9 @@ namespace FenviVo.Net
 		{
 			_originatorIP = originatorIP;
 			_grabber = grabber;
-			// This constructor always sets Auto mode together with the given capture and public
+			// This constructor always sets mode on together with the given capture and public
 			// flags.
-			_mode = eMode.Auto;
+			_mode = eMode.on;
 			_capture = capture;
 			_public = publik;
 		}

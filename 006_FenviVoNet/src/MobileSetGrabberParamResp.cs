@@ -17,7 +17,7 @@ namespace FenviVo.Net
 		private const int MIN_DATA_LENGTH = 18;
 
 		private Guid _grabber = Guid.Empty;
-		private eGrabberState _state = eGrabberState.Unavailable;
+		private eGrabberState _state = eGrabberState.error;
 		private string _errorDescription = "";
 
 		/// <summary>

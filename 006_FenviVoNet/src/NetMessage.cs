@@ -138,7 +138,7 @@ namespace FenviVo.Net
         /// </summary>
         protected bool _isValid = false;
         protected ushort _id = 0;
-        protected eOriginatorType _originatorType = eOriginatorType.NONE;
+        protected eOriginatorType _originatorType = eOriginatorType.undefined;
 
         /// <summary>
         /// Messages built for sending are marked valid at once; only received messages depend on
@@ -231,7 +231,7 @@ namespace FenviVo.Net
         }
 
         /// <summary>
-        /// Returns NONE rather than throwing when the header is incomplete.
+        /// Returns undefined rather than throwing when the header is incomplete.
         /// </summary>
         public static eOriginatorType ExtractClientType(byte[] msg)
         {
@@ -240,7 +240,7 @@ namespace FenviVo.Net
                 return (eOriginatorType) msg[LENGTH_ID];
             }
 
-            return eOriginatorType.NONE;
+            return eOriginatorType.undefined;
         }
     }
 }

@@ -18,10 +18,10 @@ namespace FenviVo.Net
     {
         private IPEndPoint _originatorIP = null;
         private String _user = "";
-        private eGrabberMode _mode = eGrabberMode.Stun;
+        private eGrabberMode _mode = eGrabberMode.web;
 
         public PublicActiveCamListReq(eOriginatorType originatorType, String user, eGrabberMode mode, IPEndPoint originatorIP)
-            : base((ushort)NetMsgType.PublicActiveCamListReq, originatorType)
+            : base((ushort)NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_REQ, originatorType)
         {
             _originatorIP = originatorIP;
             _user = user;
@@ -78,7 +78,7 @@ namespace FenviVo.Net
             try
             {
                 doc = new XmlDocument();
-                doc.LoadXml(String.Format("<{0}></{1}>", XML_ROOT_DATA_NODE, XML_ROOT_DATA_NODE));
+                doc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
 
 
                 node = doc.CreateElement("login");
@@ -133,9 +133,9 @@ namespace FenviVo.Net
                 // The paths assume the root is named data. A missing or malformed addr or port
                 // throws, and the method returns false.
                 _originatorIP = new IPEndPoint(IPAddress.Parse(Util.GetXmlNodeData(doc, "data/ip/addr")), Int32.Parse(Util.GetXmlNodeData(doc, "data/ip/port")));
-                // When grab_mode is absent the mode falls back to Stun, so senders that omit it
+                // When grab_mode is absent the mode falls back to web, so senders that omit it
                 // still parse.
-                _mode = (eGrabberMode)Util.GetXmlNodeData(doc, "data/grab_mode", (byte)eGrabberMode.Stun);
+                _mode = (eGrabberMode)Util.GetXmlNodeData(doc, "data/grab_mode", (byte)eGrabberMode.web);
 
                 return true;
 
@@ -180,7 +180,7 @@ namespace FenviVo.Net
         private String _receiver = "";
 
         public PublicActiveCamListResp(eOriginatorType originatorType, String sender, ArrayList grabberStatusList, String receiver)
-            : base((ushort)NetMsgType.PublicActiveCamListResp, originatorType)
+            : base((ushort)NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_RESP, originatorType)
         {
             _grabberStatusList = grabberStatusList;
             _sender = sender;
@@ -259,7 +259,7 @@ namespace FenviVo.Net
             try
             {
                 doc = new XmlDocument();
-                doc.LoadXml(String.Format("<{0}></{1}>", XML_ROOT_GRAB_STAT_LST, XML_ROOT_GRAB_STAT_LST));
+                doc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_GRABBER_STATUS_LIST, Xml.NODE_GRABBER_STATUS_LIST));
 
                 node = doc.CreateElement("sndr");
                 node.InnerText = _sender;
@@ -373,21 +373,21 @@ namespace FenviVo.Net
                 XmlNodeList grabberStatusList = doc.SelectNodes("/grab_stat_lst/grab_stat");
                 foreach (XmlNode grabberStatus in grabberStatusList)
                 {
-                    // Absent fields fall back to defaults: UDP transport, always_on true, Unknown
-                    // state, Stun mode, capture and public false. The ip and guid fields have no
+                    // Absent fields fall back to defaults: udp transport, always_on true, idle
+                    // state, web mode, capture and public false. The ip and guid fields have no
                     // default and throw when missing.
                     GrabberStatus gs = new GrabberStatus(
                          new IPEndPoint(IPAddress.Parse(Util.GetXmlNodeData(grabberStatus, "ip/addr")), Int32.Parse(Util.GetXmlNodeData(grabberStatus, "ip/port"))),
                          Util.GetXmlNodeData(grabberStatus, "host"),
                          Util.GetXmlNodeData(grabberStatus, "alias"),
                          Util.GetXmlNodeData(grabberStatus, "grab"),
-                         (eTransport)Util.GetXmlNodeData(grabberStatus, "media_transport", (byte)eTransport.UDP),
+                         (eTransport)Util.GetXmlNodeData(grabberStatus, "media_transport", (byte)eTransport.udp),
                          Util.GetXmlNodeData(grabberStatus, "pub_pt"),
                          Util.GetXmlNodeData(grabberStatus, "on"),
                          Util.GetXmlNodeData(grabberStatus, "off"),
                          Util.GetXmlNodeData(grabberStatus, "always_on", true),
-                         (eGrabberState)Util.GetXmlNodeData(grabberStatus, "state", (byte)eGrabberState.Unknown),
-                         (eGrabberMode)Util.GetXmlNodeData(grabberStatus, "grab_mode", (byte)eGrabberMode.Stun),
+                         (eGrabberState)Util.GetXmlNodeData(grabberStatus, "state", (byte)eGrabberState.idle),
+                         (eGrabberMode)Util.GetXmlNodeData(grabberStatus, "grab_mode", (byte)eGrabberMode.web),
                          new Guid(Util.GetXmlNodeData(grabberStatus, "guid")),
                          Util.GetXmlNodeData(grabberStatus, "capture", false),
                          Util.GetXmlNodeData(grabberStatus, "public", false),
@@ -424,7 +424,7 @@ namespace FenviVo.Net
         private bool _public = false;
 
         public PublishCamReq(eOriginatorType originatorType, IPEndPoint originatorIP, String grabber, String user, bool publik)
-            : base((ushort)NetMsgType.PublishCamReq, originatorType)
+            : base((ushort)NetMessage.ID_PUBLISH_CAM_REQ, originatorType)
         {
             _originatorIP = originatorIP;
             _grabber = grabber;
@@ -477,7 +477,7 @@ namespace FenviVo.Net
             try
             {
                 doc = new XmlDocument();
-                doc.LoadXml(String.Format("<{0}></{1}>", XML_ROOT_DATA_NODE, XML_ROOT_DATA_NODE));
+                doc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
 
                 ipNode = doc.CreateElement("ip");
                 doc.DocumentElement.AppendChild(ipNode);
@@ -574,7 +574,7 @@ namespace FenviVo.Net
         private bool _public = false;
 
         public PublishCamResp(eOriginatorType originatorType, String grabber, bool state)
-            : base((ushort)NetMsgType.PublishCamResp, originatorType)
+            : base((ushort)NetMessage.ID_PUBLISH_CAM_RESP, originatorType)
         {
             _grabber = grabber;
             _public = state;
@@ -622,7 +622,7 @@ namespace FenviVo.Net
             try
             {
                 doc = new XmlDocument();
-                doc.LoadXml(String.Format("<{0}></{1}>", XML_ROOT_DATA_NODE, XML_ROOT_DATA_NODE));
+                doc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
 
                 node = doc.CreateElement("grab");
                 node.InnerText = _grabber;
@@ -686,7 +686,7 @@ namespace FenviVo.Net
     public class PurgeClientsReq : NetMessage
     {
         public PurgeClientsReq(eOriginatorType originatorType, ArrayList clientList)
-            : base((ushort)NetMsgType.PurgeClientsReq, originatorType)
+            : base((ushort)NetMessage.ID_PURGE_CLIENTS_REQ, originatorType)
         {
             _clientList = clientList;
         }
@@ -735,7 +735,7 @@ namespace FenviVo.Net
             try
             {
                 doc = new XmlDocument();
-                doc.LoadXml(String.Format("<{0}></{1}>", XML_ROOT_CLIENT_LIST_NODE, XML_ROOT_CLIENT_LIST_NODE));
+                doc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_CLIENT_LIST, Xml.NODE_CLIENT_LIST));
                 // FirstChild is the root only because the document was just built from a string
                 // with no declaration.
                 XmlNode tempNode = doc.FirstChild;
@@ -809,7 +809,7 @@ namespace FenviVo.Net
     public class PurgeUsersReq : NetMessage
     {
         public PurgeUsersReq(eOriginatorType originatorType, ArrayList userList)
-            : base((ushort)NetMsgType.PurgeUsersReq, originatorType)
+            : base((ushort)NetMessage.ID_PURGE_USERS_REQ, originatorType)
         {
             _userList = userList;
         }
@@ -859,13 +859,13 @@ namespace FenviVo.Net
             try
             {
                 doc = new XmlDocument();
-                doc.LoadXml(String.Format("<{0}></{1}>", XML_ROOT_USER_LST_NODE, XML_ROOT_USER_LST_NODE));
+                doc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_USER_LIST, Xml.NODE_USER_LIST));
 
                 // Every entry must be a string, because any other type throws an invalid cast and
                 // the whole payload becomes null.
                 foreach (string user in _userList)
                 {
-                    node = doc.CreateElement(XML_ROOT_LOGIN_NODE);
+                    node = doc.CreateElement(Xml.NODE_LOGIN);
                     node.InnerText = user;
                     doc.DocumentElement.AppendChild(node);
                 }

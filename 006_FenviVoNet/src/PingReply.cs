@@ -15,7 +15,7 @@ namespace FenviVo.Net
             eUserAccountStatus userAccountStatus, bool authenticated,
             UserInfo.eServiceType serviceType, eVersionUpdateStatus versionUpdate,
             eTransport mediaTransport, UserInfo.eLevel acountLevel)
-            : base((ushort)NetMsgType.PingReply, originatorType)
+            : base((ushort)NetMessage.ID_PING_REPLY, originatorType)
         {
             _timestamp = timestamp;
             // Each value must fit in 0 to 255, since a wider value would spill into the next

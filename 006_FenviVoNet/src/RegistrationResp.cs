@@ -16,7 +16,7 @@ namespace FenviVo.Net
         /// <summary>
         /// Defaults apply only if the payload is never parsed.
         /// </summary>
-        eUserAccountStatus _userAccountStatus = eUserAccountStatus.UAS_ACTIVE;
+        eUserAccountStatus _userAccountStatus = eUserAccountStatus.sValid;
         string _errorDescription = "";
         #endregion
 

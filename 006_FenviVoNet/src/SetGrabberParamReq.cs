@@ -20,7 +20,7 @@ namespace FenviVo.Net
         string _grabber = "";
         bool _capture = false;
         bool _public = false;
-        eGrabberMode _grabberMode = eGrabberMode.GM_BROADCAST;
+        eGrabberMode _grabberMode = eGrabberMode.web;
         #endregion
 
         #region Ctor

@@ -15,7 +15,7 @@ namespace FenviVo.Net
         #region Member Vars
         string _invoice = "";
         string _user = "";
-        UserInfo.eServiceType _service = UserInfo.eServiceType.ST_FREE;
+        UserInfo.eServiceType _service = UserInfo.eServiceType.sBasic;
         /// <summary>
         /// The period and fee are carried as plain numbers; their units are not defined here.
         /// </summary>

@@ -18,7 +18,7 @@ namespace FenviVo.Net
         private ArrayList _clientList = null;
 
         public UserGrabberListResp(eOriginatorType originatorType, ArrayList clientList)
-            : base(NetMessageType.USER_GRABBER_LIST_RESP, originatorType)
+            : base(NetMessage.ID_USER_GRABBER_LIST_RESP, originatorType)
         {
             _clientList = clientList;
         }
@@ -83,34 +83,34 @@ namespace FenviVo.Net
                 XmlNode subNode;
 
                 xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.CLIENT_LIST, NetMessageTag.CLIENT_LIST));
+                xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_CLIENT_LIST, Xml.NODE_CLIENT_LIST));
                 foreach (ClientInfo info in _clientList)
                 {
-                    childNode = xmlDoc.CreateElement(NetMessageTag.CLIENT);
+                    childNode = xmlDoc.CreateElement(Xml.NODE_CLIENT);
                     xmlDoc.DocumentElement.AppendChild(childNode);
 
                     node = childNode;
 
-                    childNode = xmlDoc.CreateElement(NetMessageTag.LOGIN);
+                    childNode = xmlDoc.CreateElement(Xml.NODE_LOGIN);
                     childNode.InnerText = info.User;
                     node.AppendChild(childNode);
 
-                    subNode = xmlDoc.CreateElement(NetMessageTag.IP);
+                    subNode = xmlDoc.CreateElement(Xml.NODE_IP);
                     node.AppendChild(subNode);
-                    childNode = xmlDoc.CreateElement(NetMessageTag.ADDR);
+                    childNode = xmlDoc.CreateElement(Xml.NODE_ADDRESS);
                     childNode.InnerText = info.IP.Address.ToString();
                     subNode.AppendChild(childNode);
-                    childNode = xmlDoc.CreateElement(NetMessageTag.PORT);
+                    childNode = xmlDoc.CreateElement(Xml.NODE_PORT);
                     childNode.InnerText = info.IP.Port.ToString();
                     subNode.AppendChild(childNode);
 
-                    childNode = xmlDoc.CreateElement(NetMessageTag.TYPE);
+                    childNode = xmlDoc.CreateElement(Xml.NODE_TYPE);
                     // The type goes out as its numeric byte value, which is the form the reader
                     // casts back from.
                     childNode.InnerText = ((byte)info.Type).ToString();
                     node.AppendChild(childNode);
 
-                    childNode = xmlDoc.CreateElement(NetMessageTag.LAST_SEEN);
+                    childNode = xmlDoc.CreateElement(Xml.NODE_LAST_SEEN);
                     // Ticks keep full DateTime precision; for example 1 second is 10,000,000
                     // ticks.
                     childNode.InnerText = info.LastSeen.Ticks.ToString();
@@ -143,16 +143,16 @@ namespace FenviVo.Net
                 xmlDoc.LoadXml(xml);
 
                 XmlNodeList nodes = xmlDoc.SelectNodes("/" +
-                    NetMessageTag.CLIENT_LIST + "/" + NetMessageTag.CLIENT);
+                    Xml.NODE_CLIENT_LIST + "/" + Xml.NODE_CLIENT);
                 foreach (XmlNode node in nodes)
                 {
                     clientList.Add(new ClientInfo(
                         new IPEndPoint(
-                        IPAddress.Parse(Util.GetXmlNodeData(node, NetMessageTag.IP + "/" + NetMessageTag.ADDR)),
-                        Int32.Parse(Util.GetXmlNodeData(node, NetMessageTag.IP + "/" + NetMessageTag.PORT))),
-                        (eOriginatorType)Util.GetXmlNodeData(node, NetMessageTag.TYPE, (byte)0),
-                        new DateTime(Util.GetXmlNodeData(node, NetMessageTag.LAST_SEEN, DateTime.Now.Ticks)),
-                        Util.GetXmlNodeData(node, NetMessageTag.LOGIN)));
+                        IPAddress.Parse(Util.GetXmlNodeData(node, Xml.NODE_IP + "/" + Xml.NODE_ADDRESS)),
+                        Int32.Parse(Util.GetXmlNodeData(node, Xml.NODE_IP + "/" + Xml.NODE_PORT))),
+                        (eOriginatorType)Util.GetXmlNodeData(node, Xml.NODE_TYPE, (byte)0),
+                        new DateTime(Util.GetXmlNodeData(node, Xml.NODE_LAST_SEEN, DateTime.Now.Ticks)),
+                        Util.GetXmlNodeData(node, Xml.NODE_LOGIN)));
                 }
             }
             catch (Exception e)

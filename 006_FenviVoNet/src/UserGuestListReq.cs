@@ -18,7 +18,7 @@ namespace FenviVo.Net
 
 		#region Construction
 		public UserGuestListReq(eOriginatorType originatorType, string user)
-			: base(NetMessageType.USER_GUEST_LIST_REQ, originatorType)
+			: base(NetMessage.ID_USER_GUEST_LIST_REQ, originatorType)
 		{
 			_user = user;
 		}
@@ -62,8 +62,8 @@ namespace FenviVo.Net
 			try
 			{
 				XmlDocument xmlDoc = new XmlDocument();
-				xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.DATA, NetMessageTag.DATA));
-				XmlNode userNode = xmlDoc.CreateElement(NetMessageTag.LOGIN);
+				xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
+				XmlNode userNode = xmlDoc.CreateElement(Xml.NODE_LOGIN);
 				userNode.InnerText = _user;
 				xmlDoc.DocumentElement.AppendChild(userNode);
 				return (System.Text.Encoding.UTF8.GetBytes(xmlDoc.OuterXml));
@@ -85,7 +85,7 @@ namespace FenviVo.Net
 				xmlDoc.LoadXml(xml);
 				// The path is absolute from the document, so the root must be DATA for the login
 				// to be found.
-				_user = Util.GetXmlNodeData(xmlDoc, "/" + NetMessageTag.DATA + "/" + NetMessageTag.LOGIN);
+				_user = Util.GetXmlNodeData(xmlDoc, "/" + Xml.NODE_DATA + "/" + Xml.NODE_LOGIN);
 				return true;
 			}
 			catch(Exception e)

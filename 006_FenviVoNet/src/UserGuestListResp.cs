@@ -23,7 +23,7 @@ namespace FenviVo.Net
 
         //constructor
         public UserGuestListResp(eOriginatorType originatorType, string user, ArrayList guestList)
-            : base(NetMessageType.USER_GUEST_LIST_RESP, originatorType)
+            : base(NetMessage.ID_USER_GUEST_LIST_RESP, originatorType)
         {
 			_user = user;
 			_guestList = guestList;
@@ -80,15 +80,15 @@ namespace FenviVo.Net
 			try
 			{
 				XmlDocument xmlDoc = new XmlDocument();
-				xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.GUEST_LIST, NetMessageTag.GUEST_LIST));
-				XmlElement childNode = xmlDoc.CreateElement(NetMessageTag.USER);
+				xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_GUEST_LIST, Xml.NODE_GUEST_LIST));
+				XmlElement childNode = xmlDoc.CreateElement(Xml.NODE_USER);
 				childNode.InnerText = _user;
 				xmlDoc.DocumentElement.AppendChild(childNode);
 				// Each entry must be a string; any other element type throws and the whole body
 				// becomes null.
 				foreach(string user in _guestList)
 				{
-					childNode = xmlDoc.CreateElement(NetMessageTag.LOGIN);
+					childNode = xmlDoc.CreateElement(Xml.NODE_LOGIN);
 					childNode.InnerText = user;
 					xmlDoc.DocumentElement.AppendChild(childNode);
 				}
@@ -113,10 +113,10 @@ namespace FenviVo.Net
 				xmlDoc.LoadXml(xml);
 				// FirstChild is the root only when the text has no XML declaration or leading
 				// comment ahead of it.
-				_user = Util.GetXmlNodeData(xmlDoc.FirstChild, NetMessageTag.USER);
+				_user = Util.GetXmlNodeData(xmlDoc.FirstChild, Xml.NODE_USER);
 
-				XmlNodeList nodes = xmlDoc.SelectNodes("/" + NetMessageTag.GUEST_LIST + 
-					"/" + NetMessageTag.LOGIN);
+				XmlNodeList nodes = xmlDoc.SelectNodes("/" + Xml.NODE_GUEST_LIST + 
+					"/" + Xml.NODE_LOGIN);
 				foreach(XmlNode node in nodes)
 				{
 					// Guests keep the order they had on the wire.

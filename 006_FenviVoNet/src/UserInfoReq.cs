@@ -16,7 +16,7 @@ namespace FenviVo.Net
 		private string _user = "";
 
 		public UserInfoReq(eOriginatorType originatorType, string user)
-            : base(NetMessageType.USER_INFO_REQ, originatorType)
+            : base(NetMessage.ID_USER_INFO_REQ, originatorType)
 		{
 			// Throws on a null user, unlike the other requests here.
 			_user = user.ToLower();
@@ -58,9 +58,9 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.DATA, NetMessageTag.DATA));
+                xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
 
-                XmlNode userNode = xmlDoc.CreateElement(NetMessageTag.LOGIN);
+                XmlNode userNode = xmlDoc.CreateElement(Xml.NODE_LOGIN);
                 userNode.InnerText = _user;
                 xmlDoc.DocumentElement.AppendChild(userNode);
 
@@ -83,7 +83,7 @@ namespace FenviVo.Net
                 xmlDoc.LoadXml(xml);
                 // The default of an empty string keeps ToLower from running on null when LOGIN is
                 // absent.
-                _user = Util.GetXmlNodeData(xmlDoc.DocumentElement, NetMessageTag.LOGIN, "").ToLower();
+                _user = Util.GetXmlNodeData(xmlDoc.DocumentElement, Xml.NODE_LOGIN, "").ToLower();
                 return true;
             }
             catch (Exception e)

@@ -16,7 +16,7 @@ namespace FenviVo.Net
 
         //constructor
         public UserInfoResp(eOriginatorType originatorType, UserInfo user)
-            : base(NetMessageType.USER_INFO_RESP, originatorType)
+            : base(NetMessage.ID_USER_INFO_RESP, originatorType)
         {
 			// A null user is replaced by an empty UserInfo so that serializing never dereferences
 			// null.
@@ -73,7 +73,7 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-				xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.USER_LIST, NetMessageTag.USER_LIST));
+				xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_USER_LIST, Xml.NODE_USER_LIST));
 				_user.ToXmlNode(xmlDoc, xmlDoc.DocumentElement);
 
                 return (System.Text.Encoding.UTF8.GetBytes(xmlDoc.OuterXml));
@@ -98,10 +98,10 @@ namespace FenviVo.Net
                 // This result is not used; the loop below scans the root's direct children
                 // instead.
                 XmlNodeList nodes = xmlDoc.SelectNodes("/" +
-                    NetMessageTag.USER_LIST + "/" + NetMessageTag.USER_LIST);
+                    Xml.NODE_USER_LIST + "/" + Xml.NODE_USER_LIST);
                 foreach (XmlNode node in xmlDoc.DocumentElement.ChildNodes)
                 {
-                     if(node.Name.Equals(NetMessageTag.USER_INFO))
+                     if(node.Name.Equals(Xml.NODE_USER_INFO))
 					{
 						// Only the first USER_INFO child is taken; any later ones are ignored.
 						info = new UserInfo(node.OuterXml);

@@ -14,7 +14,7 @@ namespace FenviVo.Net
 	public class UserListReq : NetMessage
 	{
         public UserListReq(eOriginatorType originatorType, string user)
-            : base(NetMessageType.USER_LIST_REQ, originatorType)
+            : base(NetMessage.ID_USER_LIST_REQ, originatorType)
         {
             _user = user;
 		}
@@ -57,9 +57,9 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.DATA, NetMessageTag.DATA));
+                xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
 
-                XmlNode userNode = xmlDoc.CreateElement(NetMessageTag.LOGIN);
+                XmlNode userNode = xmlDoc.CreateElement(Xml.NODE_LOGIN);
                 userNode.InnerText = this._user;
                 xmlDoc.DocumentElement.AppendChild(userNode);
 
@@ -81,7 +81,7 @@ namespace FenviVo.Net
                 string xml = System.Text.Encoding.UTF8.GetString(raw, index, count);
                 xmlDoc.LoadXml(xml);
                 // The empty default keeps User non-null when LOGIN is absent.
-                this._user = Util.GetXmlNodeData(xmlDoc.DocumentElement, NetMessageTag.LOGIN, "");
+                this._user = Util.GetXmlNodeData(xmlDoc.DocumentElement, Xml.NODE_LOGIN, "");
                 return true;
             }
             catch (Exception e)

@@ -20,7 +20,7 @@ namespace FenviVo.Net
 
         //contructors
         public UserListResp(eOriginatorType originatorType, ArrayList userList) 
-            : base(NetMessageType.USER_LIST_RESP, originatorType)
+            : base(NetMessage.ID_USER_LIST_RESP, originatorType)
         {
 			_userList = userList;
 			_index = 0;
@@ -29,7 +29,7 @@ namespace FenviVo.Net
 		}
 
         public UserListResp(eOriginatorType originatorType, ArrayList userList, int index, int total)
-            : base(NetMessageType.USER_LIST_RESP, originatorType)
+            : base(NetMessage.ID_USER_LIST_RESP, originatorType)
         {
             _userList = userList;
             _index = index;
@@ -121,15 +121,15 @@ namespace FenviVo.Net
                 XmlNode childNode;
 
                 xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.USER_LIST, NetMessageTag.USER_LIST));
+                xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_USER_LIST, Xml.NODE_USER_LIST));
 
                 // Total and index come before the user entries, and the reader finds them by name,
                 // not by position.
-                childNode = xmlDoc.CreateElement(NetMessageTag.TOTAL);
+                childNode = xmlDoc.CreateElement(Xml.NODE_TOTAL);
                 childNode.InnerText = _total.ToString();
                 xmlDoc.DocumentElement.AppendChild(childNode);
 
-                childNode = xmlDoc.CreateElement(NetMessageTag.INDEX);
+                childNode = xmlDoc.CreateElement(Xml.NODE_INDEX);
                 childNode.InnerText = _index.ToString();
                 xmlDoc.DocumentElement.AppendChild(childNode);
 
@@ -157,15 +157,15 @@ namespace FenviVo.Net
                 string xml = System.Text.Encoding.UTF8.GetString(raw, index, count);
                 xmlDoc.LoadXml(xml);
                 // A missing or unreadable total or index falls back to 0.
-                _total = Util.GetXmlNodeData(xmlDoc.DocumentElement, NetMessageTag.TOTAL, 0);
-                _index = Util.GetXmlNodeData(xmlDoc.DocumentElement, NetMessageTag.INDEX, 0);
+                _total = Util.GetXmlNodeData(xmlDoc.DocumentElement, Xml.NODE_TOTAL, 0);
+                _index = Util.GetXmlNodeData(xmlDoc.DocumentElement, Xml.NODE_INDEX, 0);
                 // This result is not used; the loop below reads the root's direct children.
                 XmlNodeList nodes = xmlDoc.SelectNodes("/" +
-                    NetMessageTag.USER_LIST + "/" + NetMessageTag.USER_LIST);
+                    Xml.NODE_USER_LIST + "/" + Xml.NODE_USER_LIST);
                 foreach (XmlNode node in xmlDoc.DocumentElement.ChildNodes)
                 {
 					// Only USER_INFO children become entries, so TOTAL and INDEX are skipped here.
-					if(node.Name.Equals(NetMessageTag.USER_INFO))
+					if(node.Name.Equals(Xml.NODE_USER_INFO))
 					{
 						UserInfo info = new UserInfo(node.OuterXml);
 						UserList.Add(info);

@@ -16,7 +16,7 @@ namespace FenviVo.Net
 
         //constructor
         public UserRemovedReport(eOriginatorType originatorType, UserInfo user)
-            : base(NetMessageType.USER_REMOVED_REPORT, originatorType)
+            : base(NetMessage.ID_USER_REMOVED, originatorType)
         {
             _user = user;
         }
@@ -72,7 +72,7 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-				xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.DATA, NetMessageTag.DATA));
+				xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
 
 				_user.ToXmlNode(xmlDoc, xmlDoc.DocumentElement);
 

@@ -15,7 +15,7 @@ namespace FenviVo.Net
         private UserInfo _user = null;
 
         public UserStatisticsReq(eOriginatorType originatorType, UserInfo user)
-            : base(NetMessageType.USER_STATISTICS_REQ, originatorType)
+            : base(NetMessage.ID_USER_STATISTICS_REQ, originatorType)
         {
             _user = user;
         }
@@ -71,7 +71,7 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(String.Format("<{0}></{1}>", NetMessageTag.DATA, NetMessageTag.DATA));
+                xmlDoc.LoadXml(String.Format("<{0}></{1}>", Xml.NODE_DATA, Xml.NODE_DATA));
 
                 this._user.ToXmlNode(xmlDoc, xmlDoc.DocumentElement);
 

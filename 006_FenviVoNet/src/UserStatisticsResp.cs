@@ -91,9 +91,9 @@ namespace FenviVo.Net
 			try
 			{
 				doc = new XmlDocument();
-				doc.LoadXml(String.Format("<{0}></{1}>",TAG_XML_DATA,TAG_XML_DATA));
+				doc.LoadXml(String.Format("<{0}></{1}>",Xml.NODE_DATA,Xml.NODE_DATA));
 
-				node = doc.CreateElement(TAG_XML_LOGIN);
+				node = doc.CreateElement(Xml.NODE_LOGIN);
 				node.InnerText = _statistics.UserLogin;
 				doc.DocumentElement.AppendChild(node);
 
@@ -172,7 +172,7 @@ namespace FenviVo.Net
 				doc.LoadXml(xmlData);
 
 				XmlNode		statisticsNode	= null;
-				string		login			= Util.GetXmlNodeData(doc.DocumentElement, TAG_XML_LOGIN);
+				string		login			= Util.GetXmlNodeData(doc.DocumentElement, Xml.NODE_LOGIN);
 
 				statisticsNode = Util.GetXmlNode(doc.DocumentElement, "statistics");
 
