@@ -41,8 +41,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
                 return null;
             }
         }
@@ -82,8 +82,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
                 Stop();
                 return null;
             }
@@ -118,8 +118,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog( exc.Message, Generic.Logger.ERROR );
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog( exc.Message, Generic.Logger.LOG_ERROR );
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
                 Stop();
                 return false;
             }
@@ -154,8 +154,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
                 Stop();
                 return false;
             }
@@ -173,8 +173,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
             }
 
             try
@@ -187,8 +187,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
             }
         }
 

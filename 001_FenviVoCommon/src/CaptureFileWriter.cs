@@ -38,8 +38,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
                 return false;
             }
         }
@@ -72,8 +72,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
                 Stop();
                 return false;
             }
@@ -99,8 +99,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
             }
 
             try
@@ -113,8 +113,8 @@ namespace FenviVo.Common
             }
             catch (Exception exc)
             {
-                Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+                Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
             }
         }
 

@@ -74,8 +74,8 @@ namespace FenviVo.Common
                 }
                 catch (Exception exc)
                 {
-                    Logger.WriteLog(exc.Message, Logger.ERROR);
-                    Logger.WriteLog(exc.StackTrace, Logger.ERROR);
+                    Logger.WriteLog(exc.Message, Logger.LOG_ERROR);
+                    Logger.WriteLog(exc.StackTrace, Logger.LOG_ERROR);
                 }
             }
             // -1 means the input was too short or malformed. Fields read before the failure keep

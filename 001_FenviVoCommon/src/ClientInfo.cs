@@ -351,8 +351,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception exc)
 			{
-				Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-				Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+				Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+				Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
 				retval = false;
 			}
 
@@ -389,8 +389,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception exc)
 			{
-				Generic.Logger.WriteLog(exc.Message, Generic.Logger.ERROR);
-				Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.ERROR);
+				Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+				Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
 			}
 		}
 

@@ -66,14 +66,14 @@ namespace FenviVo.Common
                 {
                     this._countryList.Add(node.InnerText);
                 }
-                Logger.WriteLog(string.Format("CountryList resolver found {0} countries", this._countryList.Count), Logger.INFO);
+                Logger.WriteLog(string.Format("CountryList resolver found {0} countries", this._countryList.Count), Logger.LOG_INTERNAL);
 
                 retval = true;
             }
             catch (Exception exc)
             {
-                Logger.WriteLog(exc.Message, Logger.ERROR);
-                Logger.WriteLog(exc.StackTrace, Logger.ERROR);
+                Logger.WriteLog(exc.Message, Logger.LOG_ERROR);
+                Logger.WriteLog(exc.StackTrace, Logger.LOG_ERROR);
             }
 
             return retval;

@@ -146,6 +146,28 @@ namespace FenviVo.Common
 		
 		}
 
+		/// <summary>
+		/// The reverse of Serialize. Returns offset + 18, or -1 if the bytes are too few.
+		/// </summary>
+		public int DeSerialize(byte[] arr, int offset)
+		{
+			try
+			{
+				byte[] cam = new byte[16];
+				Util.CopyArray(arr, offset + 2, cam, 0, 16);
+				_frameRate = arr[offset];
+				_imagePercentage = arr[offset + 1];
+				_cam = new Guid(cam);
+				return offset + MinSerializedLength;
+			}
+			catch (Exception e)
+			{
+				Logger.WriteLog(e.Message, 1ul);
+				Logger.WriteLog(e.StackTrace, 1ul);
+				return -1;
+			}
+		}
+
 		public override string ToString()
 		{
 			// Integer division: a rate of 5 prints 1, 12 prints 2 and 4 prints 0.

@@ -321,6 +321,53 @@ namespace FenviVo.Common
 			return b;
 		}
 
+		/// <summary>
+		/// The reverse of Serialize. Returns the offset past the record, or -1 if it cannot be read.
+		/// </summary>
+		public int DeSerialize(byte[] arr, int offset)
+		{
+			try
+			{
+				byte[] ip = new byte[4];
+				Util.CopyArray(arr, offset, ip, 0, 4);
+				offset += 4;
+				_ip = new IPEndPoint(new IPAddress(ip), BitConverter.ToUInt16(arr, offset));
+				offset += 2;
+				byte[] guid = new byte[16];
+				Util.CopyArray(arr, offset, guid, 0, 16);
+				_guid = new Guid(guid);
+				offset += 16;
+				_lastUpdateTime = Util.UnixMillisecondsToDateTime(BitConverter.ToInt64(arr, offset));
+				offset += 8;
+				_encoderProfile = BitConverter.ToInt16(arr, offset).ToString();
+				offset += 2;
+
+				_state = (eGrabberState)arr[offset++];
+				_mode = (eGrabberMode)arr[offset++];
+				_capture = (arr[offset++] != 0);
+				_public = (arr[offset++] != 0);
+
+				int len = arr[offset++];
+				_owner = Encoding.UTF8.GetString(arr, offset, len);
+				offset += len;
+				len = arr[offset++];
+				_alias = Encoding.UTF8.GetString(arr, offset, len);
+				offset += len;
+				len = arr[offset++];
+				_publishingPoint = Encoding.UTF8.GetString(arr, offset, len);
+				offset += len;
+
+				_transport = (eTransport)arr[offset++];
+				return offset;
+			}
+			catch (Exception e)
+			{
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
+				return -1;
+			}
+		}
+
         public string Owner 
         {
 			get {return _owner;}

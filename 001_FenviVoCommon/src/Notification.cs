@@ -1,5 +1,4 @@
 using System;
-using FenviVo.Exceptions;
 
 
 namespace FenviVo.Common

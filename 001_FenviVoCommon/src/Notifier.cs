@@ -1,12 +1,10 @@
 using System;
-using FenviVo.Exceptions;
 
 using System.Net;
 using System.Web.Mail;
 using System.Text;
 using System.Net.Sockets;
 
-using FenviVo.Security;
 
 using FenviVo.Generic;
 
