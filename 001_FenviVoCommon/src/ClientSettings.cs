@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Xml;
 using FenviVo.Generic;
 
 namespace FenviVo.Common
@@ -44,10 +45,10 @@ namespace FenviVo.Common
 		protected	const	string			NODE_HEIGHT						= "height";
 
         /// <summary>
-        /// No member of this class assigns these fields. They keep their defaults (null, 0, false,
-        /// an empty Size) unless a derived class sets them.
+        /// The constructor fills these fields from the settings document. An element the document
+        /// lacks leaves its field at the default (null, 0, false, an empty Size).
         /// </summary>
-        protected string _url;
+        protected string _url = "http://settings-host.example/sys/client_settings.xml?user=";
 		protected int    _serverAbsenceTimeout;
 		protected int    _pingFreq;
 		
@@ -80,6 +81,74 @@ namespace FenviVo.Common
 		protected int  _previewUpdateInterval;
 
 		protected ulong	_logLevel;
+
+		/// <summary>
+		/// Loads the client settings document for one user. Like ServerIPResolver, an empty url
+		/// keeps the built-in one and the undecorated login is appended to it. A document that
+		/// cannot be read is logged and leaves the defaults.
+		/// </summary>
+		public ClientSettings(string url, string user)
+		{
+			if(url != null && !url.Equals(""))
+			{
+				_url = url;
+			}
+			_url += Util.UndecorateLogin(user);
+
+			Load();
+		}
+
+		protected bool Load()
+		{
+			try
+			{
+				XmlDocument doc = new XmlDocument();
+
+				XmlReaderSettings readerSettings = new XmlReaderSettings();
+				readerSettings.DtdProcessing = DtdProcessing.Prohibit;
+				XmlReader reader = XmlReader.Create(_url, readerSettings);
+				doc.Load(reader);
+				reader.Close();
+
+				XmlNode root = Util.GetXmlNode(doc, NODE_SETTINGS);
+
+				_logLevel = Util.GetXmlNodeData(root, NODE_LOG_LEVEL, _logLevel);
+				_directBroadcast = Util.GetXmlNodeData(root, NODE_DIRECT_BROADCAST, _directBroadcast);
+				_signalingChannel = (eTransport)Util.GetXmlNodeData(root, NODE_SIGNALING_CHANNEL, (byte)_signalingChannel);
+				_pingFreq = Util.GetXmlNodeData(root, NODE_PING_FREQ, _pingFreq);
+				_serverAbsenceTimeout = Util.GetXmlNodeData(root, NODE_SERVER_ABSENCE_TIMEOUT, _serverAbsenceTimeout);
+
+				_supportEmail = Util.GetXmlNodeData(root, NODE_SUPPORT_EMAIL, _supportEmail);
+				_helpUrl = Util.GetXmlNodeData(root, NODE_HELP_URL, _helpUrl);
+				_rechargeUrl = Util.GetXmlNodeData(root, NODE_RECHARGE_URL, _rechargeUrl);
+				_camControlUrl = Util.GetXmlNodeData(root, NODE_CAM_CONTROL_URL, _camControlUrl);
+				_latestGrabber = Util.GetXmlNodeData(root, NODE_LATEST_GRABBER, _latestGrabber);
+				if (Util.GetXmlNodeData(root, NODE_LATEST_GRABBER_VERSION).Length > 0)
+				{
+					_latestGrabberVersion = new Version(Util.GetXmlNodeData(root, NODE_LATEST_GRABBER_VERSION));
+				}
+				_latestRemoteAccess = Util.GetXmlNodeData(root, NODE_LATEST_REMOTE_ACCESS, _latestRemoteAccess);
+				_connTesterUrl = Util.GetXmlNodeData(root, NODE_CONN_TESTER, _connTesterUrl);
+				_connTimeout = Util.GetXmlNodeData(root, NODE_CONN_TIMEOUT_MS, _connTimeout);
+
+				_signalingPort = Util.GetXmlNodeData(root, NODE_SIGNALING_PORT, _signalingPort);
+				_mediaBasePort = Util.GetXmlNodeData(root, NODE_MEDIA_BASE_PORT, _mediaBasePort);
+
+				string size = NODE_STREAM_FRAME + "/" + NODE_SIZE + "/";
+				_streamFrameSize = new Size(Util.GetXmlNodeData(root, size + NODE_WIDTH, 0), Util.GetXmlNodeData(root, size + NODE_HEIGHT, 0));
+				size = NODE_PREVIEW_FRAME + "/" + NODE_SIZE + "/";
+				_previewFrameSize = new Size(Util.GetXmlNodeData(root, size + NODE_WIDTH, 0), Util.GetXmlNodeData(root, size + NODE_HEIGHT, 0));
+				_previewUpdateInterval = Util.GetXmlNodeData(root, NODE_PREVIEW_FRAME + "/" + NODE_UPDATE_INTERVAL, _previewUpdateInterval);
+
+				return true;
+			}
+			catch(Exception e)
+			{
+				Logger.WriteLog(e.Message, 1);
+				Logger.WriteLog(e.StackTrace, 1);
+				return false;
+			}
+		}
 		#region properties
         public int ServerAbsenceTimeout
         {
