@@ -115,7 +115,7 @@ namespace FenviVo.Common
 			this._lblLoginSuffix.Name = "_lblLoginSuffix";
 			this._lblLoginSuffix.Size = new System.Drawing.Size(90, 13);
 			this._lblLoginSuffix.TabIndex = 8;
-			this._lblLoginSuffix.Text = "@video.example";
+			this._lblLoginSuffix.Text = "@camhost.example";
 			this._lblLoginSuffix.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// CredentialsDlg
