@@ -350,8 +350,8 @@ namespace FenviVo.Grabber{
 		/// </summary>
 		private void Start(){
 
-			if(false==_grabControl.SendGrabberActivationAllowedRequest(_grabber,eGrabberMode.START_TRANSLATION)) {
-				SetUI(this,new UICallbackEventArgs(UICallbackEventArgs.eType.SHOW_MSG,new Notification("Cannot connect to the server, try later.",Notification.eType.WARNING)));
+			if(false==_grabControl.SendGrabberActivationAllowedRequest(_grabber,eGrabberMode.mobile)) {
+				SetUI(this,new UICallbackEventArgs(UICallbackEventArgs.eType.notification,new Notification("Cannot connect to the server, try later.",Notification.eType.tWarning)));
 			}
 			
 		}
@@ -363,29 +363,29 @@ namespace FenviVo.Grabber{
 		private void Stop(){
 			if(null!=_grabber){
 				_grabber.Stop();
-				_grabControl.DistributeGrabberActivationReport(_grabber,eMode.STOP,eActivationType.MANUAL);
+				_grabControl.DistributeGrabberActivationReport(_grabber,eMode.off,eActivationType.local);
 			}
 		}
 
 		public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e){
-			// TRANSLATING and STANDBY both count as idle here, enabling Start and disabling Stop;
+			// Error and idle both count as idle here, enabling Start and disabling Stop;
 			// every transitional state does the reverse.
 			switch(e.State){
 
-				case eGrabberState.TRANSLATING:
+				case eGrabberState.error:
 						Controls2IdleState(true);
 				break;
 
-				case eGrabberState.STANDBY:
+				case eGrabberState.idle:
 						Controls2IdleState(true);
 				break;
 				
-				case eGrabberState.STARTING:
-				case eGrabberState.CONNECTING:
-				case eGrabberState.STOPPING:
-				case eGrabberState.WAITING_ACTIVATION:
-				case eGrabberState.WAITING_FILE_CREATE:
-				case eGrabberState.WAITING_PIPE_CONNECT:
+				case eGrabberState.starting:
+				case eGrabberState.running:
+				case eGrabberState.stopping:
+				case eGrabberState.preprocess:
+				case eGrabberState.paused:
+				case eGrabberState.pausing:
 					Controls2IdleState(false);
 				break;
 			}
@@ -446,7 +446,7 @@ namespace FenviVo.Grabber{
 			catch(Exception exc){
 				// This runs on the worker thread, so subscribers to UIReflectionRequired receive
 				// the error notification off the UI thread.
-				SetUI(this,new UICallbackEventArgs(UICallbackEventArgs.eType.SHOW_MSG,new Notification(exc.Message,Notification.eType.ERROR)));
+				SetUI(this,new UICallbackEventArgs(UICallbackEventArgs.eType.notification,new Notification(exc.Message,Notification.eType.tError)));
 			}
 		}
 
@@ -457,7 +457,7 @@ namespace FenviVo.Grabber{
 				Process.Start(string.Format("{0}",_grabber.Profile.CaptureDir));
 			}
 			catch(Exception exc){
-				SetUI(this,new UICallbackEventArgs(UICallbackEventArgs.eType.SHOW_MSG,new Notification(exc.Message,Notification.eType.ERROR)));
+				SetUI(this,new UICallbackEventArgs(UICallbackEventArgs.eType.notification,new Notification(exc.Message,Notification.eType.tError)));
 			}
 		}
 

@@ -229,16 +229,16 @@ public class GrabberProfileDlg : System.Windows.Forms.Form
 	public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e)
 	{
 		switch(e.State) {
-			case eGrabberState.Error:
-			case eGrabberState.Idle:
+			case eGrabberState.error:
+			case eGrabberState.idle:
 				EnableControls(true);
 				break;
-			case eGrabberState.Paused:
-			case eGrabberState.Pausing:
-			case eGrabberState.Preprocessing:
-			case eGrabberState.Running:
-			case eGrabberState.Starting:
-			case eGrabberState.Stopping:
+			case eGrabberState.paused:
+			case eGrabberState.pausing:
+			case eGrabberState.preprocess:
+			case eGrabberState.running:
+			case eGrabberState.starting:
+			case eGrabberState.stopping:
 				EnableControls(false);
 				break;
 			// Unlisted states leave the controls as they are.
@@ -277,7 +277,7 @@ public class GrabberProfileDlg : System.Windows.Forms.Form
 		catch(Exception Err) {
 			// Failures are not shown here but passed to UIReflectionRequired subscribers; with
 			// none attached the error goes unreported.
-			this.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.MessageCritical,new Notification(Err.Message, Notification.eType.Critical) )); 
+			this.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification,new Notification(Err.Message, Notification.eType.tError) )); 
 	
 		}
 

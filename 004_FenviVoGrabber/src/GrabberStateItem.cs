@@ -35,14 +35,14 @@ namespace FenviVo.Grabber
 		{
 			// States without a case keep the default background.
 			switch(_state) {
-				case eGrabberState.Stopping:  base.BackColor = _settings.ColorStopping;   break;
-				case eGrabberState.Idle:      base.BackColor = _settings.ColorIdle;       break;
-				case eGrabberState.Preprocessing: base.BackColor = _settings.ColorPreprosess; break;
-				case eGrabberState.Starting:  base.BackColor = _settings.ColorStarting;   break;
-				case eGrabberState.Running:   base.BackColor = _settings.ColorRunning;    break;
-				case eGrabberState.Paused:    base.BackColor = _settings.ColorPaused;     break;
-				case eGrabberState.Pausing:   base.BackColor = _settings.ColorPausing;    break;
-				case eGrabberState.Error:	  base.BackColor = _settings.ColorError;      break;
+				case eGrabberState.stopping:  base.BackColor = _settings.ColorStopping;   break;
+				case eGrabberState.idle:      base.BackColor = _settings.ColorIdle;       break;
+				case eGrabberState.preprocess: base.BackColor = _settings.ColorPreprosess; break;
+				case eGrabberState.starting:  base.BackColor = _settings.ColorStarting;   break;
+				case eGrabberState.running:   base.BackColor = _settings.ColorRunning;    break;
+				case eGrabberState.paused:    base.BackColor = _settings.ColorPaused;     break;
+				case eGrabberState.pausing:   base.BackColor = _settings.ColorPausing;    break;
+				case eGrabberState.error:	  base.BackColor = _settings.ColorError;      break;
 			}
 		}
 	}

@@ -171,7 +171,7 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception ex)
 			{
-				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.error)));
+				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
@@ -452,10 +452,10 @@ namespace FenviVo.Grabber
 			System.Windows.Forms.StatusBarPanelClickEventArgs e)
 		{
 			// The scheduler toggles only when there is at least one device and the control reports
-			// the error state.
+			// the Ready state.
 			if (_statusBarPanelSchedulerState.Equals(e.StatusBarPanel) && 
 				_grabControl.Grabbers.Count > 0 &&
-				_grabControl.State == GrabControl.eState.error)
+				_grabControl.State == GrabControl.eState.sReady)
 			{
 				if (!_grabControl.IsSchedulerActive)
 				{
@@ -550,7 +550,7 @@ namespace FenviVo.Grabber
 							_grabControl.Settings.User.Password = login.Password;
 							
 							// try auth again
-							HandleUIEvent(this, new UIEventArgs(UIEventArgs.eType.signin));
+							HandleUIEvent(this, new UIEventArgs(UIEventArgs.eType.RetrySignIn));
 						}
 						else
 						{
@@ -564,7 +564,7 @@ namespace FenviVo.Grabber
 						// value must print as a small non-negative integer that matches an eMode
 						// value.
 						eMode mode = (eMode)byte.Parse(((object)uiArgs.Data).ToString());
-						SetIcon((mode == eMode.passthru) ? eStateIcon.sBroadcast : eStateIcon.idle);
+						SetIcon((mode == eMode.on) ? eStateIcon.sBroadcast : eStateIcon.idle);
 						break;
 					case UICallbackEventArgs.eType.info:
 						_statusBarPanelInfo.Text = ((object)uiArgs.Data).ToString();
@@ -577,8 +577,8 @@ namespace FenviVo.Grabber
 						// swallowed below.
 						if (!_statusBarPanelSchedulerState.Icon.Equals(_iconSchedulerState[(int)schedState]))
 							_statusBarPanelSchedulerState.Icon = _iconSchedulerState[(int)schedState];
-						_statusBarPanelSchedulerState.ToolTipText = (schedState == GrabControl.eSchedulerState.on) ? "Scheduler On" : "Scheduler Off";
-						_menuItemScheduler.Checked = schedState == GrabControl.eSchedulerState.on;
+						_statusBarPanelSchedulerState.ToolTipText = (schedState == GrabControl.eSchedulerState.sAuto) ? "Scheduler On" : "Scheduler Off";
+						_menuItemScheduler.Checked = schedState == GrabControl.eSchedulerState.sAuto;
 						break;
 					case UICallbackEventArgs.eType.waitReg:
 						ClearCenter();
@@ -593,7 +593,7 @@ namespace FenviVo.Grabber
 
                         switch (state)
                         {
-                            case GrabControl.eState.error:
+                            case GrabControl.eState.sReady:
                                 this._menuItemSignOut.Enabled = true;
                                 this.ClearCenter();
                                 // Without devices there are no tabs. The message label is shown
@@ -648,7 +648,7 @@ namespace FenviVo.Grabber
 
                                 _statusBarPanelSchedulerState.ToolTipText = (_grabControl.IsSchedulerActive) ? "Scheduler On" : "Scheduler Off";
                                 break;
-                            case GrabControl.eState.unspecified:
+                            case GrabControl.eState.sDisconnected:
                                 this._menuItemSignOut.Enabled = false;
                                 this.ClearCenter();
                                 this.SetIcon(eStateIcon.error);
@@ -657,7 +657,7 @@ namespace FenviVo.Grabber
                                 this._lblMessage.Text = "Connecting...";
                                 this.Size = new Size(WIDTH, UNSPECIFIED_STATE_HEIGHT);
                                 break;
-                            case GrabControl.eState.expired:
+                            case GrabControl.eState.sRecharge:
                                 this._menuItemSignOut.Enabled = true;
                                 this.ClearCenter();
                                 this.SetIcon(eStateIcon.error);
@@ -666,7 +666,7 @@ namespace FenviVo.Grabber
                                 this.Size = new Size(WIDTH, UNSPECIFIED_STATE_HEIGHT);
                                 this.ShowWindow(true);
                                 break;
-                            case GrabControl.eState.disabled:
+                            case GrabControl.eState.sDisabled:
                                 this._menuItemSignOut.Enabled = true;
                                 this.ClearCenter();
                                 this.SetIcon(eStateIcon.error);
@@ -675,7 +675,7 @@ namespace FenviVo.Grabber
                                 this.Size = new Size(WIDTH, UNSPECIFIED_STATE_HEIGHT);
                                 this.ShowWindow(true);
                                 break;
-                            case GrabControl.eState.registration:
+                            case GrabControl.eState.sRegistration:
                                 this._menuItemSignOut.Enabled = false;
                                 this.ClearCenter();
                                 // The registration panel is created once and reused, so earlier
@@ -734,19 +734,19 @@ namespace FenviVo.Grabber
 
 			switch (state)
 			{
-			case GrabControl.eState.unspecified:
+			case GrabControl.eState.sDisconnected:
 				specState = "connecting...";
 				break;
-			case GrabControl.eState.error:
+			case GrabControl.eState.sReady:
 				specState = Util.UndecorateLogin(_grabControl.Settings.User.Login);
 				break;
-			case GrabControl.eState.expired:
+			case GrabControl.eState.sRecharge:
 				specState = "service expired";
 				break;
-			case GrabControl.eState.disabled:
+			case GrabControl.eState.sDisabled:
 				specState = "service disabled";
 				break;
-			case GrabControl.eState.registration:
+			case GrabControl.eState.sRegistration:
 				specState = "registration";
 				break;
 			}
@@ -845,7 +845,7 @@ namespace FenviVo.Grabber
 		}
 		private void OnMenuAbout(object sender, EventArgs e)
 		{
-            new AboutDlg(this).ShowDialog();
+            new AboutDlg("FenviVo Broadcaster").ShowDialog();
 		}
 
 		private void OnMenuManual(object sender, EventArgs e)
@@ -856,7 +856,7 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception ex)
 			{
-				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.error)));
+				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
@@ -868,7 +868,7 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception ex)
 			{
-				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.error)));
+				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
@@ -903,7 +903,7 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception ex)
 			{
-				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.error)));
+				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 		private void OnMenuPreferences(object sender, EventArgs e)
@@ -919,13 +919,13 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception ex)
 			{
-				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.error)));
+				this.ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 
 		private void OnMenuItemSignout(object sender, EventArgs e)
 		{
-			this.HandleUIEvent(this, new UIEventArgs(UIEventArgs.eType.signout));
+			this.HandleUIEvent(this, new UIEventArgs(UIEventArgs.eType.SignOut));
 		}
 
 		public GrabControl Control

@@ -496,7 +496,7 @@ namespace FenviVo.Grabber
 		{
 			_mainFrame.Control.Settings.User.Login = _txtAuthLogin.Text+"@camhost.example";
 			_mainFrame.Control.Settings.User.Password = _txtAuthPassword.Text;
-			_mainFrame.HandleUIEvent( this, new UIEventArgs(UIEventArgs.eType.Login) );
+			_mainFrame.HandleUIEvent( this, new UIEventArgs(UIEventArgs.eType.SignIn) );
 			SetEnabledMode(false);
 		}
 		#endregion			

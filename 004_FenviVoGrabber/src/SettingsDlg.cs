@@ -4,9 +4,9 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Draw = System.Drawing;
-using Common = FenviVo.Generic;
 
 namespace FenviVo.Grabber {
+using Common = FenviVo.Generic;
 public class SettingsDlg : System.Windows.Forms.Form, IMultilingualControl
 {
 	private MainFrame _mainFrame;
@@ -328,8 +328,8 @@ public class UISettings {
 
 				ret = true;
 			} catch (System.Exception e) {
-				Common.Logger.WriteLog(e.Message, Common.LogLevel.ERROR);
-				Common.Logger.WriteLog(e.StackTrace, Common.LogLevel.ERROR);
+				Common.Logger.WriteLog(e.Message, Common.Logger.LOG_ERROR);
+				Common.Logger.WriteLog(e.StackTrace, Common.Logger.LOG_ERROR);
 			}
 		}
 
@@ -406,8 +406,8 @@ public class UISettings {
 			_isModified = false;
 			ret = true;
 		} catch (System.Exception e) {
-			Common.Logger.WriteLog(e.Message, Common.LogLevel.ERROR);
-			Common.Logger.WriteLog(e.StackTrace, Common.LogLevel.ERROR);
+			Common.Logger.WriteLog(e.Message, Common.Logger.LOG_ERROR);
+			Common.Logger.WriteLog(e.StackTrace, Common.Logger.LOG_ERROR);
 		}
 
 		return(ret);
@@ -419,8 +419,8 @@ public class UISettings {
 			// create new file
 			ret = this.Save();
 		} catch (System.Exception e) {
-			Common.Logger.WriteLog(e.Message, Common.LogLevel.ERROR);
-			Common.Logger.WriteLog(e.StackTrace, Common.LogLevel.ERROR);
+			Common.Logger.WriteLog(e.Message, Common.Logger.LOG_ERROR);
+			Common.Logger.WriteLog(e.StackTrace, Common.Logger.LOG_ERROR);
 		}
 
 		return(ret);
