@@ -108,5 +108,36 @@ namespace FenviVo.Tests
 			Assert.Equal(a.Country, b.Country);
 			Assert.Equal(a.Online, b.Online);
 		}
+		internal static GrabberStatus Status(string alias, System.Drawing.Image preview)
+		{
+			GrabberStatus gs = new GrabberStatus("owner1", new IPEndPoint(IPAddress.Parse("10.1.2.3"), 50001), "host1", alias, "cam://" + alias,
+				eTransport.udp, "pp/" + alias, "on.cmd", "off.cmd", false, eGrabberState.running, eGrabberMode.mobile, Guid.NewGuid(), true, true,
+				"no error", preview);
+			gs.EncoderProfile = "3";
+			gs.LastUpdateTime = new DateTime(2012, 3, 4, 5, 6, 7);
+			return gs;
+		}
+
+		/// <summary>The fields GrabberStatus.Serialize writes (binary form).</summary>
+		internal static void SameBinaryStatus(GrabberStatus a, GrabberStatus b)
+		{
+			Assert.Equal(a.IP, b.IP);
+			Assert.Equal(a.Guid, b.Guid);
+			Assert.Equal(Ms(a.LastUpdateTime), Ms(b.LastUpdateTime));
+			Assert.Equal(a.EncoderProfile, b.EncoderProfile);
+			Assert.Equal(new object[] { a.State, a.Mode, a.Capture, a.Public, a.Transport }, new object[] { b.State, b.Mode, b.Capture, b.Public, b.Transport });
+			Assert.Equal(new[] { a.Owner, a.Alias, a.PublishingPoint }, new[] { b.Owner, b.Alias, b.PublishingPoint });
+		}
+
+		/// <summary>The fields an XML grab_stat entry carries and its readers read back.</summary>
+		internal static void SameXmlStatus(GrabberStatus a, GrabberStatus b)
+		{
+			Assert.Equal(a.IP, b.IP);
+			Assert.Equal(a.Guid, b.Guid);
+			Assert.Equal(new object[] { a.State, a.Mode, a.Capture, a.Public, a.Transport, a.AlwaysOn },
+				new object[] { b.State, b.Mode, b.Capture, b.Public, b.Transport, b.AlwaysOn });
+			Assert.Equal(new[] { a.Host, a.Alias, a.Grabber, a.PublishingPoint, a.On, a.Off, a.ErrorDescription },
+				new[] { b.Host, b.Alias, b.Grabber, b.PublishingPoint, b.On, b.Off, b.ErrorDescription });
+		}
 	}
 }
