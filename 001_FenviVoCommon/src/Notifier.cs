@@ -142,7 +142,6 @@ namespace FenviVo.Common
 						Encoding.UTF8.GetBytes(string.Format("msg={0}: {1}", notif.Subject, notif.Body)));
 					bRes = true;
 				}
-				bRes = true;
 			}
 			catch (Exception ex)
 			{
