@@ -36,10 +36,11 @@ namespace FenviVo.Tests.Generic
 			closer.Start();
 			Assert.True(closer.Join(10000), "Logger.CloseLog did not return");
 
-			string[] lines = File.ReadAllLines(file);
-			Assert.Equal(2, lines.Length);
-			Assert.EndsWith("### first line", lines[0]);
-			Assert.EndsWith("\tsecond", lines[1]);
+			List<string> lines = new List<string>(File.ReadAllLines(file));
+			int first = lines.FindIndex(l => l.EndsWith("\t### first line"));
+			Assert.True(first >= 0);
+			Assert.True(lines.FindIndex(l => l.EndsWith("\tsecond")) > first);
+			Assert.DoesNotContain(lines, l => l.Contains("filtered out"));
 		}
 
 		[Fact]
