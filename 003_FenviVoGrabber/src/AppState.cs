@@ -77,20 +77,20 @@ namespace FenviVo.Grabber {
 
             switch (NetMessage.ExtractID(e.Data)) {
             // generic
-            case (ushort)Net.MsgID.PingReply:
+            case (ushort)NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
-                    eOriginatorType.PresenceServer == ping.OriginatorType) {
+                    eOriginatorType.presence_server == ping.OriginatorType) {
 
                     _app.HandlePingReply(ping);
                     switch (ping.VersionUpdate) {
-                    case eVersionUpdateStatus.Immidiate:
-                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ToastMsg,
+                    case eVersionUpdateStatus.vNewerRequired:
+                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification,
                                                                  new Notification(new UrlLink("Newer version must be installed, visit homepage for details or click here to download.", _app.ClientSettings.LatestGrabber),
                                                                                   20000,
-                                                                                  Notification.eType.Error)));
-                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.Status, "Update required"));
+                                                                                  Notification.eType.tUrlLink)));
+                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Update required"));
                         // An immediate update disables the client until a later ping reports a
                         // usable account status.
                         _app.SetState(DisabledState.GetInstance());
@@ -99,7 +99,7 @@ namespace FenviVo.Grabber {
                 }
                 break;
 
-            case (ushort)MsgID.GrabberStatusReq:
+            case (ushort)NetMessage.ID_GRABBER_STATUS_REQ:
                 // Status requests are ignored until the external address is known.
                 if (_app.ExternalIP != null) {
                     GrabberStatusReq request = new GrabberStatusReq(e.Data);
@@ -112,7 +112,7 @@ namespace FenviVo.Grabber {
                 }
                 break;
 
-            case (ushort)MsgID.ExternalIpResp:
+            case (ushort)NetMessage.ID_EXTERNAL_IP_RESP:
                 ExternalIpResp resp = new ExternalIpResp(e.Data);
 
                 if (resp.IsValid) {
@@ -169,9 +169,9 @@ namespace FenviVo.Grabber {
             Logger.WriteLog("Entering " + this.ToString(), 8UL);
 
             _app = app;				
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.State, (byte)_state));
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.Status, "Authenticating..."));
-            _message = new AuthenticationReq(eOriginatorType.GrabberRegular, _app.Settings.User);
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Authenticating..."));
+            _message = new AuthenticationReq(eOriginatorType.broadcaster, _app.Settings.User);
             // Sends the sign-in request now, then again every 5000 ms until a valid reply arrives
             // or the state is left.
             StartControlTimer(0, 5000);
@@ -191,24 +191,24 @@ namespace FenviVo.Grabber {
 
 			switch (NetMessage.ExtractID(e.Data)) {
 			// generic
-			case (ushort)Net.MsgID.PingReply:
+			case (ushort)NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
-                    eOriginatorType.PresenceServer == ping.OriginatorType) {
+                    eOriginatorType.presence_server == ping.OriginatorType) {
 
                     _app.HandlePingReply(ping);
                 }
 				break;
 
-            case (ushort)Net.MsgID.AuthenticationResp:
+            case (ushort)NetMessage.ID_AUTHENTICATION_RESP:
                 AuthenticationResp resp = new AuthenticationResp(e.Data);
 
                 if (resp.IsValid && 
-                    eOriginatorType.PresenceServer == resp.OriginatorType) {
+                    eOriginatorType.presence_server == resp.OriginatorType) {
 
                     switch (resp.Result) {
-                    case eAuthenticationResult.OK:
+                    case eAuthenticationResult.rOk:
                         // Set before the switch so ReadyState sees the account as signed in when
                         // it starts.
                         _app.Settings.IsAuthenticated = true;
@@ -218,8 +218,8 @@ namespace FenviVo.Grabber {
                     // Any result other than OK sends the user to registration, and the server's
                     // text is shown both as status and as a toast.
                     default:
-                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.Status, resp.ErrorDescription));
-                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ToastMsg, new Notification(resp.ErrorDescription, Notification.eType.Warning)));
+                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, resp.ErrorDescription));
+                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(resp.ErrorDescription, Notification.eType.tWarning)));
                         // Stops resending the request the server has just refused.
                         StopControlTimer();
                         _app.SetState(RegistrationState.GetInstance());
@@ -236,7 +236,7 @@ namespace FenviVo.Grabber {
             case UIEventArgs.eType.RetrySignIn:
                 // The request is rebuilt from the current user settings, so a changed user is
                 // picked up, and resending restarts at once.
-                _message = new AuthenticationReq(eOriginatorType.GrabberRegular, _app.Settings.User);
+                _message = new AuthenticationReq(eOriginatorType.broadcaster, _app.Settings.User);
                 StartControlTimer(0, 5000);
 				break;
 
@@ -272,7 +272,7 @@ namespace FenviVo.Grabber {
             Logger.WriteLog("Entering " + this.ToString(), 8UL);
 
             _app = app;				
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.State, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
 		}
 
 		public override void UnInit() {
@@ -285,25 +285,25 @@ namespace FenviVo.Grabber {
 			// out of this state.
 			switch (NetMessage.ExtractID(e.Data)) {
 			// generic
-			case (ushort)Net.MsgID.PingReply:
+			case (ushort)NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
-                    eOriginatorType.PresenceServer == ping.OriginatorType) {
+                    eOriginatorType.presence_server == ping.OriginatorType) {
 
                     _app.HandlePingReply(ping);
                     // Archived is not handled here, so an archived account stays disabled.
                     switch (ping.UserAccountStatus) {
-                    case eUserAccountStatus.Validated:
-                    case eUserAccountStatus.Complete:
+                    case eUserAccountStatus.sValid:
+                    case eUserAccountStatus.sAboutToExpire:
                         _app.SetState(AuthenticationState.GetInstance());
                         break;
                        
-                    case eUserAccountStatus.Disabled:
+                    case eUserAccountStatus.sExpired:
                         _app.SetState(RechargeState.GetInstance());
                         break;
 
-                    case eUserAccountStatus.Invalid:
+                    case eUserAccountStatus.sNotRegistered:
                         _app.SetState(RegistrationState.GetInstance());
                         break;
                     }
@@ -349,8 +349,8 @@ namespace FenviVo.Grabber {
             _app = app;
             // Scheduled work is stopped while there is no server connection.
             _app.StopScheduledTasks();                
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.Status, "Connecting..."));
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.State, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Connecting..."));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
 		}
 
 		public override void UnInit() {
@@ -360,41 +360,41 @@ namespace FenviVo.Grabber {
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
 			switch (NetMessage.ExtractID(e.Data)) {
 			// generic
-			case (ushort)Net.MsgID.PingReply:
+			case (ushort)NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
-                    eOriginatorType.PresenceServer == ping.OriginatorType) {
+                    eOriginatorType.presence_server == ping.OriginatorType) {
 
                     _app.HandlePingReply(ping);
                     // Only an available update is reported here, as information. The account
                     // status below is still evaluated on the same ping.
                     switch (ping.VersionUpdate) {
-                    case eVersionUpdateStatus.Available:
-                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.ToastMsg,
+                    case eVersionUpdateStatus.vNewerAvailable:
+                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification,
                                                                  new Notification("Newer version available, visit homepage for details",
                                                                                   20000,
-                                                                                  Notification.eType.Information)));
+                                                                                  Notification.eType.tInfo)));
                         break;
                     }
 
                     // The first valid server ping decides where a disconnected client goes, based
                     // on account status.
                     switch (ping.UserAccountStatus) {
-                    case eUserAccountStatus.Validated:
-                    case eUserAccountStatus.Complete:
+                    case eUserAccountStatus.sValid:
+                    case eUserAccountStatus.sAboutToExpire:
                         _app.SetState(AuthenticationState.GetInstance());
                         break;
                        
-                    case eUserAccountStatus.Disabled:
+                    case eUserAccountStatus.sExpired:
                         _app.SetState(RechargeState.GetInstance());
                         break;
 
-                    case eUserAccountStatus.Archived:
+                    case eUserAccountStatus.sDisabled:
                         _app.SetState(DisabledState.GetInstance());
                         break;
 
-                    case eUserAccountStatus.Invalid:
+                    case eUserAccountStatus.sNotRegistered:
                         _app.SetState(RegistrationState.GetInstance());
                         break;
                     }

@@ -33,7 +33,7 @@ namespace FenviVo.Grabber
 			base.Stop();
 			// Ready is reported on every Stop, even when no device was open, because playback
 			// never creates _grabber.
-			NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Ready));
+			NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.idle));
 		}
 
 		#region Event handlers
@@ -58,7 +58,7 @@ namespace FenviVo.Grabber
 						if (_commHandler == null) return;
 						else if (!PingProxy())
 						{
-							NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Error, "Media server inaccessible.", true));
+							NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, "Media server inaccessible.", true));
 							return;
 						}
 						
@@ -99,9 +99,9 @@ namespace FenviVo.Grabber
 				}
 				catch (Exception e)
 				{
-					Logger.WriteLog(String.Format("FileFrameEncoder: {0}", e.Message), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-					Logger.WriteLog(e.StackTrace, (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Error, e.Message));
+					Logger.WriteLog(String.Format("FileFrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+					Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, e.Message));
 				}
 			}
 		}
@@ -115,7 +115,7 @@ namespace FenviVo.Grabber
 		/// <returns>True on success, False otherwise.</returns>
 		public bool SetMedia(String device, ePlayerCommand command, long position)
 		{
-			Logger.WriteLog(String.Format("FILE READER received: {0}/{1}", command, position), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+			Logger.WriteLog(String.Format("FILE READER received: {0}/{1}", command, position), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 
 			lock (_lock)
 			{
@@ -130,24 +130,24 @@ namespace FenviVo.Grabber
 							// starts at 1. A position past the end goes negative, and the ulong
 							// cast then makes it huge, so it passes the test.
 							_reader.CurrentFrame = ((ulong)((long)_reader.FramesCount - position) / (ulong)_reader.FrameRate > 10) ? (ulong)position : 1;
-                            Logger.WriteLog(String.Format("FILE READER started"), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+                            Logger.WriteLog(String.Format("FILE READER started"), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 							return true;
 						}
 						return false;
                     case ePlayerCommand.stop:
 						_reader.Stop();
-						Logger.WriteLog(String.Format("FILE READER stopped"), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+						Logger.WriteLog(String.Format("FILE READER stopped"), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 						return true;
 					case ePlayerCommand.pause:
 						// Pause stops the reader just as stop does, so the next play or seek
 						// reopens the file.
 						_reader.Stop();
 						return true;
-					case ePlayerCommand.position:
+					case ePlayerCommand.set_position:
 						if (_reader.IsActive) 
 						{
 							_reader.CurrentFrame = ((ulong)((long)_reader.FramesCount - position) / (ulong)_reader.FrameRate > 10) ? (ulong)position : 1;
-							Logger.WriteLog(String.Format("FILE READER set pos: {0}", _reader.CurrentFrame), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+							Logger.WriteLog(String.Format("FILE READER set pos: {0}", _reader.CurrentFrame), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 							return true;
 						}
 						else
@@ -157,7 +157,7 @@ namespace FenviVo.Grabber
 							if (_reader.Start(device))
 							{
 								_reader.CurrentFrame = 1;
-								Logger.WriteLog(String.Format("FILE READER started and set pos: {0}", _reader.CurrentFrame), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+								Logger.WriteLog(String.Format("FILE READER started and set pos: {0}", _reader.CurrentFrame), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 								return true;
 							}
 							return false;
@@ -176,7 +176,7 @@ namespace FenviVo.Grabber
 		{
 			switch (NetMessage.ExtractID(e.Data))
 			{
-				case (ushort)eNetProtocol.MOBILE_END_OF_VIDEO_SESSION:
+				case (ushort)NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
 					// The reader stops before the base class removes the client, so playback ends
 					// along with the session.
 					_reader.Stop();

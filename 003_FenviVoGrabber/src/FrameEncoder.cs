@@ -109,7 +109,7 @@ namespace FenviVo.Grabber
 		/// <summary>
 		/// Frame transport.
 		/// </summary>
-		protected eTransport _transport = eTransport.TCP;
+		protected eTransport _transport = eTransport.tcp;
 
 		/// <summary>
 		/// Last frame captured.
@@ -170,7 +170,7 @@ namespace FenviVo.Grabber
 			// Start always begins from a clean state, so calling it twice releases the previous
 			// timers, sockets and device before any new ones are created.
 			Stop();
-			NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Connecting));
+			NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.starting));
 
 			try
 			{
@@ -188,7 +188,7 @@ namespace FenviVo.Grabber
 				//create network communication handle/s according to specified mode
 				switch (_transport)
 				{
-					case eTransport.TCP:
+					case eTransport.tcp:
 						if (serverMode)
 						{
 							// In TCP server mode, ep supplies only the listening port, and clients
@@ -202,12 +202,12 @@ namespace FenviVo.Grabber
 							ret = _server.Init();
 							if (!ret)
 							{
-								Logger.WriteLog(String.Format("FrameEncoder failed to bind to TCP port {0}", ep.Port), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
+								Logger.WriteLog(String.Format("FrameEncoder failed to bind to TCP port {0}", ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
 								// Stop clears _clients and every handle, so a failed bind or
 								// connect leaves nothing half-initialised and ret stays false.
 								Stop();
 							}
-							else Logger.WriteLog(String.Format("FrameEncoder started in server mode on port {0}", ep.Port), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+							else Logger.WriteLog(String.Format("FrameEncoder started in server mode on port {0}", ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 						}
 						else
 						{
@@ -225,18 +225,18 @@ namespace FenviVo.Grabber
 							ret = _commHandler.Init();
 							if (!ret)
 							{
-								Logger.WriteLog(String.Format("FrameEncoder failed to connect to {0}", ep), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
+								Logger.WriteLog(String.Format("FrameEncoder failed to connect to {0}", ep), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
 								Stop();
 							}
 							else
 							{
 								//announce presence to proxy
-								_commHandler.Send(new CamIDReport(eOriginatorType.CameraGrabber, _owner.Guid, _user, _owner.Profile.Alias).Serialize());
-								Logger.WriteLog(String.Format("FrameEncoder started in client mode on {0}", ep), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+								_commHandler.Send(new CamIDReport(eOriginatorType.broadcaster, _owner.Guid, _user, _owner.Profile.Alias).Serialize());
+								Logger.WriteLog(String.Format("FrameEncoder started in client mode on {0}", ep), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 							}
 						}
 						break;
-					case eTransport.UDP:
+					case eTransport.udp:
 						// The UDP port is the base port plus the owner ID, so several grabbers on
 						// one host bind distinct ports; for example a base of 5556 and ID 2 gives
 						// 5558. The sum must fit in a ushort, or the cast wraps it.
@@ -247,12 +247,12 @@ namespace FenviVo.Grabber
 						ret = _commHandler.Init();
 						if (!ret)
 						{
-							Logger.WriteLog(String.Format("FrameEncoder failed to bind to port {0}", ep.Port), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
+							Logger.WriteLog(String.Format("FrameEncoder failed to bind to port {0}", ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
 							Stop();
 						}
 						else
 						{
-							Logger.WriteLog(String.Format("FrameEncoder started in {0} mode on port {1}", (serverMode ? "server" : "client"), ep.Port), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+							Logger.WriteLog(String.Format("FrameEncoder started in {0} mode on port {1}", (serverMode ? "server" : "client"), ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 							// The fourth argument is the packet length. UDP uses 256 here, while
 							// the TCP paths use 65535.
 							_clients.Add(Util.IP2Hash(ep), new FrameEncoderClient(ep, _quality, _owner.Parent.Settings.ClientSettings.StreamFrameSize, 256));//we have to set small packet size in UDP mode!
@@ -267,7 +267,7 @@ namespace FenviVo.Grabber
 				// failed start therefore never leaves a timer running.
 				if (ret)
 				{
-					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Streaming));
+					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.running));
 
 					// The interval is 1000 / 5 = 200 ms, which gives the nominal FRAME_RATE of 5
 					// frames per second.
@@ -286,9 +286,9 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception e)
 			{
-				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-				Logger.WriteLog(e.StackTrace, (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-				NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Error, e.Message));
+				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+				NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, e.Message));
 				Stop();			    
 			}
 
@@ -345,7 +345,7 @@ namespace FenviVo.Grabber
 						// The forced collection runs only after a device was released, before
 						// listeners are told the grabber is Ready.
 						GC.Collect();
-						NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Ready));
+						NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.idle));
 					}
 
 					_lastFrame = null;
@@ -443,12 +443,12 @@ namespace FenviVo.Grabber
 			{
 				// This is the same CamIDReport that the TCP client sends on connect, sent
 				// explicitly to _endpoint. It returns false on an exception instead of throwing.
-				return (_commHandler.SendTo(new CamIDReport(eOriginatorType.CameraGrabber, _owner.Guid, _user, _owner.Profile.Alias).Serialize(), _endpoint));
+				return (_commHandler.SendTo(new CamIDReport(eOriginatorType.broadcaster, _owner.Guid, _user, _owner.Profile.Alias).Serialize(), _endpoint));
 			}
 			catch (Exception e)
 			{
-				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-				Logger.WriteLog(e.StackTrace, (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
+				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
 			}
 
 			return false;
@@ -477,7 +477,7 @@ namespace FenviVo.Grabber
 						if (_commHandler == null) return;
 						else if (!PingProxy())
 						{
-							NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Error, "Media server inaccessible.", true));
+							NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, "Media server inaccessible.", true));
 							return;
 						}
 						
@@ -497,8 +497,8 @@ namespace FenviVo.Grabber
 					
 					if (buf.Equals(IntPtr.Zero))
 					{
-						Logger.WriteLog(String.Format("FrameEncoder: failed to grab a frame from {0}", _device), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-						NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Error, String.Format("Failed to grab a frame from {0}", _device)));
+						Logger.WriteLog(String.Format("FrameEncoder: failed to grab a frame from {0}", _device), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+						NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, String.Format("Failed to grab a frame from {0}", _device)));
 					}
 
 					Bitmap bmp = new Bitmap(_grabber.Width, _grabber.Height, _grabber.Stride, PixelFormat.Format24bppRgb, buf);
@@ -548,8 +548,8 @@ namespace FenviVo.Grabber
 						}
 						catch(Exception e)
 						{
-							Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-							Logger.WriteLog(e.StackTrace, (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
+							Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+							Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
 						}
 						return;
 					}
@@ -562,9 +562,9 @@ namespace FenviVo.Grabber
 				}
 				catch (Exception e)
 				{
-					Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-					Logger.WriteLog(e.StackTrace, (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Error, e.Message));
+					Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+					Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, e.Message));
 				}
 				finally
 				{
@@ -574,8 +574,8 @@ namespace FenviVo.Grabber
 					}
 					catch(Exception e)
 					{
-						Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
-						Logger.WriteLog(e.StackTrace, (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
+						Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+						Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
 					}
 				}
 			}
@@ -594,7 +594,7 @@ namespace FenviVo.Grabber
 			{
 				switch (_transport)
 				{
-					case eTransport.TCP:
+					case eTransport.tcp:
 						foreach (FrameEncoderClient client in _clients.Values)
 						{
 							CommHandler ch = IsClientMode() ? _commHandler : _server.GetCommHandler(client.RemoteEP);
@@ -606,15 +606,15 @@ namespace FenviVo.Grabber
 									// breaks at once. Clients after the removed one miss this
 									// frame.
 									_clients.Remove(client.Hash);
-									Logger.WriteLog(String.Format("FrameEncoder: removed client {0}", client.RemoteEP), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+									Logger.WriteLog(String.Format("FrameEncoder: removed client {0}", client.RemoteEP), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 									ch.UnInit();
 									break;
 								}
-								else NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.RTP_Stream, eGrabberState.Error, "Media server inaccessible", true));
+								else NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, "Media server inaccessible", true));
 							}
 						}
 						break;
-					case eTransport.UDP:
+					case eTransport.udp:
 						if (_commHandler == null) return;
 						foreach (FrameEncoderClient client in _clients.Values)
 						{
@@ -623,7 +623,7 @@ namespace FenviVo.Grabber
 							if (!client.HandleFrame(b, timestamp, _commHandler) && !IsClientMode())
 							{
 								_clients.Remove(client.Hash);
-								Logger.WriteLog(String.Format("FrameEncoder: removed client {0} due its internal error", client.RemoteEP), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+								Logger.WriteLog(String.Format("FrameEncoder: removed client {0} due its internal error", client.RemoteEP), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 								break;
 							}
 						}
@@ -652,7 +652,7 @@ namespace FenviVo.Grabber
 		{
 			switch (NetMessage.ExtractID(e.Data))
 			{
-				case (ushort)eNetProtocol.MOBILE_MEDIA_FRAME_ACK:	
+				case (ushort)NetMessage.ID_MOBILE_MEDIA_FRAME_ACK:	
 					MobileMediaFrameAck ack = new MobileMediaFrameAck(e.Data);
 					if (!ack.IsValid) return;
 					// Clients are identified by the hash of their remote endpoint. Unknown senders
@@ -660,24 +660,24 @@ namespace FenviVo.Grabber
 					FrameEncoderClient c = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
 					if (c == null) return;
 					break;
-				case (ushort)eNetProtocol.PAUSE_BROADCAST:
-					Logger.WriteLog(String.Format("FrameEncoder: received PAUSE_BROADCAST from {0}", (object)e.RemoteEndPoint), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+				case (ushort)NetMessage.ID_PAUSE_BROADCAST:
+					Logger.WriteLog(String.Format("FrameEncoder: received PAUSE_BROADCAST from {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 					PauseBroadcast pause = new PauseBroadcast(e.Data);
 					if (!pause.IsValid) return;
 					FrameEncoderClient cl1 = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
 					if (cl1 == null) return;
 					cl1.Paused = true;
 					break;
-				case (ushort)eNetProtocol.RESUME_BROADCAST:
-					Logger.WriteLog(String.Format("FrameEncoder: received RESUME_BROADCAST from {0}", (object)e.RemoteEndPoint), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+				case (ushort)NetMessage.ID_RESUME_BROADCAST:
+					Logger.WriteLog(String.Format("FrameEncoder: received RESUME_BROADCAST from {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 					ResumeBroadcast resume = new ResumeBroadcast(e.Data);
 					if (!resume.IsValid) return;
 					FrameEncoderClient cl2 = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
 					if (cl2 == null) return;
 					cl2.Paused = false;
 					break;
-				case (ushort)eNetProtocol.MOBILE_END_OF_VIDEO_SESSION:
-					Logger.WriteLog(String.Format("FrameEncoder: received END_OF_VIDEO_SESSION from {0}", (object)e.RemoteEndPoint), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+				case (ushort)NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
+					Logger.WriteLog(String.Format("FrameEncoder: received END_OF_VIDEO_SESSION from {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 					MobileEndOfVideoSession end = new MobileEndOfVideoSession (e.Data);
 					if (!end.IsValid) return;
 					ulong id = Util.IP2Hash(e.RemoteEndPoint);
@@ -687,16 +687,16 @@ namespace FenviVo.Grabber
 						{
 							// Only TCP has a per-client server handle to close. In UDP mode only
 							// the table entry is removed.
-							if (eTransport.TCP.Equals(_transport) && _server.GetCommHandler(e.RemoteEndPoint) != null) _server.GetCommHandler(e.RemoteEndPoint).UnInit();
+							if (eTransport.tcp.Equals(_transport) && _server.GetCommHandler(e.RemoteEndPoint) != null) _server.GetCommHandler(e.RemoteEndPoint).UnInit();
 							_clients.Remove(id);
-							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", (object)e.RemoteEndPoint), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 						}
 					}
 					break;
-				case (ushort)eNetProtocol.CAM_CONNECTION_REQUEST:
+				case (ushort)NetMessage.ID_CAM_CONNECTION_REQUEST:
 					CamConnReq cc = new CamConnReq(e.Data);
 					if (!cc.IsValid) return;
-					Logger.WriteLog(String.Format("FrameEncoder: received CAM_CONNECTION_REQUEST ({0}) from {1}", cc, e.RemoteEndPoint), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+					Logger.WriteLog(String.Format("FrameEncoder: received CAM_CONNECTION_REQUEST ({0}) from {1}", cc, e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 					// The request is accepted only for this grabber's own GUID.
 					if (cc.Guid.Equals(_owner.Guid))
 					{
@@ -707,7 +707,7 @@ namespace FenviVo.Grabber
 							{
 								FrameEncoderClient client = new FrameEncoderClient(e.RemoteEndPoint, _quality, _owner.Parent.Settings.ClientSettings.StreamFrameSize, cc.PacketLength);
 								_clients.Add(hash, client);
-								Logger.WriteLog(String.Format("FrameEncoder added client {0}", (object)e.RemoteEndPoint), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+								Logger.WriteLog(String.Format("FrameEncoder added client {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 							}
 							else 
 							{	
@@ -716,14 +716,14 @@ namespace FenviVo.Grabber
 						
 							// The reply goes out while SyncRoot is held, and only when a handle
 							// for the requester exists.
-							if (GetCommHandler(e.RemoteEndPoint) != null) GetCommHandler(e.RemoteEndPoint).SendTo(new CamConnResp(eOriginatorType.CameraGrabber).Serialize(), e.RemoteEndPoint);
+							if (GetCommHandler(e.RemoteEndPoint) != null) GetCommHandler(e.RemoteEndPoint).SendTo(new CamConnResp(eOriginatorType.broadcaster).Serialize(), e.RemoteEndPoint);
 						}
 					}
 					else
 					{
-						Logger.WriteLog(String.Format("FrameEncoder refused to add client {0} due to invalid cam GUID", (object)e.RemoteEndPoint), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+						Logger.WriteLog(String.Format("FrameEncoder refused to add client {0} due to invalid cam GUID", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 						// The refusal uses _commHandler, which is null in TCP server mode.
-						_commHandler.SendTo(new CamConnResp(eOriginatorType.CameraGrabber, "Requested cam not found.").Serialize(), e.RemoteEndPoint);
+						_commHandler.SendTo(new CamConnResp(eOriginatorType.broadcaster, "Requested cam not found.").Serialize(), e.RemoteEndPoint);
 					}
 					break;
 			}
@@ -738,12 +738,12 @@ namespace FenviVo.Grabber
 		{
 			switch (_transport)
 			{
-				case eTransport.TCP:
+				case eTransport.tcp:
 					// The client-mode link to the proxy is chosen only when ep matches its remote
 					// end. Every other TCP endpoint is looked up on the server.
 					if (IsClientMode() && _commHandler.RemoteEP.Equals(ep)) return _commHandler;
 					return _server.GetCommHandler(ep);
-				case eTransport.UDP:
+				case eTransport.udp:
 					return _commHandler;
 			}
 
@@ -757,7 +757,7 @@ namespace FenviVo.Grabber
 		/// <param name="e">Event argument.</param>
 		protected void OnErrorEvent(object sender, ErrorEventArgs e)
 		{
-			Logger.WriteLog(e.ToString(), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Error);
+			Logger.WriteLog(e.ToString(), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
 		}
 
 		/// <summary>
@@ -778,7 +778,7 @@ namespace FenviVo.Grabber
 						if (!_clients.ContainsKey(hash))
 						{
 							_clients.Add(hash, new FrameEncoderClient((IPEndPoint)e.Data, _quality, _owner.Parent.Settings.ClientSettings.StreamFrameSize, 65535));
-							Logger.WriteLog(String.Format("FrameEncoder added client {0}", e.Data), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+							Logger.WriteLog(String.Format("FrameEncoder added client {0}", e.Data), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 						}
 					}
 					break;
@@ -789,7 +789,7 @@ namespace FenviVo.Grabber
 						if (_clients.ContainsKey(id))
 						{
 							_clients.Remove(id);
-							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", e.Data), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", e.Data), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 						}
 					}
 					break;
@@ -803,7 +803,7 @@ namespace FenviVo.Grabber
 		/// <param name="e">Event arguments.</param>
 		protected void NotifyStateEventListeners(GrabberStateEventArgs e)
 		{
-			Logger.WriteLog(String.Format("FrameEncoder: {0}", e), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+			Logger.WriteLog(String.Format("FrameEncoder: {0}", e), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 			// Handlers run on the caller's thread, which is often a timer thread holding _lock.
 			if (StateEventHandler != null) StateEventHandler(this, e);
 		}
@@ -846,7 +846,7 @@ namespace FenviVo.Grabber
 				// The new value is copied into the existing instance, so clients created with
 				// _quality see the change.
 				_quality.Update(value);
-				Logger.WriteLog(String.Format("FrameEncoder: updated quality: {0}", _quality), (ulong)eLogSource.Grabber | (ulong)eLogLevel.Info);
+				Logger.WriteLog(String.Format("FrameEncoder: updated quality: {0}", _quality), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 			}
 		}
 

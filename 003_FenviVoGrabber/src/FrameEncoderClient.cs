@@ -31,6 +31,25 @@ namespace FenviVo.Grabber
 		protected EncoderParameters _codecParameters = null;
 		protected Size _frameSize;
 
+		public FrameEncoderClient(IPEndPoint ep, FrameStreamQuality quality, Size frameSize, int packetLength)
+		{
+			_endpoint = ep;
+			_hash = Util.IP2Hash(ep);
+			// The quality object is kept, not copied, so FrameEncoder.Quality updates reach it.
+			_quality = quality;
+			_frameSize = frameSize;
+			_packetLength = packetLength;
+
+			foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
+			{
+				if (codec.FormatID.Equals(ImageFormat.Jpeg.Guid))
+				{
+					_codec = codec;
+					break;
+				}
+			}
+		}
+
 		private void AdjustQuality()
 		{
 			EncoderParameter p = new EncoderParameter(Encoder.Quality, (long)_quality.ImagePercentage);
@@ -86,7 +105,7 @@ namespace FenviVo.Grabber
 					_lastSeen = DateTime.Now;
 
 				}
-				Logger.WriteLog(String.Format("FrameEncoderClient: updated packet length to {0} B", _packetLength), Logger.LL_DEBUG);
+				Logger.WriteLog(String.Format("FrameEncoderClient: updated packet length to {0} B", _packetLength), Logger.LOG_INTERNAL);
 			}
 		}
 
@@ -157,23 +176,23 @@ namespace FenviVo.Grabber
 							int len = Math.Min(_packetLength, (int)oms.Length - offset);
 							// Each packet gets timestamp + index - 1 and a 1-based index over the
 							// total count; the loop stops at the first failed send.
-							ok = commHandler.SendTo(new MobileMediaFrame(eOriginatorType.Server, timestamp + h - 1, (byte)h, (byte)packetCount, eFrameFormat.jpeg, oms.GetBuffer(), offset, len).Serialize(), _endpoint);
+							ok = commHandler.SendTo(new MobileMediaFrame(eOriginatorType.media_server, timestamp + h - 1, (byte)h, (byte)packetCount, eFrameFormat.jpeg, oms.GetBuffer(), offset, len).Serialize(), _endpoint);
 							offset += len;
 
 							if (!ok)
 							{
-								Logger.WriteLog(String.Format("FrameEncoder: {0} frame {1}B to {2} ({3}/{4})", (ok ? "sent" : "failed to send"), len, _endpoint, h, packetCount), Logger.LL_DEBUG);
+								Logger.WriteLog(String.Format("FrameEncoder: {0} frame {1}B to {2} ({3}/{4})", (ok ? "sent" : "failed to send"), len, _endpoint, h, packetCount), Logger.LOG_INTERNAL);
 								break;
 							}
 						}
 					}
 					else
 					{
-						ok = commHandler.SendTo(new MobileMediaFrame(eOriginatorType.Server, timestamp, (byte)1, (byte)1, eFrameFormat.jpeg, oms.GetBuffer(), 0, (int)oms.Length).Serialize(), _endpoint);
+						ok = commHandler.SendTo(new MobileMediaFrame(eOriginatorType.media_server, timestamp, (byte)1, (byte)1, eFrameFormat.jpeg, oms.GetBuffer(), 0, (int)oms.Length).Serialize(), _endpoint);
 
 						if (!ok)
 						{
-							Logger.WriteLog(String.Format("FrameEncoder: {0} frame {1}B to {2} ({3}/{4})", (ok ? "sent" : "failed to send"), oms.Length, _endpoint, 1, 1), Logger.LL_DEBUG);
+							Logger.WriteLog(String.Format("FrameEncoder: {0} frame {1}B to {2} ({3}/{4})", (ok ? "sent" : "failed to send"), oms.Length, _endpoint, 1, 1), Logger.LOG_INTERNAL);
 						}
 					}
 				}

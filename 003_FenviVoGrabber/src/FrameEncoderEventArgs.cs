@@ -5,8 +5,6 @@ using FenviVo.Common;
 
 namespace FenviVo.Grabber
 {
-	public delegate void FrameEncoderEventHandler(object sender, FrameEncoderEventArgs e);
-
 	/// <summary>
 	/// Encoder event; Data carries the payload for frame events and may be null.
 	/// </summary>

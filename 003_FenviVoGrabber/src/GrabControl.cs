@@ -80,6 +80,49 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
+		/// Settings come from grabber.xml and profiles from the profile database. Every video device
+		/// gets a grabber with its profile, found by device name and ID or made and added to the
+		/// saved list; the archive device comes last.
+		/// </summary>
+		private GrabControl()
+		{
+			_internalEventLock = new object();
+			_netEventLock = new object();
+			_uiEventLock = new object();
+			_uiCallbackEventLock = new object();
+			_errorEventLock = new object();
+			_pingerLock = new object();
+
+			_settings = new Settings("grabber.xml");
+			_settings.Load();
+
+			_grabbers = new SortedList();
+			_db = new GrabberProfileDatabase(PROFILE_DB_FILE);
+			LoadConfiguration();
+
+			foreach(DictionaryEntry device in Grabber.EnumerateDevices())
+			{
+				InitGrabber((int)device.Key, GetProfile((int)device.Key, (string)device.Value));
+			}
+			InitGrabber(SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID, GetProfile(SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID, SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_NAME));
+		}
+
+		private GrabberProfile GetProfile(int id, string grabber)
+		{
+			foreach(GrabberProfile profile in _grabberProfiles)
+			{
+				if(profile.ID == id && grabber.Equals(profile.Grabber))
+				{
+					return profile;
+				}
+			}
+
+			GrabberProfile newProfile = new GrabberProfile("", 100, false, "", id, grabber, eGrabberMode.mobile, false);
+			_grabberProfiles.Add(newProfile);
+			return newProfile;
+		}
+
+		/// <summary>
 		/// The log is closed even when no instance exists, and the static reference is cleared so
 		/// the next GetInstance builds a fresh controller and reopens the log.
 		/// </summary>
@@ -113,7 +156,7 @@ namespace FenviVo.Grabber
 			if(_netHandler != null)
 			{
 				// send end of session
-				_netHandler.SendMessageToPresenceServer(new EndOfSessionReport(eOriginatorType.Grab));
+				_netHandler.SendMessageToPresenceServer(new EndOfSessionReport(eOriginatorType.broadcaster));
 				// uninit net handler
 				_netHandler.UnInit();
 			}
@@ -128,7 +171,7 @@ namespace FenviVo.Grabber
 		public void SignOut()
 		{
 			// send end of session
-			_netHandler.SendMessageToPresenceServer(new EndOfSessionReport(eOriginatorType.Grab));
+			_netHandler.SendMessageToPresenceServer(new EndOfSessionReport(eOriginatorType.broadcaster));
 			// uninit and init net handler, thus, all messages from presence server 
 			// that has not been received / processed will be dropped
 			_netHandler.Init();
@@ -288,9 +331,9 @@ namespace FenviVo.Grabber
 		{
 			DistributeGrabberStatus((Grabber)sender);
 			
-			if(FenviVo.Common.eGrabberState.Running == e.State)
+			if(FenviVo.Common.eGrabberState.running == e.State)
 			{
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.UpdateUploadingState, (byte)0));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.mode, (byte)0));
 			}
 			else
 			{
@@ -298,7 +341,7 @@ namespace FenviVo.Grabber
 				bool res = false;
 				foreach(Grabber g in _grabbers.Values)
 				{
-					if(g.State == FenviVo.Common.eGrabberState.Running)
+					if(g.State == FenviVo.Common.eGrabberState.running)
 					{
 						res = true;
 						break;
@@ -306,7 +349,7 @@ namespace FenviVo.Grabber
 				}
 				if(!res)
 				{
-					SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.UpdateUploadingState, (byte)1));
+					SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.mode, (byte)1));
 				}
 			}
 
@@ -340,14 +383,14 @@ namespace FenviVo.Grabber
 						grabber.Guid,
 						grabber.Profile.SaveCapture,
 						grabber.Profile.Public,
-						(FenviVo.Common.eGrabberState.Error == grabber.State) ? grabber.LastErrorDescription : "",
+						(FenviVo.Common.eGrabberState.error == grabber.State) ? grabber.LastErrorDescription : "",
 						grabber.LastFrame
 						)
 					);
 				}	
 			}
 			
-			_netHandler.SendMessageToPresenceServer(new GrabberStatusResp(eOriginatorType.Grab, _settings.User.Login, statusRepresentation, ""));
+			_netHandler.SendMessageToPresenceServer(new GrabberStatusResp(eOriginatorType.broadcaster, _settings.User.Login, statusRepresentation, ""));
 		}
 
 		/// <summary>
@@ -374,12 +417,12 @@ namespace FenviVo.Grabber
 					g.Guid,
 					g.Profile.SaveCapture,
 					g.Profile.Public, 
-					(FenviVo.Common.eGrabberState.Error == g.State) ? g.LastErrorDescription : "",
+					(FenviVo.Common.eGrabberState.error == g.State) ? g.LastErrorDescription : "",
 					g.LastFrame
 					)
 				);
 	
-				_netHandler.SendMessageToPresenceServer(new GrabberStatusResp(eOriginatorType.Grab, _settings.User.Login, statusRepresentation, ""));				
+				_netHandler.SendMessageToPresenceServer(new GrabberStatusResp(eOriginatorType.broadcaster, _settings.User.Login, statusRepresentation, ""));				
 			}
 		}
 		/// <summary>
@@ -388,7 +431,7 @@ namespace FenviVo.Grabber
 		public void DistributeGrabberActivationReport(Grabber g, FenviVo.Common.eMode mode, eActivationType activeType)
 		{
 			_netHandler.SendMessageToPresenceServer(new GrabberActivationReport(
-				eOriginatorType.Grab,
+				eOriginatorType.broadcaster,
 				g.Profile.Alias,
 				activeType,
 				mode,
@@ -399,24 +442,24 @@ namespace FenviVo.Grabber
 		}
 		public bool SendRegistrationRequest(UserInfo user)
 		{
-			bool res = _netHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.Grab, user));
+			bool res = _netHandler.SendMessageToPresenceServer(new RegistrationReq(eOriginatorType.broadcaster, user));
 			SetUI(
 				this, 
 				new UICallbackEventArgs(
-				UICallbackEventArgs.eType.UpdateStatusbar, 
+				UICallbackEventArgs.eType.info, 
 				res ? "Registering, please wait..." : "Registration request hasn not been sent"));
 			return res;
 		}
 
 		public bool SendAuthenticationRequest(UserInfo user)
 		{
-			return _netHandler.SendMessageToPresenceServer(new FenviVo.Net.AuthenticationReq(eOriginatorType.Grab, user));
+			return _netHandler.SendMessageToPresenceServer(new FenviVo.Net.AuthenticationReq(eOriginatorType.broadcaster, user));
 		}
 
 		public bool SendGrabberActivationAllowedRequest(Grabber g, FenviVo.Common.eGrabberMode mode)
 		{
 			return _netHandler.SendMessageToPresenceServer(
-				new GrabberActivationAllowedReq(eOriginatorType.Grab, 1, g.Guid, eActivationType.Active, mode));
+				new GrabberActivationAllowedReq(eOriginatorType.broadcaster, 1, g.Guid, eActivationType.local, mode));
 		}
 
 		/// <summary>
@@ -445,7 +488,7 @@ namespace FenviVo.Grabber
 			_tmrScheduler.AutoReset = true;
 			_tmrScheduler.Enabled = true;
 			
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.UpdateSchedulerState, (byte)0));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.schedulerState, (byte)0));
 		}
 
 		/// <summary>
@@ -464,7 +507,7 @@ namespace FenviVo.Grabber
 				g.Stop();
 			}
 
-			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.UpdateSchedulerState, (byte)1));
+			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.schedulerState, (byte)1));
 		}
 
 		/// <summary>
@@ -492,7 +535,7 @@ namespace FenviVo.Grabber
 			{
 				if(ShouldGrabberBeActive(grabber.Profile))
 				{
-					if(FenviVo.Common.eGrabberState.Ready == grabber.State)
+					if(FenviVo.Common.eGrabberState.idle == grabber.State)
 					{
 						if(DateTime.Now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
 						{
@@ -504,7 +547,7 @@ namespace FenviVo.Grabber
 				}
 				else
 				{
-					if(FenviVo.Common.eGrabberState.Running == grabber.State)
+					if(FenviVo.Common.eGrabberState.running == grabber.State)
 					{
 						if(DateTime.Now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
 						{
@@ -583,7 +626,7 @@ namespace FenviVo.Grabber
 
 			// A failed send is also treated as connection loss, so recovery runs even without a
 			// timeout.
-			if(!_netHandler.SendMessageToPresenceServer(new Ping(eOriginatorType.Grab, _settings.User.Login, Version)))
+			if(!_netHandler.SendMessageToPresenceServer(new Ping(eOriginatorType.broadcaster, _settings.User.Login, Version)))
 			{
 				HandleConnectionLoss();
 			}
@@ -602,7 +645,7 @@ namespace FenviVo.Grabber
 			// reinitialize the net handler only when TCP transport is in use
 			switch(_netHandler.Transport)
 			{
-				case eTransport.TCP:
+				case eTransport.tcp:
 					_netHandler.Init();
 					break;
 				default:
@@ -638,8 +681,8 @@ namespace FenviVo.Grabber
 					{
 						switch(grabber.State)
 						{
-							case FenviVo.Common.eGrabberState.Running:
-							case eGrabberState.Idle:
+							case FenviVo.Common.eGrabberState.running:
+							case eGrabberState.idle:
 								grabber.Stop();
 								grabber.Start(_settings.DirectBroadcast, _settings.MediaTransport, true);
 								break;
@@ -667,7 +710,7 @@ namespace FenviVo.Grabber
 					foreach(Grabber g in _grabbers.Values)
 					{
 						// cnt if neither ready nor in error
-						if(FenviVo.Common.eGrabberState.Ready != g.State && FenviVo.Common.eGrabberState.Error != g.State)
+						if(FenviVo.Common.eGrabberState.idle != g.State && FenviVo.Common.eGrabberState.error != g.State)
 						{
 							active++;
 						}

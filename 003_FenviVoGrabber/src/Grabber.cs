@@ -18,8 +18,6 @@ using FenviVo.Net;
 
 namespace FenviVo.Grabber
 {
-	public delegate void GrabberStateEventHandler(object sender, GrabberStateEventArgs e);
-
 	/// <summary>
 	/// One capture source. Start and stop requests are queued to a dedicated dispatcher thread so
 	/// they run in order, one at a time.
@@ -65,7 +63,7 @@ namespace FenviVo.Grabber
 		private GrabberProfile _profile = null;
 		private Guid _guid = Guid.NewGuid();
 		private string _lastErrorDescription = "";
-		private eGrabberState _state = eGrabberState.Stopped;
+		private eGrabberState _state = eGrabberState.idle;
 		private Thread _thrdDispatcher = null;
 		private ThreadQueue _dispatcherThreadQueue = null;
 		private GrabControl _parent = null;
@@ -137,8 +135,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, Logger.LL_ERROR);
-				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 			_thrdDispatcher = null;
 		}
@@ -220,7 +218,7 @@ namespace FenviVo.Grabber
 
 			// Starts only from Stopped or Error; in any other state it returns false and only
 			// clears the last error.
-			if (eGrabberState.Stopped == _state || eGrabberState.Error == _state)
+			if (eGrabberState.idle == _state || eGrabberState.error == _state)
 			{
 				// Direct mode sends to the parent's external IP at MediaBasePort + id; otherwise
 				// to the last broadcaster-side server address.
@@ -370,10 +368,10 @@ namespace FenviVo.Grabber
 			_lastErrorDescription = String.Format("{0} ({1})", hResult, errorMessage);
 
 			// Assumes _profile is non-null, despite the check above.
-			Logger.WriteLog(String.Format("error {0} ({1}) in {2}", hResult, errorMessage, _profile.Grabber), Logger.LL_ERROR);
+			Logger.WriteLog(String.Format("error {0} ({1}) in {2}", hResult, errorMessage, _profile.Grabber), Logger.LOG_ERROR);
 
 			if (notify)
-				NotifyStateEventListeners(new GrabberStateEventArgs(_profile.Mode, eGrabberState.Error, errorMessage));
+				NotifyStateEventListeners(new GrabberStateEventArgs(_profile.Mode, eGrabberState.error, errorMessage));
 		}
 
 		private void NotifyStateEventListeners(GrabberStateEventArgs e)
@@ -381,7 +379,7 @@ namespace FenviVo.Grabber
 			// The grabber's own state is updated from every event before listeners run.
 			_state = e.State;
 
-			Logger.WriteLog(String.Format("grabber {0}: {1}", _profile.Grabber, e), Logger.LL_DEBUG);
+			Logger.WriteLog(String.Format("grabber {0}: {1}", _profile.Grabber, e), Logger.LOG_INTERNAL);
 
 			if(_stateEventHandler != null)
 			{
@@ -423,8 +421,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, Logger.LL_ERROR);
-				Logger.WriteLog(e.StackTrace, Logger.LL_ERROR);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return ret;
@@ -472,15 +470,15 @@ namespace FenviVo.Grabber
 		private void OnFrameEncoderStateChanged(object sender, GrabberStateEventArgs e)
 		{
 			// An error always triggers a stop, plus a queued restart when the event asks for one.
-			if (ID != -1 || e.State == eGrabberState.Error)
+			if (ID != -1 || e.State == eGrabberState.error)
 				NotifyStateEventListeners(e);
 
-			if (eGrabberState.Error.Equals(e.State))
+			if (eGrabberState.error.Equals(e.State))
 			{
 				Stop();
 				if (e.Restart)
 				{
-					Logger.WriteLog(String.Format("grabber {0}: restarting {1}", _profile.Grabber, e.Description), Logger.LL_DEBUG);
+					Logger.WriteLog(String.Format("grabber {0}: restarting {1}", _profile.Grabber, e.Description), Logger.LOG_INTERNAL);
 					Start(_direct, _mediaTransport, true);
 				}
 			}
@@ -494,8 +492,8 @@ namespace FenviVo.Grabber
 				case FrameEncoderEventArgs.eType.end_of_stream:
 				{
 					// End of stream is reported as Stopped and then Ready.
-					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.streaming, eGrabberState.Stopped));
-					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.streaming, eGrabberState.Ready));
+					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.idle));
+					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.idle));
 					break;
 				}
 

@@ -41,6 +41,19 @@ namespace FenviVo.Grabber
 			remove { _eventHandler -= value; }
 		}
 		
+		public GrabberProfile(string alias, int minFreeDriveSpaceMB, bool saveCapture, string captureDir, int id, string grabber, eGrabberMode mode, bool publik)
+		{
+			_publishingPoint = "";
+			_alias = alias;
+			_minFreeDriveSpaceMB = minFreeDriveSpaceMB;
+			_saveCapture = saveCapture;
+			_captureDir = captureDir;
+			_id = id;
+			_grabber = grabber;
+			_mode = mode;
+			_public = publik;
+		}
+
 		public void Refresh(string url, string user)
 		{
 			_mediaServer = new MediaServer(url, user);

@@ -63,7 +63,7 @@ namespace FenviVo.Grabber
 							Util.GetXmlNodeData(grabberProfileNode, NODE_CAPTURE_DIR),
 							Util.GetXmlNodeData(grabberProfileNode, NODE_ID, -1),
 							Util.GetXmlNodeData(grabberProfileNode, NODE_GRABBER),
-							(eGrabberMode)Util.GetXmlNodeData(grabberProfileNode, NODE_MODE, (byte)eGrabberMode.On),
+							(eGrabberMode)Util.GetXmlNodeData(grabberProfileNode, NODE_MODE, (byte)eGrabberMode.mobile),
 							Util.GetXmlNodeData(grabberProfileNode, NODE_PUBLIC, false)));
 					}
 				} 

@@ -11,8 +11,8 @@ namespace FenviVo.Grabber
 	/// </summary>
 	public class GrabberStateEventArgs : EventArgs
 	{
-		private eGrabberState _state = eGrabberState.Stopped;
-		private eGrabberMode _mode = eGrabberMode.null_mode;
+		private eGrabberState _state = eGrabberState.idle;
+		private eGrabberMode _mode = eGrabberMode.web;
 		private string _description = "";
 		private bool _restart = false;
 

@@ -84,32 +84,35 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
-		/// Throws if called while no channel exists; anything other than the UDP handler counts as
-		/// TCP.
+		/// Anything other than the UDP handler, no channel included, counts as TCP.
 		/// </summary>
 		public eTransport Transport
 		{
 			get
 			{
-				if(!_presenceServerHandler.GetType().Equals(typeof(UdpCommHandler)))
+				if(!(_presenceServerHandler is UdpCommHandler))
 				{
-					return eTransport.TCP;
+					return eTransport.tcp;
 				}
 
-				return eTransport.UDP;
+				return eTransport.udp;
 			}
 		}
 
 		public bool CreatePresenceServerHandler()
 		{
-			if(_settings.ClientSettings.SignalingChannel.Equals(eTransport.UDP))
+			if(_settings.ClientSettings.SignalingChannel.Equals(eTransport.udp))
 			{
 				_presenceServerHandler = new UdpCommHandler((ushort)_settings.ClientSettings.SignalingPort);
 			}
 			else
 			{
 				// The last address in the server list is used, the same one
-				// SendMessageToPresenceServer sends to.
+				// SendMessageToPresenceServer sends to; with no address there is no channel.
+				if(_settings.PresenceServer.IP == null || _settings.PresenceServer.IP.Length == 0)
+				{
+					return false;
+				}
 				_presenceServerHandler = new TcpCommHandler(_settings.PresenceServer.IP[_settings.PresenceServer.IP.Length - 1]);
 			}
 

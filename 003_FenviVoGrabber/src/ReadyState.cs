@@ -34,7 +34,7 @@ namespace FenviVo.Grabber
 
         public override void Init(GrabControl app)
         {
-            Generic.Logger.WriteLog("Entering " + ToString(), Generic.Logger.Priority.INFO);
+            Generic.Logger.WriteLog("Entering " + ToString(), Generic.Logger.LOG_INTERNAL);
 
             // Starting ten days in the past makes the first about-to-expire ping after entering
             // this state pass the 12-hour throttle and show the popup at once.
@@ -46,22 +46,22 @@ namespace FenviVo.Grabber
             // authenticated persist even if the app exits before anything else changes.
             _app.Settings.Save();
 
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sStateChanged, (byte)_state));
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, "Ready"));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Ready"));
 
             // Refresh user's devices settings in case administrator modified them via profile settings through the web interface
             foreach (Grabber grabber in _app.Grabbers.Values)
                 grabber.Profile.Refresh(_app.Settings.IPSettingsUrl, _app.Settings.User.Login);
 
             // Get external ip-address and set grabber ip address redirectors
-            _app.NetHandler.SendMessageToPresenceServer(new MobilePlatformReport(Common.eOriginatorType.sGrabber, 
+            _app.NetHandler.SendMessageToPresenceServer(new MobilePlatformReport(Common.eOriginatorType.broadcaster, 
                                                                                  Environment.OSVersion.ToString(), 
                                                                                  "",
                                                                                  _app.Settings.MediaTransport));
 
             // _message is the request the control timer resends; it is sent at once (due time 0)
             // and then every 5 seconds until the base state stops the timer.
-            _message = new ExternalIpReq(Common.eOriginatorType.sGrabber);
+            _message = new ExternalIpReq(Common.eOriginatorType.broadcaster);
             // The external IP reply is what starts the preview timer and the archive device, so
             // neither runs until this request is answered.
             StartControlTimer(0, 5000);
@@ -73,11 +73,11 @@ namespace FenviVo.Grabber
                 if (_app.Version.CompareTo(_app.Settings.ClientSettings.LatestGrabberVersion) < 0)
                 {
                     // Notify user about new version availability
-                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sNotification,
+                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification,
                                                              new Notification(new UrlLink("Newer version available.\nClick here to download.",
                                                                                           _app.Settings.ClientSettings.LatestGrabber),
                                                                               -1,
-                                                                              Notification.eType.sPopUp)));
+                                                                              Notification.eType.tUrlLink)));
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace FenviVo.Grabber
             // them on entry, so an expired service never keeps them running.
             _app.StopScheduledTasks();
 
-            Generic.Logger.WriteLog("Leaving " + ToString(), Generic.Logger.Priority.INFO);
+            Generic.Logger.WriteLog("Leaving " + ToString(), Generic.Logger.LOG_INTERNAL);
         }
 
         #endregion
@@ -139,10 +139,10 @@ namespace FenviVo.Grabber
             // after SetState the rest of the case still runs against this instance.
             switch (NetMessage.ExtractID(e.Data))
             {
-                case (ushort)Net.MessageId.GrabberPingResp:
+                case (ushort)NetMessage.ID_PING_REPLY:
                     {
                         PingReply resp = new PingReply(e.Data);
-                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.sPresenceServer)
+                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.presence_server)
                         {
                             _app.HandlePingReply(resp);
 
@@ -156,18 +156,18 @@ namespace FenviVo.Grabber
 
                             switch (resp.UserAccountStatus)
                             {
-                                case eUserAccountStatus.sServiceOn:
+                                case eUserAccountStatus.sValid:
                                     {
                                         // ServiceType is used as an index into
                                         // UserInfo.ServiceTypes, so an out-of-range value from the
                                         // server throws here.
-                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, string.Format("{0}", UserInfo.ServiceTypes[(int)resp.ServiceType])));
+                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, string.Format("{0}", UserInfo.ServiceTypes[(int)resp.ServiceType])));
                                     }
                                     break;
 
-                                case eUserAccountStatus.sServiceAboutToExpire:
+                                case eUserAccountStatus.sAboutToExpire:
                                     {
-                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, "Service is about to expire"));
+                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Service is about to expire"));
 
                                         DateTime currrentTime = DateTime.Now;
                                         // The popup is throttled to one per 12 hours; within that
@@ -178,31 +178,31 @@ namespace FenviVo.Grabber
                                             break;
 
                                         // Notify user about subscription expiration
-                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sNotification,
+                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification,
                                                                                  new Notification(new UrlLink("Service is about to expire.\nClick here to recharge.",
                                                                                                               string.Format("{0}?login={1}", 
                                                                                                                             _app.Settings.ClientSettings.RechargeUrl, 
                                                                                                                             _app.Settings.User.Login)),
                                                                                                   -1,
-                                                                                                  Notification.eType.sPopUp)));
+                                                                                                  Notification.eType.tUrlLink)));
 
                                         _lastExpirationNotification = DateTime.Now;
                                     }
                                     break;
 
-                                case eUserAccountStatus.sServiceExpired:
+                                case eUserAccountStatus.sExpired:
                                     {
                                         _app.SetState(RechargeState.GetInstance());
                                     }
                                     break;
 
-                                case eUserAccountStatus.sServiceDisabled:
+                                case eUserAccountStatus.sDisabled:
                                     {
                                         _app.SetState(DisabledState.GetInstance());
                                     }
                                     break;
 
-                                case eUserAccountStatus.sUserNotFound:
+                                case eUserAccountStatus.sNotRegistered:
                                     {
                                         _app.SetState(RegistrationState.GetInstance());
                                     }
@@ -212,7 +212,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-                case (ushort)Net.MessageId.GrabberActivationReq:
+                case (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ:
                     {
                         GrabberActivationReq req = new GrabberActivationReq(e.Data);
                         if (req.IsValid)
@@ -225,35 +225,35 @@ namespace FenviVo.Grabber
                             Grabber grabber = _app.Grabbers[req.Grabber.ToUpper()] as Grabber;
 
 							// Start or stop capturing process
-                            if (req.Mode == Common.eMode.sOn)
+                            if (req.Mode == Common.eMode.on)
                             {
                                 // Start is issued only from idle or error; an "on" request for a
                                 // running device changes nothing but still gets a response with
                                 // the current state.
-                                if (Common.eGrabberState.sIdle == grabber.State || Common.eGrabberState.sError == grabber.State)
+                                if (Common.eGrabberState.idle == grabber.State || Common.eGrabberState.error == grabber.State)
                                 {
                                     grabber.Profile.SaveCapture = req.Capture;
                                     grabber.Profile.Public = req.Public;
-                                    grabber.Profile.Mode = Common.eGrabberMode.sCapture;
+                                    grabber.Profile.Mode = Common.eGrabberMode.mobile;
 
                                     grabber.Start(_app.Settings.DirectBroadcast, _app.Settings.MediaTransport, true);
 
                                     _app.DistributeGrabberActivationReport(grabber, 
-                                                                           Common.eMode.sOn, 
-                                                                           Common.eActivationType.sInternal);
+                                                                           Common.eMode.on, 
+                                                                           Common.eActivationType.remote);
                                 }
                             }
-                            else if (Common.eMode.sOff == req.Mode)
+                            else if (Common.eMode.off == req.Mode)
                             {
                                 grabber.Stop();
                                 _app.DistributeGrabberActivationReport(grabber, 
-                                                                       Common.eMode.sOff, 
-                                                                       Common.eActivationType.sInternal);
+                                                                       Common.eMode.off, 
+                                                                       Common.eActivationType.remote);
                             }
                             // The reply is tunnelled back to the requester's IP through the
                             // presence server, and is sent for both on and off requests with the
                             // state after the action.
-                            _app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.sGrabber, req.OriginatorIP, new GrabberActivationResp(Common.eOriginatorType.sGrabber,
+                            _app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.broadcaster, req.OriginatorIP, new GrabberActivationResp(Common.eOriginatorType.broadcaster,
                                                                                                                                                                                        grabber.Guid.ToString().ToUpper(),
                                                                                                                                                                                        grabber.State,
                                                                                                                                                                                        grabber.LastErrorDescription).Serialize()));
@@ -261,7 +261,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-                case (ushort)Net.MessageId.MobileGrabberActivationReq:
+                case (ushort)NetMessage.ID_MOBILE_GRABBER_ACTIVATION_REQ:
                     {
                         MobileGrabberActivationReq req = new MobileGrabberActivationReq(e.Data);
                         if (req.IsValid)
@@ -274,30 +274,30 @@ namespace FenviVo.Grabber
                             Grabber grabber = _app.Grabbers[req.Grabber.ToString().ToUpper()] as Grabber;
 
                             // Start or stop capturing process
-                            if (req.Mode == Common.eMode.sOn)
+                            if (req.Mode == Common.eMode.on)
                             {
-                                if (Common.eGrabberState.sIdle == grabber.State || Common.eGrabberState.sError == grabber.State)
+                                if (Common.eGrabberState.idle == grabber.State || Common.eGrabberState.error == grabber.State)
                                 {
                                     grabber.Profile.SaveCapture = req.Capture;
                                     grabber.Profile.Public = req.Public;
-                                    grabber.Profile.Mode = Common.eGrabberMode.sCapture;
+                                    grabber.Profile.Mode = Common.eGrabberMode.mobile;
 
                                     grabber.Start(_app.Settings.DirectBroadcast, _app.Settings.MediaTransport, true);
 
-                                    _app.DistributeGrabberActivationReport(grabber, Common.eMode.sOn, Common.eActivationType.sInternal);
+                                    _app.DistributeGrabberActivationReport(grabber, Common.eMode.on, Common.eActivationType.remote);
                                 }
                             }
-                            else if (Common.eMode.sOff == req.Mode)
+                            else if (Common.eMode.off == req.Mode)
                             {
                                 grabber.Stop();
                                 _app.DistributeGrabberActivationReport(grabber, 
-                                                                       Common.eMode.sOff, 
-                                                                       Common.eActivationType.sInternal);
+                                                                       Common.eMode.off, 
+                                                                       Common.eActivationType.remote);
                             }
 
-                            _app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.sGrabber, 
+                            _app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.broadcaster, 
                                                                                               req.OriginatorIP, 
-                                                                                              new MobileGrabberActivationResp(Common.eOriginatorType.sGrabber,
+                                                                                              new MobileGrabberActivationResp(Common.eOriginatorType.broadcaster,
                                                                                                                               grabber.Guid,
                                                                                                                               grabber.State,
                                                                                                                               grabber.LastErrorDescription).Serialize()));
@@ -305,7 +305,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-				case (ushort)Net.MessageId.GrabberSetParamStatusReq:
+				case (ushort)NetMessage.ID_SET_GRABBER_PARAM_REQ:
 					{
 						SetGrabberParamReq req = new SetGrabberParamReq(e.Data);
 						if (req.IsValid)
@@ -329,7 +329,7 @@ namespace FenviVo.Grabber
 					}
 					break;
 
-                case (ushort)Net.MessageId.GrabberActivationAllowedResp:
+                case (ushort)NetMessage.ID_GRABBER_ACTIVATION_ALLOWED_RESP:
                     {
                         GrabberActivationAllowedResp resp = new GrabberActivationAllowedResp(e.Data);
                         if (resp.IsValid)
@@ -346,22 +346,22 @@ namespace FenviVo.Grabber
                                 grabber.Start(_app.Settings.DirectBroadcast, _app.Settings.MediaTransport, true);
 
                                 _app.DistributeGrabberActivationReport(grabber, 
-                                                                       Common.eMode.sOn, 
+                                                                       Common.eMode.on, 
                                                                        resp.ActivationType);
                                 _app.DistributeGrabberStatus(grabber);
                             }
                             else
                             {
-                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sNotification, 
+                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification, 
                                                                          new Notification(resp.Reason, 
                                                                                           10000,
-                                                                                          Notification.eType.sBalloon)));
+                                                                                          Notification.eType.tWarning)));
                             }
                         }
                     }
                     break;
 
-                case (ushort)Net.MessageId.MobileSetMediaStreamQualityReq:
+                case (ushort)NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_REQ:
                     {
                         MobileSetMediaStreamQualityReq req = new MobileSetMediaStreamQualityReq(e.Data);
                         if (req.IsValid)
@@ -372,15 +372,15 @@ namespace FenviVo.Grabber
                             Grabber grabber = _app.Grabbers[req.Qality.Cam.ToString().ToUpper()] as Grabber;
                             grabber.FrameStreamQuality = req.Qality;
 
-							_app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.sGrabber,
+							_app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.broadcaster,
 																							  req.OriginatorIP,
-																							  new MobileSetMediaStreamQualityResp(Common.eOriginatorType.sGrabber, grabber.FrameStreamQuality).Serialize()));
+																							  new MobileSetMediaStreamQualityResp(Common.eOriginatorType.broadcaster, grabber.FrameStreamQuality).Serialize()));
 
                         }
                     }
                     break;
 
-                case (ushort)Net.MessageId.ExternalIpResp:
+                case (ushort)NetMessage.ID_EXTERNAL_IP_RESP:
                     {
                         ExternalIpResp req = new ExternalIpResp(e.Data);
                         if (req.IsValid)
@@ -396,7 +396,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 				
-				case (ushort)Net.MessageId.MobileCapturedFilesInfoReq:
+				case (ushort)NetMessage.ID_MOBILE_CAPTURED_FILES_INFO_REQ:
 					{
 						MobileCapturedFilesInfoReq req = new MobileCapturedFilesInfoReq(e.Data);
 						if (req.IsValid)
@@ -428,7 +428,7 @@ namespace FenviVo.Grabber
 																							  grabber.Guid,
 																							  grabber.Profile.SaveCapture,
 																							  grabber.Profile.Public,
-																							  Common.eGrabberState.sError == grabber.State ? grabber.LastErrorDescription : "",
+																							  Common.eGrabberState.error == grabber.State ? grabber.LastErrorDescription : "",
 																							  grabber.LastFrame));
 								}
 								else
@@ -468,20 +468,20 @@ namespace FenviVo.Grabber
 									{
 										// A failing capture folder is logged and skipped, so clips
 										// already collected from other devices are still sent.
-										Generic.Logger.WriteLog(string.Format("{0}: {1}", this, e1.Message), Generic.Logger.Priority.LOW);
-										Generic.Logger.WriteLog(e1.StackTrace, Generic.Logger.Priority.LOW);
+										Generic.Logger.WriteLog(string.Format("{0}: {1}", this, e1.Message), Generic.Logger.LOG_ERROR);
+										Generic.Logger.WriteLog(e1.StackTrace, Generic.Logger.LOG_ERROR);
 									}
 								}
 							}
 
-							_app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.sGrabber,
+							_app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.broadcaster,
 																							  req.OriginatorIP,
-																							  new MobileCapturedFilesInfoResp(Common.eOriginatorType.sGrabber, grabberStatistics, archivedRecords).Serialize()));
+																							  new MobileCapturedFilesInfoResp(Common.eOriginatorType.broadcaster, grabberStatistics, archivedRecords).Serialize()));
 						}
 					}
 					break;
 
-				case (ushort)Net.MessageId.MobileArchivePlayerCmdReq:
+				case (ushort)NetMessage.ID_MOBILE_ARCHIVE_PLAYER_CMD_REQ:
 					{
 						MobileArchivePlayerCmdReq req = new MobileArchivePlayerCmdReq(e.Data);
 						if (req.IsValid)
@@ -512,8 +512,8 @@ namespace FenviVo.Grabber
 									}
 									catch (Exception e1)
 									{
-										Generic.Logger.WriteLog(string.Format("{0}: {1}", this, e1.Message), Generic.Logger.Priority.LOW);
-										Generic.Logger.WriteLog(e1.StackTrace, Generic.Logger.Priority.LOW);
+										Generic.Logger.WriteLog(string.Format("{0}: {1}", this, e1.Message), Generic.Logger.LOG_ERROR);
+										Generic.Logger.WriteLog(e1.StackTrace, Generic.Logger.LOG_ERROR);
 									
 									}
 
@@ -545,17 +545,17 @@ namespace FenviVo.Grabber
 									// Playback goes through the first device with ID -1; each
 									// failure path still sends a response carrying an error text.
 									if (archiveDevice.SetMedia(path, req.Command, req.Position))
-										cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.sGrabber, req.Name, req.Command, "");
+										cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.broadcaster, req.Name, req.Command, "");
 									else
-										cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.sGrabber, req.Name, req.Command, "Archive player failed to perform specified command!");
+										cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.broadcaster, req.Name, req.Command, "Archive player failed to perform specified command!");
 								}
 								else
-									cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.sGrabber, req.Name, req.Command, "Archive player inaccessible!");
+									cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.broadcaster, req.Name, req.Command, "Archive player inaccessible!");
 							}
 							else
-								cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.sGrabber, req.Name, req.Command, "Required file doesn't exist!");
+								cmdResp = new MobileArchivePlayerCmdResp(Common.eOriginatorType.broadcaster, req.Name, req.Command, "Required file doesn't exist!");
 
-							_app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.sGrabber,
+							_app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.broadcaster,
 																							  req.OriginatorIP,
 																							  cmdResp.Serialize()));
 						}
@@ -578,7 +578,7 @@ namespace FenviVo.Grabber
         {
             switch (e.Type)
             {
-                case UIEventArgs.eType.sSignOut:
+                case UIEventArgs.eType.SignOut:
                     {
                         _app.SignOut();
                     }
@@ -603,7 +603,7 @@ namespace FenviVo.Grabber
             }
         }
 
-        public override void HandleErrorEvent(object sender, ErrorEventArgs e)
+        public override void HandleErrorEvent(object sender, FenviVo.Events.ErrorEventArgs e)
         {
         }
 

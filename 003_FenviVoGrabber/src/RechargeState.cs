@@ -26,28 +26,28 @@ namespace FenviVo.Grabber
 
         public override void Init(GrabControl app)
         {
-            Generic.Logger.WriteLog("Entering " + ToString(), Generic.Logger.Priority.INFO);
+            Generic.Logger.WriteLog("Entering " + ToString(), Generic.Logger.LOG_INTERNAL);
 
             _app = app;
             // Scheduled tasks stop on entry so nothing keeps capturing while the service is
             // expired.
             _app.StopScheduledTasks();
 
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sStateChanged, (byte)_state));
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, "Service is expired"));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Service is expired"));
             // Notify user about subscription expiration
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sNotification,
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification,
                                                      new Notification(new UrlLink("Service is expired.\nClick here to recharge.",
                                                                                   string.Format("{0}?login={1}",
                                                                                                 _app.Settings.ClientSettings.RechargeUrl,
                                                                                                 _app.Settings.User.Login)),
                                                                       -1,
-                                                                      Notification.eType.sPopUp)));
+                                                                      Notification.eType.tUrlLink)));
         }
 
         public override void UnInit()
         {
-            Generic.Logger.WriteLog("Leaving " + ToString(), Generic.Logger.Priority.INFO);
+            Generic.Logger.WriteLog("Leaving " + ToString(), Generic.Logger.LOG_INTERNAL);
         }
 
         #endregion
@@ -60,10 +60,10 @@ namespace FenviVo.Grabber
 
             switch (NetMessage.ExtractID(e.Data))
             {
-                case (ushort)Net.MessageId.GrabberPingResp:
+                case (ushort)NetMessage.ID_PING_REPLY:
                     {
                         PingReply resp = new PingReply(e.Data);
-                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.sPresenceServer)
+                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.presence_server)
                         {
                             _app.HandlePingReply(resp);
 
@@ -72,8 +72,8 @@ namespace FenviVo.Grabber
                             // straight to ready, so the full sign-in entry steps repeat.
                             switch (resp.UserAccountStatus)
                             {
-                                case eUserAccountStatus.sServiceAboutToExpire:
-                                case eUserAccountStatus.sServiceOn:
+                                case eUserAccountStatus.sAboutToExpire:
+                                case eUserAccountStatus.sValid:
                                     {
                                         _app.SetState(AuthenticationState.GetInstance());
                                     }
@@ -81,13 +81,13 @@ namespace FenviVo.Grabber
 
                                 // An account that is still expired matches no case and keeps this
                                 // state, so the next ping checks it again.
-                                case eUserAccountStatus.sServiceDisabled:
+                                case eUserAccountStatus.sDisabled:
                                     {
                                         _app.SetState(DisabledState.GetInstance());
                                     }
                                     break;
 
-                                case eUserAccountStatus.sUserNotFound:
+                                case eUserAccountStatus.sNotRegistered:
                                     {
                                         _app.SetState(RegistrationState.GetInstance());
                                     }
@@ -103,7 +103,7 @@ namespace FenviVo.Grabber
         {
             switch (e.Type)
             {
-                case UIEventArgs.eType.sSignOut:
+                case UIEventArgs.eType.SignOut:
                     {
                         _app.SignOut();
                     }

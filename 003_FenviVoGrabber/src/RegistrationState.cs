@@ -26,7 +26,7 @@ namespace FenviVo.Grabber
 
         public override void Init(GrabControl app)
         {
-            Generic.Logger.WriteLog("Entering " + ToString(), Generic.Logger.Priority.INFO);
+            Generic.Logger.WriteLog("Entering " + ToString(), Generic.Logger.LOG_INTERNAL);
 
             _app = app;
 
@@ -35,8 +35,8 @@ namespace FenviVo.Grabber
             _app.Settings.User.Login    = "";
             _app.Settings.User.Password = "";
 
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sStateChanged, (byte)_state));
-            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, "Welcome to FenviVo, please register"));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
+            _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Welcome to FenviVo, please register"));
         }
 
         public override void UnInit()
@@ -45,7 +45,7 @@ namespace FenviVo.Grabber
             // authentication request when the state is left.
             _message = null;
             StopControlTimer();
-            Generic.Logger.WriteLog("Leaving " + ToString(), Generic.Logger.Priority.INFO);
+            Generic.Logger.WriteLog("Leaving " + ToString(), Generic.Logger.LOG_INTERNAL);
         }
 
         #endregion
@@ -58,29 +58,29 @@ namespace FenviVo.Grabber
 
             switch (NetMessage.ExtractID(e.Data))
             {
-                case (ushort)Net.MessageId.GrabberPingResp:
+                case (ushort)NetMessage.ID_PING_REPLY:
                     {
                         PingReply resp = new PingReply(e.Data);
-                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.sPresenceServer)
+                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.presence_server)
                         {
                             _app.HandlePingReply(resp);
                         }
                     }
                     break;
 
-                case (ushort)Net.MessageId.GrabberRegistrationResp:
+                case (ushort)NetMessage.ID_REGISTRATION_RESP:
                     {
                         RegistrationResp req = new RegistrationResp(e.Data);
 
                         // Replies not from the presence server, or that fail validation, are
                         // ignored, and the control timer keeps resending.
-                        if (!req.IsValid || req.OriginatorType != Common.eOriginatorType.sPresenceServer)
+                        if (!req.IsValid || req.OriginatorType != Common.eOriginatorType.presence_server)
                             break;
 
                         switch (req.UserAccountStatus)
                         {
-                            case eUserAccountStatus.sServiceAboutToExpire:
-                            case eUserAccountStatus.sServiceOn:
+                            case eUserAccountStatus.sAboutToExpire:
+                            case eUserAccountStatus.sValid:
                                 {
                                     // Settings are saved before the switch, so the newly
                                     // registered credentials persist even though authentication
@@ -94,22 +94,22 @@ namespace FenviVo.Grabber
                             // the UI is told so it can re-enable input.
                             default:
                                 StopControlTimer();
-                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, req.ErrorDescription));
-                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sNotification, new Notification(req.ErrorDescription, 10000, Notification.eType.sMessageBox)));
-                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sAuthenticationFailed));
+                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, req.ErrorDescription));
+                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(req.ErrorDescription, 10000, Notification.eType.tError)));
+                                _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.waitReg));
                                 break;
                         }
                     }
                     break;
 
-                case (ushort)Net.MessageId.GrabberAuthenticationResp:
+                case (ushort)NetMessage.ID_AUTHENTICATION_RESP:
                     {
                         AuthenticationResp resp = new AuthenticationResp(e.Data);
-                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.sPresenceServer)
+                        if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.presence_server)
                         {
                             switch (resp.Result)
                             {
-                                case eAuthenticationResult.sOk:
+                                case eAuthenticationResult.rOk:
                                     {
                                         // The authenticated flag is set before entering
                                         // ReadyState, whose Init saves settings and would persist
@@ -121,9 +121,9 @@ namespace FenviVo.Grabber
 
                                 default:
                                     {
-                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, resp.ErrorDescription));
-                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sNotification, new Notification(resp.ErrorDescription, Notification.eType.sMessageBox)));
-                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sAuthenticationFailed));
+                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, resp.ErrorDescription));
+                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.notification, new Notification(resp.ErrorDescription, Notification.eType.tError)));
+                                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.waitReg));
                                         // The timer stops after the failure is reported, so the
                                         // rejected credentials are not sent again.
                                         StopControlTimer();
@@ -140,20 +140,20 @@ namespace FenviVo.Grabber
         {
             switch (e.Type)
             {
-                case UIEventArgs.eType.sRegister:
+                case UIEventArgs.eType.Register:
                     {
-                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, "Registering, please wait..."));
-                        _message = new RegistrationReq(Common.eOriginatorType.sGrabber, _app.Settings.User);
+                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Registering, please wait..."));
+                        _message = new RegistrationReq(Common.eOriginatorType.broadcaster, _app.Settings.User);
                         // Registration is resent every 10 seconds and authentication every 5; each
                         // new request replaces _message, so only the latest one is repeated.
                         StartControlTimer(0, 10000);
                     }
                     break;
 
-                case UIEventArgs.eType.sAuthenticate:
+                case UIEventArgs.eType.SignIn:
                     {
-                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.sUpdateMessage, "Authenticating, please wait..."));
-                        _message = new AuthenticationReq(Common.eOriginatorType.sGrabber, _app.Settings.User);
+                        _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Authenticating, please wait..."));
+                        _message = new AuthenticationReq(Common.eOriginatorType.broadcaster, _app.Settings.User);
                         StartControlTimer(0, 5000);
                     }
                     break;

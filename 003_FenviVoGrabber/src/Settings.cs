@@ -60,7 +60,7 @@ namespace FenviVo.Grabber
 			_isAuthenticated = false;
 			_clientSettings = null;
 			_directBroadcast = false;
-			_mediaTransport = eTransport.BINARY;
+			_mediaTransport = eTransport.tcp;
 			_clientSettingsUrl = "";
 			_ipSettingsUrl = "";
 			_checkForUpdateOnStartup = true;
@@ -76,7 +76,7 @@ namespace FenviVo.Grabber
 			_user = new UserInfo();
 			// The presence server type follows the signaling channel: TCP gets a PresenceServer,
 			// anything else a DedicatedServer.
-			if ( this._clientSettings.SignalingChannel.Equals(eTransport.TCP) )
+			if ( this._clientSettings.SignalingChannel.Equals(eTransport.tcp) )
 			{
 				_presenceServer = new PresenceServer("", "");
 			}
@@ -128,7 +128,7 @@ namespace FenviVo.Grabber
 						this.Guid);
 
 					// Every loaded account gets this level; the file stores no level.
-					this._user.Level = UserInfo.eLevel.EM;
+					this._user.Level = UserInfo.eLevel.lClientAdmin;
 
 					if ( iVersion >= 2 )
 					{
@@ -141,17 +141,17 @@ namespace FenviVo.Grabber
 					this._ipSettingsUrl           = Util.GetXmlNodeData(doc, "/grab/ip_settings_url");
 					this._clientSettingsUrl       = Util.GetXmlNodeData(doc, "/grab/client_settings_url");
 
-					// Rebuilt from the loaded address and login; the presence server keeps the
-					// type chosen in the constructor until ClientSettings is set.
-					this._clientSettings          = new ClientSettings(this._clientSettingsUrl, this._user.Login);
+					// Rebuilt from the loaded address and login; setting the property also rebuilds
+					// the presence server from the loaded ip_settings_url and login.
+					this.ClientSettings           = new ClientSettings(this._clientSettingsUrl, this._user.Login);
 					Logger.Type                   = this._clientSettings.LogLevel;
 
 					bRes = true;
 				}
 				catch (Exception exc)
 				{
-					Logger.WriteLog(exc.Message, (uint) Logger.eLevel.SECURITY);
-					Logger.WriteLog(exc.StackTrace, (uint) Logger.eLevel.SECURITY);
+					Logger.WriteLog(exc.Message, (uint) Logger.LOG_ERROR);
+					Logger.WriteLog(exc.StackTrace, (uint) Logger.LOG_ERROR);
 				}
 			}
 
@@ -214,8 +214,8 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(exc.Message, (uint) Logger.eLevel.SECURITY);
-				Logger.WriteLog(exc.StackTrace, (uint) Logger.eLevel.SECURITY);
+				Logger.WriteLog(exc.Message, (uint) Logger.LOG_ERROR);
+				Logger.WriteLog(exc.StackTrace, (uint) Logger.LOG_ERROR);
 			}
 
 			return bRes;
@@ -230,8 +230,8 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(exc.Message, (uint) Logger.eLevel.SECURITY);
-				Logger.WriteLog(exc.StackTrace, (uint) Logger.eLevel.SECURITY);
+				Logger.WriteLog(exc.Message, (uint) Logger.LOG_ERROR);
+				Logger.WriteLog(exc.StackTrace, (uint) Logger.LOG_ERROR);
 			}
 			return bRes;
 		}
@@ -261,7 +261,7 @@ namespace FenviVo.Grabber
 				_clientSettings = value; 
 				// Uses the current settings address and login, so load the file first to build the
 				// server from saved values.
-				if ( this._clientSettings.SignalingChannel.Equals(eTransport.TCP) )
+				if ( this._clientSettings.SignalingChannel.Equals(eTransport.tcp) )
 				{
 					_presenceServer = new PresenceServer(this._ipSettingsUrl, this._user.Login);
 				}

@@ -7,7 +7,7 @@ namespace FenviVo.Grabber
 	/// </summary>
 	public class UserAccountStatusChnagedNotification
 	{
-		private eUserAccountStatus	_status = eUserAccountStatus.OK;
+		private eUserAccountStatus	_status = eUserAccountStatus.sValid;
 		private string				_description = "";
 
 		public UserAccountStatusChnagedNotification(eUserAccountStatus status)
