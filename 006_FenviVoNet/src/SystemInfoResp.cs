@@ -33,8 +33,6 @@ namespace FenviVo.Net
             if (finger > 0 && ((msg.Length - finger) > 0))
             {
                 _info = XmlToData(msg, finger, msg.Length - finger);
-                // XmlToData as shown always returns null, so a message read from bytes leaves Info
-                // null and stays invalid.
                 _isValid = (null != _info);
 
                 return finger;
@@ -111,7 +109,7 @@ namespace FenviVo.Net
                 doc.XmlResolver = null;
                 string xml = (System.Text.Encoding.UTF8.GetString(raw, index, count));
                 doc.LoadXml(xml);
-
+                result = new SystemInfo(doc.DocumentElement.InnerXml);
             }
             catch (Exception ex)
             {
