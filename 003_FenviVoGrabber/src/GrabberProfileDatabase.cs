@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using FenviVo.Events;
 using FenviVo.Common;
@@ -55,7 +56,7 @@ namespace FenviVo.Grabber
 					foreach(XmlNode grabberProfileNode in grabbers)
 					{
 						GetXmlNodeData(grabberProfileNode, NODE_ENCODER_PROFILE);
-						res.Add(
+						GrabberProfile profile =
 							new GrabberProfile(
 							Util.GetXmlNodeData(grabberProfileNode, NODE_ALIAS),
 							Util.GetXmlNodeData(grabberProfileNode, NODE_MIN_FREE_DRIVE_SPACE_MB, 100),
@@ -64,7 +65,15 @@ namespace FenviVo.Grabber
 							Util.GetXmlNodeData(grabberProfileNode, NODE_ID, -1),
 							Util.GetXmlNodeData(grabberProfileNode, NODE_GRABBER),
 							(eGrabberMode)Util.GetXmlNodeData(grabberProfileNode, NODE_MODE, (byte)eGrabberMode.mobile),
-							Util.GetXmlNodeData(grabberProfileNode, NODE_PUBLIC, false)));
+							Util.GetXmlNodeData(grabberProfileNode, NODE_PUBLIC, false));
+						// A missing or unreadable time stays 00:00:00.
+						DateTime time;
+						DateTime.TryParse(GetXmlNodeData(grabberProfileNode, NODE_ON), CultureInfo.InvariantCulture, DateTimeStyles.None, out time);
+						profile.On = time;
+						DateTime.TryParse(GetXmlNodeData(grabberProfileNode, NODE_OFF), CultureInfo.InvariantCulture, DateTimeStyles.None, out time);
+						profile.Off = time;
+						profile.AlwaysOn = Util.GetXmlNodeData(grabberProfileNode, NODE_ALWAYS_ON, false);
+						res.Add(profile);
 					}
 				} 
 				catch(Exception e)
@@ -77,8 +86,8 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
-		/// The file is rebuilt from the list each time, so on and off times and other fields not
-		/// written here are not kept.
+		/// The file is rebuilt from the list each time, so fields not written here (the encoder
+		/// profile) are not kept.
 		/// </summary>
 		public bool Save(ArrayList profiles)
 		{
@@ -124,6 +133,18 @@ namespace FenviVo.Grabber
 
 					gpc = doc.CreateElement(NODE_GRABBER);
 					gpc.InnerText = profile.Grabber;
+					gp.AppendChild(gpc);
+
+					gpc = doc.CreateElement(NODE_ON);
+					gpc.InnerText = Util.DateTimeToISO(profile.On);
+					gp.AppendChild(gpc);
+
+					gpc = doc.CreateElement(NODE_OFF);
+					gpc.InnerText = Util.DateTimeToISO(profile.Off);
+					gp.AppendChild(gpc);
+
+					gpc = doc.CreateElement(NODE_ALWAYS_ON);
+					gpc.InnerText = profile.AlwaysOn.ToString();
 					gp.AppendChild(gpc);
 				}
 				
