@@ -35,18 +35,20 @@ namespace FenviVo.Stubs
 		public const string COUNTRIES = "countries.xml";
 		public const string SERVICE_POLICY = "service_policy.xml";
 
-		public int HttpPort = 17080;
-		public int PresencePort = 17000;
+		public int HttpPort = 7080;
+		public int PresencePort = 7000;
 		public eTransport SignalingTransport = eTransport.udp;
 		/// <summary>The Grabber's own UDP port, named in the client settings document.</summary>
-		public int SignalingPort = 17001;
-		public int MediaBasePort = 17200;
+		public int SignalingPort = 7001;
+		public int MediaBasePort = 5556;
 		public eTransport MediaTransport = eTransport.tcp;
+		public bool DirectBroadcast = false;
+		public string ConnTesterUrl = "http://127.0.0.1:8090/conn_test";
 		public int PingFreq = 2000;
 		public int ServerAbsenceTimeout = 6000;
-		public IPEndPoint Media = new IPEndPoint(IPAddress.Loopback, 17300);
-		public IPEndPoint MobileMediaBroadcaster = new IPEndPoint(IPAddress.Loopback, 17300);
-		public IPEndPoint MobileMediaClient = new IPEndPoint(IPAddress.Loopback, 17301);
+		public IPEndPoint Media = new IPEndPoint(IPAddress.Loopback, 7012);
+		public IPEndPoint MobileMediaBroadcaster = new IPEndPoint(IPAddress.Loopback, 7010);
+		public IPEndPoint MobileMediaClient = new IPEndPoint(IPAddress.Loopback, 7011);
 
 		private Version _latestVersion = new Version(1, 0, 0, 0);
 		private bool _newerVersionRequired = false;
@@ -432,7 +434,7 @@ namespace FenviVo.Stubs
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml("<settings/>");
 			AppendNode(doc, "log_level", ulong.MaxValue.ToString());
-			AppendNode(doc, "direct_broadcast", false.ToString());
+			AppendNode(doc, "direct_broadcast", DirectBroadcast.ToString());
 			AppendNode(doc, "signaling_transport", ((int)SignalingTransport).ToString());
 			AppendNode(doc, "signaling_port", SignalingPort.ToString());
 			AppendNode(doc, "ping_freq", PingFreq.ToString());
@@ -445,7 +447,7 @@ namespace FenviVo.Stubs
 			AppendNode(doc, "latest_grabber", BaseUrl + "/latest_grabber");
 			AppendNode(doc, "latest_grabber_version", version);
 			AppendNode(doc, "latest_remote_access", BaseUrl + "/latest_remote_access");
-			AppendNode(doc, "conn_tester", BaseUrl + "/conn_tester");
+			AppendNode(doc, "conn_tester", ConnTesterUrl);
 			AppendNode(doc, "conn_timeout_ms", "3000");
 			AppendNode(doc, "stream_frame/size/width", "320");
 			AppendNode(doc, "stream_frame/size/height", "240");

@@ -12,7 +12,8 @@ namespace FenviVo.Stubs
 		private const string USAGE =
 			"mono FenviVo.PresenceStub.exe [--http PORT] [--presence PORT] [--signaling udp|tcp] [--signaling-port PORT]\n" +
 			"    [--media-base-port PORT] [--media-transport tcp|udp] [--media HOST:PORT]\n" +
-			"    [--media-broadcaster HOST:PORT] [--media-client HOST:PORT] [--grabber-xml FILE]";
+			"    [--media-broadcaster HOST:PORT] [--media-client HOST:PORT] [--direct-broadcast true|false] [--conn-tester URL]\n" +
+			"    [--grabber-xml FILE]";
 
 		public static int Main(string[] args)
 		{
@@ -35,6 +36,8 @@ namespace FenviVo.Stubs
 						case "--media": stub.Media = new Server(value).EndPoint; break;
 						case "--media-broadcaster": stub.MobileMediaBroadcaster = new Server(value).EndPoint; break;
 						case "--media-client": stub.MobileMediaClient = new Server(value).EndPoint; break;
+						case "--direct-broadcast": stub.DirectBroadcast = bool.Parse(value); break;
+						case "--conn-tester": stub.ConnTesterUrl = value; break;
 						case "--grabber-xml": grabberXml = value; break;
 						default: throw new ArgumentException(args[i]);
 					}
