@@ -184,6 +184,8 @@ namespace FenviVo.Generic
 		/// </summary>
 		public static Image Scale(Image img, int width, int height)
 		{
+			if (img == null || width <= 0 || height <= 0)
+				return null;
 			Bitmap bmp = new Bitmap(width, height);
 			using (Graphics g = Graphics.FromImage(bmp))
 			{
