@@ -556,9 +556,9 @@ namespace FenviVo.Grabber
 
 					DistributeFrame(bmp, DateTime.Now.Ticks);
 
-					// bmp wraps buf, which the finally block frees right after this. _lastFrame
-					// therefore keeps a Bitmap whose pixel memory has already been released.
-					_lastFrame = bmp;
+					// bmp wraps buf, which the finally block frees right after this, so _lastFrame
+					// keeps a copy with its own pixel memory.
+					_lastFrame = new Bitmap(bmp);
 				}
 				catch (Exception e)
 				{
@@ -638,9 +638,9 @@ namespace FenviVo.Grabber
 		/// <returns>True is grabber is acting as a client, False otherwise.</returns>
 		protected bool IsClientMode()
 		{
-			// Client mode depends only on whether an endpoint was given, not on the serverMode
-			// flag. UDP server mode also sets _endpoint, so it counts as client mode here too.
-			return _endpoint != null;
+			// Client mode is the opposite of the serverMode flag given to Start; _endpoint is set
+			// in both modes.
+			return !_serverMode;
 		}
 
 		/// <summary>
@@ -722,8 +722,8 @@ namespace FenviVo.Grabber
 					else
 					{
 						Logger.WriteLog(String.Format("FrameEncoder refused to add client {0} due to invalid cam GUID", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
-						// The refusal uses _commHandler, which is null in TCP server mode.
-						_commHandler.SendTo(new CamConnResp(eOriginatorType.broadcaster, "Requested cam not found.").Serialize(), e.RemoteEndPoint);
+						// The refusal goes through the requester's own handle, as the reply above does.
+						if (GetCommHandler(e.RemoteEndPoint) != null) GetCommHandler(e.RemoteEndPoint).SendTo(new CamConnResp(eOriginatorType.broadcaster, "Requested cam not found.").Serialize(), e.RemoteEndPoint);
 					}
 					break;
 			}

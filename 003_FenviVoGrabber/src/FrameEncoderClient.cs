@@ -39,6 +39,8 @@ namespace FenviVo.Grabber
 			_quality = quality;
 			_frameSize = frameSize;
 			_packetLength = packetLength;
+			// A new client counts as seen, so UDP frames flow before its first PAUSE/RESUME.
+			_lastSeen = DateTime.Now;
 
 			foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
 			{
