@@ -410,7 +410,9 @@ namespace FenviVo.Grabber
 			switch (e.Type)
 			{
 				case GrabberProfileEventArgs.eType.capture_activated:
-					StartFileCapturer();
+					// Frames are written only while broadcasting, and Start opens the file when it
+					// begins; a file opened while idle would take the name Start needs a moment later.
+					if (_captureTimer != null) StartFileCapturer();
 					break;
 				case GrabberProfileEventArgs.eType.capture_deactivated:
 					_capturer.Stop();

@@ -1,0 +1,253 @@
+using System;
+using System.IO;
+using System.Net;
+using FenviVo.Common;
+using FenviVo.Events;
+using FenviVo.Generic;
+using FenviVo.Grabber;
+using FenviVo.Net;
+using FenviVo.Stubs;
+using Xunit;
+using GrabberDevice = FenviVo.Grabber.Grabber;
+
+namespace FenviVo.Tests.Broadcast
+{
+	/// <summary>
+	/// The broadcasting jobs, each end to end through GrabControl against the presence and media
+	/// server stand-ins.
+	/// </summary>
+	public class BroadcastJobTests
+	{
+		/// <summary>
+		/// Start asks the presence server, which allows it; frames reach the media server over the
+		/// transport the ping reply names, the tray icon shows the broadcast; Stop ends it.
+		/// </summary>
+		[Theory]
+		[InlineData(eTransport.tcp)]
+		[InlineData(eTransport.udp)]
+		public void StartAndStop_StreamFramesToTheMediaServer(eTransport transport)
+		{
+			using (BroadcastRun run = new BroadcastRun(transport, false))
+			{
+				GrabControl control = run.Start();
+				GrabberDevice cam = run.Camera(0);
+
+				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
+				Assert.True(run.Media.WaitFrames(cam.Guid, 2, 15000));
+				Assert.Equal(eGrabberState.running, cam.State);
+				Assert.Equal(transport != eTransport.tcp, !run.Media.GetCamera(cam.Guid).Tcp);
+				byte[] jpeg = run.Media.GetLastFrame(cam.Guid);
+				Assert.Equal(new byte[] { 0xFF, 0xD8 }, new byte[] { jpeg[0], jpeg[1] });
+				Assert.True(run.Reported(UICallbackEventArgs.eType.mode, (byte)0));
+
+				cam.Stop();
+				control.DistributeGrabberActivationReport(cam, eMode.off, eActivationType.local);
+				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
+				Assert.True(run.Reported(UICallbackEventArgs.eType.mode, (byte)1));
+				int frames = run.Media.GetCamera(cam.Guid).Frames;
+				System.Threading.Thread.Sleep(1500);
+				Assert.Equal(frames, run.Media.GetCamera(cam.Guid).Frames);
+			}
+		}
+
+		/// <summary>
+		/// With direct broadcast allowed and the external address this host's, the Grabber serves
+		/// viewers itself: a viewer that asks for the camera gets its frames; one that asks for
+		/// another camera is told so.
+		/// </summary>
+		[Fact]
+		public void DirectBroadcast_ServesTheViewerThatAsksForTheCamera()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, true))
+			{
+				GrabControl control = run.Start();
+				Assert.True(control.Settings.DirectBroadcast);
+				GrabberDevice cam = run.Camera(0);
+				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
+				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.running, 10000));
+				Assert.Equal("fenvivo://127.0.0.1:" + run.MediaBasePort, cam.Profile.PublishingPoint);
+
+				IPEndPoint grabber = new IPEndPoint(IPAddress.Loopback, run.MediaBasePort);
+				ViewerClient viewer = new ViewerClient(grabber, cam.Guid, null);
+				ViewerClient stranger = new ViewerClient(grabber, Guid.NewGuid(), null);
+				try
+				{
+					Assert.True(viewer.Connect(65535, BroadcastRun.LOGIN));
+					Assert.True(viewer.WaitFrames(2, 10000));
+					Assert.True(viewer.Answer.Success);
+					Assert.NotNull(Util.ByteArray2Image(viewer.LastFrame));
+					Assert.Null(run.Media.GetCamera(cam.Guid));
+
+					Assert.True(stranger.Connect(65535, BroadcastRun.LOGIN));
+					Assert.True(BroadcastRun.WaitFor(() => stranger.Answer != null, 5000));
+					Assert.False(stranger.Answer.Success);
+					Assert.Equal("Requested cam not found.", stranger.Answer.Description);
+				}
+				finally
+				{
+					viewer.Close();
+					stranger.Close();
+				}
+			}
+		}
+
+		/// <summary>
+		/// The presence server starts and stops a camera (GrabberActivationReq and the mobile
+		/// MobileGrabberActivationReq); each answer comes back through TunnelTransporter.
+		/// </summary>
+		[Fact]
+		public void PresenceServerStartsAndStopsACamera_AnswerTunnelledBack()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, false))
+			{
+				run.Start();
+				GrabberDevice cam = run.Camera(0);
+				string guid = cam.Guid.ToString().ToUpper();
+
+				GrabberActivationResp on = new GrabberActivationResp(run.Ask(new GrabberActivationReq(eOriginatorType.presence_server, run.Requester, guid, eMode.on, false, true), NetMessage.ID_GRABBER_ACTIVATION_RESP));
+				Assert.True(on.IsValid);
+				Assert.True(run.Media.WaitFrames(cam.Guid, 1, 10000));
+				Assert.True(cam.Profile.Public);
+				new GrabberActivationResp(run.Ask(new GrabberActivationReq(eOriginatorType.presence_server, run.Requester, guid, eMode.off, false, false), NetMessage.ID_GRABBER_ACTIVATION_RESP));
+				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
+
+				// The answer holds the camera GUID after the 3-byte header.
+				byte[] mobile = run.Ask(new MobileGrabberActivationReq(eOriginatorType.mobile, run.Requester, cam.Guid, false, false), NetMessage.ID_MOBILE_GRABBER_ACTIVATION_RESP);
+				byte[] sent = new byte[16];
+				Array.Copy(mobile, 3, sent, 0, 16);
+				Assert.Equal(cam.Guid, new Guid(sent));
+				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.running, 10000));
+				run.Ask(new MobileGrabberActivationReq(eOriginatorType.mobile, run.Requester, cam.Guid), NetMessage.ID_MOBILE_GRABBER_ACTIVATION_RESP);
+				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
+				Assert.True(BroadcastRun.WaitFor(() => run.Presence.ActivationReports.Count == 4, 5000));
+			}
+		}
+
+		/// <summary>
+		/// Asked for its status, the Grabber sends every camera's state with a JPEG preview of a
+		/// streaming camera at the preview size.
+		/// </summary>
+		[Fact]
+		public void StatusRequest_AnsweredWithStateAndPreview()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, false))
+			{
+				GrabControl control = run.Start();
+				GrabberDevice cam = run.Camera(0);
+				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
+				Assert.True(run.Media.WaitFrames(cam.Guid, 1, 10000));
+
+				GrabberStatusResp before = run.Presence.GetGrabberStatus(BroadcastRun.LOGIN);
+				Assert.True(run.Presence.SendToGrabber(BroadcastRun.LOGIN, new GrabberStatusReq(eOriginatorType.presence_server, "", run.Requester)));
+				Assert.True(BroadcastRun.WaitFor(() => run.Presence.GetGrabberStatus(BroadcastRun.LOGIN) != before, 5000));
+				GrabberStatus status = null;
+				foreach (GrabberStatus s in run.Presence.GetGrabberStatus(BroadcastRun.LOGIN).GrabberStatus)
+				{
+					if (s.Guid == cam.Guid) status = s;
+				}
+				Assert.Equal(eGrabberState.running, status.State);
+				Assert.Equal(control.ClientSettings.PreviewFrameSize, status.Preview.Size);
+			}
+		}
+
+		/// <summary>
+		/// SetGrabberParamReq changes mode, public and capture; MobileSetMediaStreamQualityReq
+		/// changes the stream's frame rate and JPEG quality and is answered through the tunnel.
+		/// </summary>
+		[Fact]
+		public void ParameterAndQualityRequests_ChangeTheCamera()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, false))
+			{
+				run.Start();
+				GrabberDevice cam = run.Camera(0);
+				cam.Profile.CaptureDir = Path.Combine(run.Dir, "capture");
+				Directory.CreateDirectory(cam.Profile.CaptureDir);
+
+				Assert.True(run.Presence.SendToGrabber(BroadcastRun.LOGIN, new SetGrabberParamReq(eOriginatorType.presence_server, run.Requester, cam.Guid.ToString().ToUpper(), true, true, eGrabberMode.web)));
+				Assert.True(BroadcastRun.WaitFor(() => cam.Profile.SaveCapture, 5000));
+				Assert.True(cam.Profile.Public);
+				Assert.Equal(eGrabberMode.web, cam.Profile.Mode);
+
+				MobileSetMediaStreamQualityResp resp = new MobileSetMediaStreamQualityResp(run.Ask(new MobileSetMediaStreamQualityReq(eOriginatorType.mobile, new FrameStreamQuality(10, 55, cam.Guid), run.Requester), NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_RESP));
+				Assert.Equal(10, resp.Qality.FrameRate);
+				Assert.Equal(55, resp.Qality.ImagePercentage);
+				Assert.Equal(10, cam.FrameStreamQuality.FrameRate);
+				Assert.Equal(55, cam.FrameStreamQuality.ImagePercentage);
+			}
+		}
+
+		/// <summary>
+		/// With capture on in the profile, a broadcast is recorded to a .lsm file in the capture
+		/// folder that the program's reader plays back.
+		/// </summary>
+		[Fact]
+		public void CaptureOn_RecordsTheBroadcastToAnLsmFile()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, false))
+			{
+				GrabControl control = run.Start();
+				GrabberDevice cam = run.Camera(0);
+				string folder = Path.Combine(run.Dir, "capture");
+				Directory.CreateDirectory(folder);
+				cam.Profile.CaptureDir = folder;
+				cam.Profile.SaveCapture = true;
+
+				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
+				Assert.True(run.Media.WaitFrames(cam.Guid, 2, 10000));
+				cam.Stop();
+				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
+
+				string[] clips = Directory.GetFiles(folder, "*.lsm");
+				Assert.Single(clips);
+				CaptureFileReader reader = new CaptureFileReader();
+				Assert.True(reader.Start(clips[0]));
+				Assert.Equal(5, reader.FrameRate);
+				Assert.True(reader.FramesCount >= 2);
+				Assert.NotNull(Util.ByteArray2Image(reader.ReadNext()));
+				reader.Stop();
+			}
+		}
+
+		/// <summary>
+		/// The clips of the capture folders are listed; play, pause, position and stop stream a
+		/// clip's frames through the archive device; a clip that does not exist gets an error text.
+		/// </summary>
+		[Fact]
+		public void ArchiveRequests_ListAndPlayTheRecordedClips()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, false))
+			{
+				run.Start();
+				GrabberDevice archive = run.Camera(SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID);
+				run.Camera(0).Profile.CaptureDir = Path.Combine(run.Dir, "capture");
+				BroadcastRun.WriteClip(run.Camera(0).Profile.CaptureDir, "clip", 200);
+
+				MobileCapturedFilesInfoResp list = new MobileCapturedFilesInfoResp(run.Ask(new MobileCapturedFilesInfoReq(eOriginatorType.mobile, run.Requester), NetMessage.ID_MOBILE_CAPTURED_FILES_INFO_RESP));
+				Assert.Equal(archive.Guid, list.Device.Guid);
+				CaptureInfo clip = (CaptureInfo)Assert.Single(list.Info);
+				Assert.EndsWith("clip", clip.Name);
+				Assert.Equal(40000, clip.Duration);
+
+				Assert.Equal("", Command(run, "clip", ePlayerCommand.play, 0).ErrorDescription);
+				Assert.True(run.Media.WaitFrames(archive.Guid, 2, 10000));
+				Assert.Equal("", Command(run, "clip", ePlayerCommand.pause, 0).ErrorDescription);
+				int paused = run.Media.GetCamera(archive.Guid).Frames;
+				System.Threading.Thread.Sleep(1500);
+				Assert.Equal(paused, run.Media.GetCamera(archive.Guid).Frames);
+				Assert.Equal("", Command(run, "clip", ePlayerCommand.set_position, 100).ErrorDescription);
+				Assert.True(run.Media.WaitFrames(archive.Guid, paused + 1, 5000));
+				Assert.Equal("", Command(run, "clip", ePlayerCommand.stop, 0).ErrorDescription);
+
+				Assert.Equal("Required file doesn't exist!", Command(run, "nothing", ePlayerCommand.play, 0).ErrorDescription);
+			}
+		}
+
+		private static MobileArchivePlayerCmdResp Command(BroadcastRun run, string clip, ePlayerCommand command, long position)
+		{
+			MobileArchivePlayerCmdResp resp = new MobileArchivePlayerCmdResp(run.Ask(new MobileArchivePlayerCmdReq(eOriginatorType.mobile, run.Requester, clip, command, position), NetMessage.ID_MOBILE_ARCHIVE_PLAYER_CMD_RESP));
+			Assert.Equal(command, resp.Command);
+			return resp;
+		}
+	}
+}
