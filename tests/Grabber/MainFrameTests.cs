@@ -1,0 +1,112 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using FenviVo.Grabber;
+using FenviVo.Tests.GrabberCore;
+using Xunit;
+
+namespace FenviVo.Tests.GrabberUI
+{
+	/// <summary>
+	/// Runs the Grabber's window as Main does (Application.Run(new MainFrame())) on its own STA
+	/// thread, in a GrabberRun working folder, and hands each tick of a UI timer to the test.
+	/// </summary>
+	internal static class MainFrameRun
+	{
+		public static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		public static string Status(MainFrame form)
+		{
+			return Field<StatusBarPanel>(form, "_statusBarPanelInfo").Text;
+		}
+
+		public static MenuItem FileMenu(MainFrame form, string text)
+		{
+			foreach (MenuItem item in form.Menu.MenuItems[0].MenuItems)
+			{
+				if (item.Text == text) return item;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// onTick runs on the UI thread every 100 ms until it returns true. The window must end
+		/// within the time limit.
+		/// </summary>
+		public static MainFrame Run(Func<MainFrame, bool> onTick, int seconds)
+		{
+			MainFrame form = null;
+			Exception error = null;
+			Thread ui = new Thread(delegate()
+			{
+				try
+				{
+					form = new MainFrame();
+					System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+					timer.Interval = 100;
+					timer.Tick += delegate
+					{
+						timer.Stop();
+						try
+						{
+							if (!onTick(form)) timer.Start();
+						}
+						catch (Exception e)
+						{
+							error = e;
+							Application.Exit();
+						}
+					};
+					timer.Start();
+					Application.Run(form);
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+			});
+			ui.SetApartmentState(ApartmentState.STA);
+			ui.Start();
+			Assert.True(ui.Join(seconds * 1000), "the Grabber window did not end");
+			if (error != null) throw new Exception("UI thread failed", error);
+			return form;
+		}
+	}
+
+	public class MainFrameTests
+	{
+		[Fact]
+		public void Start_ShowsIconsAndConnecting_AndFileExitEndsIt()
+		{
+			using (new GrabberRun())
+			{
+				GrabControl control = null;
+				string status = null;
+				NotifyIcon tray = null;
+				DateTime deadline = DateTime.Now.AddSeconds(20);
+				MainFrame form = MainFrameRun.Run(delegate(MainFrame f)
+				{
+					status = MainFrameRun.Status(f);
+					if (status != "Connecting..." && DateTime.Now < deadline) return false;
+					control = f.Control;
+					tray = MainFrameRun.Field<NotifyIcon>(f, "_taskbarIcon");
+					Assert.NotNull(tray.Icon);
+					Assert.NotNull(MainFrameRun.Field<StatusBarPanel>(f, "_statusBarPanelConnectivity").Icon);
+					Assert.NotNull(MainFrameRun.Field<StatusBarPanel>(f, "_statusBarPanelSettings").Icon);
+					MainFrameRun.FileMenu(f, "E&xit").PerformClick();
+					return true;
+				}, 40);
+
+				Assert.Equal("Connecting...", status);
+				Assert.NotNull(control);
+				// Exit closed the window, and its teardown destroyed the controller.
+				Assert.True(form.IsDisposed);
+				Assert.Null(form.Control);
+			}
+		}
+	}
+}
