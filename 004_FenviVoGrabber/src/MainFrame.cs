@@ -131,6 +131,7 @@ namespace FenviVo.Grabber
 			
 			_taskbarIcon.ContextMenu = new ContextMenu();
 			_taskbarIcon.ContextMenu.MenuItems.Add(_menuItemShowWindow);
+			_taskbarIcon.ContextMenu.MenuItems.Add(_menuItemScheduler);
 			_taskbarIcon.ContextMenu.MenuItems.Add(new MenuItem("-"));
 			_taskbarIcon.ContextMenu.MenuItems.Add(_menuItemExit);
 
@@ -248,8 +249,8 @@ namespace FenviVo.Grabber
 
 			_statusBarPanelSchedulerState = new StatusBarPanel();
 			_statusBarPanelSchedulerState.AutoSize = StatusBarPanelAutoSize.Contents;
-			// Index 1 is the "off" icon, which is the initial state. This panel is not added to
-			// the status bar here.
+			_statusBar.Panels.Add(_statusBarPanelSchedulerState);
+			// Index 1 is the "off" icon, which is the initial state.
 			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[1];
 
 			_statusBarPanelConnectivity = new StatusBarPanel();

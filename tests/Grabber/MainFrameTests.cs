@@ -24,6 +24,70 @@ namespace FenviVo.Tests.GrabberUI
 			return Field<StatusBarPanel>(form, "_statusBarPanelInfo").Text;
 		}
 
+		public static T Find<T>(Control root) where T : Control
+		{
+			foreach (Control c in root.Controls)
+			{
+				T found = (c as T) ?? Find<T>(c);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		public static T Named<T>(Control root, string name) where T : Control
+		{
+			return (T)root.Controls.Find(name, true)[0];
+		}
+
+		/// <summary>
+		/// A click on one of the status bar's panels, as the mouse gives it.
+		/// </summary>
+		public static void ClickPanel(MainFrame form, string panel)
+		{
+			typeof(StatusBar).GetMethod("OnPanelClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<StatusBar>(form),
+				new object[] { new StatusBarPanelClickEventArgs(Field<StatusBarPanel>(form, panel), MouseButtons.Left, 1, 0, 0) });
+		}
+
+		public static void Click(Control c)
+		{
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+		}
+
+		/// <summary>
+		/// Calls open, which shows a modal dialog of type T, and runs act on that dialog from
+		/// inside its modal loop.
+		/// </summary>
+		public static void WithDialog<T>(Action open, Action<T> act) where T : Form
+		{
+			Exception error = null;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+				{
+					if (f is T && f.Visible)
+					{
+						timer.Stop();
+						try
+						{
+							act((T)f);
+						}
+						catch (Exception e)
+						{
+							error = e;
+							f.Close();
+						}
+						return;
+					}
+				}
+			};
+			timer.Start();
+			open();
+			timer.Dispose();
+			if (error != null) throw new Exception("dialog failed", error);
+		}
+
 		public static MenuItem FileMenu(MainFrame form, string text)
 		{
 			foreach (MenuItem item in form.Menu.MenuItems[0].MenuItems)
@@ -70,6 +134,7 @@ namespace FenviVo.Tests.GrabberUI
 				}
 			});
 			ui.SetApartmentState(ApartmentState.STA);
+			ui.IsBackground = true;
 			ui.Start();
 			Assert.True(ui.Join(seconds * 1000), "the Grabber window did not end");
 			if (error != null) throw new Exception("UI thread failed", error);
