@@ -89,6 +89,11 @@ namespace FenviVo.Stubs
 		public int Port { get { return _port; } }
 
 		/// <summary>
+		/// Prints a line for each camera report and whole frame (for the command line).
+		/// </summary>
+		public bool Verbose = false;
+
+		/// <summary>
 		/// The camera with this GUID, or null when no CamIDReport named it yet.
 		/// </summary>
 		public Camera GetCamera(Guid cam)
@@ -208,6 +213,7 @@ namespace FenviVo.Stubs
 						c.Link = e.RemoteEndPoint;
 						c.Tcp = tcp;
 						c.Reports++;
+						if (Verbose) Console.WriteLine("{0} {1}: camera {2} \"{3}\" of {4}", tcp ? "TCP" : "UDP", e.RemoteEndPoint, c.Guid.ToString().ToUpper(), c.Alias, c.Owner);
 						// Each report is answered with the camera's broadcast state: over UDP the
 						// grabber sends frames only to a server it has heard from in the last 10 s.
 						reply = c;
@@ -268,6 +274,7 @@ namespace FenviVo.Stubs
 			c.LastFrame = frame;
 			c.LastTimestamp = timestamp;
 			c.Frames++;
+			if (Verbose) Console.WriteLine("camera {0}: frame {1}, {2} B, timestamp {3}", c.Guid.ToString().ToUpper(), c.Frames, frame.Length, timestamp);
 			if (_folder != null)
 			{
 				try

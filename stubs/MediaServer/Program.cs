@@ -6,7 +6,8 @@ namespace FenviVo.Stubs
 	public class MediaStubProgram
 	{
 		/// <summary>
-		/// FenviVo.MediaStub.exe port [folder]: serves until Enter is pressed (or stdin closes).
+		/// FenviVo.MediaStub.exe port [folder]: serves until Enter is pressed, or until it is killed
+		/// when there is no console input.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -21,8 +22,9 @@ namespace FenviVo.Stubs
 				Console.WriteLine("cannot listen on port " + args[0]);
 				return 1;
 			}
+			server.Verbose = true;
 			Console.WriteLine("media server stand-in on TCP and UDP port {0}; Enter stops it", args[0]);
-			Console.ReadLine();
+			if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 			server.Stop();
 			return 0;
 		}

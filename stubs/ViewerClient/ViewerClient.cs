@@ -51,6 +51,11 @@ namespace FenviVo.Stubs
 			_link = null;
 		}
 
+		/// <summary>
+		/// Prints a line for each frame (for the command line).
+		/// </summary>
+		public bool Verbose = false;
+
 		public byte[] LastFrame { get { return _lastFrame; } }
 		public int Frames { get { return _frames; } }
 
@@ -75,6 +80,7 @@ namespace FenviVo.Stubs
 			{
 				case NetMessage.ID_CAM_CONNECTION_RESPONSE:
 					_answer = new CamConnResp(e.Data);
+					if (Verbose) Console.WriteLine(_answer);
 					break;
 				case NetMessage.ID_MOBILE_MEDIA_FRAME:
 					// Over TCP each frame comes whole, in one message.
@@ -82,6 +88,7 @@ namespace FenviVo.Stubs
 					if (!frame.IsValid || frame.Data.Length == 0) return;
 					_lastFrame = frame.Data;
 					_frames++;
+					if (Verbose) Console.WriteLine("frame {0}: {1} B, timestamp {2}", _frames, frame.Data.Length, frame.Timestamp);
 					if (_folder != null)
 					{
 						Directory.CreateDirectory(_folder);
@@ -92,7 +99,8 @@ namespace FenviVo.Stubs
 		}
 
 		/// <summary>
-		/// FenviVo.ViewerClient.exe host port camera-guid [folder]: shows the frame count until Enter.
+		/// FenviVo.ViewerClient.exe host port camera-guid [folder]: prints each frame until Enter, or
+		/// until it is killed when there is no console input.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -102,13 +110,14 @@ namespace FenviVo.Stubs
 				return 2;
 			}
 			ViewerClient viewer = new ViewerClient(new IPEndPoint(IPAddress.Parse(args[0]), Int32.Parse(args[1])), new Guid(args[2]), (args.Length > 3) ? args[3] : null);
+			viewer.Verbose = true;
 			if (!viewer.Connect(65535, ""))
 			{
 				Console.WriteLine("cannot connect to " + args[0] + ":" + args[1]);
 				return 1;
 			}
 			Console.WriteLine("connected; Enter stops");
-			Console.ReadLine();
+			if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 			Console.WriteLine("{0} frames, answer: {1}", viewer.Frames, viewer.Answer);
 			viewer.Close();
 			return 0;

@@ -1,12 +1,15 @@
 using System;
 using System.IO;
+using System.Drawing;
 using System.Net;
+using System.Windows.Forms;
 using FenviVo.Common;
 using FenviVo.Events;
 using FenviVo.Generic;
 using FenviVo.Grabber;
 using FenviVo.Net;
 using FenviVo.Stubs;
+using FenviVo.Tests.GrabberUI;
 using Xunit;
 using GrabberDevice = FenviVo.Grabber.Grabber;
 
@@ -19,34 +22,55 @@ namespace FenviVo.Tests.Broadcast
 	public class BroadcastJobTests
 	{
 		/// <summary>
-		/// Start asks the presence server, which allows it; frames reach the media server over the
-		/// transport the ping reply names, the tray icon shows the broadcast; Stop ends it.
+		/// The camera panel's Start asks the presence server, which allows it; frames reach the
+		/// media server over the transport the ping reply names; the buttons, the log row and the
+		/// tray icon follow the state; Stop ends it.
 		/// </summary>
 		[Theory]
 		[InlineData(eTransport.tcp)]
 		[InlineData(eTransport.udp)]
-		public void StartAndStop_StreamFramesToTheMediaServer(eTransport transport)
+		public void PanelStartAndStop_StreamFramesToTheMediaServer(eTransport transport)
 		{
 			using (BroadcastRun run = new BroadcastRun(transport, false))
 			{
-				GrabControl control = run.Start();
-				GrabberDevice cam = run.Camera(0);
-
-				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
-				Assert.True(run.Media.WaitFrames(cam.Guid, 2, 15000));
-				Assert.Equal(eGrabberState.running, cam.State);
-				Assert.Equal(transport != eTransport.tcp, !run.Media.GetCamera(cam.Guid).Tcp);
-				byte[] jpeg = run.Media.GetLastFrame(cam.Guid);
-				Assert.Equal(new byte[] { 0xFF, 0xD8 }, new byte[] { jpeg[0], jpeg[1] });
-				Assert.True(run.Reported(UICallbackEventArgs.eType.mode, (byte)0));
-
-				cam.Stop();
-				control.DistributeGrabberActivationReport(cam, eMode.off, eActivationType.local);
-				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
-				Assert.True(run.Reported(UICallbackEventArgs.eType.mode, (byte)1));
-				int frames = run.Media.GetCamera(cam.Guid).Frames;
-				System.Threading.Thread.Sleep(1500);
-				Assert.Equal(frames, run.Media.GetCamera(cam.Guid).Frames);
+				run.Create();
+				int step = 0;
+				MainFrameRun.Run(delegate(MainFrame f)
+				{
+					GrabberPanel panel = MainFrameRun.Find<GrabberPanel>(f);
+					if (panel == null) return false;
+					GrabberDevice cam = MainFrameRun.Field<GrabberDevice>(panel, "_grabber");
+					Control start = MainFrameRun.Field<Control>(panel, "_btnStart");
+					ListView log = MainFrameRun.Find<ListView>(panel);
+					Icon[] icons = MainFrameRun.Field<Icon[]>(f, "_iconApp");
+					Icon tray = MainFrameRun.Field<NotifyIcon>(f, "_taskbarIcon").Icon;
+					switch (step)
+					{
+						case 0:
+							MainFrameRun.Click(start);
+							step = 1;
+							return false;
+						case 1:
+							if (start.Enabled || !run.Media.WaitFrames(cam.Guid, 2, 100)) return false;
+							Assert.Equal(eGrabberState.running, cam.State);
+							Assert.Equal(transport == eTransport.tcp, run.Media.GetCamera(cam.Guid).Tcp);
+							Assert.NotNull(Util.ByteArray2Image(run.Media.GetLastFrame(cam.Guid)));
+							Assert.Equal("Running", log.Items[log.Items.Count - 1].SubItems[1].Text);
+							Assert.Same(icons[2], tray);
+							MainFrameRun.Click(MainFrameRun.Field<Control>(panel, "_btnStop"));
+							step = 2;
+							return false;
+					}
+					if (!start.Enabled) return false;
+					Assert.Equal(eGrabberState.idle, cam.State);
+					Assert.Equal("Idle", log.Items[log.Items.Count - 1].SubItems[1].Text);
+					Assert.Same(icons[1], tray);
+					int frames = run.Media.GetCamera(cam.Guid).Frames;
+					System.Threading.Thread.Sleep(1500);
+					Assert.Equal(frames, run.Media.GetCamera(cam.Guid).Frames);
+					MainFrameRun.FileMenu(f, "E&xit").PerformClick();
+					return true;
+				}, 60);
 			}
 		}
 

@@ -83,16 +83,24 @@ namespace FenviVo.Tests.Broadcast
 		}
 
 		/// <summary>
-		/// Starts the Grabber and waits until it is signed in and knows its external address.
+		/// The Grabber's controller as MainFrame gets it, before Init.
 		/// </summary>
-		public GrabControl Start()
+		public GrabControl Create()
 		{
 			Control = GrabControl.GetInstance();
 			Control.UIReflectionRequired += delegate(object sender, UICallbackEventArgs e) { lock (Callbacks) Callbacks.Add(e); };
 			// Begins with the transport the pings will name: a change restarts idle grabbers too,
 			// before their media server is known.
 			Control.Settings.MediaTransport = Presence.MediaTransport;
-			Control.Init();
+			return Control;
+		}
+
+		/// <summary>
+		/// Starts the Grabber and waits until it is signed in and knows its external address.
+		/// </summary>
+		public GrabControl Start()
+		{
+			Create().Init();
 			Assert.True(WaitFor(() => Control.State == GrabControl.eState.sReady && Control.ExternalIP != null && Presence.GetGrabberStatus(LOGIN) != null, 20000));
 			return Control;
 		}
