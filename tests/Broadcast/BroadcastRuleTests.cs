@@ -27,7 +27,7 @@ namespace FenviVo.Tests.Broadcast
 		[Fact]
 		public void UdpClient_SplitsFramesAndThrottlesByFrameRate()
 		{
-			int port = 20500 + (Environment.TickCount & 0xff) * 2;
+			int port = 20000 + (Environment.TickCount & 0xff) * 2;
 			MediaStub media = new MediaStub(port, null);
 			UdpCommHandler udp = new UdpCommHandler((ushort)(port + 1));
 			try
