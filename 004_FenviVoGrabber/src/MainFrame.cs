@@ -542,7 +542,7 @@ namespace FenviVo.Grabber
 						break;
 					case UICallbackEventArgs.eType.authRequire:
                         CredentialsDlg login = new CredentialsDlg();
-						login.Login = _grabControl.Settings.User.Login.EndsWith("@camservice.example") ? _grabControl.Settings.User.Login.Substring(0, _grabControl.Settings.User.Login.IndexOf("@camservice.example")) : "";
+						login.Login = _grabControl.Settings.User.Login.EndsWith("@camhost.example") ? _grabControl.Settings.User.Login.Substring(0, _grabControl.Settings.User.Login.IndexOf("@camhost.example")) : "";
 						login.Password = "";
 
 						if (DialogResult.OK == login.ShowDialog(this))
@@ -811,6 +811,8 @@ namespace FenviVo.Grabber
 		/// </summary>
 		private void OnLoad(object sender, EventArgs e)
 		{
+			if (_grabControl != null) // Mono raises Load again when ShowInTaskbar rebuilds the window
+				return;
 			_uiCallbackMessages = Queue.Synchronized(new Queue());
 			_grabControl = GrabControl.GetInstance();
 			_grabControl.ConnectivityChanged += new ConnectivityEventHandler(this.OnConnectivityChanged);
