@@ -91,8 +91,8 @@ namespace FenviVo.Grabber {
                                                                                   20000,
                                                                                   Notification.eType.tUrlLink)));
                         _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.info, "Update required"));
-                        // An immediate update disables the client until a later ping reports a
-                        // usable account status.
+                        // An immediate update disables the client for as long as the pings
+                        // require it.
                         _app.SetState(DisabledState.GetInstance());
                         break;
                     }
@@ -281,8 +281,8 @@ namespace FenviVo.Grabber {
 
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
 			// The base handler is not called, so while disabled, update notices, status requests
-			// and external-address replies are ignored. Only the account status in a ping leads
-			// out of this state.
+			// and external-address replies are ignored. Only the account status in a ping that
+			// no longer requires an update leads out of this state.
 			switch (NetMessage.ExtractID(e.Data)) {
 			// generic
 			case (ushort)NetMessage.ID_PING_REPLY:
@@ -292,6 +292,9 @@ namespace FenviVo.Grabber {
                     eOriginatorType.presence_server == ping.OriginatorType) {
 
                     _app.HandlePingReply(ping);
+                    if (eVersionUpdateStatus.vNewerRequired == ping.VersionUpdate) {
+                        break;
+                    }
                     // Archived is not handled here, so an archived account stays disabled.
                     switch (ping.UserAccountStatus) {
                     case eUserAccountStatus.sValid:

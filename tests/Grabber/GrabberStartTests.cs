@@ -57,7 +57,7 @@ namespace FenviVo.Tests.GrabberCore
 
 		public bool Reported(UICallbackEventArgs.eType type, object data)
 		{
-			lock (Callbacks) return Callbacks.Exists(e => e.Type == type && data.Equals(e.Data));
+			lock (Callbacks) return Callbacks.Exists(e => e.Type == type && Equals(data, e.Data));
 		}
 
 		public void Dispose()

@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using FenviVo.Common;
+using FenviVo.Events;
+using FenviVo.Grabber;
+using FenviVo.Stubs;
+using Xunit;
+
+namespace FenviVo.Tests.GrabberCore
+{
+	/// <summary>
+	/// A Grabber run (see GrabberRun) against the presence stand-in in the same process: grabber.xml
+	/// points at the stand-in, and the addresses fixed in the code reach it through the proxy
+	/// setting. The media server address is a closed port, so the archive device never streams.
+	/// </summary>
+	internal sealed class SignInRun : IDisposable
+	{
+		public const string LOGIN = "ann@camhost.example";
+		public const string PASSWORD = "secret";
+		private static int _nextPort = 33000 + (Environment.TickCount & 0x1ff) * 8;
+
+		public readonly GrabberRun Run = new GrabberRun();
+		public readonly PresenceStub Presence = new PresenceStub();
+
+		/// <summary>
+		/// With saved false the Grabber starts with no account in grabber.xml; otherwise with
+		/// LOGIN and PASSWORD saved. The stand-in holds LOGIN with the given billing status, or
+		/// no account when status is null.
+		/// </summary>
+		public SignInRun(bool saved, eUserAccountStatus? status)
+		{
+			int port = Interlocked.Add(ref _nextPort, 8);
+			Presence.HttpPort = port;
+			Presence.PresencePort = port + 1;
+			Presence.SignalingPort = port + 2;
+			Presence.MobileMediaBroadcaster = new IPEndPoint(IPAddress.Loopback, port + 3);
+			Presence.PingFreq = 200;
+			Presence.ServerAbsenceTimeout = 1500;
+			WebRequest.DefaultWebProxy = new WebProxy(Presence.BaseUrl, true);
+			Assert.True(Presence.Start());
+			if (status != null)
+			{
+				Presence.AddAccount(LOGIN, PASSWORD);
+				Presence.SetAccountStatus(LOGIN, status.Value);
+			}
+			if (saved)
+			{
+				File.WriteAllText("grabber.xml", "<grab><version>2</version><user_inf><login>" + LOGIN + "</login><psw>"
+					+ Convert.ToBase64String(Encoding.UTF8.GetBytes(PASSWORD)) + "</psw></user_inf><check_for_update>False</check_for_update></grab>");
+			}
+			Presence.WriteGrabberSettings("grabber.xml");
+		}
+
+		public GrabControl Control { get { return Run.Control; } }
+
+		public GrabControl Start()
+		{
+			return Run.Start();
+		}
+
+		/// <summary>
+		/// What the registration panel does: fills in the user, then raises the UI event.
+		/// </summary>
+		public void Panel(UIEventArgs.eType type, string login, string password)
+		{
+			Control.Settings.User.Guid = Control.Settings.Guid;
+			Control.Settings.User.Login = login;
+			Control.Settings.User.Password = password;
+			Control.OnUIEvent(this, new UIEventArgs(type));
+		}
+
+		public bool WaitFor(Func<bool> done, int ms)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(ms);
+			while (!done())
+			{
+				if (DateTime.Now > end) return false;
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
+		public bool WaitForState(GrabControl.eState state)
+		{
+			return WaitFor(() => Control.State == state && Run.Reported(UICallbackEventArgs.eType.state, (byte)state), 8000);
+		}
+
+		public bool WaitForReport(UICallbackEventArgs.eType type, object data)
+		{
+			return WaitFor(() => Run.Reported(type, data), 8000);
+		}
+
+		public void Dispose()
+		{
+			Run.Dispose();
+			Presence.Stop();
+		}
+	}
+}
