@@ -664,8 +664,8 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
-		/// A change of media transport restarts every running or idle grabber so it uses the new
-		/// transport.
+		/// A change of media transport restarts every running grabber so it uses the new
+		/// transport; an idle one takes it at its next start.
 		/// </summary>
 		public void HandlePingReply(FenviVo.Net.PingReply msg)
 		{
@@ -682,7 +682,6 @@ namespace FenviVo.Grabber
 						switch(grabber.State)
 						{
 							case FenviVo.Common.eGrabberState.running:
-							case eGrabberState.idle:
 								grabber.Stop();
 								grabber.Start(_settings.DirectBroadcast, _settings.MediaTransport, true);
 								break;

@@ -30,13 +30,18 @@ namespace FenviVo.Tests.GrabberCore
 		/// LOGIN and PASSWORD saved. The stand-in holds LOGIN with the given billing status, or
 		/// no account when status is null.
 		/// </summary>
-		public SignInRun(bool saved, eUserAccountStatus? status)
+		public SignInRun(bool saved, eUserAccountStatus? status) : this(saved, status, eTransport.udp)
+		{
+		}
+
+		public SignInRun(bool saved, eUserAccountStatus? status, eTransport signalling)
 		{
 			int port = Interlocked.Add(ref _nextPort, 8);
 			Presence.HttpPort = port;
 			Presence.PresencePort = port + 1;
 			Presence.SignalingPort = port + 2;
 			Presence.MobileMediaBroadcaster = new IPEndPoint(IPAddress.Loopback, port + 3);
+			Presence.SignalingTransport = signalling;
 			Presence.PingFreq = 200;
 			Presence.ServerAbsenceTimeout = 1500;
 			WebRequest.DefaultWebProxy = new WebProxy(Presence.BaseUrl, true);
@@ -48,9 +53,18 @@ namespace FenviVo.Tests.GrabberCore
 			}
 			if (saved)
 			{
-				File.WriteAllText("grabber.xml", "<grab><version>2</version><user_inf><login>" + LOGIN + "</login><psw>"
-					+ Convert.ToBase64String(Encoding.UTF8.GetBytes(PASSWORD)) + "</psw></user_inf><check_for_update>False</check_for_update></grab>");
+				SaveCredentials(LOGIN, PASSWORD);
 			}
+			Presence.WriteGrabberSettings("grabber.xml");
+		}
+
+		/// <summary>
+		/// Writes grabber.xml with these credentials, pointed at the stand-in.
+		/// </summary>
+		public void SaveCredentials(string login, string password)
+		{
+			File.WriteAllText("grabber.xml", "<grab><version>2</version><user_inf><login>" + login + "</login><psw>"
+				+ Convert.ToBase64String(Encoding.UTF8.GetBytes(password)) + "</psw></user_inf><check_for_update>False</check_for_update></grab>");
 			Presence.WriteGrabberSettings("grabber.xml");
 		}
 
@@ -66,7 +80,7 @@ namespace FenviVo.Tests.GrabberCore
 		/// </summary>
 		public void Panel(UIEventArgs.eType type, string login, string password)
 		{
-			Control.Settings.User.Guid = Control.Settings.Guid;
+			if (type == UIEventArgs.eType.Register) Control.Settings.User.Guid = Control.Settings.Guid;
 			Control.Settings.User.Login = login;
 			Control.Settings.User.Password = password;
 			Control.OnUIEvent(this, new UIEventArgs(type));
