@@ -89,9 +89,6 @@ namespace FenviVo.Tests.Broadcast
 		{
 			Control = GrabControl.GetInstance();
 			Control.UIReflectionRequired += delegate(object sender, UICallbackEventArgs e) { lock (Callbacks) Callbacks.Add(e); };
-			// Begins with the transport the pings will name: a change restarts idle grabbers too,
-			// before their media server is known.
-			Control.Settings.MediaTransport = Presence.MediaTransport;
 			return Control;
 		}
 
