@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace FenviVo.Common
 {
     /// <summary>
     /// Between calls the stream sits on the leading length of frame _currentFrame, and ReadNext,
     /// ReadPrev and SetCurrent all keep that position.
+    /// They run one at a time: the Viewer reads on its playback thread and seeks from the UI thread.
     /// </summary>
     public class CaptureFileReader : CaptureFileHandler
     {
@@ -16,6 +18,7 @@ namespace FenviVo.Common
         {
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public byte[] ReadNext()
         {
             if (!this.IsActive)
@@ -52,9 +55,16 @@ namespace FenviVo.Common
         /// position P: read the length at P-2, read the data from P-102, then seek back to P-104,
         /// its leading length.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public byte[] ReadPrev()
         {
             if (!this.IsActive)
+            {
+                return null;
+            }
+
+            // Before frame 0 there is only the header: nothing is read and the position stays.
+            if (this._currentFrame == 0)
             {
                 return null;
             }
@@ -94,6 +104,7 @@ namespace FenviVo.Common
         /// framePos. Moving past the last frame hits end of file, which stops the reader and
         /// returns false.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private bool SetCurrent(ulong framePos)
         {
             if (!this.IsActive)

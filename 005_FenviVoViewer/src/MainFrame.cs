@@ -395,7 +395,10 @@ namespace FenviVo.Viewer
 							// A pause sleeps until ResumeRunner interrupts it; the
 							// ThreadInterruptedException is swallowed here and the loop continues
 							// in the new state.
-							Thread.Sleep(-1);
+							// The state is also checked every 100 ms: a change made just before the
+							// sleep starts finds no sleeping thread to interrupt.
+							while(_state == eState.paused)
+								Thread.Sleep(100);
 							break;
 						
 						case eState.forwarding:
@@ -415,7 +418,14 @@ namespace FenviVo.Viewer
 			{
 			}
 
-			_renderer.SetImage(null);
+			if(InvokeRequired)
+			{
+				try { BeginInvoke(new ImageHandler(_renderer.SetImage), new object[] { null }); } catch(Exception) {}
+			}
+			else
+			{
+				_renderer.SetImage(null);
+			}
 
 			SetState(eState.stopped);
 		}
@@ -454,13 +464,30 @@ namespace FenviVo.Viewer
 			if(image == null) 
 				return false;
 
-			_renderer.SetImage(Util.Scale(image, _renderer.Width, _renderer.Height));
-
-			_slider.Value = (int)_reader.CurrentFrame;
-
-			SetStatusMessage();
+			// Mono's controls may only be touched from the UI thread, so the playback thread posts
+			// the picture, slider and status bar to it.
+			if(InvokeRequired)
+			{
+				try { BeginInvoke(new ImageHandler(ShowImage), new object[] { image }); } catch(Exception) {}
+			}
+			else
+			{
+				ShowImage(image);
+			}
 
 			return true;
+		}
+
+		private delegate void ImageHandler(System.Drawing.Image image);
+
+		private void ShowImage(System.Drawing.Image image)
+		{
+			_renderer.SetImage(Util.Scale(image, _renderer.Width, _renderer.Height));
+
+			// A file whose frame count was never written has a range of 0, so the slider stays put.
+			try { _slider.Value = (int)_reader.CurrentFrame; } catch(Exception) {}
+
+			SetStatusMessage();
 		}
 
 		private void SetStatusMessage()
@@ -523,6 +550,20 @@ namespace FenviVo.Viewer
 
 			ResumeRunner();
 
+			// From the playback thread the controls are left to the UI thread, which shows the state
+			// current then.
+			if(InvokeRequired)
+			{
+				try { BeginInvoke(new MethodInvoker(ShowState)); } catch(Exception) {}
+			}
+			else
+			{
+				ShowState();
+			}
+		}
+
+		private void ShowState()
+		{
 			switch(_state)
 			{
 			case eState.playing:
