@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 namespace FenviVo.Common
 {
     /// <summary>
     /// Between calls the stream sits on the leading length of frame _currentFrame, and ReadNext,
     /// ReadPrev and SetCurrent all keep that position.
-    /// They run one at a time: the Viewer reads on its playback thread and seeks from the UI thread.
     /// </summary>
     public class CaptureFileReader : CaptureFileHandler
     {
@@ -18,7 +16,6 @@ namespace FenviVo.Common
         {
         }
 
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public byte[] ReadNext()
         {
             if (!this.IsActive)
@@ -55,7 +52,6 @@ namespace FenviVo.Common
         /// position P: read the length at P-2, read the data from P-102, then seek back to P-104,
         /// its leading length.
         /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public byte[] ReadPrev()
         {
             if (!this.IsActive)
@@ -104,7 +100,6 @@ namespace FenviVo.Common
         /// framePos. Moving past the last frame hits end of file, which stops the reader and
         /// returns false.
         /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
         private bool SetCurrent(ulong framePos)
         {
             if (!this.IsActive)

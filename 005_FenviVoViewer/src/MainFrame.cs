@@ -761,9 +761,8 @@ namespace FenviVo.Viewer
 		}
 
 		/// <summary>
-		/// Seeking pauses first, so the playback thread reads at most one more frame (the reader
-		/// takes one call at a time), shows the chosen frame, then restores the previous state.
-		/// Restoring wakes the thread again.
+		/// Seeking pauses first so the playback thread does not read at the same time, shows the
+		/// chosen frame, then restores the previous state. Restoring wakes the thread again.
 		/// </summary>
 		private void Scroll(ulong frame)
 		{

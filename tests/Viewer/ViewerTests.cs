@@ -303,8 +303,9 @@ namespace FenviVo.Tests.Viewer
 			{
 				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= 2));
 				TrackBar slider = (TrackBar)v.Field("_slider");
-				v.Ui(() => slider.Value = 90);
-				v.Click("OnSliderScroll");
+				MethodInfo scroll = typeof(MainFrame).GetMethod("OnSliderScroll", BindingFlags.NonPublic | BindingFlags.Instance);
+				// A drag sets the value and raises Scroll in one go, before the playback thread's next frame moves it.
+				v.Frame.Invoke((Action)(() => { slider.Value = 90; scroll.Invoke(v.Frame, new object[] { slider, EventArgs.Empty }); }));
 				Assert.Equal("playing", v.State);
 				Assert.InRange(v.Reader.CurrentFrame, 91UL, 93UL);
 				Assert.True(Viewer.WaitFor(() => v.State == "stopped", 5000), "plays on from the new place to the end");
