@@ -503,7 +503,13 @@ namespace FenviVo.Grabber
 						NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, String.Format("Failed to grab a frame from {0}", _device)));
 					}
 
-					Bitmap bmp = new Bitmap(_grabber.Width, _grabber.Height, _grabber.Stride, PixelFormat.Format24bppRgb, buf);
+					Bitmap bmp;
+					// bmp is a copy with its own pixel memory: libgdiplus crashes on a bitmap
+					// still wrapping buf once the finally block below has freed it.
+					using (Bitmap frame = new Bitmap(_grabber.Width, _grabber.Height, _grabber.Stride, PixelFormat.Format24bppRgb, buf))
+					{
+						bmp = new Bitmap(frame);
+					}
 					// The flip turns the device's bottom-up rows into a top-down image.
 					bmp.RotateFlip(RotateFlipType.RotateNoneFlipY);
 
@@ -558,9 +564,7 @@ namespace FenviVo.Grabber
 
 					DistributeFrame(bmp, DateTime.Now.Ticks);
 
-					// bmp wraps buf, which the finally block frees right after this, so _lastFrame
-					// keeps a copy with its own pixel memory.
-					_lastFrame = new Bitmap(bmp);
+					_lastFrame = bmp;
 				}
 				catch (Exception e)
 				{
