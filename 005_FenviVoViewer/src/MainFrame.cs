@@ -187,6 +187,10 @@ namespace FenviVo.Viewer
 
 			_reader = new CaptureFileReader();
 
+			// Play may start the playback thread before Application.Run shows the window; with the
+			// handle made here, that thread already posts its display to this thread.
+			CreateHandle();
+
 			Play();
 		}
 
