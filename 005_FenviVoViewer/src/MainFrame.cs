@@ -422,14 +422,7 @@ namespace FenviVo.Viewer
 			{
 			}
 
-			if(InvokeRequired)
-			{
-				try { BeginInvoke(new ImageHandler(_renderer.SetImage), new object[] { null }); } catch(Exception) {}
-			}
-			else
-			{
-				_renderer.SetImage(null);
-			}
+			OnUIThread(delegate { _renderer.SetImage(null); });
 
 			SetState(eState.stopped);
 		}
@@ -468,21 +461,26 @@ namespace FenviVo.Viewer
 			if(image == null) 
 				return false;
 
-			// Mono's controls may only be touched from the UI thread, so the playback thread posts
-			// the picture, slider and status bar to it.
-			if(InvokeRequired)
-			{
-				try { BeginInvoke(new ImageHandler(ShowImage), new object[] { image }); } catch(Exception) {}
-			}
-			else
-			{
-				ShowImage(image);
-			}
+			OnUIThread(delegate { ShowImage(image); });
 
 			return true;
 		}
 
-		private delegate void ImageHandler(System.Drawing.Image image);
+		/// <summary>
+		/// Mono's controls may only be touched from the UI thread, so the playback thread posts
+		/// the picture, slider, status bar and buttons to it; on the UI thread show runs at once.
+		/// </summary>
+		private void OnUIThread(MethodInvoker show)
+		{
+			if(InvokeRequired)
+			{
+				try { BeginInvoke(show); } catch(Exception) {}
+			}
+			else
+			{
+				show();
+			}
+		}
 
 		private void ShowImage(System.Drawing.Image image)
 		{
@@ -554,16 +552,8 @@ namespace FenviVo.Viewer
 
 			ResumeRunner();
 
-			// From the playback thread the controls are left to the UI thread, which shows the state
-			// current then.
-			if(InvokeRequired)
-			{
-				try { BeginInvoke(new MethodInvoker(ShowState)); } catch(Exception) {}
-			}
-			else
-			{
-				ShowState();
-			}
+			// From the playback thread the UI thread shows the state current then.
+			OnUIThread(new MethodInvoker(ShowState));
 		}
 
 		private void ShowState()
