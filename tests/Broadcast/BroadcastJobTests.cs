@@ -88,7 +88,7 @@ namespace FenviVo.Tests.Broadcast
 				Assert.True(control.Settings.DirectBroadcast);
 				GrabberDevice cam = run.Camera(0);
 				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
-				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.running, 10000));
+				Assert.True(Poll.Until(() => cam.State == eGrabberState.running, 10000));
 				Assert.Equal("fenvivo://127.0.0.1:" + run.MediaBasePort, cam.Profile.PublishingPoint);
 
 				IPEndPoint grabber = new IPEndPoint(IPAddress.Loopback, run.MediaBasePort);
@@ -103,7 +103,7 @@ namespace FenviVo.Tests.Broadcast
 					Assert.Null(run.Media.GetCamera(cam.Guid));
 
 					Assert.True(stranger.Connect(65535, BroadcastRun.LOGIN));
-					Assert.True(BroadcastRun.WaitFor(() => stranger.Answer != null, 5000));
+					Assert.True(Poll.Until(() => stranger.Answer != null, 5000));
 					Assert.False(stranger.Answer.Success);
 					Assert.Equal("Requested cam not found.", stranger.Answer.Description);
 				}
@@ -133,17 +133,17 @@ namespace FenviVo.Tests.Broadcast
 				Assert.True(run.Media.WaitFrames(cam.Guid, 1, 10000));
 				Assert.True(cam.Profile.Public);
 				new GrabberActivationResp(run.Ask(new GrabberActivationReq(eOriginatorType.presence_server, run.Requester, guid, eMode.off, false, false), NetMessage.ID_GRABBER_ACTIVATION_RESP));
-				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
+				Assert.True(Poll.Until(() => cam.State == eGrabberState.idle, 5000));
 
 				// The answer holds the camera GUID after the 3-byte header.
 				byte[] mobile = run.Ask(new MobileGrabberActivationReq(eOriginatorType.mobile, run.Requester, cam.Guid, false, false), NetMessage.ID_MOBILE_GRABBER_ACTIVATION_RESP);
 				byte[] sent = new byte[16];
 				Array.Copy(mobile, 3, sent, 0, 16);
 				Assert.Equal(cam.Guid, new Guid(sent));
-				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.running, 10000));
+				Assert.True(Poll.Until(() => cam.State == eGrabberState.running, 10000));
 				run.Ask(new MobileGrabberActivationReq(eOriginatorType.mobile, run.Requester, cam.Guid), NetMessage.ID_MOBILE_GRABBER_ACTIVATION_RESP);
-				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
-				Assert.True(BroadcastRun.WaitFor(() => run.Presence.ActivationReports.Count == 4, 5000));
+				Assert.True(Poll.Until(() => cam.State == eGrabberState.idle, 5000));
+				Assert.True(Poll.Until(() => run.Presence.ActivationReports.Count == 4, 5000));
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace FenviVo.Tests.Broadcast
 
 				GrabberStatusResp before = run.Presence.GetGrabberStatus(BroadcastRun.LOGIN);
 				Assert.True(run.Presence.SendToGrabber(BroadcastRun.LOGIN, new GrabberStatusReq(eOriginatorType.presence_server, "", run.Requester)));
-				Assert.True(BroadcastRun.WaitFor(() => run.Presence.GetGrabberStatus(BroadcastRun.LOGIN) != before, 5000));
+				Assert.True(Poll.Until(() => run.Presence.GetGrabberStatus(BroadcastRun.LOGIN) != before, 5000));
 				GrabberStatus status = null;
 				foreach (GrabberStatus s in run.Presence.GetGrabberStatus(BroadcastRun.LOGIN).GrabberStatus)
 				{
@@ -189,7 +189,7 @@ namespace FenviVo.Tests.Broadcast
 				Directory.CreateDirectory(cam.Profile.CaptureDir);
 
 				Assert.True(run.Presence.SendToGrabber(BroadcastRun.LOGIN, new SetGrabberParamReq(eOriginatorType.presence_server, run.Requester, cam.Guid.ToString().ToUpper(), true, true, eGrabberMode.web)));
-				Assert.True(BroadcastRun.WaitFor(() => cam.Profile.SaveCapture, 5000));
+				Assert.True(Poll.Until(() => cam.Profile.SaveCapture, 5000));
 				Assert.True(cam.Profile.Public);
 				Assert.Equal(eGrabberMode.web, cam.Profile.Mode);
 
@@ -220,7 +220,7 @@ namespace FenviVo.Tests.Broadcast
 				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
 				Assert.True(run.Media.WaitFrames(cam.Guid, 2, 10000));
 				cam.Stop();
-				Assert.True(BroadcastRun.WaitFor(() => cam.State == eGrabberState.idle, 5000));
+				Assert.True(Poll.Until(() => cam.State == eGrabberState.idle, 5000));
 
 				string[] clips = Directory.GetFiles(folder, "*.lsm");
 				Assert.Single(clips);

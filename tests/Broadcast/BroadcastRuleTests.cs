@@ -101,7 +101,7 @@ namespace FenviVo.Tests.Broadcast
 				run.Start();
 				GrabberDevice cam = run.Camera(0);
 				Assert.True(run.Presence.SendToGrabber(BroadcastRun.LOGIN, new GrabberActivationAllowedResp(eOriginatorType.presence_server, cam.Guid, eActivationType.local, eGrabberMode.mobile, "Too many cameras")));
-				Assert.True(BroadcastRun.WaitFor(delegate
+				Assert.True(Poll.Until(delegate
 				{
 					lock (run.Callbacks) return run.Callbacks.Exists(e => e.Type == UICallbackEventArgs.eType.notification && "Too many cameras".Equals(((Notification)e.Data).Data));
 				}, 5000));
@@ -125,7 +125,7 @@ namespace FenviVo.Tests.Broadcast
 				GrabberDevice archive = run.Camera(SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID);
 				// 200 frames at 5 a second: 40 s.
 				string clip = BroadcastRun.WriteClip(Path.Combine(run.Dir, "capture"), "clip", 200);
-				Assert.True(BroadcastRun.WaitFor(() => run.Media.GetCamera(archive.Guid) != null, 5000));
+				Assert.True(Poll.Until(() => run.Media.GetCamera(archive.Guid) != null, 5000));
 
 				Assert.True(Plays(run, archive, clip, ePlayerCommand.play, 100, 101));
 				Assert.True(Plays(run, archive, clip, ePlayerCommand.set_position, 160, 2));
@@ -137,7 +137,7 @@ namespace FenviVo.Tests.Broadcast
 		private static bool Plays(BroadcastRun run, GrabberDevice archive, string clip, ePlayerCommand command, long position, long first)
 		{
 			Assert.True(archive.SetMedia(clip, command, position));
-			return BroadcastRun.WaitFor(delegate
+			return Poll.Until(delegate
 			{
 				long frame = run.Media.GetCamera(archive.Guid).LastTimestamp;
 				return frame >= first && frame < first + 6;
@@ -163,7 +163,7 @@ namespace FenviVo.Tests.Broadcast
 				cam.Profile.SaveCapture = true;
 
 				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
-				Assert.True(BroadcastRun.WaitFor(() => !cam.Profile.SaveCapture, 40000));
+				Assert.True(Poll.Until(() => !cam.Profile.SaveCapture, 40000));
 				CaptureFileReader reader = new CaptureFileReader();
 				Assert.True(reader.Start(Assert.Single(Directory.GetFiles(folder))));
 				Assert.Equal(100UL, reader.FramesCount);

@@ -11,6 +11,7 @@ using FenviVo.Generic;
 using FenviVo.Grabber;
 using FenviVo.Net;
 using FenviVo.Stubs;
+using FenviVo.Tests.GrabberCore;
 using Xunit;
 using GrabberDevice = FenviVo.Grabber.Grabber;
 
@@ -26,8 +27,7 @@ namespace FenviVo.Tests.Broadcast
 		public const string LOGIN = "cam@camhost.example";
 		private static int _nextPort = 21000 + (Environment.TickCount & 0x3ff) * 8;
 
-		public readonly string Dir = Path.Combine(Path.GetTempPath(), "fenvivo-broadcast-" + Guid.NewGuid().ToString("N"));
-		public readonly List<UICallbackEventArgs> Callbacks = new List<UICallbackEventArgs>();
+		public readonly GrabberRun Run = new GrabberRun();
 		public readonly PresenceStub Presence = new PresenceStub();
 		public readonly MediaStub Media;
 		public readonly int MediaBasePort;
@@ -35,11 +35,8 @@ namespace FenviVo.Tests.Broadcast
 		/// Where a request's answer goes (the originator endpoint of a presence-server request).
 		/// </summary>
 		public readonly IPEndPoint Requester;
-		public GrabControl Control;
 		private readonly UdpCommHandler _requester;
 		private readonly ArrayList _answers = new ArrayList();
-		private readonly string _savedDir = Environment.CurrentDirectory;
-		private readonly IWebProxy _savedProxy = WebRequest.DefaultWebProxy;
 		private ConnectivityTester _tester = null;
 
 		/// <summary>
@@ -69,16 +66,13 @@ namespace FenviVo.Tests.Broadcast
 				Presence.ConnTesterUrl = _tester.Url;
 			}
 
-			Directory.CreateDirectory(Dir);
-			Environment.CurrentDirectory = Dir;
 			WebRequest.DefaultWebProxy = new WebProxy(Presence.BaseUrl, true);
 			Assert.True(Presence.Start());
 			Assert.True(Media.Start());
 			Assert.True(_requester.Init());
 			Presence.AddAccount(LOGIN, "secret");
 			Presence.SetAccountStatus(LOGIN, eUserAccountStatus.sValid);
-			File.WriteAllText("grabber.xml", "<grab><version>2</version><user_inf><login>" + LOGIN + "</login><psw>"
-				+ Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("secret")) + "</psw></user_inf><check_for_update>False</check_for_update></grab>");
+			GrabberRun.SaveCredentials(LOGIN, "secret");
 			Presence.WriteGrabberSettings("grabber.xml");
 		}
 
@@ -87,10 +81,12 @@ namespace FenviVo.Tests.Broadcast
 		/// </summary>
 		public GrabControl Create()
 		{
-			Control = GrabControl.GetInstance();
-			Control.UIReflectionRequired += delegate(object sender, UICallbackEventArgs e) { lock (Callbacks) Callbacks.Add(e); };
-			return Control;
+			return Run.Create();
 		}
+
+		public GrabControl Control { get { return Run.Control; } }
+		public string Dir { get { return Run.Dir; } }
+		public List<UICallbackEventArgs> Callbacks { get { return Run.Callbacks; } }
 
 		/// <summary>
 		/// Starts the Grabber and waits until it is signed in and knows its external address.
@@ -98,7 +94,7 @@ namespace FenviVo.Tests.Broadcast
 		public GrabControl Start()
 		{
 			Create().Init();
-			Assert.True(WaitFor(() => Control.State == GrabControl.eState.sReady && Control.ExternalIP != null && Presence.GetGrabberStatus(LOGIN) != null, 20000));
+			Assert.True(Poll.Until(() => Control.State == GrabControl.eState.sReady && Control.ExternalIP != null && Presence.GetGrabberStatus(LOGIN) != null, 20000));
 			return Control;
 		}
 
@@ -120,7 +116,7 @@ namespace FenviVo.Tests.Broadcast
 			lock (_answers) _answers.Clear();
 			Assert.True(Presence.SendToGrabber(LOGIN, request));
 			byte[] answer = null;
-			Assert.True(WaitFor(delegate
+			Assert.True(Poll.Until(delegate
 			{
 				lock (_answers)
 				{
@@ -155,31 +151,16 @@ namespace FenviVo.Tests.Broadcast
 
 		public bool Reported(UICallbackEventArgs.eType type, object data)
 		{
-			lock (Callbacks) return Callbacks.Exists(e => e.Type == type && data.Equals(e.Data));
-		}
-
-		public static bool WaitFor(Func<bool> condition, int timeoutMs)
-		{
-			DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
-			while (!condition())
-			{
-				if (DateTime.Now > end) return false;
-				Thread.Sleep(50);
-			}
-			return true;
+			return Run.Reported(type, data);
 		}
 
 		public void Dispose()
 		{
-			if (Control != null) GrabControl.DestroyInstance();
-			Control = null;
+			Run.Dispose();
 			Media.Stop();
 			Presence.Stop();
 			_requester.UnInit();
 			if (_tester != null) _tester.Stop();
-			Environment.CurrentDirectory = _savedDir;
-			WebRequest.DefaultWebProxy = _savedProxy;
-			try { Directory.Delete(Dir, true); } catch (IOException) { }
 		}
 	}
 }

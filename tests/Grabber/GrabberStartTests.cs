@@ -55,6 +55,15 @@ namespace FenviVo.Tests.GrabberCore
 			Control = null;
 		}
 
+		/// <summary>
+		/// Writes grabber.xml in the working folder with these credentials saved.
+		/// </summary>
+		public static void SaveCredentials(string login, string password)
+		{
+			File.WriteAllText("grabber.xml", "<grab><version>2</version><user_inf><login>" + login + "</login><psw>"
+				+ Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(password)) + "</psw></user_inf><check_for_update>False</check_for_update></grab>");
+		}
+
 		public bool Reported(UICallbackEventArgs.eType type, object data)
 		{
 			lock (Callbacks) return Callbacks.Exists(e => e.Type == type && Equals(data, e.Data));

@@ -95,7 +95,7 @@ namespace FenviVo.Tests.GrabberUI
 					});
 					Assert.Equal("Porch", panel.Parent.Text);
 					Assert.Contains("<alias>Porch</alias>", File.ReadAllText("grabprofdb.xml"));
-					Assert.True(BroadcastRun.WaitFor(delegate
+					Assert.True(Poll.Until(delegate
 					{
 						GrabberStatusResp status = run.Presence.GetGrabberStatus(BroadcastRun.LOGIN);
 						foreach (GrabberStatus g in status.GrabberStatus) if (g.Alias == "Porch") return true;

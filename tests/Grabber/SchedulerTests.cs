@@ -77,12 +77,12 @@ namespace FenviVo.Tests.Scheduler
 				}
 
 				control.StartScheduledTasks();
-				Assert.True(BroadcastRun.WaitFor(() => run.Camera(0).State == eGrabberState.running && run.Camera(1).State == eGrabberState.running, 30000));
+				Assert.True(Poll.Until(() => run.Camera(0).State == eGrabberState.running && run.Camera(1).State == eGrabberState.running, 30000));
 				double gap = Math.Abs((starts[1] - starts[0]).TotalSeconds);
 				Assert.InRange(gap, 4.5, 8.0);
 
 				run.Camera(0).Profile.AlwaysOn = false;
-				Assert.True(BroadcastRun.WaitFor(() => run.Camera(0).State == eGrabberState.idle, 10000));
+				Assert.True(Poll.Until(() => run.Camera(0).State == eGrabberState.idle, 10000));
 				Assert.Equal(eGrabberState.running, run.Camera(1).State);
 			}
 		}

@@ -29,7 +29,7 @@ namespace FenviVo.Tests.GrabberCore
 				Assert.Equal(GrabControl.eState.sRegistration, run.Control.State);
 
 				run.Panel(UIEventArgs.eType.Register, "bob@camhost.example", "pw");
-				Assert.True(run.WaitFor(() => run.Presence.IsSignedIn("bob@camhost.example"), 8000));
+				Assert.True(Poll.Until(() => run.Presence.IsSignedIn("bob@camhost.example"), 8000));
 				// Nobody has paid for the new account.
 				Assert.True(run.WaitForState(GrabControl.eState.sRecharge));
 				Assert.Contains("<login>bob@camhost.example</login>", File.ReadAllText("grabber.xml"));
@@ -126,7 +126,7 @@ namespace FenviVo.Tests.GrabberCore
 				run.Run.Create().ConnectivityChanged += delegate(object sender, ConnectivityEventArgs e) { lock (levels) levels.Add(e); };
 				run.Control.Init();
 				Assert.True(run.WaitForState(GrabControl.eState.sReady));
-				Assert.True(run.WaitFor(() => { lock (levels) return levels.Count >= 3; }, 3000));
+				Assert.True(Poll.Until(() => { lock (levels) return levels.Count >= 3; }, 3000));
 				lock (levels) Assert.Equal(ConnectivityEventArgs.eLevel.high, levels[levels.Count - 1].Level);
 
 				run.Presence.StopPresence();
@@ -149,14 +149,14 @@ namespace FenviVo.Tests.GrabberCore
 				run.Start();
 				Assert.True(run.WaitForState(GrabControl.eState.sReady));
 				run.Control.OnUIEvent(this, new UIEventArgs(UIEventArgs.eType.SignOut));
-				Assert.True(run.WaitFor(() => !run.Presence.IsSignedIn(SignInRun.LOGIN), 3000));
+				Assert.True(Poll.Until(() => !run.Presence.IsSignedIn(SignInRun.LOGIN), 3000));
 				Assert.True(run.WaitForState(GrabControl.eState.sRegistration));
 				Assert.Contains("<login></login>", File.ReadAllText("grabber.xml"));
 
 				run.Panel(UIEventArgs.eType.SignIn, SignInRun.LOGIN, SignInRun.PASSWORD);
 				Assert.True(run.WaitForState(GrabControl.eState.sReady));
 				run.Run.Stop();
-				Assert.True(run.WaitFor(() => !run.Presence.IsSignedIn(SignInRun.LOGIN), 3000));
+				Assert.True(Poll.Until(() => !run.Presence.IsSignedIn(SignInRun.LOGIN), 3000));
 			}
 		}
 

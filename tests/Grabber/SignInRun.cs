@@ -63,8 +63,7 @@ namespace FenviVo.Tests.GrabberCore
 		/// </summary>
 		public void SaveCredentials(string login, string password)
 		{
-			File.WriteAllText("grabber.xml", "<grab><version>2</version><user_inf><login>" + login + "</login><psw>"
-				+ Convert.ToBase64String(Encoding.UTF8.GetBytes(password)) + "</psw></user_inf><check_for_update>False</check_for_update></grab>");
+			GrabberRun.SaveCredentials(login, password);
 			Presence.WriteGrabberSettings("grabber.xml");
 		}
 
@@ -86,25 +85,14 @@ namespace FenviVo.Tests.GrabberCore
 			Control.OnUIEvent(this, new UIEventArgs(type));
 		}
 
-		public bool WaitFor(Func<bool> done, int ms)
-		{
-			DateTime end = DateTime.Now.AddMilliseconds(ms);
-			while (!done())
-			{
-				if (DateTime.Now > end) return false;
-				Thread.Sleep(20);
-			}
-			return true;
-		}
-
 		public bool WaitForState(GrabControl.eState state)
 		{
-			return WaitFor(() => Control.State == state && Run.Reported(UICallbackEventArgs.eType.state, (byte)state), 8000);
+			return Poll.Until(() => Control.State == state && Run.Reported(UICallbackEventArgs.eType.state, (byte)state), 8000);
 		}
 
 		public bool WaitForReport(UICallbackEventArgs.eType type, object data)
 		{
-			return WaitFor(() => Run.Reported(type, data), 8000);
+			return Poll.Until(() => Run.Reported(type, data), 8000);
 		}
 
 		public void Dispose()

@@ -99,19 +99,10 @@ namespace FenviVo.Tests.Viewer
 
 		public string Status(string panel) { return Ui(() => ((StatusBarPanel)Field(panel)).Text); }
 
-		public static bool WaitFor(Func<bool> condition, int ms = 20000)
-		{
-			for(DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(10))
-			{
-				if(condition()) return true;
-			}
-			return condition();
-		}
-
 		public static Form WaitForDialog(Type type)
 		{
 			Form dlg = null;
-			Assert.True(WaitFor(() => (dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => type.IsInstanceOfType(f) && f.Visible)) != null), type.Name + " shown");
+			Assert.True(Poll.Until(() => (dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => type.IsInstanceOfType(f) && f.Visible)) != null), type.Name + " shown");
 			return dlg;
 		}
 
@@ -125,7 +116,7 @@ namespace FenviVo.Tests.Viewer
 			for(int i = 0; i < 10 && !Frame.IsDisposed; i++)
 			{
 				try { Frame.BeginInvoke((Action)(() => Frame.Close())); } catch(Exception) {}
-				WaitFor(() => Frame.IsDisposed, 2000);
+				Poll.Until(() => Frame.IsDisposed, 2000);
 			}
 			Assert.Empty(Errors);
 		}
@@ -159,13 +150,13 @@ namespace FenviVo.Tests.Viewer
 			using(Viewer v = new Viewer("clip.lsm"))
 			{
 				Assert.Equal("FenviVo Viewer - clip", v.Ui(() => v.Frame.Text));
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= 5));
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 5));
 				Assert.Equal("Playing", v.Status("_statusBarPanelMsg"));
 				Assert.Matches(@"^00:00:0\d$", v.Status("_statusBarPanelCurrent"));
 				Assert.Equal("00:00:02", v.Status("_statusBarPanelDuration"));
 				Assert.Equal(v.Reader.CreationTime.Date, DateTime.Parse(v.Status("_statusBarPanelDate")).Date);
 
-				Assert.True(Viewer.WaitFor(() => v.State == "stopped"), "stops at the end");
+				Assert.True(Poll.Until(() => v.State == "stopped"), "stops at the end");
 				Assert.Equal(20UL, v.Reader.CurrentFrame);
 				Assert.Equal("", v.Status("_statusBarPanelMsg"));
 			}
@@ -183,9 +174,9 @@ namespace FenviVo.Tests.Viewer
 
 			using(Viewer v = new Viewer("clip.lsm"))
 			{
-				Assert.True(Viewer.WaitFor(() => v.Status("_statusBarPanelCurrent") == "00:00:01"), "the status bar follows the frames");
+				Assert.True(Poll.Until(() => v.Status("_statusBarPanelCurrent") == "00:00:01"), "the status bar follows the frames");
 				Assert.Equal("00:00:00", v.Status("_statusBarPanelDuration"));
-				Assert.True(Viewer.WaitFor(() => v.State == "stopped" && v.Reader.CurrentFrame == 15));
+				Assert.True(Poll.Until(() => v.State == "stopped" && v.Reader.CurrentFrame == 15));
 			}
 		}
 
@@ -213,9 +204,9 @@ namespace FenviVo.Tests.Viewer
 						dlg.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
 					}));
 
-					Assert.True(Viewer.WaitFor(() => v.Ui(() => v.Frame.Text).EndsWith(Path.GetFileName(_dir))));
+					Assert.True(Poll.Until(() => v.Ui(() => v.Frame.Text).EndsWith(Path.GetFileName(_dir))));
 					Assert.Equal(10UL, v.Reader.FramesCount);
-					Assert.True(Viewer.WaitFor(() => v.State == "stopped" && v.Reader.CurrentFrame == 10), "the chosen file played to its end");
+					Assert.True(Poll.Until(() => v.State == "stopped" && v.Reader.CurrentFrame == 10), "the chosen file played to its end");
 				}
 			}
 			finally
@@ -231,7 +222,7 @@ namespace FenviVo.Tests.Viewer
 
 			using(Viewer v = new Viewer("clip.lsm"))
 			{
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= 3));
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 3));
 
 				v.Click("OnBtnPause");
 				Assert.Equal("paused", v.State);
@@ -243,14 +234,14 @@ namespace FenviVo.Tests.Viewer
 
 				v.Click("OnBtnPlay");
 				Assert.Equal("playing", v.State);
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= at + 5), "plays on after pause");
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= at + 5), "plays on after pause");
 
 				v.Click("OnBtnStop");
-				Assert.True(Viewer.WaitFor(() => v.State == "stopped" && !((Thread)v.Field("_runner")).IsAlive));
+				Assert.True(Poll.Until(() => v.State == "stopped" && !((Thread)v.Field("_runner")).IsAlive));
 				Assert.False(v.Reader.IsActive);
 
 				v.Click("OnBtnPlay"); // from stopped, the file plays again from its start
-				Assert.True(Viewer.WaitFor(() => v.State == "playing" && v.Reader.IsActive));
+				Assert.True(Poll.Until(() => v.State == "playing" && v.Reader.IsActive));
 				Assert.True(v.Reader.CurrentFrame < at + 5);
 			}
 		}
@@ -263,24 +254,24 @@ namespace FenviVo.Tests.Viewer
 
 			using(Viewer v = new Viewer("clip.lsm"))
 			{
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= 1));
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 1));
 				v.Click("OnBtnPause");
 
 				v.Click("OnBtnForward");
 				Assert.Equal("forwarding", v.State);
 				Assert.Equal(128, v.Field("_forwardRewindCoef"));
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= 100), "forwards");
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 100), "forwards");
 				v.Click("OnBtnForward");
 				Assert.Equal(256, v.Field("_forwardRewindCoef"));
-				Assert.True(Viewer.WaitFor(() => v.Status("_statusBarPanelForwardRewindCoef") == "High"));
+				Assert.True(Poll.Until(() => v.Status("_statusBarPanelForwardRewindCoef") == "High"));
 				v.Click("OnBtnForward");
 				Assert.Equal(128, v.Field("_forwardRewindCoef"));
-				Assert.True(Viewer.WaitFor(() => v.Status("_statusBarPanelForwardRewindCoef") == ""));
+				Assert.True(Poll.Until(() => v.Status("_statusBarPanelForwardRewindCoef") == ""));
 
 				v.Click("OnBtnRewind");
 				Assert.Equal("rewinding", v.State);
 				ulong at = v.Reader.CurrentFrame;
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame <= at - 20), "rewinds");
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame <= at - 20), "rewinds");
 				v.Click("OnBtnRewind");
 				Assert.Equal(256, v.Field("_forwardRewindCoef"));
 				v.Click("OnBtnRewind");
@@ -301,14 +292,14 @@ namespace FenviVo.Tests.Viewer
 
 			using(Viewer v = new Viewer("clip.lsm"))
 			{
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= 2));
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 2));
 				TrackBar slider = (TrackBar)v.Field("_slider");
 				MethodInfo scroll = typeof(MainFrame).GetMethod("OnSliderScroll", BindingFlags.NonPublic | BindingFlags.Instance);
 				// A drag sets the value and raises Scroll in one go, before the playback thread's next frame moves it.
 				v.Frame.Invoke((Action)(() => { slider.Value = 90; scroll.Invoke(v.Frame, new object[] { slider, EventArgs.Empty }); }));
 				Assert.Equal("playing", v.State);
 				Assert.InRange(v.Reader.CurrentFrame, 91UL, 93UL);
-				Assert.True(Viewer.WaitFor(() => v.State == "stopped", 5000), "plays on from the new place to the end");
+				Assert.True(Poll.Until(() => v.State == "stopped", 5000), "plays on from the new place to the end");
 				Assert.Equal(100UL, v.Reader.CurrentFrame);
 			}
 		}
@@ -326,12 +317,12 @@ namespace FenviVo.Tests.Viewer
 					PopupNotifier popup = (PopupNotifier)v.Field("_notifier");
 					Label text = (Label)typeof(PopupNotifier).GetField("_lblNotification", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup);
 					Assert.Equal("Invalid file.\n(" + file + ")", v.Ui(() => text.Text));
-					Assert.True(Viewer.WaitFor(() => v.Ui(() => popup.Top) < Screen.PrimaryScreen.Bounds.Bottom), "popup on screen");
+					Assert.True(Poll.Until(() => v.Ui(() => popup.Top) < Screen.PrimaryScreen.Bounds.Bottom), "popup on screen");
 					Assert.Equal("stopped", v.State);
 
 					v.Frame.Invoke((Action)(() => typeof(MainFrame).GetField("_file", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(v.Frame, "clip.lsm")));
 					v.Click("OnBtnPlay");
-					Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame == 10), "plays a good file afterwards");
+					Assert.True(Poll.Until(() => v.Reader.CurrentFrame == 10), "plays a good file afterwards");
 				}
 			}
 		}
@@ -344,7 +335,7 @@ namespace FenviVo.Tests.Viewer
 				v.Click("OnMenuAbout", true);
 				Form about = Viewer.WaitForDialog(typeof(AboutDlg));
 				about.Invoke((Action)(() => about.Close()));
-				Assert.True(Viewer.WaitFor(() => !about.Visible));
+				Assert.True(Poll.Until(() => !about.Visible));
 				Assert.Equal("stopped", v.State);
 			}
 		}
@@ -356,7 +347,7 @@ namespace FenviVo.Tests.Viewer
 
 			using(Viewer v = new Viewer("clip.lsm"))
 			{
-				Assert.True(Viewer.WaitFor(() => v.Reader.CurrentFrame >= 2));
+				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 2));
 				Thread runner = (Thread)v.Field("_runner");
 				v.Click("OnMenuExit", true);
 				Assert.True(v.Ended(10000), "Application.Run returned");
