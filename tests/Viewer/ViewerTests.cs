@@ -66,14 +66,24 @@ namespace FenviVo.Tests.Viewer
 			_ui = new Thread(() =>
 			{
 				Application.ThreadException += (s, e) => Errors.Add(e.Exception);
-				Frame = new MainFrame(file);
-				Frame.Load += (s, e) => shown.Set();
-				Application.Run(Frame);
+				try
+				{
+					Frame = new MainFrame(file);
+					Frame.Load += (s, e) => shown.Set();
+					Application.Run(Frame);
+				}
+				catch(Exception e)
+				{
+					// Fails this test instead of ending the whole run.
+					Errors.Add(e);
+					shown.Set();
+				}
 			});
 			_ui.SetApartmentState(ApartmentState.STA);
 			_ui.IsBackground = true;
 			_ui.Start();
 			Assert.True(shown.WaitOne(20000), "window shown");
+			Assert.Empty(Errors);
 		}
 
 		public object Field(string name)
