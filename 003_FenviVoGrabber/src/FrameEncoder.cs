@@ -503,13 +503,19 @@ namespace FenviVo.Grabber
 						NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, String.Format("Failed to grab a frame from {0}", _device)));
 					}
 
-					Bitmap bmp;
 					// bmp is a copy with its own pixel memory: libgdiplus crashes on a bitmap
-					// still wrapping buf once the finally block below has freed it.
-					using (Bitmap frame = new Bitmap(_grabber.Width, _grabber.Height, _grabber.Stride, PixelFormat.Format24bppRgb, buf))
+					// still wrapping buf once the finally block below has freed it, and gives an
+					// empty one from new Bitmap(frame). The device rows are Stride bytes apart; with
+					// no buffer the frame stays blank, as a bitmap over a null buffer was.
+					Bitmap bmp = new Bitmap(_grabber.Width, _grabber.Height, PixelFormat.Format24bppRgb);
+					BitmapData data = bmp.LockBits(new Rectangle(0, 0, _grabber.Width, _grabber.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+					byte[] row = new byte[_grabber.Width * 3];
+					for (int y = 0; y < _grabber.Height && !buf.Equals(IntPtr.Zero); y++)
 					{
-						bmp = new Bitmap(frame);
+						Marshal.Copy(new IntPtr(buf.ToInt64() + (long)y * _grabber.Stride), row, 0, row.Length);
+						Marshal.Copy(row, 0, new IntPtr(data.Scan0.ToInt64() + (long)y * data.Stride), row.Length);
 					}
+					bmp.UnlockBits(data);
 					// The flip turns the device's bottom-up rows into a top-down image.
 					bmp.RotateFlip(RotateFlipType.RotateNoneFlipY);
 

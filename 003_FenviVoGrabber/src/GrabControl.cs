@@ -304,17 +304,15 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
-		/// The pinger starts only if the channel opened; otherwise no keep-alive runs until
-		/// something else calls Init.
+		/// The pinger starts even if the channel did not open (no server yet): its failed send is
+		/// a connection loss, which reloads the settings and opens the channel again.
 		/// </summary>
 		public void Init()
 		{
 			SetState(DisconnectedState.GetInstance());
 			_netHandler = new NetHandler(_settings, new global::FenviVo.Events.NetEventHandler(OnNetEvent), new ErrorEventHandler(OnErrorEvent));
-			if(_netHandler.Init())	//listen
-			{
-				StartPinger();
-			}
+			_netHandler.Init();	//listen
+			StartPinger();
 		}
 		
 		//Handle error from frame encoder
@@ -579,11 +577,12 @@ namespace FenviVo.Grabber
 		}
 
 		/// <summary>
-		/// Due time 0 sends the first ping at once, then every PingFreq ms.
+		/// Due time 0 sends the first ping at once, then every PingFreq ms, or every
+		/// INTERVAL_BEETWEEN_PINGS ms while the client settings could not be read (no server yet).
 		/// </summary>
 		private bool StartPinger() 
 		{		
-			_tmrKeepAlive = new Timer(new TimerCallback(OnKeepAlive), null, 0, _settings.ClientSettings.PingFreq);
+			_tmrKeepAlive = new Timer(new TimerCallback(OnKeepAlive), null, 0, (_settings.ClientSettings.PingFreq > 0) ? _settings.ClientSettings.PingFreq : INTERVAL_BEETWEEN_PINGS);
 			return true;
 		}
 

@@ -192,7 +192,7 @@ namespace FenviVo.Grabber{
 
 				// A null frame blanks the preview instead of keeping the last image.
 				if(e.Data==null){
-					_renderer.SetImage(null);
+					OnUIThread(delegate { _renderer.SetImage(null); });
 					return;
 				}
 
@@ -224,7 +224,7 @@ namespace FenviVo.Grabber{
 						catch(Exception){}
 					}
 				}
-				_renderer.SetImage(imCapturedFrame);
+				OnUIThread(delegate { _renderer.SetImage(imCapturedFrame); });
 
 			}catch(Exception exc){
 				// Any failure while handling a frame is logged and that frame is dropped, so the
@@ -234,6 +234,19 @@ namespace FenviVo.Grabber{
 			}
 		}
 
+
+		/// <summary>
+		/// Mono's controls may only be touched from the UI thread, so the encoder's threads post
+		/// the preview and the state log to it; on the UI thread show runs at once.
+		/// </summary>
+		private void OnUIThread(MethodInvoker show){
+			if(InvokeRequired){
+				try{ BeginInvoke(show); } catch(Exception){}
+			}
+			else{
+				show();
+			}
+		}
 
 		private void OnSettingsModified(object sender, EventArgs e){
 		}
@@ -368,6 +381,12 @@ namespace FenviVo.Grabber{
 		}
 
 		public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e){
+			// State events come from the grabber's worker threads; the buttons and the log change
+			// on the UI thread only.
+			if(InvokeRequired){
+				OnUIThread(delegate { OnGrabberStateEvent(sender,e); });
+				return;
+			}
 			// Error and idle both count as idle here, enabling Start and disabling Stop;
 			// every transitional state does the reverse.
 			switch(e.State){

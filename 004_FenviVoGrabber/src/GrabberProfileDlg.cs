@@ -264,8 +264,9 @@ public class GrabberProfileDlg : System.Windows.Forms.Form
 		try {
 			_grabber.Profile.Alias = _txtAlias.Text;
 			_grabber.Profile.Public = _chkPublic.Checked;
-			_grabber.Profile.SaveCapture = _chkCapture.Checked;
+			// The folder is set first: turning capture on starts the recorder at once in it.
 			_grabber.Profile.CaptureDir = _txtCaptureDir.Text;
+			_grabber.Profile.SaveCapture = _chkCapture.Checked;
 
 			// Modified is cleared only if saving succeeds; the dialog is disposed either way
 			// unless an exception is thrown.

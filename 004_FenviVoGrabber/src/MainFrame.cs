@@ -157,7 +157,7 @@ namespace FenviVo.Grabber
 			_lblLinkMessage.BackColor = BackColor;
 			_lblLinkMessage.Location = new Point(0, _imageHolderLogo.Height + 10);
 			_lblLinkMessage.Size = new Size(WIDTH, 60);
-			_lblLinkMessage.TextAlign = ContentAlignment.MiddleCenter;
+			_lblLinkMessage.TextAlign = ContentAlignment.TopLeft; // Mono's LinkLabel draws its text with no other alignment
 			_lblLinkMessage.Font = new Font(_lblLinkMessage.Font.Name, 10, System.Drawing.FontStyle.Regular);
 			_lblLinkMessage.Click += new EventHandler(this.OnLblLinkMessageClick);
 		}
@@ -425,6 +425,7 @@ namespace FenviVo.Grabber
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "FenviVo";
 			this.Load += new System.EventHandler(this.OnLoad);
+			this.Shown += new System.EventHandler(this.OnShown);
 			this.VisibleChanged += new System.EventHandler(this.OnVisibleChanged);
 			this.ResumeLayout(false);
 		}
@@ -817,6 +818,14 @@ namespace FenviVo.Grabber
 			_grabControl = GrabControl.GetInstance();
 			_grabControl.ConnectivityChanged += new ConnectivityEventHandler(this.OnConnectivityChanged);
 			_grabControl.UIReflectionRequired += new UICallbackEventHandler(OnUICallbackEvent);
+		}
+
+		/// <summary>
+		/// Init runs once the form is shown: the first state's UI may rebuild the window
+		/// (ShowInTaskbar), which Mono cannot do while it is still showing it.
+		/// </summary>
+		private void OnShown(object sender, EventArgs e)
+		{
 			_grabControl.Init();
 		}
 
@@ -833,8 +842,9 @@ namespace FenviVo.Grabber
 		}
 		private void OnMenuScheduler(Object Sender, EventArgs e)
 		{
-			// Toggling the scheduler does nothing when no devices exist.
-			if ( _grabControl.Grabbers.Count > 0 )
+			// Toggling the scheduler does nothing when no devices exist or outside the Ready state,
+			// as with the status bar's panel.
+			if ( _grabControl.Grabbers.Count > 0 && _grabControl.State == GrabControl.eState.sReady )
 			{
 				if (!_grabControl.IsSchedulerActive)
 				{

@@ -461,14 +461,24 @@ namespace FenviVo.Viewer
 			if(image == null) 
 				return false;
 
-			OnUIThread(delegate { ShowImage(image); });
+			// The playback thread waits until the UI thread has shown the frame: frames posted
+			// faster than it shows them filled its queue, and clicks and repaints waited behind
+			// them. A state change that interrupts the wait leaves playback running.
+			if(InvokeRequired)
+			{
+				try { Invoke(new MethodInvoker(delegate { ShowImage(image); })); } catch(ThreadInterruptedException) {}
+			}
+			else
+			{
+				ShowImage(image);
+			}
 
 			return true;
 		}
 
 		/// <summary>
 		/// Mono's controls may only be touched from the UI thread, so the playback thread posts
-		/// the picture, slider, status bar and buttons to it; on the UI thread show runs at once.
+		/// the cleared picture, status bar and buttons to it; on the UI thread show runs at once.
 		/// </summary>
 		private void OnUIThread(MethodInvoker show)
 		{

@@ -26,14 +26,12 @@ namespace FenviVo.Stubs
 		private TcpListener _listener = null;
 
 		/// <summary>
-		/// port 0 picks a free port (see Port after Start).
+		/// port 0 picks a free port (see Url after Start).
 		/// </summary>
 		public ConnectivityTester(int port)
 		{
 			_port = port;
 		}
-
-		public int Port { get { return _port; } }
 
 		/// <summary>
 		/// The value for the conn_tester setting.
@@ -145,14 +143,14 @@ namespace FenviVo.Stubs
 
 		/// <summary>
 		/// FenviVo.ConnectivityTester.exe [port]: serves on 127.0.0.1 (default port 8090) until
-		/// Enter is pressed (or stdin closes).
+		/// Enter is pressed; with no console input it runs until killed.
 		/// </summary>
 		public static int Main(string[] args)
 		{
 			ConnectivityTester tester = new ConnectivityTester((args.Length > 0) ? Int32.Parse(args[0]) : 8090);
 			tester.Start();
 			Console.WriteLine("conn_tester: {0}", tester.Url);
-			Console.ReadLine();
+			if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 			tester.Stop();
 			return 0;
 		}

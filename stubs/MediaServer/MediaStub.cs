@@ -40,8 +40,6 @@ namespace FenviVo.Stubs
 			public byte[] LastFrame = null;
 			public long LastTimestamp = 0;
 			public int Frames = 0;
-			public int EmptyFrames = 0;
-			public int Reports = 0;
 			public bool Paused = false;
 			public IPEndPoint Link = null;
 			public bool Tcp = false;
@@ -212,7 +210,6 @@ namespace FenviVo.Stubs
 						c.Alias = report.Alias;
 						c.Link = e.RemoteEndPoint;
 						c.Tcp = tcp;
-						c.Reports++;
 						if (Verbose) Console.WriteLine("{0} {1}: camera {2} \"{3}\" of {4}", tcp ? "TCP" : "UDP", e.RemoteEndPoint, c.Guid.ToString().ToUpper(), c.Alias, c.Owner);
 						// Each report is answered with the camera's broadcast state: over UDP the
 						// grabber sends frames only to a server it has heard from in the last 10 s.
@@ -266,11 +263,7 @@ namespace FenviVo.Stubs
 		{
 			if (c == null) return;
 			// An empty frame marks the end of an archive clip.
-			if (frame.Length == 0)
-			{
-				c.EmptyFrames++;
-				return;
-			}
+			if (frame.Length == 0) return;
 			c.LastFrame = frame;
 			c.LastTimestamp = timestamp;
 			c.Frames++;

@@ -397,7 +397,7 @@ namespace FenviVo.Stubs
 		/// The document named by the last part of the path, whatever host and folder the URL
 		/// names; null for any other path.
 		/// </summary>
-		public string GetDocument(string path)
+		private string GetDocument(string path)
 		{
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			if(name.Equals(IP_DIRECTORY)) return IPDirectory();

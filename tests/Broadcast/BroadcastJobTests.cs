@@ -54,7 +54,13 @@ namespace FenviVo.Tests.Broadcast
 							if (start.Enabled || !run.Media.WaitFrames(cam.Guid, 2, 100)) return false;
 							Assert.Equal(eGrabberState.running, cam.State);
 							Assert.Equal(transport == eTransport.tcp, run.Media.GetCamera(cam.Guid).Tcp);
-							Assert.NotNull(Util.ByteArray2Image(run.Media.GetLastFrame(cam.Guid)));
+							// The frames show the camera's moving picture: not black (the right edge of the
+							// stand-in's picture is bright blue or the white bar), and not all alike.
+							byte[] first = run.Media.GetLastFrame(cam.Guid);
+							Assert.True(run.Media.WaitFrames(cam.Guid, run.Media.GetCamera(cam.Guid).Frames + 1, 5000));
+							Assert.NotEqual(first, run.Media.GetLastFrame(cam.Guid));
+							Bitmap picture = (Bitmap)Util.ByteArray2Image(run.Media.GetLastFrame(cam.Guid));
+							Assert.InRange(picture.GetPixel(picture.Width - 1, picture.Height / 2).B, 128, 255);
 							Assert.Equal("Running", log.Items[log.Items.Count - 1].SubItems[1].Text);
 							Assert.Same(icons[2], tray);
 							MainFrameRun.Click(MainFrameRun.Field<Control>(panel, "_btnStop"));
@@ -202,25 +208,50 @@ namespace FenviVo.Tests.Broadcast
 		}
 
 		/// <summary>
-		/// With capture on in the profile, a broadcast is recorded to a .lsm file in the capture
-		/// folder that the program's reader plays back.
+		/// Capture switched on from the Profile dialog while broadcasting, with a folder chosen,
+		/// records the broadcast to a .lsm file in that folder that the program's reader plays back.
 		/// </summary>
 		[Fact]
-		public void CaptureOn_RecordsTheBroadcastToAnLsmFile()
+		public void CaptureOnFromTheProfileDialog_RecordsTheBroadcastInTheChosenFolder()
 		{
 			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, false))
 			{
-				GrabControl control = run.Start();
-				GrabberDevice cam = run.Camera(0);
+				run.Create();
 				string folder = Path.Combine(run.Dir, "capture");
 				Directory.CreateDirectory(folder);
-				cam.Profile.CaptureDir = folder;
-				cam.Profile.SaveCapture = true;
-
-				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
-				Assert.True(run.Media.WaitFrames(cam.Guid, 2, 10000));
-				cam.Stop();
-				Assert.True(Poll.Until(() => cam.State == eGrabberState.idle, 5000));
+				int step = 0, frames = 0;
+				MainFrameRun.Run(delegate(MainFrame f)
+				{
+					GrabberPanel panel = MainFrameRun.Find<GrabberPanel>(f);
+					if (panel == null) return false;
+					GrabberDevice cam = MainFrameRun.Field<GrabberDevice>(panel, "_grabber");
+					switch (step)
+					{
+						case 0:
+							MainFrameRun.Click(MainFrameRun.Field<Control>(panel, "_btnStart"));
+							step = 1;
+							return false;
+						case 1:
+							if (!run.Media.WaitFrames(cam.Guid, 1, 100)) return false;
+							MainFrameRun.WithDialog<GrabberProfileDlg>(() => MainFrameRun.Click(MainFrameRun.Field<GradientButton>(panel, "_btnProfile")), d =>
+							{
+								MainFrameRun.Named<CheckBox>(d, "_chkCapture").Checked = true;
+								MainFrameRun.Named<TextBox>(d, "_txtCaptureDir").Text = folder;
+								MainFrameRun.Named<Button>(d, "_btnOk").PerformClick();
+							});
+							frames = run.Media.GetCamera(cam.Guid).Frames;
+							step = 2;
+							return false;
+						case 2:
+							if (!run.Media.WaitFrames(cam.Guid, frames + 3, 100)) return false;
+							MainFrameRun.Click(MainFrameRun.Field<Control>(panel, "_btnStop"));
+							step = 3;
+							return false;
+					}
+					if (cam.State != eGrabberState.idle) return false;
+					MainFrameRun.FileMenu(f, "E&xit").PerformClick();
+					return true;
+				}, 60);
 
 				string[] clips = Directory.GetFiles(folder, "*.lsm");
 				Assert.Single(clips);

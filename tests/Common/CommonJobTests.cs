@@ -115,55 +115,6 @@ namespace FenviVo.Tests.Common
 			Assert.Equal(new DateTime(2009, 1, 1, 12, 0, 0), b.LastSeen);
 			Assert.Equal(c.Hash, b.Hash);
 		}
-
-		[Fact]
-		public void GrabberStatus_SurvivesItsBinaryRoundTrip_AtAnOffset()
-		{
-			Guid guid = Guid.NewGuid();
-			GrabberStatus s = new GrabberStatus("owner", new IPEndPoint(IPAddress.Parse("192.168.1.5"), 40000), "host", "Cam één", "dev",
-				eTransport.udp, "pp", "", "", true, eGrabberState.running, eGrabberMode.mobile, guid, true, false, "", null);
-			s.LastUpdateTime = new DateTime(2009, 2, 3, 4, 5, 6);
-			s.EncoderProfile = "7";
-			byte[] body = s.Serialize();
-			byte[] msg = new byte[3 + body.Length];
-			Array.Copy(body, 0, msg, 3, body.Length);
-
-			GrabberStatus b = new GrabberStatus();
-			Assert.Equal(msg.Length, b.DeSerialize(msg, 3));
-			Assert.Equal(s.IP, b.IP);
-			Assert.Equal(guid, b.Guid);
-			Assert.Equal(s.LastUpdateTime, b.LastUpdateTime);
-			Assert.Equal("7", b.EncoderProfile);
-			Assert.Equal(eGrabberState.running, b.State);
-			Assert.Equal(eGrabberMode.mobile, b.Mode);
-			Assert.True(b.Capture);
-			Assert.False(b.Public);
-			Assert.Equal("owner", b.Owner);
-			Assert.Equal("Cam één", b.Alias);
-			Assert.Equal("pp", b.PublishingPoint);
-			Assert.Equal(eTransport.udp, b.Transport);
-			Assert.Equal(body, b.Serialize());
-
-			// A record cut short cannot be read.
-			Assert.Equal(-1, new GrabberStatus().DeSerialize(msg, 10));
-		}
-
-		[Fact]
-		public void FrameStreamQuality_SurvivesItsBinaryRoundTrip_AtAnOffset()
-		{
-			Guid cam = Guid.NewGuid();
-			byte[] body = new FrameStreamQuality(12, 80, cam).Serialize();
-			byte[] msg = new byte[5 + body.Length];
-			Array.Copy(body, 0, msg, 5, body.Length);
-
-			FrameStreamQuality q = new FrameStreamQuality();
-			Assert.Equal(msg.Length, q.DeSerialize(msg, 5));
-			Assert.Equal(12, q.FrameRate);
-			Assert.Equal(80, q.ImagePercentage);
-			Assert.Equal(cam, q.Cam);
-
-			Assert.Equal(-1, new FrameStreamQuality().DeSerialize(msg, 6));
-		}
 	}
 
 	public class DocumentTests

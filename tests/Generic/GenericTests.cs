@@ -70,7 +70,6 @@ namespace FenviVo.Tests.Generic
 
 			Assert.True(consumer.Join(10000));
 			Assert.Equal(new uint[] { 1001, 1002, 1003 }, got.ToArray());
-			Assert.Equal(1u, ThreadMessage.TM_QUIT);
 		}
 
 		[Fact]

@@ -51,8 +51,13 @@ namespace FenviVo.Tests.GrabberCore
 
 		public void Stop()
 		{
+			GrabControl old = Control;
 			GrabControl.DestroyInstance();
 			Control = null;
+			// A ping under way may still mark the old controller's settings changed, and their
+			// finalizer would save them later in another test's folder: it ends, and they are saved here.
+			System.Threading.Thread.Sleep(200);
+			old.Settings.Save();
 		}
 
 		/// <summary>
@@ -120,6 +125,9 @@ namespace FenviVo.Tests.GrabberCore
 				control.Settings.CheckForUpdate = false;
 				GrabberRun.ProfileOf(control, 0).Alias = "Front door";
 				GrabberRun.ProfileOf(control, 0).MinFreeDriveSpaceMB = 250;
+				GrabberRun.ProfileOf(control, 0).On = new DateTime(2000, 1, 1, 8, 30, 15);
+				GrabberRun.ProfileOf(control, 0).Off = new DateTime(2000, 1, 1, 17, 45, 0);
+				GrabberRun.ProfileOf(control, 0).AlwaysOn = true;
 				run.Stop();
 
 				control = run.Start();
@@ -128,6 +136,9 @@ namespace FenviVo.Tests.GrabberCore
 				Assert.False(control.Settings.CheckForUpdate);
 				Assert.Equal("Front door", GrabberRun.ProfileOf(control, 0).Alias);
 				Assert.Equal(250, GrabberRun.ProfileOf(control, 0).MinFreeDriveSpaceMB);
+				Assert.Equal(new TimeSpan(8, 30, 15), GrabberRun.ProfileOf(control, 0).On.TimeOfDay);
+				Assert.Equal(new TimeSpan(17, 45, 0), GrabberRun.ProfileOf(control, 0).Off.TimeOfDay);
+				Assert.True(GrabberRun.ProfileOf(control, 0).AlwaysOn);
 				// Each device found its saved profile again instead of adding a new one.
 				Assert.Equal(control.Grabbers.Count, new GrabberProfileDatabase("grabprofdb.xml").Load().Count);
 			}

@@ -145,10 +145,11 @@ namespace FenviVo.Tests.GrabberUI
 	public class MainFrameTests
 	{
 		[Fact]
-		public void Start_ShowsIconsAndConnecting_AndFileExitEndsIt()
+		public void Start_ShowsIconsAndConnecting_TraySchedulerDoesNothing_AndFileExitEndsIt()
 		{
-			using (new GrabberRun())
+			using (GrabberRun run = new GrabberRun())
 			{
+				run.Create();
 				GrabControl control = null;
 				string status = null;
 				NotifyIcon tray = null;
@@ -162,6 +163,9 @@ namespace FenviVo.Tests.GrabberUI
 					Assert.NotNull(tray.Icon);
 					Assert.NotNull(MainFrameRun.Field<StatusBarPanel>(f, "_statusBarPanelConnectivity").Icon);
 					Assert.NotNull(MainFrameRun.Field<StatusBarPanel>(f, "_statusBarPanelSettings").Icon);
+					// Outside Ready the tray's Scheduler item does nothing, as the status bar's panel.
+					MainFrameRun.Field<MenuItem>(f, "_menuItemScheduler").PerformClick();
+					Assert.False(control.IsSchedulerActive);
 					MainFrameRun.FileMenu(f, "E&xit").PerformClick();
 					return true;
 				}, 40);

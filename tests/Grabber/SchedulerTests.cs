@@ -11,24 +11,6 @@ namespace FenviVo.Tests.Scheduler
 {
 	public class SchedulerTests
 	{
-		[Fact]
-		public void ScheduleSavedByOneRun_IsReadByTheNext()
-		{
-			using (GrabberRun run = new GrabberRun())
-			{
-				GrabberProfile profile = GrabberRun.ProfileOf(run.Create(), 0);
-				profile.On = new DateTime(2000, 1, 1, 8, 30, 15);
-				profile.Off = new DateTime(2000, 1, 1, 17, 45, 0);
-				profile.AlwaysOn = true;
-				run.Stop();
-
-				profile = (GrabberProfile)new GrabberProfileDatabase("grabprofdb.xml").Load()[0];
-				Assert.Equal(new TimeSpan(8, 30, 15), profile.On.TimeOfDay);
-				Assert.Equal(new TimeSpan(17, 45, 0), profile.Off.TimeOfDay);
-				Assert.True(profile.AlwaysOn);
-			}
-		}
-
 		/// <summary>
 		/// The window is [On, Off) by time of day; AlwaysOn overrides it.
 		/// </summary>

@@ -141,6 +141,25 @@ namespace FenviVo.Tests.GrabberCore
 			}
 		}
 
+		/// <summary>
+		/// Started while neither the presence server nor its documents answer, the Grabber keeps
+		/// pinging and signs in once they come up.
+		/// </summary>
+		[Fact]
+		public void StartedBeforeTheServer_SignsInOnceItComesUp()
+		{
+			using (SignInRun run = new SignInRun(true, eUserAccountStatus.sValid))
+			{
+				run.Presence.Stop();
+				run.Start();
+				System.Threading.Thread.Sleep(3000);
+				Assert.Equal(GrabControl.eState.sDisconnected, run.Control.State);
+
+				Assert.True(run.Presence.Start());
+				Assert.True(run.WaitForState(GrabControl.eState.sReady));
+			}
+		}
+
 		[Fact]
 		public void SignOut_EndsTheSessionAndShowsRegistration_ExitReportsTheEnd()
 		{

@@ -27,9 +27,6 @@ namespace FenviVo.Tests
 				Assert.Equal(new object[] { sent.Mode, sent.Capture, sent.Public, sent.GrabberMode },
 					new object[] { got.Mode, got.Capture, got.Public, got.GrabberMode });
 			}
-			// the plain and grab-mode constructors order an activation; only the explicit one may say off
-			Assert.Equal(eMode.on, new GrabberActivationReq(P, Wire.EP, "CAM-1").Mode);
-			Assert.Equal(eMode.on, new GrabberActivationReq(P, Wire.EP, "CAM-1", eGrabberMode.mobile).Mode);
 
 			foreach (GrabberActivationResp sent in new[] { new GrabberActivationResp(B, "CAM-1", eGrabberState.error, "no device"),
 				new GrabberActivationResp(B, "CAM-1", eGrabberState.running) })

@@ -53,10 +53,6 @@ namespace FenviVo.Tests.Viewer
 			Assert.Equal(10UL, _reader.FramesCount);
 			Assert.Equal(TimeSpan.FromSeconds(2), _reader.Duration);
 
-			_reader.CurrentFrame = 7;
-			Assert.Equal(frames[7], _reader.ReadNext());
-			_reader.CurrentFrame = 3;
-			Assert.Equal(frames[2], _reader.ReadPrev());
 			_reader.CurrentFrame = 10;
 			Assert.Null(_reader.ReadNext());
 

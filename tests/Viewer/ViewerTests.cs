@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -27,6 +28,9 @@ namespace FenviVo.Tests.Viewer
 			Assert.True(writer.Start(path, fps));
 			for(int i = 0; i < frames; i++)
 			{
+				if(i >= 256)
+					list.Add(list[i - 256]); // the colours repeat every 256 frames
+				else
 				using(Bitmap bmp = new Bitmap(32, 24))
 				using(Graphics g = Graphics.FromImage(bmp))
 				using(MemoryStream ms = new MemoryStream())
@@ -34,8 +38,8 @@ namespace FenviVo.Tests.Viewer
 					g.Clear(Color.FromArgb(i % 256, (i * 7) % 256, 255 - i % 256));
 					bmp.Save(ms, ImageFormat.Jpeg);
 					list.Add(ms.ToArray());
-					Assert.True(writer.Write(list[i], list[i].Length));
 				}
+				Assert.True(writer.Write(list[i], list[i].Length));
 			}
 			writer.Stop();
 			return list;
@@ -108,6 +112,15 @@ namespace FenviVo.Tests.Viewer
 		}
 
 		public string Status(string panel) { return Ui(() => ((StatusBarPanel)Field(panel)).Text); }
+
+		/// <summary>Presses a button with the X server's pointer (xdotool), as a user does: the click waits its turn among the window's events.</summary>
+		public void Press(string button)
+		{
+			Thread.Sleep(SystemInformation.DoubleClickTime); // Mono takes two clicks within it, on any two buttons, as a double click
+			Point p = Ui(() => { Control b = (Control)Field(button); return b.PointToScreen(new Point(b.Width / 2, b.Height / 2)); });
+			using(Process x = Process.Start(new ProcessStartInfo("xdotool", string.Format("mousemove {0} {1} click 1", p.X, p.Y)) { UseShellExecute = false }))
+				x.WaitForExit();
+		}
 
 		public static Form WaitForDialog(Type type)
 		{
@@ -257,41 +270,40 @@ namespace FenviVo.Tests.Viewer
 		}
 
 		[Fact]
-		public void ForwardAndRewindToggleBetweenTheirSpeeds()
+		public void ForwardAndRewindFollowThePosition_SecondPressIsHighSpeed_TheButtonsAnswer()
 		{
-			// At 1 fps the normal factor (128) sleeps 7 ms a frame and the high one (256) 3 ms, skipping nothing.
-			Clip.Write(Path.Combine(_dir, "clip.lsm"), 400, 1);
+			// At 5 fps the normal factor (128) shows a frame every millisecond and the high one (256) every
+			// 51st frame back to back: faster than the window shows them, yet clicks and repaints get their turn.
+			Clip.Write(Path.Combine(_dir, "clip.lsm"), 30000, 5);
 
 			using(Viewer v = new Viewer("clip.lsm"))
 			{
+				TrackBar slider = (TrackBar)v.Field("_slider");
 				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 1));
-				v.Click("OnBtnPause");
 
-				v.Click("OnBtnForward");
-				Assert.Equal("forwarding", v.State);
-				Assert.Equal(128, v.Field("_forwardRewindCoef"));
-				Assert.True(Poll.Until(() => v.Reader.CurrentFrame >= 100), "forwards");
-				v.Click("OnBtnForward");
-				Assert.Equal(256, v.Field("_forwardRewindCoef"));
-				Assert.True(Poll.Until(() => v.Status("_statusBarPanelForwardRewindCoef") == "High"));
-				v.Click("OnBtnForward");
-				Assert.Equal(128, v.Field("_forwardRewindCoef"));
-				Assert.True(Poll.Until(() => v.Status("_statusBarPanelForwardRewindCoef") == ""));
-
-				v.Click("OnBtnRewind");
-				Assert.Equal("rewinding", v.State);
+				v.Press("_btnForward");
+				Assert.True(Poll.Until(() => v.State == "forwarding" && v.Reader.CurrentFrame >= 100), "forwards");
+				// The shown frame is the one read, or the one before while the next is read.
+				Assert.InRange(v.Ui(() => (long)v.Reader.CurrentFrame - slider.Value), 0, 1);
+				v.Press("_btnForward");
+				Assert.True(Poll.Until(() => v.Status("_statusBarPanelForwardRewindCoef") == "High", 5000), "high speed");
+				v.Press("_btnForward");
+				Assert.True(Poll.Until(() => v.Status("_statusBarPanelForwardRewindCoef") == "" && v.State == "forwarding", 5000), "normal speed");
+				v.Press("_btnPause");
+				Assert.True(Poll.Until(() => v.State == "paused", 5000), "pauses");
 				ulong at = v.Reader.CurrentFrame;
-				Assert.True(Poll.Until(() => v.Reader.CurrentFrame <= at - 20), "rewinds");
-				v.Click("OnBtnRewind");
-				Assert.Equal(256, v.Field("_forwardRewindCoef"));
-				v.Click("OnBtnRewind");
-				Assert.Equal(128, v.Field("_forwardRewindCoef"));
 
-				v.Click("OnBtnPlay");
-				Assert.Equal("playing", v.State);
+				v.Press("_btnRewind");
+				Assert.True(Poll.Until(() => v.State == "rewinding" && v.Reader.CurrentFrame <= at - 20, 5000), "rewinds");
+				Assert.InRange(v.Ui(() => slider.Value - (long)v.Reader.CurrentFrame), 0, 1);
+
+				v.Press("_btnPlay");
+				Assert.True(Poll.Until(() => v.State == "playing", 5000), "plays");
 				at = v.Reader.CurrentFrame;
-				Thread.Sleep(1500);
-				Assert.InRange(v.Reader.CurrentFrame, at, at + 3);
+				Thread.Sleep(1000);
+				Assert.InRange(v.Reader.CurrentFrame, at, at + 6);
+				v.Press("_btnStop");
+				Assert.True(Poll.Until(() => v.State == "stopped", 5000), "stops");
 			}
 		}
 
