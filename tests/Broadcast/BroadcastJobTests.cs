@@ -51,7 +51,8 @@ namespace FenviVo.Tests.Broadcast
 							step = 1;
 							return false;
 						case 1:
-							if (start.Enabled || !run.Media.WaitFrames(cam.Guid, 2, 100)) return false;
+							// The log row comes in its own UI message, after the Start button's.
+							if (start.Enabled || log.Items[log.Items.Count - 1].SubItems[1].Text != "Running" || !run.Media.WaitFrames(cam.Guid, 2, 100)) return false;
 							Assert.Equal(eGrabberState.running, cam.State);
 							Assert.Equal(transport == eTransport.tcp, run.Media.GetCamera(cam.Guid).Tcp);
 							// The frames show the camera's moving picture: not black (the right edge of the
@@ -61,7 +62,6 @@ namespace FenviVo.Tests.Broadcast
 							Assert.NotEqual(first, run.Media.GetLastFrame(cam.Guid));
 							Bitmap picture = (Bitmap)Util.ByteArray2Image(run.Media.GetLastFrame(cam.Guid));
 							Assert.InRange(picture.GetPixel(picture.Width - 1, picture.Height / 2).B, 128, 255);
-							Assert.Equal("Running", log.Items[log.Items.Count - 1].SubItems[1].Text);
 							Assert.Same(icons[2], tray);
 							MainFrameRun.Click(MainFrameRun.Field<Control>(panel, "_btnStop"));
 							step = 2;
