@@ -68,6 +68,11 @@ namespace FenviVo.Generic
 						_console.WriteLine(txt);
 					}
 				}
+				// The writer closed above opens again, else no later line would reach the file.
+				if (_syncStreamWriter == null)
+				{
+					try { _syncStreamWriter = TextWriter.Synchronized(new StreamWriter(_logFilePath, true, Encoding.UTF8)); } catch (Exception) {}
+				}
 			}
 		}
 

@@ -140,6 +140,10 @@ namespace FenviVo.Generic
 			{
 				line = line.Trim();
 
+				// The next section's header ends the selected one.
+				if( line.StartsWith("[") )
+					break;
+
 				if( line.StartsWith( key ) )
 				{
 					if( line.Substring( key.Length ).StartsWith(" ")

@@ -119,6 +119,47 @@ namespace FenviVo.Tests.Generic
 		}
 
 		[Fact]
+		public void StringTable_AnIdMissingFromTheLanguage_IsTheBuiltInText_NotALaterSections()
+		{
+			string file = TempFile("strings.txt");
+			File.WriteAllText(file, "[de]\nLBL_OK = &Gut\n[/de]\n[fr]\nLBL_CANCEL = &Annuler\n[/fr]\n");
+			StringTable.Init(file);
+			try
+			{
+				StringTable.Language = "de";
+				Assert.Equal("&Gut", StringTable.GetString(StringTable.LBL_OK));
+				Assert.Equal("&Cancel", StringTable.GetString(StringTable.LBL_CANCEL));
+			}
+			finally
+			{
+				StringTable.Language = "en";
+			}
+		}
+
+		[Fact]
+		public void Logger_AnOversizedFileItCannotCut_StillGetsTheLaterLines()
+		{
+			string file = TempFile("big.log");
+			using (FileStream fs = new FileStream(file, FileMode.Create))
+				fs.SetLength(100000000); // the size at which the logger cuts its file to its last part
+			// Another program reads the file and lets others write but not read it: the logger appends, but cannot cut.
+			using (FileStream other = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Write))
+			{
+				Logger.OpenLog(file, null);
+				Logger.WriteLog("after the failed cut", Logger.LOG_ERROR);
+				Thread closer = new Thread(Logger.CloseLog);
+				closer.Start();
+				Assert.True(closer.Join(10000), "Logger.CloseLog did not return");
+			}
+			using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
+			{
+				fs.Seek(-100, SeekOrigin.End);
+				Assert.Contains("\t### after the failed cut", new StreamReader(fs).ReadToEnd());
+			}
+			File.Delete(file);
+		}
+
+		[Fact]
 		public void Server_ParsesHostAndPort()
 		{
 			Server s = new Server("127.0.0.1:8080");
