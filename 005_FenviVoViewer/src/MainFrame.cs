@@ -283,6 +283,11 @@ namespace FenviVo.Viewer
 			{	
 				if(_file.Length > 0)
 				{
+					// The last playback thread ends first: it would read the reopened file, and its
+					// final clear and stop would reset the new playback.
+					if(_runner != null)
+						_runner.Join();
+
 					if(_reader.Start(_file))
 					{
 						// The folder of the file is remembered only after the reader accepts it.
@@ -324,7 +329,8 @@ namespace FenviVo.Viewer
 		{
 			if(_runner != null)
 			{
-				if(_runner.ThreadState == ThreadState.WaitSleepJoin)
+				// A thread not asleep yet takes the interrupt at its next sleep or wait.
+				if(_runner != Thread.CurrentThread)
 					_runner.Interrupt();
 			}
 		}
@@ -399,8 +405,7 @@ namespace FenviVo.Viewer
 							// A pause sleeps until ResumeRunner interrupts it; the
 							// ThreadInterruptedException is swallowed here and the loop continues
 							// in the new state.
-							// The state is also checked every 100 ms: a change made just before the
-							// sleep starts finds no sleeping thread to interrupt.
+							// The state is also checked every 100 ms.
 							while(_state == eState.paused)
 								Thread.Sleep(100);
 							break;

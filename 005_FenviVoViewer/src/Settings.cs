@@ -64,8 +64,7 @@ namespace FenviVo.Viewer
 				{
 					XmlTextReader xmlReader = new XmlTextReader(_fileName);
 					xmlReader.XmlResolver = null;
-					xmlDoc.Load(xmlReader);
-					xmlReader.Close();
+					try { xmlDoc.Load(xmlReader); } finally { xmlReader.Close(); }
 
 					// The version is read but not compared; only default_dir affects behaviour.
 					FenviVo.Generic.Util.GetXmlNodeData(xmlDoc, @"/viewer/version", VERSION);

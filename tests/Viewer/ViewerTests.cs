@@ -45,6 +45,27 @@ namespace FenviVo.Tests.Viewer
 			return list;
 		}
 
+		/// <summary>One large frame (1600x1200, some 40 KB) written frames times: it takes a while to decode.</summary>
+		public static void WriteLarge(string path, int frames, int fps)
+		{
+			byte[] jpg;
+			using(Bitmap bmp = new Bitmap(1600, 1200))
+			using(Graphics g = Graphics.FromImage(bmp))
+			using(System.Drawing.Drawing2D.LinearGradientBrush b = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(0, 0, 1600, 1200), Color.Navy, Color.Orange, 30f))
+			using(MemoryStream ms = new MemoryStream())
+			{
+				g.FillRectangle(b, 0, 0, 1600, 1200);
+				bmp.Save(ms, ImageFormat.Jpeg);
+				jpg = ms.ToArray();
+			}
+			File.Delete(path);
+			CaptureFileWriter writer = new CaptureFileWriter();
+			Assert.True(writer.Start(path, fps));
+			for(int i = 0; i < frames; i++)
+				Assert.True(writer.Write(jpg, jpg.Length));
+			writer.Stop();
+		}
+
 		public static string TempDir()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "viewer-tests-" + Guid.NewGuid().ToString("N"));
@@ -230,6 +251,45 @@ namespace FenviVo.Tests.Viewer
 					Assert.True(Poll.Until(() => v.Ui(() => v.Frame.Text).EndsWith(Path.GetFileName(_dir))));
 					Assert.Equal(10UL, v.Reader.FramesCount);
 					Assert.True(Poll.Until(() => v.State == "stopped" && v.Reader.CurrentFrame == 10), "the chosen file played to its end");
+				}
+			}
+			finally
+			{
+				File.Delete(second);
+			}
+		}
+
+		[Fact]
+		public void FileOpenWhileAFilePlays_PlaysTheChosenFileAtItsOwnSpeed()
+		{
+			// Large frames at 1000 a second: the playback thread is mostly decoding, not asleep, when the file is changed.
+			Clip.WriteLarge(Path.Combine(_dir, "first.lsm"), 500, 1000);
+			string folder = Path.GetTempPath().TrimEnd('/');
+			string second = Path.Combine(folder, Path.GetFileName(_dir) + ".lsm");
+			Clip.Write(second, 30, 10);
+
+			try
+			{
+				using(Viewer v = new Viewer("first.lsm"))
+				{
+					new FenviVo.Viewer.Settings("").DefaultDir = folder;
+					v.Click("OnMenuOpen", true);
+					Form dlg = Viewer.WaitForDialog(typeof(Form).Assembly.GetType("System.Windows.Forms.CommonDialog+DialogForm"));
+					Assert.Equal("playing", v.State);
+					dlg.BeginInvoke((Action)(() =>
+					{
+						dlg.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = second;
+						dlg.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+					}));
+
+					Assert.True(Poll.Until(() => v.Ui(() => v.Frame.Text).EndsWith(Path.GetFileName(_dir))));
+					Stopwatch played = Stopwatch.StartNew();
+					Thread.Sleep(1000);
+					Assert.Equal("playing", v.State);
+					Assert.InRange(v.Reader.CurrentFrame, 5UL, 15UL);
+					Assert.True(Poll.Until(() => v.State == "stopped", 10000), "the chosen file played to its end");
+					Assert.Equal(30UL, v.Reader.CurrentFrame);
+					Assert.True(played.ElapsedMilliseconds >= 2000, "at 10 frames a second");
 				}
 			}
 			finally
