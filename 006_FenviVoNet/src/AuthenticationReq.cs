@@ -128,6 +128,7 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
                 string xml = Encoding.UTF8.GetString(raw, index, count);
                 doc.LoadXml(xml);
 

@@ -22,11 +22,10 @@ namespace FenviVo.Net
             _errorDescription = errorDescription;
         }
         /// <summary>
-        /// This overload stamps the header with the registration response ID, not the
-        /// authentication one, and leaves the description empty.
+        /// This overload leaves the description empty.
         /// </summary>
         public AuthenticationResp(eOriginatorType originatorType, eAuthenticationResult authResult) : 
-            base((ushort) NetMessage.ID_REGISTRATION_RESP, originatorType)
+            base((ushort) NetMessage.ID_AUTHENTICATION_RESP, originatorType)
         {
             _authResult = authResult;
         }
@@ -111,6 +110,7 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
                 string xml = Encoding.UTF8.GetString(raw, index, count);
                 doc.LoadXml(xml);
 

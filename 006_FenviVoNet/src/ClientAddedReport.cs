@@ -153,6 +153,7 @@ namespace FenviVo.Net
             try
             {
                 XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
                 string xml = Encoding.UTF8.GetString(raw, index, count);
                 doc.LoadXml(xml);
 

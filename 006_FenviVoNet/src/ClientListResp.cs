@@ -21,10 +21,9 @@ namespace FenviVo.Net {
 		protected override int DeSerialize(byte[] msg) {
 			int index = base.DeSerialize(msg);
 			if (index > 0 && msg.Length - index > 0) {
-				// _isValid is set to true even if parsing fails. In that case the list is empty or
-				// partial, so check the count rather than the flag.
+				// A body that fails to parse gives a null list and leaves the message invalid.
 				_clientList = XmlToClientList(msg, index, msg.Length - index);
-				_isValid = true;
+				_isValid = (null != _clientList);
 				return index;
 			}
 			return -1;
@@ -82,6 +81,7 @@ namespace FenviVo.Net {
 				}
 			} catch (Exception ex) {
 				Console.WriteLine("### " + ex.Message);
+				clientList = null;
 			}
 			return clientList;
 		}

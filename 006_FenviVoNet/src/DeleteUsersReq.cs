@@ -21,9 +21,9 @@ namespace FenviVo.Net {
 		protected override int DeSerialize(byte[] msg) {
 			int index = base.DeSerialize(msg);
 			if (index > 0 && msg.Length - index > 0) {
-				// _isValid is set to true however parsing goes. Bad XML gives an empty list.
+				// Bad XML gives a null list and leaves the message invalid.
 				_userList = XmlToUserList(msg, index, msg.Length - index);
-				_isValid = true;
+				_isValid = (null != _userList);
 				return index;
 			}
 			return -1;
@@ -82,6 +82,7 @@ namespace FenviVo.Net {
 				}
 			} catch (Exception ex) {
 				Console.WriteLine("### " + ex.Message);
+				userList = null;
 			}
 			return userList;
 		}

@@ -36,8 +36,8 @@ namespace FenviVo.Net
 		{
 			int ret = base.DeSerialize( msg );
 			
-			// Marked valid whatever the header parse returned, since there is no body to check.
-			_isValid = true;
+			// Valid once the header parses, since there is no body to check.
+			_isValid = ret > 0;
 			
 			return ret;
 		}

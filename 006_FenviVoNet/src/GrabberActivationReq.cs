@@ -16,8 +16,8 @@ namespace FenviVo.Net
 		#region Member Vars
 
 		/// <summary>
-		/// Needed for serializing: DataToXml reads its address and port even when the sender has
-		/// nothing to give.
+		/// May be null when the sender has nothing to give: DataToXml then writes an empty address
+		/// and port, which XmlToData reads back as null.
 		/// </summary>
 		IPEndPoint				_originatorIP	= null;
 		String					_grabber		= "";
@@ -148,14 +148,13 @@ namespace FenviVo.Net
 
 				//!!ip.addr
 				xmlNode					= xmlDoc.CreateElement("addr");
-								// A null originator IP throws here, so Serialize fails, even
-								// though the parameter notes call it optional.
-								xmlNode.InnerText	= _originatorIP.Address.ToString();
+								// A null originator IP goes out as an empty address and port.
+								xmlNode.InnerText	= (_originatorIP == null) ? "" : _originatorIP.Address.ToString();
 								top.AppendChild( xmlNode );
 
 				//!!ip.port
 				xmlNode					= xmlDoc.CreateElement("port");
-								xmlNode.InnerText	= _originatorIP.Port.ToString();
+								xmlNode.InnerText	= (_originatorIP == null) ? "" : _originatorIP.Port.ToString();
 								top.AppendChild( xmlNode );
 
 				//!!src
@@ -209,7 +208,7 @@ namespace FenviVo.Net
 				XmlNode node		= xmlDoc.FirstChild;
 
 				//!!ip.
-				_originatorIP		= new IPEndPoint( IPAddress.Parse( Util.GetXmlNodeData( node, "ip/addr" ) ), int.Parse( Util.GetXmlNodeData( node, "ip/port" ) ) );
+				_originatorIP		= ( Util.GetXmlNodeData( node, "ip/addr" ).Length == 0 ) ? null : new IPEndPoint( IPAddress.Parse( Util.GetXmlNodeData( node, "ip/addr" ) ), int.Parse( Util.GetXmlNodeData( node, "ip/port" ) ) );
 
 				//!!
 				_grabber			= Util.GetXmlNodeData( node, "grab" );

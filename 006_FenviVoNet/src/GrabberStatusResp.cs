@@ -38,8 +38,7 @@ namespace FenviVo.Net
         }
 
         /// <summary>
-        /// Unlike the other messages, validity is set to true whenever a payload exists, even if
-        /// the XML failed to parse and the list came back empty.
+        /// Valid when a payload exists and its XML parses; a parse failure gives a null list.
         /// </summary>
         protected override int DeSerialize(byte[] msg)
         {
@@ -53,7 +52,7 @@ namespace FenviVo.Net
                     // empty when parsing fails early.
                     _grabberStatusList = 
                     XmlToBroadcasterStatusList(msg, index, (msg.Length - index));
-                    _isValid = true;
+                    _isValid = (null != _grabberStatusList);
                     return index;
                 }
             }
@@ -229,8 +228,7 @@ namespace FenviVo.Net
         }
 
         /// <summary>
-        /// Any exception stops the loop, so the returned list keeps the entries parsed before the
-        /// bad one and drops the rest.
+        /// Any exception stops the loop and gives null, so a bad entry fails the whole list.
         /// </summary>
         public ArrayList XmlToBroadcasterStatusList(byte[] raw, int index, int count)
         {
@@ -281,6 +279,7 @@ namespace FenviVo.Net
             catch (Exception err)
             {
                 Console.WriteLine("### " + err.Message);
+                list = null;
             }
 
             return list;

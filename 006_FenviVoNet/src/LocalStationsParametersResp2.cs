@@ -94,6 +94,7 @@ namespace FenviVo.Net
 			{
 				string msg = System.Text.Encoding.UTF8.GetString(raw, index, count);
 				XmlDocument doc = new XmlDocument(); 
+				doc.XmlResolver = null;
 				doc.LoadXml(msg); 
 
 				// The leading slash makes this an absolute path from the document root, whatever

@@ -27,8 +27,8 @@ namespace FenviVo.Net
 		{
 			int ind = base.DeSerialize(msg);
 
-			// Marked valid even when the header failed and ind is negative.
-			_isValid = true;
+			// Valid once the header parses; there is no body.
+			_isValid = ind > 0;
 
 			return ind;
 		}

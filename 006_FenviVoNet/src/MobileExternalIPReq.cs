@@ -23,8 +23,8 @@ namespace FenviVo.Net
 		protected override int DeSerialize(byte[] msg)
 		{
 			int ind = base.DeSerialize(msg);
-			// Set valid regardless of the header result.
-			_isValid = true;
+			// Valid once the header parses; there is no body.
+			_isValid = ind > 0;
 			return ind;
 		}
 

@@ -52,6 +52,40 @@ namespace FenviVo.Net
 		#endregion 
 		#region Public methods
 
+		protected override int DeSerialize(byte[] msg)
+		{
+			int ind = base.DeSerialize(msg);
+
+			try
+			{
+				if (ind > 0 && (msg.Length - ind) >= MIN_DATA_LENGTH)
+				{
+					byte[] guid = new byte[16];
+					Util.CopyArray(msg, ind, guid, 0, 16);
+					_grabber = new Guid(guid);
+					ind += 16;
+
+					_state = (eGrabberState)msg[ind];
+					ind++;
+
+					int iLen = msg[ind];
+					ind++;
+					_errorDescription = Encoding.UTF8.GetString(msg, ind, iLen);
+					ind += iLen;
+
+					_isValid = true;
+
+					return ind;
+				}
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("### " + e.Message);
+			}
+
+			return -1;
+		}
+
 		public override byte[] Serialize()
 		{
 			byte[] msgBase = base.Serialize();

@@ -67,10 +67,8 @@ namespace FenviVo.Net
                         index += 1;
                         _format =(eFrameFormat) msg[index];
                         index += 1;
-                        // The length is read as a signed 16-bit value while Serialize writes it
-                        // unsigned, so fragments above 32767 bytes come back with a negative
-                        // length and fail to parse.
-                        int dataLen = BitConverter.ToInt16(msg, index);
+                        // The length is read unsigned, as Serialize writes it.
+                        int dataLen = BitConverter.ToUInt16(msg, index);
                         index += 2;
                         _data = new byte[dataLen];
                         Util.CopyArray(msg, index, _data, 0, dataLen);

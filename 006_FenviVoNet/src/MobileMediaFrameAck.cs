@@ -26,9 +26,8 @@ namespace FenviVo.Net
 		{
 			int index = base.DeSerialize(msg);
 
-			// The message is marked valid even when the base header reports failure; callers
-			// should check the returned index.
-			_isValid = true;
+			// Valid once the header parses; there is no body.
+			_isValid = index > 0;
 			return index;
 		}
 		public override byte[] Serialize()

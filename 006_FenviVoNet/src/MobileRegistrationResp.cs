@@ -52,10 +52,9 @@ namespace FenviVo.Net
             int index = base.DeSerialize(msg);
             try
             {
-                // More than 2 body bytes are required, so a received message holding only the
-                // status byte, or status plus an empty description, returns -1 even though
-                // Serialize produces exactly that.
-                if((index > 0) && ((msg.Length - index) > 2))
+                // Only the status byte is required, as Serialize writes no description when it is
+                // empty.
+                if((index > 0) && ((msg.Length - index) > 0))
                 {
                     _userAccountStatus = (eUserAccountStatus) msg[index];
                     index++;

@@ -51,9 +51,49 @@ namespace FenviVo.Net
 		/// </summary>
 		public MobileSetGrabberParamReq(byte[] msg)
 		{
-			// This class does not override DeSerialize, so only the base header is read and the
-			// body fields keep their defaults.
 			DeSerialize(msg);
+		}
+
+		/// <summary>
+		/// Validate and deserialize incoming message
+		/// </summary>
+		/// <param name="msg"></param>
+		/// <returns>index after just deserialized data or less than 0 if data deserialized is not valid</returns>
+        protected override int DeSerialize(byte [] msg)
+        {
+            int index = base.DeSerialize(msg);
+            try
+            {
+                if((index > 0) && ((msg.Length - index) >= MIN_DATA_LENGTH))
+                {
+                    lock(this)
+                    {
+                        long l = BitConverter.ToUInt32(msg, index);
+                        index += 4;
+                        // The port is read unsigned, so ports above 32767 written as a signed
+                        // short come back unchanged.
+                        _originatorIP = new IPEndPoint(new IPAddress(l), BitConverter.ToUInt16(msg, index));
+                        index += 2;
+                        _mode = (eMode)msg[index];
+                        index += 1;
+                        _capture = msg[index] != 0;
+                        index += 1;
+                        _public = msg[index] != 0;
+                        index += 1;
+                        byte[] guid = new byte[16];
+                        Util.CopyArray(msg, index, guid, 0, 16);
+                        _grabber = new Guid(guid);
+                        index += 16;
+                        _isValid = true;
+                    }
+                    return index;
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("### " + ex.Message);
+			}
+			return -1;
 		}
 
 		/// <summary>

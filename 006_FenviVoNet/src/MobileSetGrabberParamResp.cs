@@ -43,9 +43,44 @@ namespace FenviVo.Net
 		/// </summary>
 		public MobileSetGrabberParamResp(byte[] msg)
 		{
-			// This class does not override DeSerialize, so only the base header is read and the
-			// grabber, state and error text keep their defaults.
 			DeSerialize(msg);
+		}
+
+		/// <summary>
+		/// Validate and deserialize incoming message
+		/// </summary>
+		/// <param name="msg"></param>
+		/// <returns>index after just deserialized data or less than 0 if data deserialized is not valid</returns>
+        protected override int DeSerialize(byte [] msg)
+        {
+            int index = base.DeSerialize(msg);
+            try
+            {
+                if((index > 0) && ((msg.Length - index) >= MIN_DATA_LENGTH))
+                {
+                    lock(this)
+                    {
+                        byte[] guid = new byte[16];
+                        Util.CopyArray(msg, index, guid, 0, 16);
+                        _grabber = new Guid(guid);
+                        index += 16;
+                        _state = (eGrabberState)msg[index];
+                        index += 1;
+                        int len = msg[index];
+                        index += 1;
+                        // A length past the end throws and returns -1.
+                        _errorDescription = Encoding.UTF8.GetString(msg, index, len);
+                        index += len;
+                        _isValid = true;
+                    }
+                    return index;
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("### " + ex.Message);
+			}
+			return -1;
 		}
 
 		/// <summary>

@@ -197,10 +197,9 @@ namespace FenviVo.Net
 
             if ((index > 0) && ((msg.Length - index) > 0))
             {
-                // _isValid is set even when the XML fails to parse, because the list helper
-                // swallows errors and returns whatever it collected.
+                // The list helper gives null when the XML fails to parse.
                 _grabberStatusList = XmlToBroadcasterStatusList(msg, index, msg.Length - index);
-                _isValid = true;
+                _isValid = (null != _grabberStatusList);
 
                 return index;
             }
@@ -245,8 +244,8 @@ namespace FenviVo.Net
 
         /// <summary>
         /// Each grab_stat element holds the fields that XmlToBroadcasterStatusList reads back. The
-        /// on and off strings and the preview image are not round-trip symmetric: preview and
-        /// grab_mode are never written here.
+        /// on and off strings and the preview image are not round-trip symmetric: preview is
+        /// never written here.
         /// </summary>
         private byte[] GrabberStatusListToXml()
         {
@@ -313,6 +312,9 @@ namespace FenviVo.Net
                     node = doc.CreateElement("state");
                     node.InnerText = ((byte)gs.State).ToString();
                     parentNode.AppendChild(node);
+                    node = doc.CreateElement("grab_mode");
+                    node.InnerText = ((byte)gs.Mode).ToString();
+                    parentNode.AppendChild(node);
                     node = doc.CreateElement("guid");
                     // The GUID is written in upper case. The Guid parser on the reading side
                     // accepts either case.
@@ -351,8 +353,7 @@ namespace FenviVo.Net
         }
 
         /// <summary>
-        /// Parse errors stop the loop and keep the entries read so far, so a bad entry truncates
-        /// the list rather than failing the message.
+        /// Parse errors stop the loop and give null, so a bad entry fails the message.
         /// </summary>
         public ArrayList XmlToBroadcasterStatusList(byte[] raw, int index, int count)
         {
@@ -404,6 +405,7 @@ namespace FenviVo.Net
             catch (Exception e)
             {
                 Console.WriteLine("### " + e.Message);
+                ret = null;
             }
 
             return ret;
@@ -702,9 +704,8 @@ namespace FenviVo.Net
             if ((index > 0) && ((msg.Length - index) > 0))
             {
                 _clientList = XmlToClientList(msg, index, msg.Length - index);
-                // Marked valid even if parsing failed part way, since XmlToClientList only logs
-                // errors.
-                _isValid = true;
+                // XmlToClientList gives null when parsing failed part way.
+                _isValid = (null != _clientList);
 
                 return index;
             }
@@ -784,6 +785,7 @@ namespace FenviVo.Net
             catch (Exception e)
             {
                 Console.WriteLine("### " + e.Message);
+                ret = null;
             }
 
             return ret;
@@ -825,7 +827,7 @@ namespace FenviVo.Net
             if ((index > 0) && ((msg.Length - index) > 0))
             {
                 _userList = XmlToUserList(msg, index, msg.Length - index);
-                _isValid = true;
+                _isValid = (null != _userList);
 
                 return index;
             }
@@ -905,6 +907,7 @@ namespace FenviVo.Net
             catch (Exception e)
             {
                 Console.WriteLine("### " + e.Message);
+                ret = null;
             }
 
             return ret;

@@ -55,9 +55,8 @@ namespace FenviVo.Net
         {
             int index = base.DeSerialize(msg);
 
-            // This only checks that some body bytes exist. BitConverter throws if fewer than 8
-            // remain at either read.
-            if ((index > 0) && ((msg.Length - index) > 0))
+            // The 8-byte timestamp and 8-byte status are required.
+            if ((index > 0) && ((msg.Length - index) >= 8 + 8))
             {
                 _timestamp = BitConverter.ToInt64(msg, index);
                 index += 8;

@@ -18,11 +18,11 @@ namespace FenviVo.Net
 		}
 
         /// <summary>
-        /// Always marked valid, even if the base header parse returned a failure value.
+        /// Valid once the base header parses; there is no body.
         /// </summary>
         protected override int DeSerialize(byte[] msg)	{
             int l = base.DeSerialize(msg);
-            this._isValid = true;
+            this._isValid = l > 0;
             return l;
 		}
         #endregion

@@ -29,9 +29,8 @@ namespace FenviVo.Net
             if (finger > 0 && ((msg.Length - finger) > 0))
             {
                 _user = XmlToData(msg, finger, msg.Length - finger);
-                // Validity is set even when XmlToData returned null, so User may be null on a
-                // valid message.
-                _isValid = true;
+                // XmlToData gives null when the XML could not be read.
+                _isValid = (null != _user);
                 return finger;
             }
             return -1;

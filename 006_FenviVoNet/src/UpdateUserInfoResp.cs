@@ -30,9 +30,8 @@ namespace FenviVo.Net
            if (finger > 0 && ((msg.Length - finger) > 0))
            {
                _user = XmlToData(msg, finger, msg.Length - finger);
-               // Set regardless of the parse result, so a valid response can still hold a null
-               // User.
-               _isValid = true;
+               // XmlToData gives null when the XML could not be read.
+               _isValid = (null != _user);
                return finger;
            }
            return -1;

@@ -32,9 +32,8 @@ namespace FenviVo.Net
             if (finger > 0 && ((msg.Length - finger) > 0))
             {
                 _userList = XmlToUserList(msg, finger, msg.Length - finger);
-                // Always valid once the header parses, even when the XML could not be read and the
-                // list is empty.
-                _isValid = true;
+                // Invalid when the XML could not be read and the list is null.
+                _isValid = (null != _userList);
                 return finger;
             }
             return -1;
@@ -99,7 +98,7 @@ namespace FenviVo.Net
 
         public System.Collections.ArrayList XmlToUserList(byte[] raw, int index, int count)
         {
-            // The list is made before parsing so a failed parse returns an empty list, never null.
+            // A failed parse returns null.
             System.Collections.ArrayList userList = new System.Collections.ArrayList();
             try
             {
@@ -127,6 +126,7 @@ namespace FenviVo.Net
             catch (Exception ex)
             {
                 Console.WriteLine("### " + ex.Message);
+                userList = null;
 
             }
             return userList;

@@ -30,7 +30,7 @@ namespace FenviVo.Net
 
         /// <summary>
         /// Returns the header length on success, or -1 when the header fails or no XML body follows
-        /// it. A body that fails to parse still yields an empty list and a valid message.
+        /// it. A body that fails to parse yields a null list and an invalid message.
         /// </summary>
         protected override int DeSerialize(byte[] msg)
         {
@@ -38,7 +38,7 @@ namespace FenviVo.Net
             if (index > 0 && msg.Length - index > 0)
             {
                 _clientList = this.XmlToClientList(msg, index, msg.Length - index);
-                _isValid = true;
+                _isValid = (null != _clientList);
                 return index;
             }
             return -1;
@@ -128,7 +128,7 @@ namespace FenviVo.Net
 
         /// <summary>
         /// Reads every CLIENT under the CLIENT_LIST root. A missing or bad address or port throws,
-        /// and the catch then returns only the entries parsed before it.
+        /// and the catch then returns null.
         /// </summary>
         public ArrayList XmlToClientList(byte[] raw, int index, int count)
         {
@@ -158,6 +158,7 @@ namespace FenviVo.Net
             catch (Exception e)
             {
                 Console.WriteLine("### " + e.Message);
+                clientList = null;
             }
             return clientList;
         }

@@ -42,7 +42,7 @@ namespace FenviVo.Net
                 // Only the guest list is returned here; the owner is set inside the parse call as
                 // a side effect.
                 _guestList = this.XmlToGuestList(msg, index, msg.Length - index);
-				_isValid = true;
+				_isValid = (null != _guestList);
                 return index;
             }
             return -1;
@@ -127,6 +127,7 @@ namespace FenviVo.Net
 			catch(Exception e)
 			{
 				Console.WriteLine("### " + e.Message);
+				guestList = null;
 			}
 			return guestList;
 		}

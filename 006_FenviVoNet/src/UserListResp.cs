@@ -50,7 +50,7 @@ namespace FenviVo.Net
             {
                 // Total and index are filled in as a side effect of this parse.
                 _userList = this.XmlToUserList(msg, index, msg.Length - index);
-				_isValid = true;
+				_isValid = (null != _userList);
                 return index;
             }
             return -1;
@@ -175,6 +175,7 @@ namespace FenviVo.Net
             catch (Exception e)
             {
                 Console.WriteLine("### " + e.Message);
+                UserList = null;
             }
             return UserList;
         }

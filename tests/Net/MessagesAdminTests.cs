@@ -194,7 +194,7 @@ namespace FenviVo.Tests
 				NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_REQ);
 			Assert.Equal(new object[] { "ann", eGrabberMode.mobile, Wire.EP }, new object[] { req.User, req.Mode, req.OriginatorIP });
 
-			// the list entries carry no grab_mode and no preview: they read back as web and null
+			// the list entries carry no preview: it reads back as null
 			GrabberStatus a = Wire.Status("Office", null);
 			a.Mode = eGrabberMode.web;
 			PublicActiveCamListResp resp = Wire.RoundTrip<PublicActiveCamListResp>(new PublicActiveCamListResp(P, "ps", new ArrayList { a }, "ann"),
@@ -202,6 +202,9 @@ namespace FenviVo.Tests
 			Assert.Equal(new[] { "ps", "ann" }, new[] { resp.Sender, resp.Receiver });
 			Wire.SameXmlStatus(a, (GrabberStatus)resp.GrabberStatus[0]);
 			Assert.Equal("owner1", ((GrabberStatus)resp.GrabberStatus[0]).Owner);
+			a.Mode = eGrabberMode.mobile;
+			Wire.SameXmlStatus(a, (GrabberStatus)Wire.RoundTrip<PublicActiveCamListResp>(new PublicActiveCamListResp(P, "ps", new ArrayList { a }, "ann"),
+				NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_RESP).GrabberStatus[0]);
 
 			PublishCamReq pub = Wire.RoundTrip<PublishCamReq>(new PublishCamReq(A, Wire.EP, "CAM-1", "ann", true), NetMessage.ID_PUBLISH_CAM_REQ);
 			Assert.Equal(new object[] { Wire.EP, "CAM-1", "ann", true }, new object[] { pub.OriginatorIP, pub.Grabber, pub.User, pub.Public });
@@ -248,7 +251,7 @@ namespace FenviVo.Tests
 			Wire.RejectsXml<PublicActiveCamListReq>(new PublicActiveCamListReq(A, "ann", eGrabberMode.web, Wire.EP));
 			Wire.RejectsXml<PublishCamReq>(new PublishCamReq(A, Wire.EP, "CAM-1", "ann", true));
 			Wire.RejectsXml<PublishCamResp>(new PublishCamResp(P, "CAM-1", true));
-			// list replies are valid whenever a body follows the header; only the header is checked
+			// list replies: a null, short or header-only buffer
 			Wire.Rejects<ClientListResp>(new ClientListResp(P, new ArrayList { c }));
 			Wire.Rejects<UserListResp>(new UserListResp(P, new ArrayList { u }));
 			Wire.Rejects<DeleteUsersReq>(new DeleteUsersReq(A, new ArrayList { u }));

@@ -37,6 +37,11 @@ namespace FenviVo.Tests
 				Assert.Contains("grabber=CAM-1", got.ToString());
 			}
 
+			// the originator is optional: none goes out and comes back as null
+			GrabberActivationReq noIP = Wire.RoundTrip<GrabberActivationReq>(new GrabberActivationReq(P, null, "CAM-1", eMode.off, false, false),
+				NetMessage.ID_GRABBER_ACTIVATION_REQ);
+			Assert.Equal(new object[] { null, "CAM-1", eMode.off }, new object[] { noIP.OriginatorIP, noIP.Grabber, noIP.Mode });
+
 			GrabberActivationReport rep = Wire.RoundTrip<GrabberActivationReport>(new GrabberActivationReport(B, "Office", eActivationType.remote,
 				eMode.on, 512, "pp/office", true, eGrabberMode.mobile), NetMessage.ID_GRABBER_ACTIVATION_REPORT);
 			Assert.Equal(new object[] { "Office", eActivationType.remote, eMode.on, 512, "pp/office", true, eGrabberMode.mobile },
@@ -75,6 +80,27 @@ namespace FenviVo.Tests
 			MobileGrabberActivationReq off = Wire.RoundTrip<MobileGrabberActivationReq>(
 				new MobileGrabberActivationReq(M, Wire.EP, g), NetMessage.ID_MOBILE_GRABBER_ACTIVATION_REQ);
 			Assert.Equal(new object[] { Wire.EP, g, eMode.off, false, false }, new object[] { off.OriginatorIP, off.Grabber, off.Mode, off.Capture, off.Public });
+
+			foreach (MobileGrabberActivationResp sent in new[] { new MobileGrabberActivationResp(B, g, eGrabberState.running),
+				new MobileGrabberActivationResp(B, g, eGrabberState.error, "no device") })
+			{
+				MobileGrabberActivationResp got = Wire.RoundTrip<MobileGrabberActivationResp>(sent, NetMessage.ID_MOBILE_GRABBER_ACTIVATION_RESP);
+				Assert.Equal(new object[] { g, sent.State, sent.ErrorDescription }, new object[] { got.Grabber, got.State, got.ErrorDescription });
+			}
+
+			MobileSetGrabberParamReq mset = Wire.RoundTrip<MobileSetGrabberParamReq>(
+				new MobileSetGrabberParamReq(M, far, g, true, false), NetMessage.ID_MOBILE_SET_GRABBER_PARAM_REQ);
+			Assert.Equal(new object[] { far, g, eMode.on, true, false }, new object[] { mset.OriginatorIP, mset.Grabber, mset.Mode, mset.Capture, mset.Public });
+			MobileSetGrabberParamReq moff = Wire.RoundTrip<MobileSetGrabberParamReq>(
+				new MobileSetGrabberParamReq(M, Wire.EP, g), NetMessage.ID_MOBILE_SET_GRABBER_PARAM_REQ);
+			Assert.Equal(new object[] { Wire.EP, g, eMode.off, false, false }, new object[] { moff.OriginatorIP, moff.Grabber, moff.Mode, moff.Capture, moff.Public });
+
+			foreach (MobileSetGrabberParamResp sent in new[] { new MobileSetGrabberParamResp(B, g, eGrabberState.running),
+				new MobileSetGrabberParamResp(B, g, eGrabberState.error, "no device") })
+			{
+				MobileSetGrabberParamResp got = Wire.RoundTrip<MobileSetGrabberParamResp>(sent, NetMessage.ID_MOBILE_SET_GRABBER_PARAM_RESP);
+				Assert.Equal(new object[] { g, sent.State, sent.ErrorDescription }, new object[] { got.Grabber, got.State, got.ErrorDescription });
+			}
 
 			SetGrabberParamReq set = Wire.RoundTrip<SetGrabberParamReq>(
 				new SetGrabberParamReq(P, Wire.EP, "CAM-1", true, false, eGrabberMode.mobile), NetMessage.ID_SET_GRABBER_PARAM_REQ);
@@ -135,6 +161,9 @@ namespace FenviVo.Tests
 			Wire.RejectsXml<GrabberStatusReq>(new GrabberStatusReq(P, "cam1", Wire.EP));
 			Wire.Rejects<GrabberStatusResp>(new GrabberStatusResp(B, "cam1", new ArrayList(), "v"));
 			Wire.Rejects<MobileGrabberActivationReq>(new MobileGrabberActivationReq(M, Wire.EP, g), 3 + 24);
+			Wire.Rejects<MobileGrabberActivationResp>(new MobileGrabberActivationResp(B, g, eGrabberState.error, "descr"), 3 + 18 + 2);
+			Wire.Rejects<MobileSetGrabberParamReq>(new MobileSetGrabberParamReq(M, Wire.EP, g), 3 + 24);
+			Wire.Rejects<MobileSetGrabberParamResp>(new MobileSetGrabberParamResp(B, g, eGrabberState.error, "descr"), 3 + 18 + 2);
 			Wire.Rejects<MobileGrabberStatusReq>(new MobileGrabberStatusReq(M, Wire.EP), 3 + 5);
 			GrabberStatus a = Wire.Status("Office", null);
 			Wire.Rejects<MobileGrabberStatusResp>(new MobileGrabberStatusResp(B, new ArrayList { a }), 3 + 2 + 30);

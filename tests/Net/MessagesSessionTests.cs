@@ -23,6 +23,8 @@ namespace FenviVo.Tests
 				new AuthenticationResp(P, eAuthenticationResult.rInvalidPassword, "wrong <password>"), NetMessage.ID_AUTHENTICATION_RESP);
 			Assert.Equal(eAuthenticationResult.rInvalidPassword, resp.Result);
 			Assert.Equal("wrong <password>", resp.ErrorDescription);
+			Assert.Equal(eAuthenticationResult.rInvalidPassword, Wire.RoundTrip<AuthenticationResp>(
+				new AuthenticationResp(P, eAuthenticationResult.rInvalidPassword), NetMessage.ID_AUTHENTICATION_RESP).Result);
 
 			MobileAuthenticationReq mreq = Wire.RoundTrip<MobileAuthenticationReq>(
 				new MobileAuthenticationReq(M, "mob", "pässword", "3520990017614"), NetMessage.ID_MOBILE_AUTHENTICATION_REQ);
@@ -74,6 +76,10 @@ namespace FenviVo.Tests
 				new MobileRegistrationResp(P, eUserAccountStatus.sDisabled, "disabled"), NetMessage.ID_MOBILE_REGISTRATION_RESP);
 			Assert.Equal(eUserAccountStatus.sDisabled, mresp.AccountStatus);
 			Assert.Equal("disabled", mresp.ErrorDescription);
+			// without a description the body is the status byte alone
+			foreach (MobileRegistrationResp sent in new[] { new MobileRegistrationResp(P, eUserAccountStatus.sValid),
+				new MobileRegistrationResp(P, eUserAccountStatus.sValid, "") })
+				Assert.Equal(eUserAccountStatus.sValid, Wire.RoundTrip<MobileRegistrationResp>(sent, NetMessage.ID_MOBILE_REGISTRATION_RESP).AccountStatus);
 		}
 
 		[Fact]
@@ -126,6 +132,7 @@ namespace FenviVo.Tests
 			Wire.Rejects<MobileRegistrationResp>(new MobileRegistrationResp(P, eUserAccountStatus.sValid, "descr"), 7);
 			Wire.Rejects<Ping>(new Ping(B, "cam1", new Version(1, 0)), 11);
 			Wire.Rejects<PingReply>(new PingReply(P, 0, eUserAccountStatus.sValid, true, 0, 0, 0, 0));
+			Wire.Rejects<PingReply>(new PingReply(P, 0, eUserAccountStatus.sValid, true, 0, 0, 0, 0), 3 + 12);
 		}
 	}
 }

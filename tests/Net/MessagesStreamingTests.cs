@@ -40,6 +40,11 @@ namespace FenviVo.Tests
 				NetMessage.ID_MOBILE_MEDIA_FRAME);
 			Assert.Equal(new object[] { 987654321L, (byte)2, (byte)3, eFrameFormat.jpeg }, new object[] { frame.Timestamp, frame.Serial, frame.Total, frame.Format });
 			Assert.Equal(jpeg.Skip(1000).Take(1500), frame.Data);
+			// a fragment over 32767 bytes: its length goes out as an unsigned 16-bit value
+			byte[] big = new byte[40000];
+			new Random(8).NextBytes(big);
+			Assert.Equal(big, Wire.RoundTrip<MobileMediaFrame>(new MobileMediaFrame(S, 1L, 1, 1, eFrameFormat.jpeg, big, 0, big.Length),
+				NetMessage.ID_MOBILE_MEDIA_FRAME).Data);
 
 			Wire.RoundTrip<MobileMediaFrameAck>(new MobileMediaFrameAck(M), NetMessage.ID_MOBILE_MEDIA_FRAME_ACK);
 			Wire.RoundTrip<PauseBroadcast>(new PauseBroadcast(M), NetMessage.ID_PAUSE_BROADCAST);
