@@ -75,7 +75,7 @@ namespace FenviVo.Net
         public override byte[] Serialize()
         {
             byte[] baseData = base.Serialize();
-            byte[] raw = new byte[baseData.Length + 1 + 1 + Encoding.UTF8.GetByteCount(_description)];
+            byte[] raw = new byte[baseData.Length + 1 + 1 + Math.Min(255, Encoding.UTF8.GetByteCount(_description))];
 
             int count = 0;
             Util.CopyArray(baseData, 0, raw, count, baseData.Length);
@@ -83,14 +83,13 @@ namespace FenviVo.Net
 
             raw[count] = (byte) (_success ? 1 : 0);
             count++;
-            // The length is stored in one byte; descriptions over 255 UTF-8 bytes do not fit this
-            // field.
-            raw[count] = (byte)Encoding.UTF8.GetByteCount(_description);
+            // The length is stored in one byte; descriptions over 255 UTF-8 bytes are cut to 255.
+            raw[count] = (byte)Math.Min(255, Encoding.UTF8.GetByteCount(_description));
             count++;
             if(Encoding.UTF8.GetByteCount(_description) > 0)
             {
                 Util.CopyArray(Encoding.UTF8.GetBytes(_description), 0, raw, count, Math.Min(255, Encoding.UTF8.GetByteCount(_description)));
-                count += Encoding.UTF8.GetByteCount(_description);
+                count += Math.Min(255, Encoding.UTF8.GetByteCount(_description));
             }
 
             return raw;

@@ -43,8 +43,8 @@ namespace FenviVo.Net {
 		public ArrayList ClientList { get { return _clientList; } }
 
 		public override string ToString() {
-			// This throws if the message was built with a null list.
-			return String.Format("ClientListResp:{0},clients={1}", base.ToString(), _clientList.Count);
+			// A null list counts as 0.
+			return String.Format("ClientListResp:{0},clients={1}", base.ToString(), (null == _clientList) ? 0 : _clientList.Count);
 		}
 
 		private byte[] ClientListToXml() {

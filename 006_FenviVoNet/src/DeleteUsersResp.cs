@@ -43,7 +43,7 @@ namespace FenviVo.Net {
 		public ArrayList UserList { get { return _userList; } }
 
 		public override string ToString() {
-			return String.Format("DeleteUsersResp:{0},users={1}", base.ToString(), _userList.Count);
+			return String.Format("DeleteUsersResp:{0},users={1}", base.ToString(), (null == _userList) ? 0 : _userList.Count);
 		}
 
 		private byte[] UserListToXml() {

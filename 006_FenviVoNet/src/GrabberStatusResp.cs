@@ -94,12 +94,11 @@ namespace FenviVo.Net
 
         public override string ToString()
         {
-            // Throws when the list is null, which is the case for a received message whose header
-            // was rejected.
+            // A null list, as for a received message that was rejected, counts as 0.
             return String.Format("GrabberStatusResp:{0};sender={1};grabbers={2};receiver{3}",
                 base.ToString(),
                 _sender,
-                _grabberStatusList.Count,
+                (null == _grabberStatusList) ? 0 : _grabberStatusList.Count,
                 _receiver);
         }
 

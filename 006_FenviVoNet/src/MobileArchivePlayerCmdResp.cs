@@ -87,9 +87,12 @@ namespace FenviVo.Net
 		public override byte[] Serialize()
 		{
 			byte[] msgBase = base.Serialize();
-			// Both strings carry one-byte length prefixes, so each is limited to 255 UTF-8 bytes.
+			// Both strings carry one-byte length prefixes, so each is limited to 255 UTF-8 bytes;
+			// the error text is cut to that.
+			byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
+			System.Array.Resize(ref descr, System.Math.Min(descr.Length, 255));
 			byte[] msg = new byte[msgBase.Length +  1 + Encoding.UTF8.GetByteCount(_name) + 1 + 1 + 
-				Encoding.UTF8.GetByteCount(_errorDescription)];
+				descr.Length];
 			int ind = 0;
 
 			Util.CopyArray(msgBase, 0, msg, ind, msgBase.Length);
@@ -103,11 +106,11 @@ namespace FenviVo.Net
 			msg[ind] = (byte)_command;
 			ind++;
 
-			msg[ind] = (byte)Encoding.UTF8.GetByteCount(_errorDescription);
+			msg[ind] = (byte)descr.Length;
 			ind++;
-			Util.CopyArray(Encoding.UTF8.GetBytes(_errorDescription), 0, msg, ind, 
-				Encoding.UTF8.GetByteCount(_errorDescription));
-			ind += Encoding.UTF8.GetByteCount(_errorDescription);
+			Util.CopyArray(descr, 0, msg, ind, 
+				descr.Length);
+			ind += descr.Length;
 
 			return msg;
 		}

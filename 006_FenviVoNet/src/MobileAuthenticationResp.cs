@@ -78,7 +78,7 @@ namespace FenviVo.Net
 			// With an empty description no length byte is written at all, so a reader sees only
 			// the result byte.
 			byte[] msg = new byte[msgBase.Length + 1 + 
-				(_errorDescription.Length > 0 ? Encoding.UTF8.GetByteCount(_errorDescription) + 1 : 0)];
+				(_errorDescription.Length > 0 ? Math.Min(Encoding.UTF8.GetByteCount(_errorDescription), 255) + 1 : 0)];
 
 			byte[] str = null;
 
@@ -92,10 +92,11 @@ namespace FenviVo.Net
 
 			if (_errorDescription.Length > 0)
 			{
-				// The description length is one byte; longer texts wrap in the prefix.
-				msg[ind] = (byte)Encoding.UTF8.GetBytes(_errorDescription).Length;
+				// The description length is one byte; longer texts are cut to 255 bytes.
+				msg[ind] = (byte)Math.Min(Encoding.UTF8.GetBytes(_errorDescription).Length, 255);
 				ind++;
 				str = Encoding.UTF8.GetBytes(_errorDescription);
+				Array.Resize(ref str, msg[ind - 1]);
 				Util.CopyArray(str, 0, msg, ind, str.Length);
 				ind += str.Length;
 			}

@@ -89,8 +89,10 @@ namespace FenviVo.Net
 		public override byte[] Serialize()
 		{
 			byte[] msgBase = base.Serialize();
-			// The description's length prefix is one byte, so it is limited to 255 UTF-8 bytes.
-			byte[] msg = new byte[msgBase.Length + 16 + 1 + 1 + Encoding.UTF8.GetByteCount(_errorDescription)];
+			// The description's length prefix is one byte, so it is cut to 255 UTF-8 bytes.
+			byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
+			Array.Resize(ref descr, Math.Min(descr.Length, 255));
+			byte[] msg = new byte[msgBase.Length + 16 + 1 + 1 + descr.Length];
 
 			int ind = 0;
 
@@ -104,13 +106,13 @@ namespace FenviVo.Net
 			msg[ind] = (byte)_state;
 			ind++;
 
-			msg[ind] = (byte)Encoding.UTF8.GetByteCount(_errorDescription);
+			msg[ind] = (byte)descr.Length;
 			ind++;
 
-			Util.CopyArray(Encoding.UTF8.GetBytes(_errorDescription), 0, msg, ind, 
-				Encoding.UTF8.GetByteCount(_errorDescription));
+			Util.CopyArray(descr, 0, msg, ind, 
+				descr.Length);
 
-			ind += Encoding.UTF8.GetByteCount(_errorDescription);
+			ind += descr.Length;
 
 			return msg;	
 		}

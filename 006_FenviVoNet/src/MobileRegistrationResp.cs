@@ -87,7 +87,7 @@ namespace FenviVo.Net
             byte[] src = base.Serialize();
             // The length byte and text are added only when the description is not empty, so with
             // no description the body is the single status byte.
-            byte[] res = new byte[src.Length + 1 + ((_errorDescription.Length > 0) ? Encoding.UTF8.GetByteCount(_errorDescription) + 1 : 0)];
+            byte[] res = new byte[src.Length + 1 + ((_errorDescription.Length > 0) ? Math.Min(Encoding.UTF8.GetByteCount(_errorDescription), 255) + 1 : 0)];
             byte[] buff = null;
             int index = 0;
             Util.CopyArray(src, 0, res, index, src.Length);
@@ -96,11 +96,11 @@ namespace FenviVo.Net
             index++;
             if(_errorDescription.Length > 0)
             {
-                // The length byte keeps only the low 8 bits, so descriptions over 255 UTF-8 bytes
-                // get a wrong prefix.
-                res[index] = (byte)Encoding.UTF8.GetBytes(_errorDescription).Length;
+                // The length byte holds at most 255, so longer descriptions are cut to 255 bytes.
+                res[index] = (byte)Math.Min(Encoding.UTF8.GetBytes(_errorDescription).Length, 255);
                 index++;
                 buff = Encoding.UTF8.GetBytes(_errorDescription);
+                Array.Resize(ref buff, res[index - 1]);
                 Util.CopyArray(buff, 0, res, index, buff.Length);
                 index += buff.Length;
             }

@@ -92,9 +92,11 @@ namespace FenviVo.Net
             byte[] src = base.Serialize();
             lock(this)
             {
-                // 16-byte Guid, state byte, length byte and the UTF-8 error text; a null
-                // description throws here.
-                byte[] res = new byte[src.Length + 16 + 1 + 1 + Encoding.UTF8.GetByteCount(_errorDescription)];
+                // 16-byte Guid, state byte, length byte and the UTF-8 error text, cut to the 255
+                // bytes the length byte can give; a null description throws here.
+                byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
+                Array.Resize(ref descr, Math.Min(descr.Length, 255));
+                byte[] res = new byte[src.Length + 16 + 1 + 1 + descr.Length];
                 int index = 0;
                 Util.CopyArray(src, 0, res, index, src.Length);
                 index += src.Length;
@@ -102,12 +104,10 @@ namespace FenviVo.Net
                 index += 16;
                 res[index] = (byte)_state;
                 index += 1;
-                // The length byte keeps only the low 8 bits, so error text over 255 UTF-8 bytes
-                // gets a wrong prefix.
-                res[index] = (byte)Encoding.UTF8.GetByteCount(_errorDescription);
+                res[index] = (byte)descr.Length;
                 index += 1;
-                Util.CopyArray(Encoding.UTF8.GetBytes(_errorDescription), 0, res, index, Encoding.UTF8.GetByteCount(_errorDescription));
-                index += Encoding.UTF8.GetByteCount(_errorDescription);
+                Util.CopyArray(descr, 0, res, index, descr.Length);
+                index += descr.Length;
 				return res;
 			}
 		}

@@ -90,9 +90,12 @@ namespace FenviVo.Net
         public override byte[] Serialize()
         {
             byte[] src = base.Serialize();
+            // The length prefix is one byte, so the error text is cut to 255 UTF-8 bytes.
+            byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
+            Array.Resize(ref descr, Math.Min(descr.Length, 255));
             // Quality block, success byte, length byte and the UTF-8 error text; this assumes the
             // quality block serializes to exactly MinSerializedLength bytes.
-            byte[] res = new byte[src.Length + _quality.MinSerializedLength + 1 + 1 + Encoding.UTF8.GetByteCount(_errorDescription)];
+            byte[] res = new byte[src.Length + _quality.MinSerializedLength + 1 + 1 + descr.Length];
             int index = 0;
             Util.CopyArray(src, 0, res, index, src.Length);
             index += src.Length;
@@ -102,12 +105,10 @@ namespace FenviVo.Net
             index += _quality.MinSerializedLength;
             res[index] = (byte)((_success) ? 1 : 0);
             index++;
-            // The length byte keeps only the low 8 bits, so error text over 255 UTF-8 bytes gets a
-            // wrong prefix.
-            res[index] = (byte)Encoding.UTF8.GetByteCount(_errorDescription);
+            res[index] = (byte)descr.Length;
             index++;
-            Util.CopyArray(Encoding.UTF8.GetBytes(_errorDescription), 0, res, index, Encoding.UTF8.GetByteCount(_errorDescription));
-            index += Encoding.UTF8.GetByteCount(_errorDescription);
+            Util.CopyArray(descr, 0, res, index, descr.Length);
+            index += descr.Length;
             return res;
 		}
 

@@ -237,9 +237,8 @@ namespace FenviVo.Net
         }
         public override string ToString()
         {
-            // Throws when the list is null, which can happen with instances built with a null
-            // list.
-            return String.Format("PublicActiveCamListResp:{0};sender={1};grabbers={2};receiver{3}", base.ToString(), _sender, _grabberStatusList.Count,_receiver);
+            // A null list counts as 0.
+            return String.Format("PublicActiveCamListResp:{0};sender={1};grabbers={2};receiver{3}", base.ToString(), _sender, (null == _grabberStatusList) ? 0 : _grabberStatusList.Count,_receiver);
         }
 
         /// <summary>
@@ -797,7 +796,7 @@ namespace FenviVo.Net
         }
         public override string ToString()
         {
-            return String.Format("PurgeClientsReq:{0},clients_count={1}", base.ToString(), _clientList.Count);
+            return String.Format("PurgeClientsReq:{0},clients_count={1}", base.ToString(), (null == _clientList) ? 0 : _clientList.Count);
         }
 
         private ArrayList _clientList = null;
@@ -919,7 +918,7 @@ namespace FenviVo.Net
         }
         public override string ToString()
         {
-            return String.Format("PurgeUsersReq:{0},users_count={1}", base.ToString(), _userList.Count);
+            return String.Format("PurgeUsersReq:{0},users_count={1}", base.ToString(), (null == _userList) ? 0 : _userList.Count);
         }
 
         private ArrayList _userList = null;

@@ -66,7 +66,7 @@ namespace FenviVo.Net
         {
             return string.Format("UpdateUsersResp:{0},users={1}",
                 base.ToString(),
-                _userList.Count );
+                (null == _userList) ? 0 : _userList.Count );
         }
 
         #region Xml 操作

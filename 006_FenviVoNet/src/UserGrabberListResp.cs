@@ -69,8 +69,8 @@ namespace FenviVo.Net
 
         public override string ToString()
         {
-            // Throws when the list is null, which happens if the byte constructor got no body.
-            return (String.Format("UserGrabberListResp:{0},grabbers={1}", base.ToString(), _clientList.Count));
+            // A null list, as after a byte message with no body, counts as 0.
+            return (String.Format("UserGrabberListResp:{0},grabbers={1}", base.ToString(), (null == _clientList) ? 0 : _clientList.Count));
         }
 
         private byte[] ClientListToXml()

@@ -71,8 +71,8 @@ namespace FenviVo.Net
 
 		public override string ToString()
 		{
-			// Throws when the guest list is null, as after a byte message with no body.
-			return (String.Format("UserGuestListResp:{0},grabbers={1}", base.ToString(), _guestList.Count));
+			// A null guest list, as after a byte message with no body, counts as 0.
+			return (String.Format("UserGuestListResp:{0},grabbers={1}", base.ToString(), (null == _guestList) ? 0 : _guestList.Count));
 		}
 
 		private byte[] GuestListToXml()

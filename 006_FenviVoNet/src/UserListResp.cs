@@ -96,10 +96,10 @@ namespace FenviVo.Net
 		public override string ToString()
 		{
             StringBuilder sb = new StringBuilder();
-			// Throws when the user list is null, as after a byte message with no body.
-			sb.Append(String.Format("UserListResp:{0},users={1},index={2},total={3}", base.ToString(), _userList.Count, _index, _total));
+			// A null user list, as after a byte message with no body, counts as empty.
+			sb.Append(String.Format("UserListResp:{0},users={1},index={2},total={3}", base.ToString(), (null == _userList) ? 0 : _userList.Count, _index, _total));
             int n = 0;
-			foreach(UserInfo info in _userList)
+			foreach(UserInfo info in (null == _userList) ? new ArrayList() : _userList)
             {
                 // A line break goes in before the first entry only, so an empty list stays on one
                 // line.
