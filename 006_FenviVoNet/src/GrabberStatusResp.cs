@@ -38,8 +38,7 @@ namespace FenviVo.Net
         }
 
         /// <summary>
-        /// Unlike the other messages, validity is set to true whenever a payload exists, even if
-        /// the XML failed to parse and the list came back empty.
+        /// Valid when a payload exists and its XML parses; a parse failure gives a null list.
         /// </summary>
         protected override int DeSerialize(byte[] msg)
         {
@@ -53,7 +52,7 @@ namespace FenviVo.Net
                     // empty when parsing fails early.
                     _grabberStatusList = 
                     XmlToBroadcasterStatusList(msg, index, (msg.Length - index));
-                    _isValid = true;
+                    _isValid = (null != _grabberStatusList);
                     return index;
                 }
             }
@@ -95,12 +94,11 @@ namespace FenviVo.Net
 
         public override string ToString()
         {
-            // Throws when the list is null, which is the case for a received message whose header
-            // was rejected.
+            // A null list, as for a received message that was rejected, counts as 0.
             return String.Format("GrabberStatusResp:{0};sender={1};grabbers={2};receiver{3}",
                 base.ToString(),
                 _sender,
-                _grabberStatusList.Count,
+                (null == _grabberStatusList) ? 0 : _grabberStatusList.Count,
                 _receiver);
         }
 
@@ -229,8 +227,7 @@ namespace FenviVo.Net
         }
 
         /// <summary>
-        /// Any exception stops the loop, so the returned list keeps the entries parsed before the
-        /// bad one and drops the rest.
+        /// Any exception stops the loop and gives null, so a bad entry fails the whole list.
         /// </summary>
         public ArrayList XmlToBroadcasterStatusList(byte[] raw, int index, int count)
         {
@@ -281,6 +278,7 @@ namespace FenviVo.Net
             catch (Exception err)
             {
                 Console.WriteLine("### " + err.Message);
+                list = null;
             }
 
             return list;

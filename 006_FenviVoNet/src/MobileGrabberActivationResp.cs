@@ -52,11 +52,47 @@ namespace FenviVo.Net
 		#endregion 
 		#region Public methods
 
+		protected override int DeSerialize(byte[] msg)
+		{
+			int ind = base.DeSerialize(msg);
+
+			try
+			{
+				if (ind > 0 && (msg.Length - ind) >= MIN_DATA_LENGTH)
+				{
+					byte[] guid = new byte[16];
+					Util.CopyArray(msg, ind, guid, 0, 16);
+					_grabber = new Guid(guid);
+					ind += 16;
+
+					_state = (eGrabberState)msg[ind];
+					ind++;
+
+					int iLen = msg[ind];
+					ind++;
+					_errorDescription = Encoding.UTF8.GetString(msg, ind, iLen);
+					ind += iLen;
+
+					_isValid = true;
+
+					return ind;
+				}
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("### " + e.Message);
+			}
+
+			return -1;
+		}
+
 		public override byte[] Serialize()
 		{
 			byte[] msgBase = base.Serialize();
-			// The description's length prefix is one byte, so it is limited to 255 UTF-8 bytes.
-			byte[] msg = new byte[msgBase.Length + 16 + 1 + 1 + Encoding.UTF8.GetByteCount(_errorDescription)];
+			// The description's length prefix is one byte, so it is cut to 255 UTF-8 bytes.
+			byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
+			Array.Resize(ref descr, Math.Min(descr.Length, 255));
+			byte[] msg = new byte[msgBase.Length + 16 + 1 + 1 + descr.Length];
 
 			int ind = 0;
 
@@ -70,13 +106,13 @@ namespace FenviVo.Net
 			msg[ind] = (byte)_state;
 			ind++;
 
-			msg[ind] = (byte)Encoding.UTF8.GetByteCount(_errorDescription);
+			msg[ind] = (byte)descr.Length;
 			ind++;
 
-			Util.CopyArray(Encoding.UTF8.GetBytes(_errorDescription), 0, msg, ind, 
-				Encoding.UTF8.GetByteCount(_errorDescription));
+			Util.CopyArray(descr, 0, msg, ind, 
+				descr.Length);
 
-			ind += Encoding.UTF8.GetByteCount(_errorDescription);
+			ind += descr.Length;
 
 			return msg;	
 		}

@@ -42,7 +42,7 @@ namespace FenviVo.Net
                 // Only the guest list is returned here; the owner is set inside the parse call as
                 // a side effect.
                 _guestList = this.XmlToGuestList(msg, index, msg.Length - index);
-				_isValid = true;
+				_isValid = (null != _guestList);
                 return index;
             }
             return -1;
@@ -71,8 +71,8 @@ namespace FenviVo.Net
 
 		public override string ToString()
 		{
-			// Throws when the guest list is null, as after a byte message with no body.
-			return (String.Format("UserGuestListResp:{0},grabbers={1}", base.ToString(), _guestList.Count));
+			// A null guest list, as after a byte message with no body, counts as 0.
+			return (String.Format("UserGuestListResp:{0},grabbers={1}", base.ToString(), (null == _guestList) ? 0 : _guestList.Count));
 		}
 
 		private byte[] GuestListToXml()
@@ -127,6 +127,7 @@ namespace FenviVo.Net
 			catch(Exception e)
 			{
 				Console.WriteLine("### " + e.Message);
+				guestList = null;
 			}
 			return guestList;
 		}
