@@ -84,9 +84,18 @@ namespace FenviVo.Common
             if (this.IsActive)
             {
                 // Offset 16 is OFFSET_FRAME_COUNT. The count has to be written before the writer
-                // is closed.
+                // is closed; if it cannot be (a full disk, a lost share), the writer and the file
+                // are still closed below.
+                try
+                {
                 this._writer.Seek(16, SeekOrigin.Begin);
                 this._writer.Write( this._framesCount );
+                }
+                catch (Exception exc)
+                {
+                    Generic.Logger.WriteLog(exc.Message, Generic.Logger.LOG_ERROR);
+                    Generic.Logger.WriteLog(exc.StackTrace, Generic.Logger.LOG_ERROR);
+                }
             }
 
             try

@@ -60,8 +60,8 @@ namespace FenviVo.Common
 						string toNumber = strToNumber.Trim();
 
 						// The gateway is a format string: {0} is the number and {1} is the body,
-						// both inserted as given.
-						string url = string.Format(_smsGateway, toNumber, notif.Body);
+						// both URL-encoded.
+						string url = string.Format(_smsGateway, System.Web.HttpUtility.UrlEncode(toNumber), System.Web.HttpUtility.UrlEncode(notif.Body));
 
 						byte[] buff = new WebClient().DownloadData(url);
 						// The gateway's reply is logged as ASCII text.
@@ -137,9 +137,9 @@ namespace FenviVo.Common
 				{
 					WebClient client = new WebClient();
 					client.Headers.Add("Content-Type", "application/x-www-form-urlencoded; charset=UTF-8");
-					// The form body is "msg=Subject: Body" in UTF-8.
+					// The form body is "msg=Subject: Body", URL-encoded in UTF-8.
 					client.UploadData(_xmppGateway, "POST",
-						Encoding.UTF8.GetBytes(string.Format("msg={0}: {1}", notif.Subject, notif.Body)));
+						Encoding.UTF8.GetBytes("msg=" + System.Web.HttpUtility.UrlEncode(string.Format("{0}: {1}", notif.Subject, notif.Body))));
 					bRes = true;
 				}
 			}

@@ -87,9 +87,17 @@ namespace FenviVo.Common
 			{
 			}
 
-			// A missing icon file is ignored, and the popup still shows its text.
+			// A missing icon file is ignored, and the popup still shows its text (and its link).
 			try
 			{
+				// The link handlers of an earlier popup are taken off first, so a click opens only
+				// the current link, once, and other popups have none.
+				_imageHolder.MouseHover -= new EventHandler(OnUrlMouseHover);
+				_imageHolder.MouseLeave -= new EventHandler(OnUrlMouseLeave);
+				_imageHolder.Click -= new EventHandler(OnUrlClick);
+				_lblNotification.Click -= new EventHandler(OnUrlClick);
+				_lblNotification.MouseHover -= new EventHandler(OnUrlMouseHover);
+				_lblNotification.MouseLeave -= new EventHandler(OnUrlMouseLeave);
 				switch (_notification.Type)
 				{
 					case Notification.eType.tError:
@@ -105,7 +113,7 @@ namespace FenviVo.Common
 						this._imageHolder.Image = System.Drawing.Image.FromFile(Util.WorkingDir + "\\res\\question.png");
 						break;
                     case Notification.eType.tUrlLink:
-						this._imageHolder.Image = System.Drawing.Image.FromFile(Util.WorkingDir + "\\res\\url_link.png");
+						try { this._imageHolder.Image = System.Drawing.Image.FromFile(Util.WorkingDir + "\\res\\url_link.png"); } catch (Exception) {}
 						// Click and hover handlers are attached on every tUrlLink popup. The
 						// underline and blue colour stay on the label afterwards.
 						_imageHolder.MouseHover += new EventHandler(OnUrlMouseHover);
@@ -275,10 +283,11 @@ namespace FenviVo.Common
 		{
 			try
 			{
-				// Bottom-right corner of the primary working area, with a 5 px margin.
-				Location = new System.Drawing.Point(
+				// Bottom-right corner of the primary working area, with a 5 px margin. The form is
+				// changed on its own (UI) thread only, so this thread posts each change to it.
+				BeginInvoke((MethodInvoker)delegate { Location = new System.Drawing.Point(
 					System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - Width - 5,
-					System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - Height - 5);
+					System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - Height - 5); });
 
 				// The direction comes from the thread name, "True" or "False", set in ShowWindow.
 				bool bShow = Boolean.Parse(Thread.CurrentThread.Name);
@@ -288,12 +297,13 @@ namespace FenviVo.Common
 
 				if (bShow)
 				{
-                    SetForegroundWindow(Handle);
+                    BeginInvoke((MethodInvoker)delegate { try { SetForegroundWindow(Handle); } catch (Exception) {} });
                 }
 
 				for (int i = 0; i <= 100; i += OPACITY_MODIFICATION_STEP)
 				{
-					Opacity = bShow ? i / 100.0 : 1 - i / 100.0;
+					double opacity = bShow ? i / 100.0 : 1 - i / 100.0;
+					BeginInvoke((MethodInvoker)delegate { Opacity = opacity; });
 					System.Threading.Thread.Sleep(iVelocity);
 				}
 			}

@@ -148,11 +148,11 @@ namespace FenviVo.Common
         public const string NODE_IN_QUEUE_SIZE = "in_queue_size";
         public const string NODE_IN_QUEUE_PROC_RATE = "in_queue_proc_rate";
         /// <summary>
-        /// NODE_OUT_QUEUE_SIZE and NODE_OUT_QUEUE_PROC_RATE have the same text as the in-queue
-        /// tags, so a lookup by one of them finds whichever same-named element comes first.
+        /// NODE_OUT_QUEUE_SIZE and NODE_OUT_QUEUE_PROC_RATE are the out-queue tags that
+        /// SystemInfo.ToXmlNode writes beside the in-queue ones.
         /// </summary>
-        public const string NODE_OUT_QUEUE_SIZE = "in_queue_size";
-        public const string NODE_OUT_QUEUE_PROC_RATE = "in_queue_proc_rate";
+        public const string NODE_OUT_QUEUE_SIZE = "out_queue_size";
+        public const string NODE_OUT_QUEUE_PROC_RATE = "out_queue_proc_rate";
         public const string NODE_TOTAL_CLIENT_HANDLER_COUNT = "total_client_handler_count";
         public const string NODE_ACTIVE_CLIENT_HANDLER_COUNT = "active_client_handler_count";
         public const string NODE_UPLOAD_RATE = "upload_rate";

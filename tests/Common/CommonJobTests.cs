@@ -115,6 +115,21 @@ namespace FenviVo.Tests.Common
 			Assert.Equal(new DateTime(2009, 1, 1, 12, 0, 0), b.LastSeen);
 			Assert.Equal(c.Hash, b.Hash);
 		}
+
+		[Fact]
+		public void SystemInfo_InAndOutQueueFiguresAreFoundByTheirOwnTags()
+		{
+			SystemInfo info = new SystemInfo(3, 4, 7, 8, 0, 0, 0, 0, 0, 0, 0, new Version(1, 0));
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<statistics/>");
+			Assert.True(info.ToXmlNode(doc, doc.DocumentElement));
+
+			XmlNode node = doc.DocumentElement[Xml.NODE_SYSTEM_INFO];
+			Assert.Equal("3", node[Xml.NODE_IN_QUEUE_SIZE].InnerText);
+			Assert.Equal("4", node[Xml.NODE_IN_QUEUE_PROC_RATE].InnerText);
+			Assert.Equal("7", node[Xml.NODE_OUT_QUEUE_SIZE].InnerText);
+			Assert.Equal("8", node[Xml.NODE_OUT_QUEUE_PROC_RATE].InnerText);
+		}
 	}
 
 	public class DocumentTests

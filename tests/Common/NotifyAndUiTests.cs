@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using FenviVo.Common;
 using Xunit;
@@ -22,7 +26,37 @@ namespace FenviVo.Tests.Common
 
 				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.IM, "", "Subj", "Body")));
 				Assert.Equal("POST /im HTTP/1.1", http.Requests[2]);
-				Assert.Equal("msg=Subj: Body", http.Bodies[2]);
+				Assert.Equal("msg=Subj%3a+Body", http.Bodies[2]);
+			}
+		}
+
+		/// <summary>The value of one field of a query string or form body, decoded as a gateway reads it.</summary>
+		private static string Field(string form, string name)
+		{
+			foreach (string pair in form.Split('&'))
+			{
+				string[] kv = pair.Split(new char[] { '=' }, 2);
+				if (kv[0] == name) return Uri.UnescapeDataString(kv[1].Replace('+', ' '));
+			}
+			return null;
+		}
+
+		[Fact]
+		public void Notifier_SendsTextWithAmpersandsHashesAndPlusSignsWhole()
+		{
+			using (LoopbackHttp http = new LoopbackHttp())
+			{
+				Notifier n = new Notifier("", http.Url + "sms?to={0}&text={1}", http.Url + "im");
+
+				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.SMS, "+40111", "Subj", "Cam 1 & cam #2 on")));
+				string query = http.Requests[0].Split(' ')[1].Split(new char[] { '?' }, 2)[1];
+				Assert.Equal(2, query.Split('&').Length);
+				Assert.Equal("+40111", Field(query, "to"));
+				Assert.Equal("Cam 1 & cam #2 on", Field(query, "text"));
+
+				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.IM, "", "Cam 1 + 2", "on & recording")));
+				Assert.Single(http.Bodies[1].Split('&'));
+				Assert.Equal("Cam 1 + 2: on & recording", Field(http.Bodies[1], "msg"));
 			}
 		}
 
@@ -97,6 +131,71 @@ namespace FenviVo.Tests.Common
 				popup.Popup(n);
 				Assert.Same(n, popup.Notification);
 				Assert.Equal("Camera is online", Find(popup, "_lblNotification").Text);
+			}
+		}
+
+		/// <summary>How many handlers the control's event holds, read from its event list.</summary>
+		private static int Handlers(Control c, string name)
+		{
+			FieldInfo key = typeof(Control).GetField(name + "Event", BindingFlags.NonPublic | BindingFlags.Static)
+				?? typeof(Control).GetField("Event" + name, BindingFlags.NonPublic | BindingFlags.Static);
+			EventHandlerList events = (EventHandlerList)typeof(Component).GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c, null);
+			Delegate d = events[key.GetValue(null)];
+			return d == null ? 0 : d.GetInvocationList().Length;
+		}
+
+		[Fact]
+		public void PopupNotifier_ALinkClickOpensTheCurrentLinkOnce_AfterSeveralLinkPopups()
+		{
+			// The link is wired whether or not its icon (res\url_link.png) loads; it is not in the repository.
+			using (PopupNotifier popup = new PopupNotifier())
+			{
+				Control text = Find(popup, "_lblNotification"), image = Find(popup, "_imageHolder");
+				popup.Popup(new Notification(new UrlLink("Newer version available.", "http://127.0.0.1/grabber.exe"), Notification.eType.tUrlLink));
+				popup.Popup(new Notification(new UrlLink("Service is about to expire.", "http://127.0.0.1/recharge"), Notification.eType.tUrlLink));
+				Assert.Equal("Service is about to expire.", text.Text);
+				Assert.Equal(new int[] { 1, 1, 1 }, new int[] { Handlers(text, "Click"), Handlers(text, "MouseHover"), Handlers(text, "MouseLeave") });
+				Assert.Equal(new int[] { 1, 1, 1 }, new int[] { Handlers(image, "Click"), Handlers(image, "MouseHover"), Handlers(image, "MouseLeave") });
+
+				popup.Popup(new Notification("Camera is online", Notification.eType.tInfo));
+				Assert.Equal(new int[] { 0, 0, 0 }, new int[] { Handlers(text, "Click"), Handlers(text, "MouseHover"), Handlers(text, "MouseLeave") });
+				Assert.Equal(new int[] { 0, 0, 0 }, new int[] { Handlers(image, "Click"), Handlers(image, "MouseHover"), Handlers(image, "MouseLeave") });
+			}
+		}
+
+		[Fact]
+		public void PopupNotifier_FadesInAtTheBottomRightAndOut_ChangingTheFormOnItsOwnThread()
+		{
+			// Windows Forms' own check that a control is changed only on the thread that made it.
+			bool check = Control.CheckForIllegalCrossThreadCalls;
+			Control.CheckForIllegalCrossThreadCalls = true;
+			List<Exception> errors = new List<Exception>();
+			PopupNotifier popup = null;
+			Thread ui = new Thread(() =>
+			{
+				Application.ThreadException += (s, e) => errors.Add(e.Exception);
+				popup = new PopupNotifier();
+				popup.Popup(new Notification("Camera is online", Notification.eType.tInfo));
+				Application.Run(popup);
+			});
+			ui.SetApartmentState(ApartmentState.STA);
+			ui.IsBackground = true;
+			ui.Start();
+			try
+			{
+				Assert.True(Poll.Until(() => popup != null && popup.IsHandleCreated), "popup made");
+				Assert.True(Poll.Until(() => (int)popup.Invoke((Func<int>)(() => popup.Bottom)) == Screen.PrimaryScreen.WorkingArea.Height - 5), "popup at the bottom right");
+				Assert.True(Poll.Until(() => (double)popup.Invoke((Func<double>)(() => popup.Opacity)) == 1.0), "popup faded in");
+
+				popup.Invoke((Action)(() => popup.Hide()));
+				Assert.True(Poll.Until(() => (double)popup.Invoke((Func<double>)(() => popup.Opacity)) == 0.0), "popup faded out");
+				Assert.Empty(errors);
+			}
+			finally
+			{
+				Control.CheckForIllegalCrossThreadCalls = check;
+				try { popup.BeginInvoke((Action)(() => popup.Close())); } catch (Exception) {}
+				ui.Join(5000);
 			}
 		}
 
