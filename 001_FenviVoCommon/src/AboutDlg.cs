@@ -151,8 +151,8 @@ namespace FenviVo.Common
 			{
 				// The logo file from the working directory replaces the embedded resource image;
 				// if it is missing or unreadable the exception is ignored and the embedded image
-				// stays.
-				_imageHolder.Image = Image.FromFile( Generic.Util.WorkingDir + "\\res\\logo.png" );
+				// stays. A copy is shown, so the file is not held open.
+				using (Image logo = Image.FromFile( Generic.Util.WorkingDir + "\\res\\logo.png" )) _imageHolder.Image = new Bitmap(logo);
 			} 
 			catch(Exception)
 			{

@@ -43,7 +43,7 @@ namespace FenviVo.Common
 
         protected bool Resolve()
         {
-            bool retval = true;
+            bool retval = false;
 
             // The list is cleared first, so after a failed load it is empty rather than holding
             // old entries.

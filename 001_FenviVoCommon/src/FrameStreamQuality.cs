@@ -170,8 +170,7 @@ namespace FenviVo.Common
 
 		public override string ToString()
 		{
-			// Integer division: a rate of 5 prints 1, 12 prints 2 and 4 prints 0.
-			return string.Format("framerate: {0} fps, smoothness: {1} %", _frameRate/5, _imagePercentage);
+			return string.Format("framerate: {0} fps, smoothness: {1} %", _frameRate, _imagePercentage);
 		}
 
 	}

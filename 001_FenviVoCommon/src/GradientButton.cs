@@ -176,19 +176,19 @@ namespace FenviVo.Common
 				}
 
 				//fill gradient:
-				e.Graphics.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(new Point(Width/2, 0), new Point(Width/2, Height), c2s, c2e), 0, 0, Width, Height);
+				using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(new Point(Width/2, 0), new Point(Width/2, Height), c2s, c2e)) e.Graphics.FillRectangle(brush, 0, 0, Width, Height);
 
 				if (Color.Empty == _bgColor)
 				{
 					//draw border:
-					e.Graphics.DrawRectangle(new Pen(System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.ControlDarkDark ), 1f), 0, 0, Width-1, Height-1);
+					e.Graphics.DrawRectangle(SystemPens.ControlDarkDark, 0, 0, Width-1, Height-1);
 				}
 				// DrawRectangle covers width+1 pixels, so Width-5 keeps the hover border 2 px
 				// inside each edge: on 79x26 it spans (2,2) to (76,23).
 				if (_isActive)
 				{
 					//draw active border:
-					e.Graphics.DrawRectangle(new Pen(System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.InactiveCaption ), 1f), 2, 2, Width-5, Height-5);
+					e.Graphics.DrawRectangle(SystemPens.InactiveCaption, 2, 2, Width-5, Height-5);
 				}
 
                 // Text is drawn here in the label's font, 10 px right of the image holder, so the
@@ -197,7 +197,7 @@ namespace FenviVo.Common
                 if (Text != null && Text.Length > 0)
                 {
                     //draw text:
-                    e.Graphics.DrawString(Text, _lblText.Font, new SolidBrush(Enabled ? System.Drawing.Color.FromKnownColor(KnownColor.ControlText) : System.Drawing.Color.FromKnownColor(KnownColor.ControlDark)), _imageHolder.Location.X + _imageHolder.Width + 10, (Height - _lblText.Font.Height) / 2);
+                    e.Graphics.DrawString(Text, _lblText.Font, Enabled ? SystemBrushes.ControlText : SystemBrushes.ControlDark, _imageHolder.Location.X + _imageHolder.Width + 10, (Height - _lblText.Font.Height) / 2);
                 }
 		}
 

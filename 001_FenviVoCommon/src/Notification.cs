@@ -20,10 +20,13 @@ namespace FenviVo.Common
 			tUrlLink
 		};
 
+		static long _lastId = DateTime.Now.Ticks;
+
 		/// <summary>
-		/// The ID is the clock tick count at creation. Equals compares only this value.
+		/// The ID counts on from the clock tick count at the first notification, so no two share
+		/// one. Equals compares only this value.
 		/// </summary>
-		long _id = DateTime.Now.Ticks;
+		long _id = System.Threading.Interlocked.Increment(ref _lastId);
 
 		object _data = null;
 

@@ -146,8 +146,7 @@ namespace FenviVo.Common
 			{
 				try{
 					XmlTextReader reader = new XmlTextReader(_fileName);
-					doc.Load(reader);
-					reader.Close();
+					try { doc.Load(reader); } finally { reader.Close(); }
 
 					// Parses through the same path as LoadFromXml. Any parse failure is logged and
 					// returns false, and the fields already assigned before the failure keep their

@@ -77,7 +77,7 @@ namespace FenviVo.Common
 
 			Graphics g = Graphics.FromImage(_backBuffer);
 
-			g.FillRectangle(new SolidBrush(Color.Black), 0, 0, Width, Height);
+			g.FillRectangle(Brushes.Black, 0, 0, Width, Height);
 			
 			if(_img != null)
 			{
@@ -87,7 +87,7 @@ namespace FenviVo.Common
 				g.DrawImage(_img, (Width - _img.Width) / 2, (Height - _img.Height) / 2);
 				// The width and height are reduced by 1 so the one-pixel outline lies on the
 				// image's own edge pixels and does not extend past them.
-				g.DrawRectangle(new Pen(Color.FromKnownColor(KnownColor.ControlDarkDark), 1), (Width - _img.Width) / 2, (Height - _img.Height) / 2, _img.Width - 1, _img.Height - 1);
+				g.DrawRectangle(SystemPens.ControlDarkDark, (Width - _img.Width) / 2, (Height - _img.Height) / 2, _img.Width - 1, _img.Height - 1);
 
 			}
 

@@ -61,8 +61,7 @@ namespace FenviVo.Common
 				try
 				{
 					XmlTextReader reader = new XmlTextReader(_fileName);
-					doc.Load(reader);
-					reader.Close();
+					try { doc.Load(reader); } finally { reader.Close(); }
 
 					succeed = FromXmlNode(doc.InnerXml);
 				}
