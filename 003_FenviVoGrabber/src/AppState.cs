@@ -117,9 +117,9 @@ namespace FenviVo.Grabber {
 
                 if (resp.IsValid) {
                     _app.ExternalIP = resp.ExternalIP;
-                    // Once the address is known, resending stops and every grabber's status is
+                    // Once the address is known, resending its request stops and every grabber's status is
                     // sent out again with it.
-                    StopControlTimer();
+                    if (_message is ExternalIpReq) StopControlTimer();
                     _app.DistributeGrabberStatus(new ArrayList(_app.Grabbers.Values));
 
                     // Direct broadcast stays on only if the connectivity check on the external

@@ -28,8 +28,8 @@ namespace FenviVo.Grabber
 		public override void Stop()
 		{
 			// The reader stops before the base teardown, so no tick can read from the file while
-			// the timers are released.
-			_reader.Stop(); 
+			// the timers are released; it stops under the lock a tick reads it in.
+			lock (_lock) _reader.Stop(); 
 			base.Stop();
 			// Ready is reported on every Stop, even when no device was open, because playback
 			// never creates _grabber.
@@ -179,7 +179,7 @@ namespace FenviVo.Grabber
 				case (ushort)NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
 					// The reader stops before the base class removes the client, so playback ends
 					// along with the session.
-					_reader.Stop();
+					lock (_lock) _reader.Stop();
 					base.OnNetEvent(sender, e);
 					return;
 				default:

@@ -697,9 +697,9 @@ namespace FenviVo.Grabber
 					{
 						if (_clients.ContainsKey(id))
 						{
-							// Only TCP has a per-client server handle to close. In UDP mode only
-							// the table entry is removed.
-							if (eTransport.tcp.Equals(_transport) && _server.GetCommHandler(e.RemoteEndPoint) != null) _server.GetCommHandler(e.RemoteEndPoint).UnInit();
+							// Only TCP server mode has a per-client server handle to close. In TCP
+							// client mode and in UDP mode only the table entry is removed.
+							if (eTransport.tcp.Equals(_transport) && _server != null && _server.GetCommHandler(e.RemoteEndPoint) != null) _server.GetCommHandler(e.RemoteEndPoint).UnInit();
 							_clients.Remove(id);
 							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
 						}

@@ -129,6 +129,8 @@ namespace FenviVo.Grabber
 				// _quality.ImagePercentage takes effect at once.
 				AdjustQuality();
 				scaledFrame.Save(stream, _codec, _codecParameters);
+				scaledFrame.Dispose();
+				_codecParameters.Dispose();
 			}
 
 			return stream;
@@ -167,11 +169,11 @@ namespace FenviVo.Grabber
 						int h = 0;
 						// Ceiling division, e.g. 1000 bytes at 256 per packet gives 3 + 1 = 4
 						// packets. The count and index are cast to byte, so more than 255 packets
-						// wrap.
-						int packetCount = (int)oms.Length / _packetLength + ((oms.Length % _packetLength > 0) ? 1 : 0);
+						// wrap. A null frame's empty stream still goes as one empty packet.
+						int packetCount = Math.Max(1, (int)oms.Length / _packetLength + ((oms.Length % _packetLength > 0) ? 1 : 0));
 						int offset = 0;
 
-						while (oms.Length > offset)
+						while (oms.Length > offset || h == 0)
 						{
 							h++;
 

@@ -515,9 +515,9 @@ namespace FenviVo.Grabber
 		{
 			if(IsSchedulerActive)
 			{
-				if(SCHEDULE_TIMER_INTERVAL != _tmrScheduler.Interval)
+				if(SCHEDULE_TIMER_INTERVAL != ((System.Timers.Timer)source).Interval)
 				{
-					_tmrScheduler.Interval = (int)SCHEDULE_TIMER_INTERVAL;
+					((System.Timers.Timer)source).Interval = (int)SCHEDULE_TIMER_INTERVAL;
 				}
 				Schedule();
 			}

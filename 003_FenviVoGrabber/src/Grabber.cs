@@ -252,7 +252,8 @@ namespace FenviVo.Grabber
 				_profile.Guid = Guid.Empty;
 			}
 
-			// Exceptions from the encoder's Stop are swallowed so a stop request never fails.
+			// Exceptions from the encoder's Stop are logged and reported as an error state (from
+			// which a start is allowed), so a stop request never throws.
 			try
 			{
 				if (_frameEncoder != null)
@@ -260,9 +261,11 @@ namespace FenviVo.Grabber
 					_frameEncoder.Stop();
 				}
 			}
-			catch(Exception)
+			catch(Exception e)
 			{
-				
+				_lastErrorDescription = e.Message;
+				Logger.WriteLog(String.Format("grabber {0}: stop failed: {1}", _profile.Grabber, e.Message), Logger.LOG_ERROR);
+				NotifyStateEventListeners(new GrabberStateEventArgs(_profile.Mode, eGrabberState.error, e.Message));
 			}
 		}
 

@@ -149,8 +149,14 @@ namespace FenviVo.Grabber
 				}
 				
 				XmlTextWriter xmlWriter = new XmlTextWriter(_file, System.Text.Encoding.UTF8);
-				doc.Save(xmlWriter);
-				xmlWriter.Close();
+				try
+				{
+					doc.Save(xmlWriter);
+				}
+				finally
+				{
+					xmlWriter.Close();
+				}
 
 				return true;
 			}

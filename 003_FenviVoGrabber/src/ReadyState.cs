@@ -488,7 +488,7 @@ namespace FenviVo.Grabber
 						{
 							MobileArchivePlayerCmdResp cmdResp = null; 
 							// The requester sends the bare clip name; ".lsm" is added back to
-							// match the file. EndsWith means "1.lsm" also matches "clip1.lsm", and
+							// match the file's whole name, so "1.lsm" does not match "clip1.lsm", and
 							// the first hit wins.
 							string name = req.Name + ".lsm";
 							string path = null;
@@ -503,7 +503,7 @@ namespace FenviVo.Grabber
 																			  string.Format("*{0}", "lsm"));
 									for (int i = 0; i < capFiles.Length; ++i)
 									{
-										if (capFiles[i].EndsWith(name))
+										if (Path.GetFileName(capFiles[i]).Equals(name))
 										{
 											path = capFiles[i];																					
 											break;

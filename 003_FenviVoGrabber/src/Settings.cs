@@ -115,8 +115,14 @@ namespace FenviVo.Grabber
 					// No resolver, so the document loads without fetching external entities or
 					// DTDs.
 					reader.XmlResolver = null;
-					doc.Load(reader);
-					reader.Close();
+					try
+					{
+						doc.Load(reader);
+					}
+					finally
+					{
+						reader.Close();
+					}
 					
 					// A missing version node reads as 1, the format from before the password was
 					// encoded.
@@ -206,8 +212,14 @@ namespace FenviVo.Grabber
 
 				// сохранили настройки
 				XmlTextWriter writer = new XmlTextWriter(this._fileName, System.Text.Encoding.UTF8);
-				doc.Save(writer);
-				writer.Close();
+				try
+				{
+					doc.Save(writer);
+				}
+				finally
+				{
+					writer.Close();
+				}
 
 				_isModified = false;
 				bRes = true;

@@ -170,5 +170,63 @@ namespace FenviVo.Tests.Broadcast
 				reader.Stop();
 			}
 		}
+
+		/// <summary>
+		/// A null frame (the archive player's end-of-clip checkpoint) goes to a UDP client as one
+		/// empty fragment carrying the timestamp, as it does over TCP.
+		/// </summary>
+		[Fact]
+		public void UdpClient_SendsANullFrameAsOneEmptyFragment()
+		{
+			int port = 20520 + (Environment.TickCount & 0x3f) * 2;
+			UdpCommHandler receiver = new UdpCommHandler((ushort)port);
+			UdpCommHandler udp = new UdpCommHandler((ushort)(port + 1));
+			System.Collections.ArrayList got = new System.Collections.ArrayList();
+			receiver.NetEventHandler += delegate(object sender, NetEventArgs e) { lock (got) got.Add(e.Data); };
+			try
+			{
+				Assert.True(receiver.Init());
+				Assert.True(udp.Init());
+				FrameEncoderClient client = new FrameEncoderClient(new IPEndPoint(IPAddress.Loopback, port), new FrameStreamQuality(5, 90, Guid.NewGuid()), new Size(160, 120), 256);
+
+				Assert.True(client.HandleFrame(null, 42, udp));
+				Assert.True(Poll.Until(delegate { lock (got) return got.Count > 0; }, 3000));
+				MobileMediaFrame frame = new MobileMediaFrame((byte[])got[0]);
+				Assert.True(frame.IsValid);
+				Assert.Equal(42, frame.Timestamp);
+				Assert.Equal(1, frame.Serial);
+				Assert.Equal(1, frame.Total);
+				Assert.Empty(frame.Data);
+			}
+			finally
+			{
+				udp.UnInit();
+				receiver.UnInit();
+			}
+		}
+
+		/// <summary>
+		/// MobileEndOfVideoSession from the media server over the camera's TCP link ends the
+		/// session: the Grabber sends no more frames to it.
+		/// </summary>
+		[Fact]
+		public void MediaServerEndOfVideoSession_StopsTheFramesToIt()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, false))
+			{
+				GrabControl control = run.Start();
+				GrabberDevice cam = run.Camera(0);
+				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
+				Assert.True(run.Media.WaitFrames(cam.Guid, 1, 10000));
+
+				IPEndPoint link = run.Media.GetCamera(cam.Guid).Link;
+				CommHandler ch = FenviVo.Tests.GrabberUI.MainFrameRun.Field<TcpServer>(run.Media, "_tcp").GetCommHandler(link);
+				Assert.True(ch.SendTo(new MobileEndOfVideoSession(eOriginatorType.media_server).Serialize(), link));
+				Thread.Sleep(500);
+				int ended = run.Media.GetCamera(cam.Guid).Frames;
+				Thread.Sleep(1500);
+				Assert.Equal(ended, run.Media.GetCamera(cam.Guid).Frames);
+			}
+		}
 	}
 }
