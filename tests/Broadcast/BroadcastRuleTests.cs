@@ -228,5 +228,35 @@ namespace FenviVo.Tests.Broadcast
 				Assert.Equal(ended, run.Media.GetCamera(cam.Guid).Frames);
 			}
 		}
+
+		/// <summary>
+		/// In direct broadcast the Grabber is the server and pings no media server, so its frames
+		/// keep reaching a viewer past the 5 s re-registration of a client-mode grabber.
+		/// </summary>
+		[Fact]
+		public void DirectBroadcast_KeepsServingTheViewerPastFiveSeconds()
+		{
+			using (BroadcastRun run = new BroadcastRun(eTransport.tcp, true))
+			{
+				GrabControl control = run.Start();
+				GrabberDevice cam = run.Camera(0);
+				Assert.True(control.SendGrabberActivationAllowedRequest(cam, eGrabberMode.mobile));
+				Assert.True(Poll.Until(() => cam.State == eGrabberState.running, 10000));
+				ViewerClient viewer = new ViewerClient(new IPEndPoint(IPAddress.Loopback, run.MediaBasePort), cam.Guid, null);
+				try
+				{
+					Assert.True(viewer.Connect(65535, BroadcastRun.LOGIN));
+					Assert.True(viewer.WaitFrames(1, 10000));
+					Thread.Sleep(6500);
+					int frames = viewer.Frames;
+					Assert.True(viewer.WaitFrames(frames + 2, 5000));
+					Assert.Equal(eGrabberState.running, cam.State);
+				}
+				finally
+				{
+					viewer.Close();
+				}
+			}
+		}
 	}
 }
