@@ -488,8 +488,8 @@ namespace FenviVo.Grabber
 						{
 							MobileArchivePlayerCmdResp cmdResp = null; 
 							// The requester sends the bare clip name; ".lsm" is added back to
-							// match the file's whole name, so "1.lsm" does not match "clip1.lsm", and
-							// the first hit wins.
+							// match the file's whole name (or whole path, as listed where paths use
+							// '/'), so "1.lsm" does not match "clip1.lsm", and the first hit wins.
 							string name = req.Name + ".lsm";
 							string path = null;
 							// Look up the file in the capture folders
@@ -503,7 +503,7 @@ namespace FenviVo.Grabber
 																			  string.Format("*{0}", "lsm"));
 									for (int i = 0; i < capFiles.Length; ++i)
 									{
-										if (Path.GetFileName(capFiles[i]).Equals(name))
+										if (Path.GetFileName(capFiles[i]).Equals(name) || capFiles[i].Equals(name))
 										{
 											path = capFiles[i];																					
 											break;
