@@ -654,8 +654,7 @@ namespace FenviVo.Grabber
                                 this._menuItemSignOut.Enabled = false;
                                 this.ClearCenter();
                                 this.SetIcon(eStateIcon.error);
-                                // The label text is set here, but the label itself is not added to
-                                // Controls.
+                                this.Controls.Add(this._lblMessage);
                                 this._lblMessage.Text = "Connecting...";
                                 this.Size = new Size(WIDTH, UNSPECIFIED_STATE_HEIGHT);
                                 break;

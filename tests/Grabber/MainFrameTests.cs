@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -157,7 +158,11 @@ namespace FenviVo.Tests.GrabberUI
 				MainFrame form = MainFrameRun.Run(delegate(MainFrame f)
 				{
 					status = MainFrameRun.Status(f);
-					if (status != "Connecting..." && DateTime.Now < deadline) return false;
+					Label message = MainFrameRun.Field<Label>(f, "_lblMessage");
+					if ((status != "Connecting..." || !f.Controls.Contains(message)) && DateTime.Now < deadline) return false;
+					// The window's centre says so too.
+					Assert.Contains(message, f.Controls.Cast<Control>());
+					Assert.Equal("Connecting...", message.Text);
 					control = f.Control;
 					tray = MainFrameRun.Field<NotifyIcon>(f, "_taskbarIcon");
 					Assert.NotNull(tray.Icon);
