@@ -201,7 +201,10 @@ namespace FenviVo.Grabber{
 				System.IO.MemoryStream mems=new System.IO.MemoryStream();
 
 				((Image)e.Data).Save(mems,System.Drawing.Imaging.ImageFormat.Bmp);
-				Image imCapturedFrame= Util.Scale(System.Drawing.Image.FromStream(mems),_renderer.Width,_renderer.Height);
+				Image imDecoded=System.Drawing.Image.FromStream(mems);
+				Image imCapturedFrame= Util.Scale(imDecoded,_renderer.Width,_renderer.Height);
+				imDecoded.Dispose();
+				mems.Close();
 
 
 				if(_grabber.Profile.SaveCapture){
@@ -217,8 +220,8 @@ namespace FenviVo.Grabber{
 						// A missing or unreadable rec.png only drops the mark; the frame is still
 						// shown.
 						try{
-							Graphics g=Graphics.FromImage(imCapturedFrame);
-							Image imRecIndication=Image.FromFile(Util.WorkingDir+"\\res\\rec.png");
+							using(Graphics g=Graphics.FromImage(imCapturedFrame))
+							using(Image imRecIndication=Image.FromFile(Util.WorkingDir+"\\res\\rec.png"))
 							g.DrawImage(imRecIndication,5,5);
 						}
 						catch(Exception){}
