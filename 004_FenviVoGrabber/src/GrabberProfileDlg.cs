@@ -8,8 +8,8 @@ using FenviVo.Common;
 namespace FenviVo.Grabber 
 {
 /// <summary>
-/// Dialog for editing one grabber's profile; every edit except the capture folder is locked while
-/// the grabber is not Idle or Error.
+/// Dialog for editing one grabber's profile; while the grabber is not Idle or Error only the
+/// capture folder's button is locked, until capture is ticked here.
 /// </summary>
 public class GrabberProfileDlg : System.Windows.Forms.Form
 {
@@ -228,6 +228,12 @@ public class GrabberProfileDlg : System.Windows.Forms.Form
 
 	public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e)
 	{
+		// State events come from the grabber's worker threads; the controls change on the UI
+		// thread only.
+		if(InvokeRequired) {
+			try { BeginInvoke(new GrabberStateEventHandler(OnGrabberStateEvent), new object[] { sender, e }); } catch(Exception) {}
+			return;
+		}
 		switch(e.State) {
 			case eGrabberState.error:
 			case eGrabberState.idle:
