@@ -309,8 +309,7 @@ public class UISettings {
 				System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(_fileName);
 				// Stops the reader from fetching external DTDs or entities named in the file.
 				reader.XmlResolver = null;
-				doc.Load(reader);
-				reader.Close();
+				try { doc.Load(reader); } finally { reader.Close(); }
 
 				System.Xml.XmlNodeList nodeList = doc.DocumentElement.ChildNodes;
 
