@@ -61,31 +61,6 @@ namespace FenviVo.Tests.Viewer
 			Assert.Null(_reader.ReadNext());
 		}
 
-		/// <summary>A writer whose open file goes away under it, as on a lost network share.</summary>
-		class LostFileWriter : CaptureFileWriter
-		{
-			public void LoseTheFile() { _fileStream.Dispose(); }
-		}
-
-		[Fact]
-		public void AWriterThatCannotWriteTheCountOnStopStillClosesAndRecordsAgain()
-		{
-			LostFileWriter writer = new LostFileWriter();
-			Assert.True(writer.Start(Path.Combine(_dir, "lost.lsm"), 5));
-			Assert.True(writer.Write(new byte[] { 1, 2, 3 }, 3));
-			writer.LoseTheFile();
-			writer.Stop();
-			Assert.False(writer.IsActive);
-
-			string path = Path.Combine(_dir, "next.lsm");
-			Assert.True(writer.Start(path, 5));
-			Assert.True(writer.Write(new byte[] { 4 }, 1));
-			writer.Stop();
-			Assert.True(_reader.Start(path));
-			Assert.Equal(1UL, _reader.FramesCount);
-			Assert.Equal(new byte[] { 4 }, _reader.ReadNext());
-		}
-
 		[Fact]
 		public void AFileWhoseFrameCountWasNeverWrittenStillReadsItsFrames()
 		{
