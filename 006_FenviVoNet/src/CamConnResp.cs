@@ -75,7 +75,8 @@ namespace FenviVo.Net
         public override byte[] Serialize()
         {
             byte[] baseData = base.Serialize();
-            byte[] raw = new byte[baseData.Length + 1 + 1 + Math.Min(255, Encoding.UTF8.GetByteCount(_description))];
+            byte[] descr = ShortTextBytes(_description);
+            byte[] raw = new byte[baseData.Length + 1 + 1 + descr.Length];
 
             int count = 0;
             Util.CopyArray(baseData, 0, raw, count, baseData.Length);
@@ -84,12 +85,12 @@ namespace FenviVo.Net
             raw[count] = (byte) (_success ? 1 : 0);
             count++;
             // The length is stored in one byte; descriptions over 255 UTF-8 bytes are cut to 255.
-            raw[count] = (byte)Math.Min(255, Encoding.UTF8.GetByteCount(_description));
+            raw[count] = (byte)descr.Length;
             count++;
             if(Encoding.UTF8.GetByteCount(_description) > 0)
             {
-                Util.CopyArray(Encoding.UTF8.GetBytes(_description), 0, raw, count, Math.Min(255, Encoding.UTF8.GetByteCount(_description)));
-                count += Math.Min(255, Encoding.UTF8.GetByteCount(_description));
+                Util.CopyArray(descr, 0, raw, count, descr.Length);
+                count += descr.Length;
             }
 
             return raw;

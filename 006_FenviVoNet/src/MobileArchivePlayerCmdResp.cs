@@ -89,8 +89,7 @@ namespace FenviVo.Net
 			byte[] msgBase = base.Serialize();
 			// Both strings carry one-byte length prefixes, so each is limited to 255 UTF-8 bytes;
 			// the error text is cut to that.
-			byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
-			System.Array.Resize(ref descr, System.Math.Min(descr.Length, 255));
+			byte[] descr = ShortTextBytes(_errorDescription);
 			byte[] msg = new byte[msgBase.Length +  1 + Encoding.UTF8.GetByteCount(_name) + 1 + 1 + 
 				descr.Length];
 			int ind = 0;

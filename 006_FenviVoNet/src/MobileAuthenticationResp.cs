@@ -77,10 +77,10 @@ namespace FenviVo.Net
 			byte[] msgBase = base.Serialize();
 			// With an empty description no length byte is written at all, so a reader sees only
 			// the result byte.
+			// The description length is one byte; longer texts are cut to 255 bytes.
+			byte[] str = ShortTextBytes(_errorDescription);
 			byte[] msg = new byte[msgBase.Length + 1 + 
-				(_errorDescription.Length > 0 ? Math.Min(Encoding.UTF8.GetByteCount(_errorDescription), 255) + 1 : 0)];
-
-			byte[] str = null;
+				(_errorDescription.Length > 0 ? str.Length + 1 : 0)];
 
 			int ind = 0;
 
@@ -92,11 +92,8 @@ namespace FenviVo.Net
 
 			if (_errorDescription.Length > 0)
 			{
-				// The description length is one byte; longer texts are cut to 255 bytes.
-				msg[ind] = (byte)Math.Min(Encoding.UTF8.GetBytes(_errorDescription).Length, 255);
+				msg[ind] = (byte)str.Length;
 				ind++;
-				str = Encoding.UTF8.GetBytes(_errorDescription);
-				Array.Resize(ref str, msg[ind - 1]);
 				Util.CopyArray(str, 0, msg, ind, str.Length);
 				ind += str.Length;
 			}

@@ -90,8 +90,7 @@ namespace FenviVo.Net
 		{
 			byte[] msgBase = base.Serialize();
 			// The description's length prefix is one byte, so it is cut to 255 UTF-8 bytes.
-			byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
-			Array.Resize(ref descr, Math.Min(descr.Length, 255));
+			byte[] descr = ShortTextBytes(_errorDescription);
 			byte[] msg = new byte[msgBase.Length + 16 + 1 + 1 + descr.Length];
 
 			int ind = 0;

@@ -87,8 +87,9 @@ namespace FenviVo.Net
             byte[] src = base.Serialize();
             // The length byte and text are added only when the description is not empty, so with
             // no description the body is the single status byte.
-            byte[] res = new byte[src.Length + 1 + ((_errorDescription.Length > 0) ? Math.Min(Encoding.UTF8.GetByteCount(_errorDescription), 255) + 1 : 0)];
-            byte[] buff = null;
+            // The length byte holds at most 255, so longer descriptions are cut to 255 bytes.
+            byte[] buff = ShortTextBytes(_errorDescription);
+            byte[] res = new byte[src.Length + 1 + ((_errorDescription.Length > 0) ? buff.Length + 1 : 0)];
             int index = 0;
             Util.CopyArray(src, 0, res, index, src.Length);
             index += src.Length;
@@ -96,11 +97,8 @@ namespace FenviVo.Net
             index++;
             if(_errorDescription.Length > 0)
             {
-                // The length byte holds at most 255, so longer descriptions are cut to 255 bytes.
-                res[index] = (byte)Math.Min(Encoding.UTF8.GetBytes(_errorDescription).Length, 255);
+                res[index] = (byte)buff.Length;
                 index++;
-                buff = Encoding.UTF8.GetBytes(_errorDescription);
-                Array.Resize(ref buff, res[index - 1]);
                 Util.CopyArray(buff, 0, res, index, buff.Length);
                 index += buff.Length;
             }

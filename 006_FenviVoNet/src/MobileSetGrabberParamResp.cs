@@ -94,8 +94,7 @@ namespace FenviVo.Net
             {
                 // 16-byte Guid, state byte, length byte and the UTF-8 error text, cut to the 255
                 // bytes the length byte can give; a null description throws here.
-                byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
-                Array.Resize(ref descr, Math.Min(descr.Length, 255));
+                byte[] descr = ShortTextBytes(_errorDescription);
                 byte[] res = new byte[src.Length + 16 + 1 + 1 + descr.Length];
                 int index = 0;
                 Util.CopyArray(src, 0, res, index, src.Length);

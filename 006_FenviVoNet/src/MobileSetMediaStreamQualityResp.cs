@@ -91,8 +91,7 @@ namespace FenviVo.Net
         {
             byte[] src = base.Serialize();
             // The length prefix is one byte, so the error text is cut to 255 UTF-8 bytes.
-            byte[] descr = Encoding.UTF8.GetBytes(_errorDescription);
-            Array.Resize(ref descr, Math.Min(descr.Length, 255));
+            byte[] descr = ShortTextBytes(_errorDescription);
             // Quality block, success byte, length byte and the UTF-8 error text; this assumes the
             // quality block serializes to exactly MinSerializedLength bytes.
             byte[] res = new byte[src.Length + _quality.MinSerializedLength + 1 + 1 + descr.Length];

@@ -211,6 +211,17 @@ namespace FenviVo.Net
             return raw;
         }
 
+        /// <summary>
+        /// UTF-8 bytes of a text whose length goes out in one byte, cut to the 255 bytes that byte
+        /// can give.
+        /// </summary>
+        protected static byte[] ShortTextBytes(string text)
+        {
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
+            Array.Resize(ref bytes, Math.Min(bytes.Length, 255));
+            return bytes;
+        }
+
         public override string ToString()
         {
             return String.Format("id={0}:client_type={1}", _id, _originatorType);
