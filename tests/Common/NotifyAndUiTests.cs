@@ -27,6 +27,17 @@ namespace FenviVo.Tests.Common
 				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.IM, "", "Subj", "Body")));
 				Assert.Equal("POST /im HTTP/1.1", http.Requests[2]);
 				Assert.Equal("msg=Subj%3a+Body", http.Bodies[2]);
+
+				// Ampersands, hashes and plus signs reach the gateway whole.
+				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.SMS, "+40111", "Subj", "Cam 1 & cam #2 on")));
+				string query = http.Requests[3].Split(' ')[1].Split(new char[] { '?' }, 2)[1];
+				Assert.Equal(2, query.Split('&').Length);
+				Assert.Equal("+40111", Field(query, "to"));
+				Assert.Equal("Cam 1 & cam #2 on", Field(query, "text"));
+
+				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.IM, "", "Cam 1 + 2", "on & recording")));
+				Assert.Single(http.Bodies[4].Split('&'));
+				Assert.Equal("Cam 1 + 2: on & recording", Field(http.Bodies[4], "msg"));
 			}
 		}
 
@@ -39,25 +50,6 @@ namespace FenviVo.Tests.Common
 				if (kv[0] == name) return Uri.UnescapeDataString(kv[1].Replace('+', ' '));
 			}
 			return null;
-		}
-
-		[Fact]
-		public void Notifier_SendsTextWithAmpersandsHashesAndPlusSignsWhole()
-		{
-			using (LoopbackHttp http = new LoopbackHttp())
-			{
-				Notifier n = new Notifier("", http.Url + "sms?to={0}&text={1}", http.Url + "im");
-
-				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.SMS, "+40111", "Subj", "Cam 1 & cam #2 on")));
-				string query = http.Requests[0].Split(' ')[1].Split(new char[] { '?' }, 2)[1];
-				Assert.Equal(2, query.Split('&').Length);
-				Assert.Equal("+40111", Field(query, "to"));
-				Assert.Equal("Cam 1 & cam #2 on", Field(query, "text"));
-
-				Assert.True(n.Notify(new ServerNotification(Notifier.eChannel.IM, "", "Cam 1 + 2", "on & recording")));
-				Assert.Single(http.Bodies[1].Split('&'));
-				Assert.Equal("Cam 1 + 2: on & recording", Field(http.Bodies[1], "msg"));
-			}
 		}
 
 		[Fact]

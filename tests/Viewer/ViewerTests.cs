@@ -227,43 +227,11 @@ namespace FenviVo.Tests.Viewer
 		[Fact]
 		public void FileOpenPlaysTheChosenFile()
 		{
-			Clip.Write(Path.Combine(_dir, "first.lsm"), 100, 5);
+			// Large frames at 1000 a second: the playback thread is mostly decoding, not asleep, when the file is
+			// changed, and must end before the chosen file plays at its own speed.
+			Clip.WriteLarge(Path.Combine(_dir, "first.lsm"), 500, 1000);
 			// The dialog opens in the folder remembered in the settings; Mono's dialog remembers it too, so it
 			// is one that stays.
-			string folder = Path.GetTempPath().TrimEnd('/');
-			string second = Path.Combine(folder, Path.GetFileName(_dir) + ".lsm");
-			Clip.Write(second, 10, 10);
-
-			try
-			{
-				using(Viewer v = new Viewer("first.lsm"))
-				{
-					new FenviVo.Viewer.Settings("").DefaultDir = folder;
-					v.Click("OnMenuOpen", true);
-					Form dlg = Viewer.WaitForDialog(typeof(Form).Assembly.GetType("System.Windows.Forms.CommonDialog+DialogForm"));
-					dlg.BeginInvoke((Action)(() =>
-					{
-						// The "File name:" box, then the Open button.
-						dlg.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = second;
-						dlg.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-					}));
-
-					Assert.True(Poll.Until(() => v.Ui(() => v.Frame.Text).EndsWith(Path.GetFileName(_dir))));
-					Assert.Equal(10UL, v.Reader.FramesCount);
-					Assert.True(Poll.Until(() => v.State == "stopped" && v.Reader.CurrentFrame == 10), "the chosen file played to its end");
-				}
-			}
-			finally
-			{
-				File.Delete(second);
-			}
-		}
-
-		[Fact]
-		public void FileOpenWhileAFilePlays_PlaysTheChosenFileAtItsOwnSpeed()
-		{
-			// Large frames at 1000 a second: the playback thread is mostly decoding, not asleep, when the file is changed.
-			Clip.WriteLarge(Path.Combine(_dir, "first.lsm"), 500, 1000);
 			string folder = Path.GetTempPath().TrimEnd('/');
 			string second = Path.Combine(folder, Path.GetFileName(_dir) + ".lsm");
 			Clip.Write(second, 30, 10);
@@ -278,12 +246,14 @@ namespace FenviVo.Tests.Viewer
 					Assert.Equal("playing", v.State);
 					dlg.BeginInvoke((Action)(() =>
 					{
+						// The "File name:" box, then the Open button.
 						dlg.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = second;
 						dlg.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
 					}));
 
 					Assert.True(Poll.Until(() => v.Ui(() => v.Frame.Text).EndsWith(Path.GetFileName(_dir))));
 					Stopwatch played = Stopwatch.StartNew();
+					Assert.Equal(30UL, v.Reader.FramesCount);
 					Thread.Sleep(1000);
 					Assert.Equal("playing", v.State);
 					Assert.InRange(v.Reader.CurrentFrame, 5UL, 15UL);
