@@ -543,7 +543,7 @@ namespace FenviVo.Grabber
 						break;
 					case UICallbackEventArgs.eType.authRequire:
                         CredentialsDlg login = new CredentialsDlg();
-						login.Login = _grabControl.Settings.User.Login.EndsWith("@camhost.example") ? _grabControl.Settings.User.Login.Substring(0, _grabControl.Settings.User.Login.IndexOf("@camhost.example")) : "";
+						login.Login = BareLogin;
 						login.Password = "";
 
 						if (DialogResult.OK == login.ShowDialog(this))
@@ -945,6 +945,18 @@ namespace FenviVo.Grabber
 			get
 			{
 				return _grabControl;
+			}
+		}
+
+		/// <summary>
+		/// The stored login without the @camhost.example domain that Register and Sign in add to
+		/// what is typed; empty for a login without it.
+		/// </summary>
+		public string BareLogin
+		{
+			get
+			{
+				return _grabControl.Settings.User.Login.EndsWith("@camhost.example") ? _grabControl.Settings.User.Login.Substring(0, _grabControl.Settings.User.Login.IndexOf("@camhost.example")) : "";
 			}
 		}
 

@@ -14,7 +14,7 @@ namespace FenviVo.Grabber
 			InitializeComponent();
 
 			_mainFrame = mainFrame;
-            _txtLogin.Text = _mainFrame.Control.Settings.User.Login.EndsWith("@camhost.example") ? _mainFrame.Control.Settings.User.Login.Substring(0, _mainFrame.Control.Settings.User.Login.IndexOf("@camhost.example")) : "";
+            _txtLogin.Text = _mainFrame.BareLogin;
             _txtFirstName.Text = _mainFrame.Control.Settings.User.FirstName;
             _txtLastName.Text = _mainFrame.Control.Settings.User.LastName;
             _txtEmail.Text = _mainFrame.Control.Settings.User.Email;
@@ -32,7 +32,7 @@ namespace FenviVo.Grabber
 			// list would throw here.
 			_cmbCountry.SelectedIndex = 0;
 
-			_txtAuthLogin.Text = _mainFrame.Control.Settings.User.Login.EndsWith("@camhost.example") ? _mainFrame.Control.Settings.User.Login.Substring(0, _mainFrame.Control.Settings.User.Login.IndexOf("@camhost.example")) : "";
+			_txtAuthLogin.Text = _mainFrame.BareLogin;
 		}
 		private void InitializeComponent()
 		{
@@ -406,7 +406,7 @@ namespace FenviVo.Grabber
 		/// </summary>
 		public void InitAuthInfo()
 		{
-			_txtAuthLogin.Text = _mainFrame.Control.Settings.User.Login.EndsWith("@camhost.example") ? _mainFrame.Control.Settings.User.Login.Substring(0, _mainFrame.Control.Settings.User.Login.IndexOf("@camhost.example")) : "";
+			_txtAuthLogin.Text = _mainFrame.BareLogin;
 			_txtAuthPassword.Text = _mainFrame.Control.Settings.User.Password;
 		}
 		public void SetEnabledMode(bool enable)
