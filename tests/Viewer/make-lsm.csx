@@ -1,6 +1,6 @@
 // Writes a small .lsm with the project's own CaptureFileWriter, to try the Viewer (see README, "Viewer"):
-//   csharp -r:System.Drawing -r:005_FenviVoViewer/bin/Debug/net48/FenviVo.Generic.dll \
-//     -r:005_FenviVoViewer/bin/Debug/net48/FenviVo.Common.dll -s tests/Viewer/make-lsm.csx clip.lsm [frames] [fps]
+//   csharp -r:System.Drawing -r:FenviVo.Viewer/bin/Debug/net48/FenviVo.Generic.dll \
+//     -r:FenviVo.Viewer/bin/Debug/net48/FenviVo.Common.dll -s tests/Viewer/make-lsm.csx clip.lsm [frames] [fps]
 // Each frame is a 320x240 JPEG (a bar moving across, the frame number) of a few KB, well under the 65535 bytes a
 // frame may hold.
 using System.Drawing;
