@@ -43,7 +43,7 @@ namespace FenviVo.Generic
 						_syncStreamWriter = null;
 
 						BinaryReader reader = new BinaryReader(new FileStream(_logFilePath, FileMode.Open));
-						reader.BaseStream.Seek(fi.Length - 10000, SeekOrigin.Begin);
+						reader.BaseStream.Seek(fi.Length - FILE_SIZE_AFTER_SIZE_REDUCING, SeekOrigin.Begin);
 
 						byte[] buffer = reader.ReadBytes(FILE_SIZE_AFTER_SIZE_REDUCING);
 						reader.Close();
