@@ -217,7 +217,7 @@ namespace FenviVo.Generic
 
 		private void Close()
 		{
-			_mainThreadQueue.Enqueue(new MainThreadMessage(1));
+			_mainThreadQueue.Enqueue(new MainThreadMessage(ThreadMessage.TM_QUIT));
 			_thrdMain.Join();
 			if (_syncStreamWriter != null)
 				_syncStreamWriter.Close();
