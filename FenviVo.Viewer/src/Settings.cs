@@ -74,8 +74,8 @@ namespace FenviVo.Viewer
 				}
 				catch (Exception e)
 				{
-					FenviVo.Generic.Logger.WriteLog(e.Message, 1);
-					FenviVo.Generic.Logger.WriteLog(e.StackTrace, 1);
+					FenviVo.Generic.Logger.WriteLog(e.Message, FenviVo.Generic.Logger.LOG_ERROR);
+					FenviVo.Generic.Logger.WriteLog(e.StackTrace, FenviVo.Generic.Logger.LOG_ERROR);
 				}
 			}
 
@@ -111,8 +111,8 @@ namespace FenviVo.Viewer
 			}
 			catch (Exception e) 
 			{
-				FenviVo.Generic.Logger.WriteLog(e.Message, 1);
-				FenviVo.Generic.Logger.WriteLog(e.StackTrace, 1);
+				FenviVo.Generic.Logger.WriteLog(e.Message, FenviVo.Generic.Logger.LOG_ERROR);
+				FenviVo.Generic.Logger.WriteLog(e.StackTrace, FenviVo.Generic.Logger.LOG_ERROR);
 			}
 
 			return bRet;
@@ -131,8 +131,8 @@ namespace FenviVo.Viewer
 			}
 			catch (Exception e) 
 			{
-				FenviVo.Generic.Logger.WriteLog(e.Message, 1);
-				FenviVo.Generic.Logger.WriteLog(e.StackTrace, 1);
+				FenviVo.Generic.Logger.WriteLog(e.Message, FenviVo.Generic.Logger.LOG_ERROR);
+				FenviVo.Generic.Logger.WriteLog(e.StackTrace, FenviVo.Generic.Logger.LOG_ERROR);
 			}
 
 			return bRet;
