@@ -306,7 +306,7 @@ namespace FenviVo.Viewer
 						// above int.MaxValue.
 						_slider.Maximum = (int)(_reader.FramesCount);
 
-						_runner = new Thread(new ThreadStart(ReaderThreadproc));
+						_runner = new Thread(new ThreadStart(ReaderThreadProc));
 						_runner.Start();
 					}
 					else
@@ -348,7 +348,7 @@ namespace FenviVo.Viewer
 		/// sleeps according to the state. It ends when no frame can be read or decoded, then clears
 		/// the picture and returns to stopped.
 		/// </summary>
-		private void ReaderThreadproc()
+		private void ReaderThreadProc()
 		{
 			eDirection direction = eDirection.next;
 
