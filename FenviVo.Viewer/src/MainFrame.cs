@@ -311,7 +311,7 @@ namespace FenviVo.Viewer
 					}
 					else
 					{
-						_notifier.Popup(new Notification(string.Format("Invalid file.\n({0})", (_file.LastIndexOf("\\") >= 0) ? _file.Substring(_file.LastIndexOf("\\") + 1, _file.Length - _file.LastIndexOf("\\") - 1) : _file), 5000, Notification.eType.tError));
+						_notifier.Popup(new Notification(string.Format("Invalid file.\n({0})", (_file.LastIndexOf("\\") >= 0) ? _file.Substring(_file.LastIndexOf("\\") + 1, _file.Length - _file.LastIndexOf("\\") - 1) : _file), Notification.DEFAULT_DURATION, Notification.eType.tError));
 					}
 				}
 			}
