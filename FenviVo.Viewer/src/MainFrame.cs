@@ -795,7 +795,7 @@ namespace FenviVo.Viewer
 
 			openFileDlg.Multiselect = false;
 			openFileDlg.InitialDirectory = (new Settings("")).DefaultDir;
-			openFileDlg.Filter = string.Format("FenviVo Media files (*.{0})|*.{0}", "lsm");
+			openFileDlg.Filter = string.Format("FenviVo Media files (*.{0})|*.{0}", SystemDefinitions.FENVIVO_MEDIA_FILE_EXT);
 			openFileDlg.RestoreDirectory = true;
 
 			if(openFileDlg.ShowDialog() == DialogResult.OK)
