@@ -306,12 +306,12 @@ namespace FenviVo.Viewer
 						// above int.MaxValue.
 						_slider.Maximum = (int)(_reader.FramesCount);
 
-						_runner = new Thread(new ThreadStart(ReaderThreadproc));
+						_runner = new Thread(new ThreadStart(ReaderThreadProc));
 						_runner.Start();
 					}
 					else
 					{
-						_notifier.Popup(new Notification(string.Format("Invalid file.\n({0})", (_file.LastIndexOf("\\") >= 0) ? _file.Substring(_file.LastIndexOf("\\") + 1, _file.Length - _file.LastIndexOf("\\") - 1) : _file), 5000, Notification.eType.tError));
+						_notifier.Popup(new Notification(string.Format("Invalid file.\n({0})", (_file.LastIndexOf("\\") >= 0) ? _file.Substring(_file.LastIndexOf("\\") + 1, _file.Length - _file.LastIndexOf("\\") - 1) : _file), Notification.DEFAULT_DURATION, Notification.eType.tError));
 					}
 				}
 			}
@@ -348,7 +348,7 @@ namespace FenviVo.Viewer
 		/// sleeps according to the state. It ends when no frame can be read or decoded, then clears
 		/// the picture and returns to stopped.
 		/// </summary>
-		private void ReaderThreadproc()
+		private void ReaderThreadProc()
 		{
 			eDirection direction = eDirection.next;
 
@@ -795,7 +795,7 @@ namespace FenviVo.Viewer
 
 			openFileDlg.Multiselect = false;
 			openFileDlg.InitialDirectory = (new Settings("")).DefaultDir;
-			openFileDlg.Filter = string.Format("FenviVo Media files (*.{0})|*.{0}", "lsm");
+			openFileDlg.Filter = string.Format("FenviVo Media files (*.{0})|*.{0}", SystemDefinitions.FENVIVO_MEDIA_FILE_EXT);
 			openFileDlg.RestoreDirectory = true;
 
 			if(openFileDlg.ShowDialog() == DialogResult.OK)
