@@ -27,7 +27,7 @@ namespace FenviVo.Common
 		private string _smtpHost = "";
 		private string _smsGateway = "";
 		private string _xmppGateway = "";
-		private Credentials _smptCredentials = null;
+		private Credentials _smtpCredentials = null;
 
 		public Notifier(string smtpHost, string smsGateway, string xmppGateway)
 		{
@@ -38,7 +38,7 @@ namespace FenviVo.Common
 		public Notifier(string smtpHost, Credentials smtpCredentials, string smsGateway, string xmppGateway)
 		{
 			_smtpHost = smtpHost;
-			_smptCredentials = smtpCredentials;
+			_smtpCredentials = smtpCredentials;
 			_smsGateway = smsGateway;
 			_xmppGateway = xmppGateway;
 		}
@@ -100,12 +100,12 @@ namespace FenviVo.Common
 					mailMessage.BodyFormat = MailFormat.Html;
 					mailMessage.BodyEncoding = Encoding.UTF8;
 
-					if (_smptCredentials != null)
+					if (_smtpCredentials != null)
 					{
 						// These CDO fields pass the login and password to the SMTP server.
 						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", "1"); //basic (clear-text) authentication
-						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", _smptCredentials.Login);
-						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", _smptCredentials.Password);
+						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", _smtpCredentials.Login);
+						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", _smtpCredentials.Password);
 					}
 
 					// SmtpServer is static, so it applies to every SmtpMail sender in the process.

@@ -375,7 +375,7 @@ namespace FenviVo.Common
 			set { _bgImage = value; }
 		}
 
-		public int PopupVelosity
+		public int PopupVelocity
 		{
 			get { return _popupVelocity; }
 			set { _popupVelocity = value; }

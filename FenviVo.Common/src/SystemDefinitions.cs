@@ -91,7 +91,7 @@ namespace FenviVo.Common
 		/// Writing under HKEY_CLASSES_ROOT needs administrative rights; any failure, including
 		/// access denied, is silently ignored.
 		/// </summary>
-		public static void CreateMediaFileAssosiation()
+		public static void CreateMediaFileAssociation()
 		{
 			// Create FenviVo media file extension associations
 			try

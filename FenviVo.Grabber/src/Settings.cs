@@ -65,7 +65,7 @@ namespace FenviVo.Grabber
 			_ipSettingsUrl = "";
 			_checkForUpdateOnStartup = true;
 
-			SystemDefinitions.CreateMediaFileAssosiation();
+			SystemDefinitions.CreateMediaFileAssociation();
 
 			// A null or empty name falls back to a relative file name, resolved against the
 			// current working directory.

@@ -744,7 +744,7 @@ namespace FenviVo.Viewer
 		[STAThread]
 		static void Main(string[] args) 
 		{
-			FenviVo.Common.SystemDefinitions.CreateMediaFileAssosiation();
+			FenviVo.Common.SystemDefinitions.CreateMediaFileAssociation();
 			
 			if(args.Length > 0)
 				Application.Run(new MainFrame(args[0]));
