@@ -21,7 +21,7 @@ namespace FenviVo.Common
 		private int					_maxDedicatedConnections				= 1024;
 		private int					_clientHandlerPoolSize					= 10;
 		private int					_adminClientInactivityTimeout			= 60000;
-		private int					_agentInactivityTimeout					= 7000;
+		private int					_grabberClientInactivityTimeout					= 7000;
 		private int					_webClientInactivityTimeout				= 2000;
 		private Version				_minGrabberVersion						= new Version(1, 0);
 		private Version				_minMobileClientVersion					= new Version(1, 0);
@@ -101,7 +101,7 @@ namespace FenviVo.Common
 				_maxDedicatedConnections			= settings.MaxDedicatedConnections;
 				_clientHandlerPoolSize				= settings.ClientHandlerPoolSize;
 				_adminClientInactivityTimeout		= settings.AdminClientInactivityTimeout;
-				_agentInactivityTimeout			= settings.AgentInactivityTimeout;
+				_grabberClientInactivityTimeout			= settings.GrabberClientInactivityTimeout;
 				_webClientInactivityTimeout			= settings.WebClientInactivityTimeout;
 				_minGrabberVersion						= settings.MinGrabberVersion;
 				_minRecordEnabledGrabberVersion		= settings.MinRecordEnabledGrabberVersion;
@@ -217,10 +217,10 @@ namespace FenviVo.Common
 				_maxDedicatedConnections		= Util.GetXmlNodeData(xmlDoc, "/presence_server/max_dedicated_connections", 1024);
 				_clientHandlerPoolSize			= Util.GetXmlNodeData(xmlDoc, "/presence_server/client_handler_pool_size", 10);
 				_adminClientInactivityTimeout	= Util.GetXmlNodeData(xmlDoc, "/presence_server/admin_client_inactivity_timeout", 60000);
-				// The agent timeout is stored under the element
+				// The grabber client timeout is stored under the element
 				// "grabber_client_inactivity_timeout". Keep this name so existing files still
 				// load.
-				_agentInactivityTimeout		= Util.GetXmlNodeData(xmlDoc, "/presence_server/grabber_client_inactivity_timeout", 7000);
+				_grabberClientInactivityTimeout		= Util.GetXmlNodeData(xmlDoc, "/presence_server/grabber_client_inactivity_timeout", 7000);
 				_webClientInactivityTimeout		= Util.GetXmlNodeData(xmlDoc, "/presence_server/web_client_inactivity_timeout", 2000);
 				_mailRecipients					= Util.GetXmlNodeData(xmlDoc, "/presence_server/notification/mail_recipients");
 				_smtpHost						= Util.GetXmlNodeData(xmlDoc, "/presence_server/notification/smtp/host", "");
@@ -295,7 +295,7 @@ namespace FenviVo.Common
 				parent.AppendChild(node);
 
 				node = doc.CreateElement("grabber_client_inactivity_timeout");
-				node.InnerText = _agentInactivityTimeout.ToString();
+				node.InnerText = _grabberClientInactivityTimeout.ToString();
 				parent.AppendChild(node);
 
 				node = doc.CreateElement("web_client_inactivity_timeout");
@@ -492,16 +492,16 @@ namespace FenviVo.Common
 			}
 		} 
 
-		public int AgentInactivityTimeout
+		public int GrabberClientInactivityTimeout
 		{
 			get
 			{
-				return _agentInactivityTimeout;
+				return _grabberClientInactivityTimeout;
 			}
 
 			set
 			{
-				_agentInactivityTimeout = value;
+				_grabberClientInactivityTimeout = value;
 				_isModified = true;
 			}
 		} 
