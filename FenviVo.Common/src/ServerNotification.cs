@@ -59,29 +59,29 @@ namespace FenviVo.Common
 		{
 			try
 			{																				
-				XmlNode serviceTypeNode = doc.CreateElement("server_notification");		
-				parent.AppendChild(serviceTypeNode);		
+				XmlNode serverNotificationNode = doc.CreateElement("server_notification");		
+				parent.AppendChild(serverNotificationNode);		
 				XmlNode node = null;
 
 				node = doc.CreateElement("channel");		
 				node.InnerText = _channel.ToString();
-				serviceTypeNode.AppendChild(node);
+				serverNotificationNode.AppendChild(node);
 			
 				node = doc.CreateElement("from");		
 				node.InnerText = _from.ToString();
-				serviceTypeNode.AppendChild(node);
+				serverNotificationNode.AppendChild(node);
 			
 				node = doc.CreateElement("to");		
 				node.InnerText = _to.ToString();
-				serviceTypeNode.AppendChild(node);
+				serverNotificationNode.AppendChild(node);
 			
 				node = doc.CreateElement("subject");		
 				node.InnerText = _subject.ToString();
-				serviceTypeNode.AppendChild(node);
+				serverNotificationNode.AppendChild(node);
 			
 				node = doc.CreateElement("body");		
 				node.InnerText = _body.ToString();
-				serviceTypeNode.AppendChild(node);
+				serverNotificationNode.AppendChild(node);
 
 				return true;
 			}
