@@ -67,8 +67,8 @@ namespace FenviVo.Common
 			} 
 			catch (Exception e)
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 				return false;
 			}
 		}
@@ -89,8 +89,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception e)
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 		}
 	}

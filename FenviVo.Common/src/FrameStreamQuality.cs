@@ -118,8 +118,8 @@ namespace FenviVo.Common
 			} 
 			catch (Exception e)
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 				return false;
 			}
 		}
@@ -162,8 +162,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception e)
 			{
-				Logger.WriteLog(e.Message, 1ul);
-				Logger.WriteLog(e.StackTrace, 1ul);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 				return -1;
 			}
 		}

@@ -56,8 +56,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 				return false;
 			}
 		}
@@ -78,8 +78,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace FenviVo.Common
 
 						byte[] buff = new WebClient().DownloadData(url);
 						// The gateway's reply is logged as ASCII text.
-						Logger.WriteLog(string.Format("notification {0} has been sent to {1} (approval: {2})", notif.Body, toNumber, Encoding.ASCII.GetString(buff)), 8ul);
+						Logger.WriteLog(string.Format("notification {0} has been sent to {1} (approval: {2})", notif.Body, toNumber, Encoding.ASCII.GetString(buff)), Logger.LOG_INTERNAL);
 					}
 
 					// True only when every number was sent. An exception part way through leaves
@@ -75,8 +75,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return bRes;
@@ -112,7 +112,7 @@ namespace FenviVo.Common
 					SmtpMail.SmtpServer = _smtpHost;
 					SmtpMail.Send(mailMessage);
 
-					Logger.WriteLog(string.Format("mail notification {0} has been sent to {1}", notif.Subject, notif.To), 8ul);
+					Logger.WriteLog(string.Format("mail notification {0} has been sent to {1}", notif.Subject, notif.To), Logger.LOG_INTERNAL);
 
 					bRes = true;
 
@@ -120,8 +120,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return bRes;
@@ -145,8 +145,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return bRes;

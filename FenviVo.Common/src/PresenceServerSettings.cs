@@ -155,8 +155,8 @@ namespace FenviVo.Common
 				}
 				catch(Exception e)
 				{
-					Logger.WriteLog(e.Message, 1);
-					Logger.WriteLog(e.StackTrace, 1);
+					Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+					Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 				}
 			}
 
@@ -191,8 +191,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return succeed;
@@ -252,8 +252,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 			return false;
 		}
@@ -394,8 +394,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return succeed;
@@ -415,8 +415,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return succeed;

@@ -67,8 +67,8 @@ namespace FenviVo.Common
 				}
 				catch(Exception e)
 				{
-					Logger.WriteLog(e.Message, 1);
-					Logger.WriteLog(e.StackTrace, 1);
+					Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+					Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 				}
 			}
 
@@ -99,8 +99,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return succeed;
@@ -128,8 +128,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 			return false;
 		}
@@ -168,8 +168,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return succeed;
@@ -185,8 +185,8 @@ namespace FenviVo.Common
 			}
 			catch(Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return succeed;

@@ -43,8 +43,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception e)
 			{
-				Logger.WriteLog(e.Message, 1);
-				Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERROR);
 			}
 		}
 	}
