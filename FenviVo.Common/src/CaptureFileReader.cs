@@ -154,7 +154,7 @@ namespace FenviVo.Common
                 // This is the count the writer patches in on Stop; a file whose writer never
                 // stopped holds 0 here.
                 this._framesCount = this._reader.ReadUInt64();
-                this._fileStream.Seek(56, SeekOrigin.Begin); // at very beginning. OFFSET_DATA=56
+                this._fileStream.Seek(OFFSET_DATA, SeekOrigin.Begin); // at very beginning. OFFSET_DATA=56
                 
                 return true;
             }

@@ -88,7 +88,7 @@ namespace FenviVo.Common
                 // are still closed below.
                 try
                 {
-                this._writer.Seek(16, SeekOrigin.Begin);
+                this._writer.Seek(OFFSET_FRAME_COUNT, SeekOrigin.Begin);
                 this._writer.Write( this._framesCount );
                 }
                 catch (Exception exc)
