@@ -121,7 +121,7 @@ namespace FenviVo.Common
         {
             // Duration is taken as milliseconds and DateTime as Unix milliseconds.
             return string.Format("CaptureInfo - {0}/{1}/{2}", 
-                this.Name, TimeSpan.FromMilliseconds((double)this.Duration), Util.UnixMillisecondsToDateTime(this.DateTime) 
+                this.Name, TimeSpan.FromMilliseconds(this.Duration), Util.UnixMillisecondsToDateTime(this.DateTime) 
                 );
         }
     }

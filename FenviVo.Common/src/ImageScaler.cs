@@ -11,8 +11,6 @@ namespace FenviVo.Common
 		/// </summary>
 		public static Image ScaleImage(Image img, int maxDim)
 		{
-			Image im = null;
-
 			double thumbW = img.Width;
 			double thumbH = img.Height;
 			double maxH = maxDim;
@@ -42,13 +40,12 @@ namespace FenviVo.Common
 			}
 			else if (thumbW <= maxW && thumbH > maxH)
 			{
-				thumbW = thumbW * 1.0 * maxH / thumbH;
+				thumbW = thumbW * maxH / thumbH;
 				thumbH = maxH;
 			}
 
 			// The casts cut off fractions, so a 199.9 computed size becomes 199.
-			im = img.GetThumbnailImage((int)thumbW, (int)thumbH, new Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero);
-			return im;
+			return img.GetThumbnailImage((int)thumbW, (int)thumbH, new Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero);
 		}
 
 		private static bool ThumbnailCallback()

@@ -13,7 +13,7 @@ namespace FenviVo.Common
 
 		public NotifiableQueue()
 		{
-			_queue = Queue.Synchronized(new Queue()); ;
+			_queue = Queue.Synchronized(new Queue());
 		}
 
 		public event System.EventHandler CountChanged;

@@ -60,7 +60,7 @@ namespace FenviVo.Common
         /// All notification bits start out set. A loaded file with no "type" element reads back as
         /// 0 (NOTIFICATION_NONE), not as this default.
         /// </summary>
-        private ulong _notificationType = (ulong)NOTIFICATION_ALL;
+        private ulong _notificationType = NOTIFICATION_ALL;
 
 		public PresenceServerSettings(string file)
 		{
