@@ -27,7 +27,7 @@ namespace FenviVo.Common
 		private string _smtpHost = "";
 		private string _smsGateway = "";
 		private string _xmppGateway = "";
-		private Credentials _smptCredentials = null;
+		private Credentials _smtpCredentials = null;
 
 		public Notifier(string smtpHost, string smsGateway, string xmppGateway)
 		{
@@ -38,7 +38,7 @@ namespace FenviVo.Common
 		public Notifier(string smtpHost, Credentials smtpCredentials, string smsGateway, string xmppGateway)
 		{
 			_smtpHost = smtpHost;
-			_smptCredentials = smtpCredentials;
+			_smtpCredentials = smtpCredentials;
 			_smsGateway = smsGateway;
 			_xmppGateway = xmppGateway;
 		}
@@ -65,7 +65,7 @@ namespace FenviVo.Common
 
 						byte[] buff = new WebClient().DownloadData(url);
 						// The gateway's reply is logged as ASCII text.
-						Logger.WriteLog(string.Format("notification {0} has been sent to {1} (approval: {2})", notif.Body, toNumber, Encoding.ASCII.GetString(buff)), 8ul);
+						Logger.WriteLog(string.Format("notification {0} has been sent to {1} (approval: {2})", notif.Body, toNumber, Encoding.ASCII.GetString(buff)), Logger.LOG_INTERNAL);
 					}
 
 					// True only when every number was sent. An exception part way through leaves
@@ -75,8 +75,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return bRes;
@@ -100,19 +100,19 @@ namespace FenviVo.Common
 					mailMessage.BodyFormat = MailFormat.Html;
 					mailMessage.BodyEncoding = Encoding.UTF8;
 
-					if (_smptCredentials != null)
+					if (_smtpCredentials != null)
 					{
 						// These CDO fields pass the login and password to the SMTP server.
 						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", "1"); //basic (clear-text) authentication
-						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", _smptCredentials.Login);
-						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", _smptCredentials.Password);
+						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", _smtpCredentials.Login);
+						mailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", _smtpCredentials.Password);
 					}
 
 					// SmtpServer is static, so it applies to every SmtpMail sender in the process.
 					SmtpMail.SmtpServer = _smtpHost;
 					SmtpMail.Send(mailMessage);
 
-					Logger.WriteLog(string.Format("mail notification {0} has been sent to {1}", notif.Subject, notif.To), 8ul);
+					Logger.WriteLog(string.Format("mail notification {0} has been sent to {1}", notif.Subject, notif.To), Logger.LOG_INTERNAL);
 
 					bRes = true;
 
@@ -120,8 +120,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return bRes;
@@ -145,8 +145,8 @@ namespace FenviVo.Common
 			}
 			catch (Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 1ul);
-				Logger.WriteLog(ex.StackTrace, 1ul);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return bRes;
