@@ -19,7 +19,7 @@ namespace FenviVo.Net {
 		/// sender's own originator type.
 		/// </summary>
 		public ClientIpReport(Common.eOriginatorType originatorType, IPEndPoint ip, string ua)
-			: base(75, originatorType) {
+			: base(NetMessage.ID_CLIENT_IP_REPORT, originatorType) {
 			_ip = ip;
 			_userAgent = ua;
 		}

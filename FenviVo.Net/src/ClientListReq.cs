@@ -8,7 +8,7 @@ namespace FenviVo.Net {
 	public class ClientListReq : NetMessage {
 		private Common.eOriginatorType _clientType = Common.eOriginatorType.undefined;
 		public ClientListReq(Common.eOriginatorType originatorType, Common.eOriginatorType listType)
-			: base(6, originatorType) {
+			: base(NetMessage.ID_CLIENT_LIST_REQ, originatorType) {
 			_clientType = listType;
 		}
 

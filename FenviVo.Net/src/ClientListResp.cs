@@ -12,7 +12,7 @@ namespace FenviVo.Net {
 	public class ClientListResp : NetMessage {
 		private ArrayList _clientList = null;
 		public ClientListResp(Common.eOriginatorType originatorType, ArrayList clientList)
-			: base(7, originatorType) {
+			: base(NetMessage.ID_CLIENT_LIST_RESP, originatorType) {
 			_clientList = clientList;
 		}
 

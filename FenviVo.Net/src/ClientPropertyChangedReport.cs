@@ -14,7 +14,7 @@ namespace FenviVo.Net {
 		private Common.ClientInfo _client = null;
 
 		public ClientPropertyChangedReport(Common.eOriginatorType originatorType, Common.ClientInfo client)
-			: base(29, originatorType) {
+			: base(NetMessage.ID_CLIENT_PROPERTY_CHANGED, originatorType) {
 			_client = client;
 		}
 

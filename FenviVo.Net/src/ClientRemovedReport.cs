@@ -13,7 +13,7 @@ namespace FenviVo.Net {
 	public class ClientRemovedReport : NetMessage {
 		private Common.ClientInfo _client = null;
 		public ClientRemovedReport(Common.eOriginatorType originatorType, Common.ClientInfo client)
-			: base(31, originatorType) {
+			: base(NetMessage.ID_CLIENT_REMOVED, originatorType) {
 			_client = client;
 		}
 		public ClientRemovedReport(byte[] msg) { DeSerialize(msg); }

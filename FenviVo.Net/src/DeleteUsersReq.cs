@@ -12,7 +12,7 @@ namespace FenviVo.Net {
 	public class DeleteUsersReq : NetMessage {
 		private ArrayList _userList = null;
 		public DeleteUsersReq(Common.eOriginatorType originatorType, ArrayList userList)
-			: base(37, originatorType) {
+			: base(NetMessage.ID_DELETE_USERS_REQ, originatorType) {
 			_userList = userList;
 		}
 

@@ -12,7 +12,7 @@ namespace FenviVo.Net {
 	public class DeleteUsersResp : NetMessage {
 		private ArrayList _userList = null;
 		public DeleteUsersResp(Common.eOriginatorType originatorType, ArrayList userList)
-			: base(62, originatorType) {
+			: base(NetMessage.ID_DELETE_USERS_RESP, originatorType) {
 			_userList = userList;
 		}
 

@@ -11,7 +11,7 @@ namespace FenviVo.Net {
 	/// </summary>
 	public class EndOfSessionReport: NetMessage {
 		public EndOfSessionReport(Common.eOriginatorType originatorType)
-			: base(76, originatorType) {
+			: base(NetMessage.ID_END_OF_SESSION_REPORT, originatorType) {
 		}
 
 		public EndOfSessionReport(byte[] msg) { DeSerialize(msg); }

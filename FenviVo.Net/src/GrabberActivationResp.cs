@@ -18,7 +18,7 @@ namespace FenviVo.Net
         /// Message type 9 on the wire.
         /// </summary>
         public GrabberActivationResp(eOriginatorType originatorType, string grabber, eGrabberState state, string errorDescription)
-            : base(9, originatorType)
+            : base(NetMessage.ID_GRABBER_ACTIVATION_RESP, originatorType)
         {
             _grabber = grabber;
             _state = state;
@@ -29,7 +29,7 @@ namespace FenviVo.Net
         /// Leaves the error description empty, which still serialises as an empty descr element.
         /// </summary>
         public GrabberActivationResp(eOriginatorType originatorType, string grabber, eGrabberState state)
-            : base(9, originatorType)
+            : base(NetMessage.ID_GRABBER_ACTIVATION_RESP, originatorType)
         {
             _grabber = grabber;
             _state = state;

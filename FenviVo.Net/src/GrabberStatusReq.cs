@@ -23,7 +23,7 @@ namespace FenviVo.Net
         /// Message type 4 on the wire.
         /// </summary>
         public GrabberStatusReq(eOriginatorType originatorType, String user, IPEndPoint originatorIP)
-            : base(4, originatorType)
+            : base(NetMessage.ID_GRABBER_STATUS_REQ, originatorType)
         {
             _originatorIP = originatorIP;
             _user = user;

@@ -25,7 +25,7 @@ namespace FenviVo.Net
         /// serialisation casts each element.
         /// </summary>
         public GrabberStatusResp(eOriginatorType originatorType, String sender, ArrayList grabberStatusList, string receiver)
-            : base(5, originatorType)
+            : base(NetMessage.ID_GRABBER_STATUS_RESP, originatorType)
         {
             _grabberStatusList = grabberStatusList;
             _sender = sender;

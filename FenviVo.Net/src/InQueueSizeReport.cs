@@ -20,7 +20,7 @@ namespace FenviVo.Net
         /// Message type 26 on the wire; the size is sent as decimal text.
         /// </summary>
         public InQueueSizeReport(eOriginatorType originatorType, int size)
-            : base(26, originatorType)
+            : base(NetMessage.ID_IN_QUEUE_SIZE_REPORT, originatorType)
         {
             _size = size;
         }

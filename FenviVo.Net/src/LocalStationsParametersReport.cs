@@ -22,7 +22,7 @@ namespace FenviVo.Net
         /// </summary>
         public LocalStationsParametersReport(eOriginatorType originatorType,
             LocalStationParameters param)
-            : base(44, originatorType)
+            : base(NetMessage.ID_LOCAL_STATION_PARAMETERS_REPORT, originatorType)
         {
             _params = param;           
         }

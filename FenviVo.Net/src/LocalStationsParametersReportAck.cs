@@ -15,7 +15,7 @@ namespace FenviVo.Net
         /// element.
         /// </summary>
         public LocalStationsParametersReportAck(eOriginatorType originatorType)
-            : base(45, originatorType)
+            : base(NetMessage.ID_LOCAL_STATION_PARAMETERS_REPORT_ACK, originatorType)
         {
         }
 

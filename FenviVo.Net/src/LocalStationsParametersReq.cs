@@ -14,7 +14,7 @@ namespace FenviVo.Net
         /// Message type 46 on the wire; the request body is an empty data element.
         /// </summary>
         public LocalStationsParametersReq(eOriginatorType originatorType)
-            : base(46, originatorType)
+            : base(NetMessage.ID_LOCAL_STATION_PARAMETERS_REQ, originatorType)
         {
         }
 

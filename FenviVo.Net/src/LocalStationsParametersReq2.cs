@@ -15,7 +15,7 @@ namespace FenviVo.Net
         /// data element.
         /// </summary>
         public LocalStationsParametersReq2(eOriginatorType originatorType)
-            : base(67, originatorType)
+            : base(NetMessage.ID_LOCAL_STATION_PARAMETERS_REQ_2, originatorType)
         {
         }
 

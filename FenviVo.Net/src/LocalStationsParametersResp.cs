@@ -20,7 +20,7 @@ namespace FenviVo.Net
         /// </summary>
         public LocalStationsParametersResp(eOriginatorType originatorType,
             LocalStationParameters param)
-            : base(47, originatorType)
+            : base(NetMessage.ID_LOCAL_STATION_PARAMETERS_RESP, originatorType)
         {
             _params = param;            
         }

@@ -21,7 +21,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileGrabberStatusReq(eOriginatorType originatorType, IPEndPoint originatorIP) : base(222, originatorType)
+		public MobileGrabberStatusReq(eOriginatorType originatorType, IPEndPoint originatorIP) : base(NetMessage.ID_MOBILE_GRABBER_STATUS_REQ, originatorType)
 		{
             _originatorIP = originatorIP;
 		}

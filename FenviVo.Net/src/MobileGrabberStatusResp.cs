@@ -19,7 +19,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileGrabberStatusResp(eOriginatorType originatorType, ArrayList status) : base(223, originatorType)
+		public MobileGrabberStatusResp(eOriginatorType originatorType, ArrayList status) : base(NetMessage.ID_MOBILE_GRABBER_STATUS_RESP, originatorType)
 		{
             _status = status;
 		}

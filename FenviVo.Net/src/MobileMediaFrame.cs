@@ -25,7 +25,7 @@ namespace FenviVo.Net
 		/// Initialize message to send
 		/// </summary>
 		public MobileMediaFrame(eOriginatorType originatorType, long timestamp, byte serial, byte total, eFrameFormat format, byte[] data, int offset, int length) 
-			: base(219, originatorType)
+			: base(NetMessage.ID_MOBILE_MEDIA_FRAME, originatorType)
 		{
 			_timestamp = timestamp;
 			_serial = serial;

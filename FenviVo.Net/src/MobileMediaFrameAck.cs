@@ -11,7 +11,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileMediaFrameAck(eOriginatorType originatorType) : base(224, originatorType)
+		public MobileMediaFrameAck(eOriginatorType originatorType) : base(NetMessage.ID_MOBILE_MEDIA_FRAME_ACK, originatorType)
 		{
 		}
 		/// <summary>

@@ -25,7 +25,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobilePlatformReport(eOriginatorType originatorType, string platform, string imei, eTransport transport) : base(226, originatorType)
+		public MobilePlatformReport(eOriginatorType originatorType, string platform, string imei, eTransport transport) : base(NetMessage.ID_MOBILE_PLATFORM_REPORT, originatorType)
 		{
 			_platform = platform;
 			_imei = imei;

@@ -18,7 +18,7 @@ namespace FenviVo.Net
 		/// Initialize message to send
 		/// </summary>
 		public MobileRegistrationReq(eOriginatorType originatorType, string login, string password, string imei) 
-			: base(227, originatorType)
+			: base(NetMessage.ID_MOBILE_REGISTRATION_REQ, originatorType)
 		{
 			_login = login;
 			_password = password;

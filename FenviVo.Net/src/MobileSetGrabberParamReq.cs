@@ -25,7 +25,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetGrabberParamReq(eOriginatorType originatorType, IPEndPoint originatorIP, Guid grabber) : base(230, originatorType)
+		public MobileSetGrabberParamReq(eOriginatorType originatorType, IPEndPoint originatorIP, Guid grabber) : base(NetMessage.ID_MOBILE_SET_GRABBER_PARAM_REQ, originatorType)
 		{
 			_originatorIP = originatorIP;
 			_grabber = grabber;
@@ -36,7 +36,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetGrabberParamReq(eOriginatorType originatorType, IPEndPoint originatorIP, Guid grabber, bool capture, bool publik) : base(230, originatorType)
+		public MobileSetGrabberParamReq(eOriginatorType originatorType, IPEndPoint originatorIP, Guid grabber, bool capture, bool publik) : base(NetMessage.ID_MOBILE_SET_GRABBER_PARAM_REQ, originatorType)
 		{
 			_originatorIP = originatorIP;
 			_grabber = grabber;

@@ -23,7 +23,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetGrabberParamResp(eOriginatorType originatorType, Guid grabber, eGrabberState state, string errorDescription) : base(231, originatorType)
+		public MobileSetGrabberParamResp(eOriginatorType originatorType, Guid grabber, eGrabberState state, string errorDescription) : base(NetMessage.ID_MOBILE_SET_GRABBER_PARAM_RESP, originatorType)
 		{
 			_grabber = grabber;
 			_state = state;
@@ -32,7 +32,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetGrabberParamResp(eOriginatorType originatorType, Guid grabber, eGrabberState state) : base(231, originatorType)
+		public MobileSetGrabberParamResp(eOriginatorType originatorType, Guid grabber, eGrabberState state) : base(NetMessage.ID_MOBILE_SET_GRABBER_PARAM_RESP, originatorType)
 		{
 			_grabber = grabber;
 			// The error text stays empty and is sent with a zero length byte.

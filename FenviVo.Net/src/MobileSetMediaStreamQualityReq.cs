@@ -16,7 +16,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetMediaStreamQualityReq(eOriginatorType originatorType, FrameStreamQuality quality, IPEndPoint originatorIP) : base(220, originatorType)
+		public MobileSetMediaStreamQualityReq(eOriginatorType originatorType, FrameStreamQuality quality, IPEndPoint originatorIP) : base(NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_REQ, originatorType)
 		{
 			_quality = quality;
             _originatorIP = originatorIP;

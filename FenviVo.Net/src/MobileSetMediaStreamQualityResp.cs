@@ -20,7 +20,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality) : base(221, originatorType)
+		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality) : base(NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_RESP, originatorType)
 		{
 			_quality = quality;
 			_success = true;
@@ -28,7 +28,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality, string errorDescription) : base(221, originatorType)
+		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality, string errorDescription) : base(NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_RESP, originatorType)
 		{
 			_quality = quality;
 			_success = false;

@@ -16,7 +16,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public OutQueueSizeReport(eOriginatorType originatorType, int size) : base(27, originatorType)
+		public OutQueueSizeReport(eOriginatorType originatorType, int size) : base(NetMessage.ID_OUT_QUEUE_SIZE_REPORT, originatorType)
 		{
 			_size = size;
 		}

@@ -11,7 +11,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public PauseBroadcast(eOriginatorType originatorType) : base(303, originatorType)
+		public PauseBroadcast(eOriginatorType originatorType) : base(NetMessage.ID_PAUSE_BROADCAST, originatorType)
 		{
 		}
 		/// <summary>

@@ -23,7 +23,7 @@ namespace FenviVo.Net
         /// <summary>
         /// Initialize message to send
         /// </summary>
-        public Ping(eOriginatorType originatorType, string login, Version version) : base(1, originatorType)
+        public Ping(eOriginatorType originatorType, string login, Version version) : base(NetMessage.ID_PING, originatorType)
         {
             _timestamp = DateTime.Now.Ticks;
             _login = login;

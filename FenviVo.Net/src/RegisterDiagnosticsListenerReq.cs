@@ -22,7 +22,7 @@ namespace FenviVo.Net
 
         #region Ctor
         public RegisterDiagnosticsListenerReq(eOriginatorType originatorType, ArrayList diagnosticsTypes) : 
-            base(22, originatorType)	{
+            base(NetMessage.ID_REGISTER_DIAGNOSTICS_LISTENER_REQ, originatorType)	{
             this._diagnosticsTypes = diagnosticsTypes;
 		}
 

@@ -21,7 +21,7 @@ namespace FenviVo.Net
 
         #region Ctor
         public RegistrationReq(eOriginatorType originatorType, UserInfo user) : 
-            base(10, originatorType)	{
+            base(NetMessage.ID_REGISTRATION_REQ, originatorType)	{
             this._user = user;
 		}
 

@@ -10,7 +10,7 @@ namespace FenviVo.Net
 		/// Header-only message: no XML payload is written or expected.
 		/// </summary>
 		public ResumeBroadcast(Common.eOriginatorType originatorType) : 
-            base(304, originatorType)	{
+            base(NetMessage.ID_RESUME_BROADCAST, originatorType)	{
 		}
 
         public ResumeBroadcast(byte[] msg)	{

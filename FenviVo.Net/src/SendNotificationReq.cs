@@ -20,7 +20,7 @@ namespace FenviVo.Net
         /// The notification must not be null: DataToXml calls ToXmlNode on it without checking.
         /// </summary>
         public SendNotificationReq(eOriginatorType originatorType, ServerNotification notif) : 
-            base(53, originatorType)	{
+            base(NetMessage.ID_SEND_NOTIFICATION_REQ, originatorType)	{
             this._notif = notif;
 		}
 

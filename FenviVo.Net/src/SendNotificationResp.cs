@@ -15,7 +15,7 @@ namespace FenviVo.Net
         /// No fields: the payload is an empty data element, and it must be present.
         /// </summary>
         public SendNotificationResp(eOriginatorType originatorType) : 
-            base(54, originatorType)	{
+            base(NetMessage.ID_SEND_NOTIFICATION_RESP, originatorType)	{
 		}
 
         public SendNotificationResp(byte[] msg)	{

@@ -28,7 +28,7 @@ namespace FenviVo.Net
         /// The constructor takes publik because public is a reserved word in C#.
         /// </summary>
         public SetGrabberParamReq(eOriginatorType originatorType, IPEndPoint originatorIP, string grabber, bool capture, bool publik, eGrabberMode grabberMode) :
-            base(77, originatorType)	{
+            base(NetMessage.ID_SET_GRABBER_PARAM_REQ, originatorType)	{
             this._originatorIP = originatorIP;
             this._grabber = grabber;
             this._grabberMode = grabberMode;

@@ -24,7 +24,7 @@ namespace FenviVo.Net
         /// When restart is true, it asks for a restart after the settings are applied.
         /// </summary>
         public SetPresenceServerSettingsReq(eOriginatorType originatorType, PresenceServerSettings settings, bool restart) : 
-            base(43, originatorType)	{
+            base(NetMessage.ID_SET_PRESENCE_SERVER_SETTINGS_REQ, originatorType)	{
             this._settings = settings;
             this._restart = restart;
 		}

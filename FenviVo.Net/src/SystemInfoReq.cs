@@ -16,7 +16,7 @@ namespace FenviVo.Net
         /// Request with no fields; the body is an empty data element that must be sent.
         /// </summary>
         public SystemInfoReq(eOriginatorType originatorType) : 
-            base(65, originatorType)	{
+            base(NetMessage.ID_SYSTEM_INFO_REQ, originatorType)	{
 		}
 
         public SystemInfoReq(byte[] msg)	{

@@ -15,7 +15,7 @@ namespace FenviVo.Net
 		private Statistics				_statistics			= null;
 
 		public UserStatisticsResp(eOriginatorType originatorType, Statistics statistics)
-			:base(40, originatorType)
+			:base(NetMessage.ID_USER_STATISTICS_RESP, originatorType)
 		{
 			_statistics			= statistics;
 		}
