@@ -22,7 +22,7 @@ namespace FenviVo.Net
         /// The user must not be null: Serialize and ToString read its fields without a check.
         /// </summary>
         public AuthenticationReq(eOriginatorType originatorType, UserInfo user) : 
-            base((ushort) NetMessage.ID_AUTHENTICATION_REQ, originatorType)
+            base(NetMessage.ID_AUTHENTICATION_REQ, originatorType)
         {
             _user = user;
         }

@@ -16,7 +16,7 @@ namespace FenviVo.Net
         private string _errorDescription = "";
 
         public AuthenticationResp(eOriginatorType originatorType, eAuthenticationResult authResult, string errorDescription) : 
-            base((ushort) NetMessage.ID_AUTHENTICATION_RESP, originatorType)
+            base(NetMessage.ID_AUTHENTICATION_RESP, originatorType)
         {
             _authResult = authResult;
             _errorDescription = errorDescription;
@@ -25,7 +25,7 @@ namespace FenviVo.Net
         /// This overload leaves the description empty.
         /// </summary>
         public AuthenticationResp(eOriginatorType originatorType, eAuthenticationResult authResult) : 
-            base((ushort) NetMessage.ID_AUTHENTICATION_RESP, originatorType)
+            base(NetMessage.ID_AUTHENTICATION_RESP, originatorType)
         {
             _authResult = authResult;
         }

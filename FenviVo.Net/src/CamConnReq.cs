@@ -23,7 +23,7 @@ namespace FenviVo.Net
         private string _owner = "";
 
         public CamConnReq(eOriginatorType originatorType, int packetLength, Guid guid, string owner) :
-            base((ushort)NetMessage.ID_CAM_CONNECTION_REQUEST, originatorType)
+            base(NetMessage.ID_CAM_CONNECTION_REQUEST, originatorType)
         {
             _packetLength = packetLength;
             _guid = guid;

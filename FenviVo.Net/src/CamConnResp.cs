@@ -23,13 +23,13 @@ namespace FenviVo.Net
         /// The no-description constructor means success; the other one always means failure.
         /// </summary>
         public CamConnResp(eOriginatorType originatorType) :
-            base((ushort)NetMessage.ID_CAM_CONNECTION_RESPONSE, originatorType)
+            base(NetMessage.ID_CAM_CONNECTION_RESPONSE, originatorType)
         {
             _success = true;
         }
 
         public CamConnResp(eOriginatorType originatorType, string description) :
-            base((ushort)NetMessage.ID_CAM_CONNECTION_RESPONSE, originatorType)
+            base(NetMessage.ID_CAM_CONNECTION_RESPONSE, originatorType)
         {
             _success = false;
             _description = description;

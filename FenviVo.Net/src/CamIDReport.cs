@@ -18,7 +18,7 @@ namespace FenviVo.Net
         private string _alias = "";
 
         public CamIDReport(eOriginatorType originatorType, Guid guid, string owner, string alias) :
-            base((ushort)NetMessage.ID_CAM_ID_REPORT, originatorType)
+            base(NetMessage.ID_CAM_ID_REPORT, originatorType)
         {
             _guid = guid;
             _owner = owner;

@@ -15,7 +15,7 @@ namespace FenviVo.Net
         private ClientInfo _client = null;
 
         public ClientAddedReport(eOriginatorType originatorType, ClientInfo client) :
-            base((ushort)NetMessage.ID_CLIENT_ADDED, originatorType)
+            base(NetMessage.ID_CLIENT_ADDED, originatorType)
         {
             _client = client;
         }

@@ -15,7 +15,7 @@ namespace FenviVo.Net
         private int _total = 0;
 
         public ClientHandlerCountReport(eOriginatorType originatorType, int active, int total) :
-            base((ushort)NetMessage.ID_CLIENT_HANDLER_COUNT_REPORT, originatorType)
+            base(NetMessage.ID_CLIENT_HANDLER_COUNT_REPORT, originatorType)
         {
             _active = active;
             _total = total;

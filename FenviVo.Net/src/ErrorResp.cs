@@ -32,7 +32,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ErrorResp( eOriginatorType originatorType, String description ) :
-			base( (ushort)NetMessage.ID_ERROR_RESP, originatorType )
+			base( NetMessage.ID_ERROR_RESP, originatorType )
 		{
 			// Passing null here gives an empty "descr" element once serialized.
 			_description = description;
@@ -45,7 +45,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ErrorResp( eOriginatorType originatorType, eErrorType type ) : 
-			base( (ushort)NetMessage.ID_ERROR_RESP, originatorType )
+			base( NetMessage.ID_ERROR_RESP, originatorType )
 		{
 			_type = type;
 		}
@@ -57,7 +57,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ErrorResp( eOriginatorType originatorType, eErrorType type, String description ) : 
-			base( (ushort)NetMessage.ID_ERROR_RESP, originatorType )
+			base( NetMessage.ID_ERROR_RESP, originatorType )
 		{
 			_type			= type;
 			_description	= description;

@@ -17,7 +17,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ExternalIpReq( eOriginatorType originatorType ) :
-			base( (ushort)NetMessage.ID_EXTERNAL_IP_REQ, originatorType )
+			base( NetMessage.ID_EXTERNAL_IP_REQ, originatorType )
 		{
 
 		}

@@ -30,7 +30,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public ExternalIpResp( eOriginatorType originatorType, IPEndPoint externalIP ) :
-			base( (ushort)NetMessage.ID_EXTERNAL_IP_RESP, originatorType )
+			base( NetMessage.ID_EXTERNAL_IP_RESP, originatorType )
 		{
 			// Must not be null when Serialize is called; DataToXml reads its Address and Port.
 			_externalIP = externalIP;

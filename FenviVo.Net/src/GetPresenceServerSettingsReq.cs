@@ -19,7 +19,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public GetPresenceServerSettingsReq( eOriginatorType originatorType ) :
-			base( (ushort)NetMessage.ID_GET_PRESENCE_SERVER_SETTINGS_REQ, originatorType )
+			base( NetMessage.ID_GET_PRESENCE_SERVER_SETTINGS_REQ, originatorType )
 		{
 		}
 

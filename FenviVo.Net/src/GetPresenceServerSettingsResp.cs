@@ -32,7 +32,7 @@ namespace FenviVo.Net
 		/// Tells the message target type that originated this message
 		/// </param>
 		public GetPresenceServerSettingsResp( eOriginatorType originatorType, PresenceServerSettings settings ) :
-			base( (ushort)NetMessage.ID_GET_PRESENCE_SERVER_SETTINGS_RESP, originatorType )
+			base( NetMessage.ID_GET_PRESENCE_SERVER_SETTINGS_RESP, originatorType )
 		{
 			_settings = settings;
 		}

@@ -40,7 +40,7 @@ namespace FenviVo.Net
 			String				publishPoint,
 			bool				publik,
 			eGrabberMode		grabberMode ) : 
-		base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REPORT, originatorType )
+		base( NetMessage.ID_GRABBER_ACTIVATION_REPORT, originatorType )
 		{
 			_grabber			= grabber;
 			_activationType		= activationType;

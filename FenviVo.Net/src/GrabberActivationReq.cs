@@ -38,7 +38,7 @@ namespace FenviVo.Net
 		/// <param name="originatorIP"> Origin IP address. Only needed when requesting activation </param>
 		/// <param name="grabber"> grabber in _grabber://address format </param>
 		public GrabberActivationReq( eOriginatorType originatorType, IPEndPoint originatorIP, String grabber ) :
-			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
+			base( NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
 		{
 			_originatorIP	= originatorIP;
 			_grabber		= grabber;
@@ -56,7 +56,7 @@ namespace FenviVo.Net
 		/// <param name="capture">whether to capture the session [private sessions only]</param>
 		/// <param name="publik">whether the session is public</param>
 		public GrabberActivationReq( eOriginatorType originatorType, IPEndPoint originatorIP, String grabber, eMode mode, bool capture, bool publik ) :
-			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
+			base( NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
 		{
 			_originatorIP	= originatorIP;
 			_grabber		= grabber;
@@ -74,7 +74,7 @@ namespace FenviVo.Net
 		/// <param name="grabber"> grabber in _grabber://address format </param>
 		/// <param name="grabberMode">the grabber's operating mode</param>
 		public GrabberActivationReq( eOriginatorType originatorType, IPEndPoint originatorIP, String grabber, eGrabberMode grabberMode ) :
-			base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
+			base( NetMessage.ID_GRABBER_ACTIVATION_REQ, originatorType )
 		{
 			_originatorIP	= originatorIP;
 			_grabber		= grabber;

@@ -21,7 +21,7 @@ namespace FenviVo.Net
         private eGrabberMode _mode = eGrabberMode.web;
 
         public PublicActiveCamListReq(eOriginatorType originatorType, String user, eGrabberMode mode, IPEndPoint originatorIP)
-            : base((ushort)NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_REQ, originatorType)
+            : base(NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_REQ, originatorType)
         {
             _originatorIP = originatorIP;
             _user = user;
@@ -180,7 +180,7 @@ namespace FenviVo.Net
         private String _receiver = "";
 
         public PublicActiveCamListResp(eOriginatorType originatorType, String sender, ArrayList grabberStatusList, String receiver)
-            : base((ushort)NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_RESP, originatorType)
+            : base(NetMessage.ID_PUBLIC_ACTIVE_CAM_LIST_RESP, originatorType)
         {
             _grabberStatusList = grabberStatusList;
             _sender = sender;
@@ -425,7 +425,7 @@ namespace FenviVo.Net
         private bool _public = false;
 
         public PublishCamReq(eOriginatorType originatorType, IPEndPoint originatorIP, String grabber, String user, bool publik)
-            : base((ushort)NetMessage.ID_PUBLISH_CAM_REQ, originatorType)
+            : base(NetMessage.ID_PUBLISH_CAM_REQ, originatorType)
         {
             _originatorIP = originatorIP;
             _grabber = grabber;
@@ -575,7 +575,7 @@ namespace FenviVo.Net
         private bool _public = false;
 
         public PublishCamResp(eOriginatorType originatorType, String grabber, bool state)
-            : base((ushort)NetMessage.ID_PUBLISH_CAM_RESP, originatorType)
+            : base(NetMessage.ID_PUBLISH_CAM_RESP, originatorType)
         {
             _grabber = grabber;
             _public = state;
@@ -687,7 +687,7 @@ namespace FenviVo.Net
     public class PurgeClientsReq : NetMessage
     {
         public PurgeClientsReq(eOriginatorType originatorType, ArrayList clientList)
-            : base((ushort)NetMessage.ID_PURGE_CLIENTS_REQ, originatorType)
+            : base(NetMessage.ID_PURGE_CLIENTS_REQ, originatorType)
         {
             _clientList = clientList;
         }
@@ -810,7 +810,7 @@ namespace FenviVo.Net
     public class PurgeUsersReq : NetMessage
     {
         public PurgeUsersReq(eOriginatorType originatorType, ArrayList userList)
-            : base((ushort)NetMessage.ID_PURGE_USERS_REQ, originatorType)
+            : base(NetMessage.ID_PURGE_USERS_REQ, originatorType)
         {
             _userList = userList;
         }

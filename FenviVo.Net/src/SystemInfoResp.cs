@@ -9,7 +9,7 @@ namespace FenviVo.Net
         private SystemInfo _info = null;
 
         public SystemInfoResp(eOriginatorType originatorType, SystemInfo info)
-            : base((ushort)NetMessage.ID_SYSTEM_INFO_RESP, originatorType)
+            : base(NetMessage.ID_SYSTEM_INFO_RESP, originatorType)
         {
             // A null info is replaced by an empty SystemInfo, so Serialize can always write a data
             // element.

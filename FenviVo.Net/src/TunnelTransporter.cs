@@ -15,7 +15,7 @@ namespace FenviVo.Net
         private byte[] _transportedMessage = null;
 
         public TunnelTransporter(eOriginatorType originatorType, IPEndPoint destinationIP, byte[] transportedMessage)
-            : base((ushort)NetMessage.ID_TUNNEL_TRANSPORTER, originatorType)
+            : base(NetMessage.ID_TUNNEL_TRANSPORTER, originatorType)
         {
             _destinationIP = destinationIP;
             // The payload is copied, so later changes to the caller's array do not alter this

@@ -13,7 +13,7 @@ namespace FenviVo.Net
         private System.Collections.ArrayList _diagnosticsTypes = null;
 
        public UnRegisterDiagnosticsListenerReq(eOriginatorType originatorType,System.Collections.ArrayList diagnosticsTypes)
-           : base((ushort)NetMessage.ID_UNREGISTER_DIAGNOSTICS_LISTENER_REQ, originatorType)
+           : base(NetMessage.ID_UNREGISTER_DIAGNOSTICS_LISTENER_REQ, originatorType)
         {
             // The list is kept by reference, not copied, so later caller changes show up in
             // Serialize.

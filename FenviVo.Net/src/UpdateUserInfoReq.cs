@@ -11,7 +11,7 @@ namespace FenviVo.Net
     {
         private FenviVo.Common.UserInfo _user = null;
        public UpdateUserInfoReq(FenviVo.Common.eOriginatorType originatorType,FenviVo.Common.UserInfo user)
-           : base((ushort)NetMessage.ID_UPDATE_USER_INFO_REQ, originatorType)
+           : base(NetMessage.ID_UPDATE_USER_INFO_REQ, originatorType)
         {
             _user = user;
         }

@@ -11,7 +11,7 @@ namespace FenviVo.Net
     {
         private FenviVo.Common.UserInfo _user = null;
        public UpdateUserInfoResp(FenviVo.Common.eOriginatorType originatorType,FenviVo.Common.UserInfo user)
-           :base((ushort)NetMessage.ID_UPDATE_USER_INFO_RESP, originatorType)
+           :base(NetMessage.ID_UPDATE_USER_INFO_RESP, originatorType)
        {
            // The user is stored by reference; null is accepted here but fails at Serialize.
            _user = user;

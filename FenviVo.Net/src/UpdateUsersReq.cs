@@ -12,7 +12,7 @@ namespace FenviVo.Net
         private System.Collections.ArrayList _userList = null;
 
         public UpdateUsersReq(eOriginatorType originatorType, System.Collections.ArrayList userList)
-            : base((ushort)NetMessage.ID_UPDATE_USERS_REQ, originatorType)
+            : base(NetMessage.ID_UPDATE_USERS_REQ, originatorType)
         {
             // The list is kept by reference and every item must be a UserInfo for Serialize to
             // succeed.

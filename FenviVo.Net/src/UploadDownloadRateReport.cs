@@ -14,7 +14,7 @@ namespace FenviVo.Net
         private uint _download;
 
         public UploadDownloadRateReport(eOriginatorType originatorType, uint upload, uint download)
-            : base((ushort)NetMessage.ID_UPLOAD_DOWNLOAD_RATE_REPORT, originatorType)
+            : base(NetMessage.ID_UPLOAD_DOWNLOAD_RATE_REPORT, originatorType)
         {
             _upload = upload;
             _download = download;

@@ -13,7 +13,7 @@ namespace FenviVo.Net
         private UserInfo _user = null;
 
         public UserAddedReport(eOriginatorType originatorType, UserInfo user)
-            : base((ushort)NetMessage.ID_USER_ADDED, originatorType)
+            : base(NetMessage.ID_USER_ADDED, originatorType)
         {
             // The user is stored by reference; a null user is accepted here but fails at
             // Serialize.

@@ -13,7 +13,7 @@ namespace FenviVo.Net
         private int _count;
 
         public UserCountReport(eOriginatorType originatorType, int count)
-            : base((ushort)NetMessage.ID_USER_COUNT_REPORT, originatorType)
+            : base(NetMessage.ID_USER_COUNT_REPORT, originatorType)
         {
             _count = count;
         }

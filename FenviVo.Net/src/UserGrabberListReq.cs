@@ -16,7 +16,7 @@ namespace FenviVo.Net
         private string _user = "";
 
         public UserGrabberListReq(eOriginatorType originatorType, string user)
-            : base((ushort)NetMessage.ID_USER_GRABBER_LIST_REQ, originatorType)
+            : base(NetMessage.ID_USER_GRABBER_LIST_REQ, originatorType)
         {
             _user = user;
         }
