@@ -14,10 +14,6 @@ namespace FenviVo.Net {
 		private IPEndPoint _ip = null;
 		private string _userAgent = "";
 
-		/// <summary>
-		/// Message code 6. listType says which kind of client is asked for. It is separate from the
-		/// sender's own originator type.
-		/// </summary>
 		public ClientIpReport(Common.eOriginatorType originatorType, IPEndPoint ip, string ua)
 			: base(NetMessage.ID_CLIENT_IP_REPORT, originatorType) {
 			_ip = ip;

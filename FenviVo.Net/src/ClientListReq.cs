@@ -7,6 +7,10 @@ using Xml = System.Xml;
 namespace FenviVo.Net {
 	public class ClientListReq : NetMessage {
 		private Common.eOriginatorType _clientType = Common.eOriginatorType.undefined;
+		/// <summary>
+		/// Message code 6. listType says which kind of client is asked for. It is separate from the
+		/// sender's own originator type.
+		/// </summary>
 		public ClientListReq(Common.eOriginatorType originatorType, Common.eOriginatorType listType)
 			: base(NetMessage.ID_CLIENT_LIST_REQ, originatorType) {
 			_clientType = listType;
