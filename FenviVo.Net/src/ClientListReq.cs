@@ -61,8 +61,8 @@ namespace FenviVo.Net {
 				doc.XmlResolver = null;
 				string xml = Encoding.UTF8.GetString(raw, index, count);
 				doc.LoadXml(xml);
-				// A missing client_type is read as 0. Its enum member is not shown here.
-				_clientType = (Common.eOriginatorType)Generic.Util.GetXmlNodeData(doc, "/data/client_type", (byte)0);
+				// A missing client_type is read as undefined.
+				_clientType = (Common.eOriginatorType)Generic.Util.GetXmlNodeData(doc, "/data/client_type", (byte)Common.eOriginatorType.undefined);
 				return true;
 			} catch (Exception ex) {
 				Console.WriteLine("### " + ex.Message);

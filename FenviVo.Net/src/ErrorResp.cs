@@ -165,8 +165,8 @@ namespace FenviVo.Net
 				// which DataToXml never writes.
 				XmlNode node		= xmlDoc.FirstChild;
 
-				// A missing "type" element falls back to zero, cast to eErrorType.
-				_type				= (eErrorType)Util.GetXmlNodeData( node, "type", (byte)0 );
+				// A missing "type" element falls back to eCommon.
+				_type				= (eErrorType)Util.GetXmlNodeData( node, "type", (byte)eErrorType.eCommon );
 				_description		= Util.GetXmlNodeData( node, "descr" ); 
 			
 				return true;

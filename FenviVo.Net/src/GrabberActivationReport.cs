@@ -171,7 +171,7 @@ namespace FenviVo.Net
 				_grabber				= Util.GetXmlNodeData( node, "grab" );
 				// Every numeric field falls back to zero when its element is missing, and is cast
 				// to its enum without a range check.
-				_activationType			= (eActivationType)Util.GetXmlNodeData( node, "activ_type", (byte)0 );
+				_activationType			= (eActivationType)Util.GetXmlNodeData( node, "activ_type", (byte)eActivationType.local );
 				_mode					= (eMode)Util.GetXmlNodeData( node, "mode", (byte)0 );
 				_bitrate				= Util.GetXmlNodeData( node, "bitrate", (int)0 );
 				_publishPoint			= Util.GetXmlNodeData( node, "pub_pt" );
@@ -181,7 +181,7 @@ namespace FenviVo.Net
 				
 				//!!Backward compatibility
 				//	=> until all dg are upgraded
-				_grabberMode			= (eGrabberMode)Util.GetXmlNodeData( node, "grab_mode", (byte)0 );
+				_grabberMode			= (eGrabberMode)Util.GetXmlNodeData( node, "grab_mode", (byte)eGrabberMode.web );
 
 				return true;
 			}

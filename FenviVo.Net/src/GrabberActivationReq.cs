@@ -217,7 +217,7 @@ namespace FenviVo.Net
 				_public				= Util.GetXmlNodeData( node, "public", false );
 
 				//!!Backward compatibility - until all dg are upgraded
-				_grabberMode		= (eGrabberMode)Util.GetXmlNodeData( node, "grab_mode", (byte)0 );
+				_grabberMode		= (eGrabberMode)Util.GetXmlNodeData( node, "grab_mode", (byte)eGrabberMode.web );
 				
 				return true;
 			}

@@ -134,9 +134,9 @@ namespace FenviVo.Net
                 XmlNode node = Util.GetXmlNode(xdoc, "data");
 
                 _grabber = Util.GetXmlNodeData(node, "grab");
-                // A missing or unparsable state element falls back to byte value 5 rather than
+                // A missing or unparsable state element falls back to idle rather than
                 // failing the whole message.
-                _state = (eGrabberState)Util.GetXmlNodeData(node, "state", (byte)5);
+                _state = (eGrabberState)Util.GetXmlNodeData(node, "state", (byte)eGrabberState.idle);
                 _errorDescription = Util.GetXmlNodeData(node, "descr");
 
                 return true;

@@ -248,7 +248,7 @@ namespace FenviVo.Net
                 foreach (XmlNode node in statusList)
                 {
                     // Defaults apply only to the flagged fields: transport tcp, always_on
-                    // true, state 5, mode 0, capture and public false; guid, address, port and
+                    // true, state idle, mode web, capture and public false; guid, address, port and
                     // preview must be present and well formed.
                     GrabberStatus status = new GrabberStatus(
                         new IPEndPoint(
@@ -262,8 +262,8 @@ namespace FenviVo.Net
                         FenviVo.Generic.Util.GetXmlNodeData(node, "on"),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "off"),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "always_on", true),
-                        (eGrabberState)FenviVo.Generic.Util.GetXmlNodeData(node, "state", (byte)5),
-                        (eGrabberMode)FenviVo.Generic.Util.GetXmlNodeData(node, "grab_mode", (byte)0),
+                        (eGrabberState)FenviVo.Generic.Util.GetXmlNodeData(node, "state", (byte)eGrabberState.idle),
+                        (eGrabberMode)FenviVo.Generic.Util.GetXmlNodeData(node, "grab_mode", (byte)eGrabberMode.web),
                         new Guid(FenviVo.Generic.Util.GetXmlNodeData(node, "guid")),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "capture", false),
                         FenviVo.Generic.Util.GetXmlNodeData(node, "public", false),

@@ -123,8 +123,8 @@ namespace FenviVo.Net
                 this._grabber = Util.GetXmlNodeData(xn, "grab");
                 this._capture = Util.GetXmlNodeData(xn, "capture", false);
                 this._public = Util.GetXmlNodeData(xn, "public", false);
-                // A missing grab_mode falls back to mode 0.
-                this._grabberMode = (eGrabberMode)Util.GetXmlNodeData(xn, "grab_mode", (byte)0);
+                // A missing grab_mode falls back to web.
+                this._grabberMode = (eGrabberMode)Util.GetXmlNodeData(xn, "grab_mode", (byte)eGrabberMode.web);
 
                 return true;
             } catch(Exception e) {

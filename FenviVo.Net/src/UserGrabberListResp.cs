@@ -150,7 +150,7 @@ namespace FenviVo.Net
                         new IPEndPoint(
                         IPAddress.Parse(Util.GetXmlNodeData(node, Xml.NODE_IP + "/" + Xml.NODE_ADDRESS)),
                         Int32.Parse(Util.GetXmlNodeData(node, Xml.NODE_IP + "/" + Xml.NODE_PORT))),
-                        (eOriginatorType)Util.GetXmlNodeData(node, Xml.NODE_TYPE, (byte)0),
+                        (eOriginatorType)Util.GetXmlNodeData(node, Xml.NODE_TYPE, (byte)eOriginatorType.undefined),
                         new DateTime(Util.GetXmlNodeData(node, Xml.NODE_LAST_SEEN, DateTime.Now.Ticks)),
                         Util.GetXmlNodeData(node, Xml.NODE_LOGIN)));
                 }
