@@ -102,7 +102,7 @@ namespace FenviVo.Net {
 				_client = new FenviVo.Common.ClientInfo(
 					new IPEndPoint(IPAddress.Parse(Generic.Util.GetXmlNodeData(doc.DocumentElement, "ip/addr")),
 						int.Parse(Generic.Util.GetXmlNodeData(doc.DocumentElement, "ip/port"))),
-					(Common.eOriginatorType)(int)Generic.Util.GetXmlNodeData(doc.DocumentElement, "type", (byte)Common.eOriginatorType.undefined),
+					(Common.eOriginatorType)Generic.Util.GetXmlNodeData(doc.DocumentElement, "type", (byte)Common.eOriginatorType.undefined),
 					new DateTime(Generic.Util.GetXmlNodeData(doc.DocumentElement, "last_seen", DateTime.Now.Ticks)),
 					Generic.Util.GetXmlNodeData(doc.DocumentElement, "login")
 				);

@@ -173,7 +173,7 @@ namespace FenviVo.Net
 				// to its enum without a range check.
 				_activationType			= (eActivationType)Util.GetXmlNodeData( node, "activ_type", (byte)eActivationType.local );
 				_mode					= (eMode)Util.GetXmlNodeData( node, "mode", (byte)0 );
-				_bitrate				= Util.GetXmlNodeData( node, "bitrate", (int)0 );
+				_bitrate				= Util.GetXmlNodeData( node, "bitrate", 0 );
 				_publishPoint			= Util.GetXmlNodeData( node, "pub_pt" );
 				// Written as "True" or "False" by bool.ToString(); a missing element reads as
 				// false.

@@ -70,8 +70,8 @@ namespace FenviVo.Net
 
 					// The name length is not checked against the remaining bytes; a short buffer
 					// ends up in the catch and returns -1.
-					_name = Encoding.UTF8.GetString(msg, ind, (int)nameLen);
-					ind += (int)nameLen;
+					_name = Encoding.UTF8.GetString(msg, ind, nameLen);
+					ind += nameLen;
 
 					_command = (ePlayerCommand)msg[ind];
 					ind++;

@@ -56,11 +56,11 @@ namespace FenviVo.Net
 
 				// Needs the name plus the command byte and the description length byte still
 				// present.
-				if (msg.Length - ind < (int)nameLen + 2)
+				if (msg.Length - ind < nameLen + 2)
 					return -1;
 
-				_name = Encoding.UTF8.GetString(msg, ind, (int)nameLen);
-				ind += (int)nameLen;
+				_name = Encoding.UTF8.GetString(msg, ind, nameLen);
+				ind += nameLen;
 
 				_command = (ePlayerCommand)msg[ind];
 				ind++;
@@ -70,11 +70,11 @@ namespace FenviVo.Net
 
 				// Description must fit fully in what remains; trailing bytes beyond it are left
 				// unread.
-				if (msg.Length - ind < (int)descLen)
+				if (msg.Length - ind < descLen)
 					return -1;
 
-				_errorDescription = Encoding.UTF8.GetString(msg, ind, (int)descLen);
-				ind += (int)descLen;
+				_errorDescription = Encoding.UTF8.GetString(msg, ind, descLen);
+				ind += descLen;
 
 				_isValid = true;
 

@@ -55,7 +55,7 @@ namespace FenviVo.Net
                     {
                         // Each string is sent as a 1-byte length followed by that many UTF-8
                         // bytes, so each is limited to 255 bytes.
-                        int len = (int) msg[index];
+                        int len = msg[index];
                         index++;
                         if(len > 0)
                         {
@@ -67,7 +67,7 @@ namespace FenviVo.Net
                         // are then left at their defaults.
                         if(index < msg.Length)
                         {
-                            len = (int) msg[index];
+                            len = msg[index];
                             index++;
                             if(len > 0)
                             {

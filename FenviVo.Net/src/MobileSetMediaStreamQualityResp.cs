@@ -67,7 +67,7 @@ namespace FenviVo.Net
                             index++;
                             // Here index points at the length byte; the text starts one byte after
                             // it.
-                            _errorDescription = Encoding.UTF8.GetString(msg, index + 1, (int)msg[index]);
+                            _errorDescription = Encoding.UTF8.GetString(msg, index + 1, msg[index]);
                             // This moves past the length byte and the text, for example length 5
                             // moves index ahead by 6.
                             index += 1 + msg[index];

@@ -69,7 +69,7 @@ namespace FenviVo.Net
                 // The diagnostics element is written even for a null or empty list, giving data
                 // containing an empty diagnostics element.
                 XmlNode diagnosticsTypeNode = doc.CreateElement("diagnostics");
-                ((XmlNode)doc.DocumentElement).AppendChild(diagnosticsTypeNode);
+                doc.DocumentElement.AppendChild(diagnosticsTypeNode);
 
                 if (_diagnosticsTypes != null)
                 {

@@ -107,10 +107,10 @@ namespace FenviVo.Net
                 string xml =(System.Text.Encoding.UTF8.GetString(raw, index, count));
                 doc.LoadXml(xml);
 
-                ((XmlNode)doc).SelectNodes("/user_lst/user_lst");
+                doc.SelectNodes("/user_lst/user_lst");
                 // Only direct children of the root are looked at; the SelectNodes result above is
                 // not used.
-                XmlNodeList nodeList = ((XmlNode)doc.DocumentElement).ChildNodes;
+                XmlNodeList nodeList = doc.DocumentElement.ChildNodes;
 
                 foreach (XmlNode node in nodeList)
                 {

@@ -71,11 +71,11 @@ namespace FenviVo.Net
                 // ToString on a uint gives plain decimal digits, so the values are written without
                 // separators.
                 node.InnerText = _upload.ToString();
-                ((XmlNode)doc.DocumentElement).AppendChild(node);
+                doc.DocumentElement.AppendChild(node);
 
                 node = doc.CreateElement("download");
                 node.InnerText = _download.ToString();
-                ((XmlNode)doc.DocumentElement).AppendChild(node);
+                doc.DocumentElement.AppendChild(node);
 
                 return System.Text.Encoding.UTF8.GetBytes(doc.OuterXml);
             }
@@ -97,8 +97,8 @@ namespace FenviVo.Net
 
                 // A missing element reads as 0, so a body with only upload gives download 0 and
                 // still counts as valid.
-                _upload = Util.GetXmlNodeData((XmlNode)doc.DocumentElement, "upload", 0u);
-                _download =  Util.GetXmlNodeData((XmlNode)doc.DocumentElement, "download", 0u);
+                _upload = Util.GetXmlNodeData(doc.DocumentElement, "upload", 0u);
+                _download =  Util.GetXmlNodeData(doc.DocumentElement, "download", 0u);
                 return true;
             }
             catch (Exception ex)

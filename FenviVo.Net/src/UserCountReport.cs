@@ -66,7 +66,7 @@ namespace FenviVo.Net
                 XmlNode countNode = doc.CreateElement("count");
                 // Written as decimal text, so a negative count such as -3 is sent as "-3".
                 countNode.InnerText = _count.ToString();
-                ((XmlNode)doc.DocumentElement).AppendChild(countNode);
+                doc.DocumentElement.AppendChild(countNode);
 
                 return System.Text.Encoding.UTF8.GetBytes(doc.OuterXml);
             }
@@ -88,7 +88,7 @@ namespace FenviVo.Net
                 doc.LoadXml(xml);
 
                 // A missing count element reads as 0 and the message is still valid.
-                _count = Util.GetXmlNodeData((XmlNode)doc.DocumentElement, "count", 0);
+                _count = Util.GetXmlNodeData(doc.DocumentElement, "count", 0);
 
                 return true;
             }

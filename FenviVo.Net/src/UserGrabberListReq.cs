@@ -71,7 +71,7 @@ namespace FenviVo.Net
                 // InnerText escapes markup characters, so names containing angle brackets or
                 // ampersands still give well-formed XML.
                 node.InnerText = _user;
-                ((XmlNode)doc.DocumentElement).AppendChild(node);
+                doc.DocumentElement.AppendChild(node);
 
                 return System.Text.Encoding.UTF8.GetBytes(doc.OuterXml);
             }
@@ -94,7 +94,7 @@ namespace FenviVo.Net
 
                 // The login is found by the absolute path /data/login, so a body with another root
                 // name does not match.
-                _user = Util.GetXmlNodeData((XmlNode)doc, "/data/login");
+                _user = Util.GetXmlNodeData(doc, "/data/login");
 
                 return true;
             }
