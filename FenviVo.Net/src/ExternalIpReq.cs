@@ -45,9 +45,7 @@ namespace FenviVo.Net
 		public override byte[] Serialize()
 		{
 			// Unlike the other messages, nothing follows the header.
-			byte[] msg			= base.Serialize();
-
-			return msg;
+			return base.Serialize();
 		}		
 
 		#region ToString() Override

@@ -30,8 +30,7 @@ namespace FenviVo.Net
 
 		public override byte[] Serialize()
 		{
-			byte[] msgBase = base.Serialize();
-			return msgBase;
+			return base.Serialize();
 		}
 		#endregion
 		#region Overrides
