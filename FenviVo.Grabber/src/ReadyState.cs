@@ -366,11 +366,11 @@ namespace FenviVo.Grabber
                         MobileSetMediaStreamQualityReq req = new MobileSetMediaStreamQualityReq(e.Data);
                         if (req.IsValid)
                         {
-                            if (!_app.Grabbers.Contains(req.Qality.Cam.ToString().ToUpper()))
+                            if (!_app.Grabbers.Contains(req.Quality.Cam.ToString().ToUpper()))
                                 break;
 
-                            Grabber grabber = _app.Grabbers[req.Qality.Cam.ToString().ToUpper()] as Grabber;
-                            grabber.FrameStreamQuality = req.Qality;
+                            Grabber grabber = _app.Grabbers[req.Quality.Cam.ToString().ToUpper()] as Grabber;
+                            grabber.FrameStreamQuality = req.Quality;
 
 							_app.NetHandler.SendMessageToPresenceServer(new TunnelTransporter(Common.eOriginatorType.broadcaster,
 																							  req.OriginatorIP,

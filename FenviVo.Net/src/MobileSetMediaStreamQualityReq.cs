@@ -96,7 +96,7 @@ namespace FenviVo.Net
             return res;
 		}
 
-		public FrameStreamQuality Qality
+		public FrameStreamQuality Quality
 		{
 			get
 			{

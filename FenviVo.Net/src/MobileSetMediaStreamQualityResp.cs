@@ -111,7 +111,7 @@ namespace FenviVo.Net
             return res;
 		}
 
-		public FrameStreamQuality Qality
+		public FrameStreamQuality Quality
 		{
 			get
 			{

@@ -200,8 +200,8 @@ namespace FenviVo.Tests.Broadcast
 				Assert.Equal(eGrabberMode.web, cam.Profile.Mode);
 
 				MobileSetMediaStreamQualityResp resp = new MobileSetMediaStreamQualityResp(run.Ask(new MobileSetMediaStreamQualityReq(eOriginatorType.mobile, new FrameStreamQuality(10, 55, cam.Guid), run.Requester), NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_RESP));
-				Assert.Equal(10, resp.Qality.FrameRate);
-				Assert.Equal(55, resp.Qality.ImagePercentage);
+				Assert.Equal(10, resp.Quality.FrameRate);
+				Assert.Equal(55, resp.Quality.ImagePercentage);
 				Assert.Equal(10, cam.FrameStreamQuality.FrameRate);
 				Assert.Equal(55, cam.FrameStreamQuality.ImagePercentage);
 			}

@@ -54,13 +54,13 @@ namespace FenviVo.Tests
 			FrameStreamQuality q = new FrameStreamQuality(12, 75, g);
 			MobileSetMediaStreamQualityReq qreq = Wire.RoundTrip<MobileSetMediaStreamQualityReq>(new MobileSetMediaStreamQualityReq(M, q, Wire.EP),
 				NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_REQ);
-			Assert.Equal(new object[] { (byte)12, (byte)75, g, Wire.EP }, new object[] { qreq.Qality.FrameRate, qreq.Qality.ImagePercentage, qreq.Qality.Cam, qreq.OriginatorIP });
+			Assert.Equal(new object[] { (byte)12, (byte)75, g, Wire.EP }, new object[] { qreq.Quality.FrameRate, qreq.Quality.ImagePercentage, qreq.Quality.Cam, qreq.OriginatorIP });
 
 			foreach (MobileSetMediaStreamQualityResp sent in new[] { new MobileSetMediaStreamQualityResp(B, q),
 				new MobileSetMediaStreamQualityResp(B, q, "frame rate too high") })
 			{
 				MobileSetMediaStreamQualityResp got = Wire.RoundTrip<MobileSetMediaStreamQualityResp>(sent, NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_RESP);
-				Assert.Equal(new object[] { (byte)12, (byte)75, g }, new object[] { got.Qality.FrameRate, got.Qality.ImagePercentage, got.Qality.Cam });
+				Assert.Equal(new object[] { (byte)12, (byte)75, g }, new object[] { got.Quality.FrameRate, got.Quality.ImagePercentage, got.Quality.Cam });
 				Assert.Equal(sent.Successful, got.Successful);
 				Assert.Equal(sent.ErrorDescription, got.ErrorDescription);
 			}
