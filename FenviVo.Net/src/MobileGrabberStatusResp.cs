@@ -85,14 +85,14 @@ namespace FenviVo.Net
             lock(this)
             {
                 int srcCount = 0;
-                ArrayList steams = new ArrayList();
+                ArrayList streams = new ArrayList();
                 byte [] data;
                 // Every entry is serialized once up front so the total length is known before the
                 // output array is allocated.
                 foreach(GrabberStatus gs in _status)
                 {
                     data = gs.Serialize();
-                    steams.Add(data);
+                    streams.Add(data);
                     srcCount += data.Length;
                 }
                 byte[] res = new byte[src.Length + 2 + srcCount];
@@ -101,9 +101,9 @@ namespace FenviVo.Net
                 index += src.Length;
                 // The count is written as an unsigned 16-bit value; lists longer than 65535
                 // entries would wrap to a smaller count.
-                Util.CopyArray(BitConverter.GetBytes((ushort)steams.Count), 0, res, index, 2);
+                Util.CopyArray(BitConverter.GetBytes((ushort)streams.Count), 0, res, index, 2);
                 index += 2;
-                foreach(byte[] data1 in steams)
+                foreach(byte[] data1 in streams)
                 {
                     Util.CopyArray(data1, 0, res, index, data1.Length);
                     index += data1.Length;

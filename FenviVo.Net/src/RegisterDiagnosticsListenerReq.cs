@@ -73,17 +73,17 @@ namespace FenviVo.Net
                 // Root element is data; the reader looks tags up by name anywhere, so the root
                 // name does not matter on this side.
                 xdoc.LoadXml(string.Format("<{0}></{1}>", "data", "data"));
-                XmlNode l0 = xdoc.CreateElement("diagnostics");
-                xdoc.DocumentElement.AppendChild(l0);
+                XmlNode diagnosticsNode = xdoc.CreateElement("diagnostics");
+                xdoc.DocumentElement.AppendChild(diagnosticsNode);
                 if(this._diagnosticsTypes != null)
                 {
-                    foreach(eDiagnosticsType ldt in this._diagnosticsTypes)
+                    foreach(eDiagnosticsType type in this._diagnosticsTypes)
                     {
-                        XmlNode l = xdoc.CreateElement("type");
+                        XmlNode typeNode = xdoc.CreateElement("type");
                         // Each type goes out as its byte value, e.g. a value of 3 becomes
                         // <type>3</type>.
-                        l.InnerText = ((byte)ldt).ToString();
-                        l0.AppendChild(l);
+                        typeNode.InnerText = ((byte)type).ToString();
+                        diagnosticsNode.AppendChild(typeNode);
                     }
                 }
                 // Returns null when building fails, and Serialize cannot handle that.

@@ -74,31 +74,31 @@ namespace FenviVo.Net
 
                 // The address and port are nested under ip, which the reader reaches through the
                 // ip/addr and ip/port paths.
-                XmlNode lipxn = xdoc.CreateElement("ip");
-                xdoc.DocumentElement.AppendChild(lipxn);
+                XmlNode ipNode = xdoc.CreateElement("ip");
+                xdoc.DocumentElement.AppendChild(ipNode);
 
-                XmlNode lxn = xdoc.CreateElement("addr");
-                lxn.InnerText = this._originatorIP.Address.ToString();
-                lipxn.AppendChild(lxn);
-                lxn = xdoc.CreateElement("port");
-                lxn.InnerText = this._originatorIP.Port.ToString();
-                lipxn.AppendChild(lxn);
+                XmlNode node = xdoc.CreateElement("addr");
+                node.InnerText = this._originatorIP.Address.ToString();
+                ipNode.AppendChild(node);
+                node = xdoc.CreateElement("port");
+                node.InnerText = this._originatorIP.Port.ToString();
+                ipNode.AppendChild(node);
 
-                lxn = xdoc.CreateElement("grab");
-                lxn.InnerText = this._grabber;
-                xdoc.DocumentElement.AppendChild(lxn);
-                lxn = xdoc.CreateElement("capture");
+                node = xdoc.CreateElement("grab");
+                node.InnerText = this._grabber;
+                xdoc.DocumentElement.AppendChild(node);
+                node = xdoc.CreateElement("capture");
                 // Booleans are written as True/False by bool.ToString.
-                lxn.InnerText = this._capture.ToString();
-                xdoc.DocumentElement.AppendChild(lxn);
-                lxn = xdoc.CreateElement("public");
-                lxn.InnerText = this._public.ToString();
-                xdoc.DocumentElement.AppendChild(lxn);
+                node.InnerText = this._capture.ToString();
+                xdoc.DocumentElement.AppendChild(node);
+                node = xdoc.CreateElement("public");
+                node.InnerText = this._public.ToString();
+                xdoc.DocumentElement.AppendChild(node);
 
-                lxn = xdoc.CreateElement("grab_mode");
+                node = xdoc.CreateElement("grab_mode");
                 // The mode goes out as its byte value and is cast back on reading.
-                lxn.InnerText = ((byte)this._grabberMode).ToString();
-                xdoc.DocumentElement.AppendChild(lxn);
+                node.InnerText = ((byte)this._grabberMode).ToString();
+                xdoc.DocumentElement.AppendChild(node);
 
                 return System.Text.Encoding.UTF8.GetBytes(xdoc.OuterXml);
             } catch(Exception e) {

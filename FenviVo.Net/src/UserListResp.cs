@@ -149,7 +149,7 @@ namespace FenviVo.Net
 
         public ArrayList XmlToUserList(byte[] raw, int index, int count)
         {
-            ArrayList UserList = new ArrayList();
+            ArrayList userList = new ArrayList();
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
@@ -168,16 +168,16 @@ namespace FenviVo.Net
 					if(node.Name.Equals(Xml.NODE_USER_INFO))
 					{
 						UserInfo info = new UserInfo(node.OuterXml);
-						UserList.Add(info);
+						userList.Add(info);
 					}
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("### " + e.Message);
-                UserList = null;
+                userList = null;
             }
-            return UserList;
+            return userList;
         }
 	}
 }
