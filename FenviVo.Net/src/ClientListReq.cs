@@ -7,8 +7,12 @@ using Xml = System.Xml;
 namespace FenviVo.Net {
 	public class ClientListReq : NetMessage {
 		private Common.eOriginatorType _clientType = Common.eOriginatorType.undefined;
+		/// <summary>
+		/// Message code 6. listType says which kind of client is asked for. It is separate from the
+		/// sender's own originator type.
+		/// </summary>
 		public ClientListReq(Common.eOriginatorType originatorType, Common.eOriginatorType listType)
-			: base(6, originatorType) {
+			: base(NetMessage.ID_CLIENT_LIST_REQ, originatorType) {
 			_clientType = listType;
 		}
 
@@ -57,8 +61,8 @@ namespace FenviVo.Net {
 				doc.XmlResolver = null;
 				string xml = Encoding.UTF8.GetString(raw, index, count);
 				doc.LoadXml(xml);
-				// A missing client_type is read as 0. Its enum member is not shown here.
-				_clientType = (Common.eOriginatorType)Generic.Util.GetXmlNodeData(doc, "/data/client_type", (byte)0);
+				// A missing client_type is read as undefined.
+				_clientType = (Common.eOriginatorType)Generic.Util.GetXmlNodeData(doc, "/data/client_type", (byte)Common.eOriginatorType.undefined);
 				return true;
 			} catch (Exception ex) {
 				Console.WriteLine("### " + ex.Message);

@@ -40,7 +40,7 @@ namespace FenviVo.Net
 			String				publishPoint,
 			bool				publik,
 			eGrabberMode		grabberMode ) : 
-		base( (ushort)NetMessage.ID_GRABBER_ACTIVATION_REPORT, originatorType )
+		base( NetMessage.ID_GRABBER_ACTIVATION_REPORT, originatorType )
 		{
 			_grabber			= grabber;
 			_activationType		= activationType;
@@ -171,9 +171,9 @@ namespace FenviVo.Net
 				_grabber				= Util.GetXmlNodeData( node, "grab" );
 				// Every numeric field falls back to zero when its element is missing, and is cast
 				// to its enum without a range check.
-				_activationType			= (eActivationType)Util.GetXmlNodeData( node, "activ_type", (byte)0 );
+				_activationType			= (eActivationType)Util.GetXmlNodeData( node, "activ_type", (byte)eActivationType.local );
 				_mode					= (eMode)Util.GetXmlNodeData( node, "mode", (byte)0 );
-				_bitrate				= Util.GetXmlNodeData( node, "bitrate", (int)0 );
+				_bitrate				= Util.GetXmlNodeData( node, "bitrate", 0 );
 				_publishPoint			= Util.GetXmlNodeData( node, "pub_pt" );
 				// Written as "True" or "False" by bool.ToString(); a missing element reads as
 				// false.
@@ -181,7 +181,7 @@ namespace FenviVo.Net
 				
 				//!!Backward compatibility
 				//	=> until all dg are upgraded
-				_grabberMode			= (eGrabberMode)Util.GetXmlNodeData( node, "grab_mode", (byte)0 );
+				_grabberMode			= (eGrabberMode)Util.GetXmlNodeData( node, "grab_mode", (byte)eGrabberMode.web );
 
 				return true;
 			}

@@ -18,7 +18,7 @@ namespace FenviVo.Net
         /// Message type 9 on the wire.
         /// </summary>
         public GrabberActivationResp(eOriginatorType originatorType, string grabber, eGrabberState state, string errorDescription)
-            : base(9, originatorType)
+            : base(NetMessage.ID_GRABBER_ACTIVATION_RESP, originatorType)
         {
             _grabber = grabber;
             _state = state;
@@ -29,7 +29,7 @@ namespace FenviVo.Net
         /// Leaves the error description empty, which still serialises as an empty descr element.
         /// </summary>
         public GrabberActivationResp(eOriginatorType originatorType, string grabber, eGrabberState state)
-            : base(9, originatorType)
+            : base(NetMessage.ID_GRABBER_ACTIVATION_RESP, originatorType)
         {
             _grabber = grabber;
             _state = state;
@@ -134,9 +134,9 @@ namespace FenviVo.Net
                 XmlNode node = Util.GetXmlNode(xdoc, "data");
 
                 _grabber = Util.GetXmlNodeData(node, "grab");
-                // A missing or unparsable state element falls back to byte value 5 rather than
+                // A missing or unparsable state element falls back to idle rather than
                 // failing the whole message.
-                _state = (eGrabberState)Util.GetXmlNodeData(node, "state", (byte)5);
+                _state = (eGrabberState)Util.GetXmlNodeData(node, "state", (byte)eGrabberState.idle);
                 _errorDescription = Util.GetXmlNodeData(node, "descr");
 
                 return true;

@@ -20,7 +20,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality) : base(221, originatorType)
+		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality) : base(NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_RESP, originatorType)
 		{
 			_quality = quality;
 			_success = true;
@@ -28,7 +28,7 @@ namespace FenviVo.Net
 		/// <summary>
 		/// Initialize message to send
 		/// </summary>
-		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality, string errorDescription) : base(221, originatorType)
+		public MobileSetMediaStreamQualityResp(eOriginatorType originatorType, FrameStreamQuality quality, string errorDescription) : base(NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_RESP, originatorType)
 		{
 			_quality = quality;
 			_success = false;
@@ -67,7 +67,7 @@ namespace FenviVo.Net
                             index++;
                             // Here index points at the length byte; the text starts one byte after
                             // it.
-                            _errorDescription = Encoding.UTF8.GetString(msg, index + 1, (int)msg[index]);
+                            _errorDescription = Encoding.UTF8.GetString(msg, index + 1, msg[index]);
                             // This moves past the length byte and the text, for example length 5
                             // moves index ahead by 6.
                             index += 1 + msg[index];
@@ -111,7 +111,7 @@ namespace FenviVo.Net
             return res;
 		}
 
-		public FrameStreamQuality Qality
+		public FrameStreamQuality Quality
 		{
 			get
 			{

@@ -12,7 +12,7 @@ namespace FenviVo.Net
         private System.Collections.ArrayList _userList = null;
 
         public UpdateUsersResp(eOriginatorType originatorType, System.Collections.ArrayList userList)
-            : base((ushort)NetMessage.ID_UPDATE_USERS_RESP, originatorType)
+            : base(NetMessage.ID_UPDATE_USERS_RESP, originatorType)
         {
             // The list is kept by reference and every item must be a UserInfo for Serialize to
             // succeed.
@@ -107,10 +107,10 @@ namespace FenviVo.Net
                 string xml =(System.Text.Encoding.UTF8.GetString(raw, index, count));
                 doc.LoadXml(xml);
 
-                ((XmlNode)doc).SelectNodes("/user_lst/user_lst");
+                doc.SelectNodes("/user_lst/user_lst");
                 // Only direct children of the root are looked at; the SelectNodes result above is
                 // not used.
-                XmlNodeList nodeList = ((XmlNode)doc.DocumentElement).ChildNodes;
+                XmlNodeList nodeList = doc.DocumentElement.ChildNodes;
 
                 foreach (XmlNode node in nodeList)
                 {
