@@ -104,7 +104,7 @@ namespace FenviVo.Grabber{
 
 			_btnShowBroadcasted  = new GradientButton("Web");
 			_btnShowBroadcasted.Size=buttonSize;
-			_btnShowBroadcasted.Click += new EventHandler(OnBtnShowroadcasted);
+			_btnShowBroadcasted.Click += new EventHandler(OnBtnShowBroadcasted);
 			_btnShowBroadcasted.Location = new Point(x, y);
 			Controls.Add(_btnShowBroadcasted);
 
@@ -451,7 +451,7 @@ namespace FenviVo.Grabber{
 		private void OnMouseLeave(object sender, EventArgs e){
 		}
 
-		private void OnBtnShowroadcasted(object sender, EventArgs e){
+		private void OnBtnShowBroadcasted(object sender, EventArgs e){
 			try{
 				// Opening the web view on its own thread keeps the UI responsive while the shell
 				// starts the handler for the URL.
