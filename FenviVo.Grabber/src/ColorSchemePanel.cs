@@ -101,7 +101,7 @@ namespace FenviVo.Grabber
 			switch (state)
 			{
 				case eGrabberState.idle:		return settings.ColorIdle;
-				case eGrabberState.preprocess:	return settings.ColorPreprosess;
+				case eGrabberState.preprocess:	return settings.ColorPreprocess;
 				case eGrabberState.starting:	return settings.ColorStarting;
 				case eGrabberState.running:		return settings.ColorRunning;
 				case eGrabberState.stopping:	return settings.ColorStopping;
@@ -117,7 +117,7 @@ namespace FenviVo.Grabber
 			switch (state)
 			{
 				case eGrabberState.idle:		settings.ColorIdle = color;			break;
-				case eGrabberState.preprocess:	settings.ColorPreprosess = color;	break;
+				case eGrabberState.preprocess:	settings.ColorPreprocess = color;	break;
 				case eGrabberState.starting:	settings.ColorStarting = color;		break;
 				case eGrabberState.running:		settings.ColorRunning = color;		break;
 				case eGrabberState.stopping:	settings.ColorStopping = color;		break;

@@ -37,7 +37,7 @@ namespace FenviVo.Grabber
 			switch(_state) {
 				case eGrabberState.stopping:  base.BackColor = _settings.ColorStopping;   break;
 				case eGrabberState.idle:      base.BackColor = _settings.ColorIdle;       break;
-				case eGrabberState.preprocess: base.BackColor = _settings.ColorPreprosess; break;
+				case eGrabberState.preprocess: base.BackColor = _settings.ColorPreprocess; break;
 				case eGrabberState.starting:  base.BackColor = _settings.ColorStarting;   break;
 				case eGrabberState.running:   base.BackColor = _settings.ColorRunning;    break;
 				case eGrabberState.paused:    base.BackColor = _settings.ColorPaused;     break;

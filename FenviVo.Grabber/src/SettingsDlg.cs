@@ -266,7 +266,7 @@ public class UISettings {
 
 	private System.Drawing.Color _colorIdle = StringToColor("100;174;219");
 	private System.Drawing.Color _colorStopping = StringToColor("255;140;0");
-	private System.Drawing.Color _colorPreprosess = StringToColor("130;130;255");
+	private System.Drawing.Color _colorPreprocess = StringToColor("130;130;255");
 	private System.Drawing.Color _colorStarting = StringToColor("213;255;255");
 	private System.Drawing.Color _colorRunning = StringToColor("187;244;187");
 	private System.Drawing.Color _colorPaused = StringToColor("245;222;179");
@@ -318,7 +318,7 @@ public class UISettings {
 				// match the NODE_ constants that Save writes.
 				_colorIdle = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/idle", ColorToString(_colorIdle)));
 				_colorStopping = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/stopping", ColorToString(_colorStopping)));
-				_colorPreprosess = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/preprocess", ColorToString(_colorPreprosess)));
+				_colorPreprocess = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/preprocess", ColorToString(_colorPreprocess)));
 				_colorStarting = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/starting", ColorToString(_colorStarting)));
 				_colorRunning = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/running", ColorToString(_colorRunning)));
 				_colorPaused = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/paused", ColorToString(_colorPaused)));
@@ -368,7 +368,7 @@ public class UISettings {
 			node.AppendChild(el);
             
 			el = doc.CreateElement(NODE_PREPROCESS);
-			el.InnerText = ColorToString(_colorPreprosess);
+			el.InnerText = ColorToString(_colorPreprocess);
 			node.AppendChild(el);
 
 			el = doc.CreateElement(NODE_STARTING);
@@ -432,9 +432,9 @@ public class UISettings {
 		get { return(_colorIdle); }
 		set {_colorIdle = value; NotifyModifiedListeners(); }
 	}
-	public System.Drawing.Color ColorPreprosess {
-		get { return(_colorPreprosess); }
-		set {_colorPreprosess = value; NotifyModifiedListeners(); }
+	public System.Drawing.Color ColorPreprocess {
+		get { return(_colorPreprocess); }
+		set {_colorPreprocess = value; NotifyModifiedListeners(); }
 	}
 	public System.Drawing.Color ColorStarting {
 		get { return(_colorStarting); }
