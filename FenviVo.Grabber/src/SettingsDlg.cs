@@ -3,10 +3,9 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Draw = System.Drawing;
 
 namespace FenviVo.Grabber {
-using Common = FenviVo.Generic;
+using Generic = FenviVo.Generic;
 public class SettingsDlg : System.Windows.Forms.Form, IMultilingualControl
 {
 	private MainFrame _mainFrame;
@@ -234,9 +233,9 @@ public class SettingsDlg : System.Windows.Forms.Form, IMultilingualControl
 
 	public void InitLabels()
 	{
-		_btnOK.Text = Common.StringTable.GetString("LBL_OK");
-		_btnCancel.Text = Common.StringTable.GetString("LBL_CANCEL");
-		_btnApply.Text = Common.StringTable.GetString("LBL_APPLY");
+		_btnOK.Text = Generic.StringTable.GetString("LBL_OK");
+		_btnCancel.Text = Generic.StringTable.GetString("LBL_CANCEL");
+		_btnApply.Text = Generic.StringTable.GetString("LBL_APPLY");
 
 		foreach (IMultilingualControl control in this._multilingualControls) {
 			control.InitLabels();
@@ -316,19 +315,19 @@ public class UISettings {
 				// Each call passes the current colour as the fallback, so a default set by the
 				// field initialisers is used where a node is absent. These literal paths must
 				// match the NODE_ constants that Save writes.
-				_colorIdle = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/idle", ColorToString(_colorIdle)));
-				_colorStopping = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/stopping", ColorToString(_colorStopping)));
-				_colorPreprocess = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/preprocess", ColorToString(_colorPreprocess)));
-				_colorStarting = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/starting", ColorToString(_colorStarting)));
-				_colorRunning = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/running", ColorToString(_colorRunning)));
-				_colorPaused = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/paused", ColorToString(_colorPaused)));
-				_colorPausing = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/pausing", ColorToString(_colorPausing)));
-				_colorError = StringToColor(Common.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/error", ColorToString(_colorError)));
+				_colorIdle = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/idle", ColorToString(_colorIdle)));
+				_colorStopping = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/stopping", ColorToString(_colorStopping)));
+				_colorPreprocess = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/preprocess", ColorToString(_colorPreprocess)));
+				_colorStarting = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/starting", ColorToString(_colorStarting)));
+				_colorRunning = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/running", ColorToString(_colorRunning)));
+				_colorPaused = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/paused", ColorToString(_colorPaused)));
+				_colorPausing = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/pausing", ColorToString(_colorPausing)));
+				_colorError = StringToColor(Generic.Util.GetXmlNodeData(doc, "/sysadmin_ui/color_scheme/error", ColorToString(_colorError)));
 
 				ret = true;
 			} catch (System.Exception e) {
-				Common.Logger.WriteLog(e.Message, Common.Logger.LOG_ERROR);
-				Common.Logger.WriteLog(e.StackTrace, Common.Logger.LOG_ERROR);
+				Generic.Logger.WriteLog(e.Message, Generic.Logger.LOG_ERROR);
+				Generic.Logger.WriteLog(e.StackTrace, Generic.Logger.LOG_ERROR);
 			}
 		}
 
@@ -405,8 +404,8 @@ public class UISettings {
 			_isModified = false;
 			ret = true;
 		} catch (System.Exception e) {
-			Common.Logger.WriteLog(e.Message, Common.Logger.LOG_ERROR);
-			Common.Logger.WriteLog(e.StackTrace, Common.Logger.LOG_ERROR);
+			Generic.Logger.WriteLog(e.Message, Generic.Logger.LOG_ERROR);
+			Generic.Logger.WriteLog(e.StackTrace, Generic.Logger.LOG_ERROR);
 		}
 
 		return(ret);
@@ -418,8 +417,8 @@ public class UISettings {
 			// create new file
 			ret = this.Save();
 		} catch (System.Exception e) {
-			Common.Logger.WriteLog(e.Message, Common.Logger.LOG_ERROR);
-			Common.Logger.WriteLog(e.StackTrace, Common.Logger.LOG_ERROR);
+			Generic.Logger.WriteLog(e.Message, Generic.Logger.LOG_ERROR);
+			Generic.Logger.WriteLog(e.StackTrace, Generic.Logger.LOG_ERROR);
 		}
 
 		return(ret);
