@@ -232,8 +232,8 @@ namespace FenviVo.Grabber{
 			}catch(Exception exc){
 				// Any failure while handling a frame is logged and that frame is dropped, so the
 				// encoder's event never sees the exception.
-				Logger.WriteLog(this.ToString() + exc.Message,1ul);				
-				Logger.WriteLog(this.ToString() + exc.StackTrace,1ul);				
+				Logger.WriteLog(this.ToString() + exc.Message,Logger.LOG_ERROR);				
+				Logger.WriteLog(this.ToString() + exc.StackTrace,Logger.LOG_ERROR);				
 			}
 		}
 

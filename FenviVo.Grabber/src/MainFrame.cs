@@ -251,13 +251,13 @@ namespace FenviVo.Grabber
 			_statusBarPanelSchedulerState.AutoSize = StatusBarPanelAutoSize.Contents;
 			_statusBar.Panels.Add(_statusBarPanelSchedulerState);
 			// Index 1 is the "off" icon, which is the initial state.
-			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[1];
+			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[(int)GrabControl.eSchedulerState.sManual];
 
 			_statusBarPanelConnectivity = new StatusBarPanel();
 			_statusBarPanelConnectivity.AutoSize = StatusBarPanelAutoSize.Contents;
 			_statusBar.Panels.Add(_statusBarPanelConnectivity);
 			// Index 3 means no connection until the first connectivity event arrives.
-			_statusBarPanelConnectivity.Icon = _iconConnectivity[3];
+			_statusBarPanelConnectivity.Icon = _iconConnectivity[(int)ConnectivityEventArgs.eLevel.none];
 			
 			_statusBar.PanelClick += new StatusBarPanelClickEventHandler(OnStatusBarPanelClick);
 			_statusBar.ShowPanels = true;
@@ -565,14 +565,14 @@ namespace FenviVo.Grabber
 						// The payload is parsed through its string form as a byte, so the sender's
 						// value must print as a small non-negative integer that matches an eMode
 						// value.
-						eMode mode = (eMode)byte.Parse(((object)uiArgs.Data).ToString());
+						eMode mode = (eMode)byte.Parse(uiArgs.Data.ToString());
 						SetIcon((mode == eMode.on) ? eStateIcon.sBroadcast : eStateIcon.idle);
 						break;
 					case UICallbackEventArgs.eType.info:
-						_statusBarPanelInfo.Text = ((object)uiArgs.Data).ToString();
+						_statusBarPanelInfo.Text = uiArgs.Data.ToString();
 						break;
 					case UICallbackEventArgs.eType.schedulerState:
-						GrabControl.eSchedulerState schedState = (GrabControl.eSchedulerState)byte.Parse(((object)uiArgs.Data).ToString());
+						GrabControl.eSchedulerState schedState = (GrabControl.eSchedulerState)byte.Parse(uiArgs.Data.ToString());
 						// The icon is reassigned only when it differs, which avoids redundant
 						// repaints. The scheduler state indexes a two-element array, where 0 is
 						// the "on" icon and 1 the "off" icon. Any other value throws and is
@@ -590,7 +590,7 @@ namespace FenviVo.Grabber
 						ShowWindow(true);
 						break;
 					case UICallbackEventArgs.eType.state:
-                        GrabControl.eState state = (GrabControl.eState)byte.Parse(((object)uiArgs.Data).ToString());
+                        GrabControl.eState state = (GrabControl.eState)byte.Parse(uiArgs.Data.ToString());
                         SetCaptionText(state);
 
                         switch (state)
