@@ -34,10 +34,10 @@ namespace FenviVo.Grabber
 
 		private const string PROFILE_DB_FILE = "grabprofdb.xml"; // file contains grabbers' profiles
 		
-		private const int INTERVAL_BEETWEEN_PINGS = 2000;
+		private const int INTERVAL_BETWEEN_PINGS = 2000;
 		private const int PRESENCE_SERVER_ABSENCE_TIMEOUT = 5000; // ms
 		private const int SCHEDULE_TIMER_INTERVAL = 1000;
-		private TimeSpan BETWIXT_GRABBERS_START_INTERVAL = new TimeSpan(0,0,5);
+		private TimeSpan BETWEEN_GRABBERS_START_INTERVAL = new TimeSpan(0,0,5);
 
 		private static GrabControl _this = null;
 
@@ -535,7 +535,7 @@ namespace FenviVo.Grabber
 				{
 					if(FenviVo.Common.eGrabberState.idle == grabber.State)
 					{
-						if(DateTime.Now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
+						if(DateTime.Now.Subtract(BETWEEN_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
 						{
 							Logger.WriteLog(String.Format("scheduler starts grabber {0}", grabber.Profile.Grabber));
 							grabber.Start(_settings.DirectBroadcast, _settings.MediaTransport, true);
@@ -547,7 +547,7 @@ namespace FenviVo.Grabber
 				{
 					if(FenviVo.Common.eGrabberState.running == grabber.State)
 					{
-						if(DateTime.Now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
+						if(DateTime.Now.Subtract(BETWEEN_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
 						{
 							Logger.WriteLog(String.Format("scheduler stops grabber {0}", grabber.Profile.Grabber));
 							grabber.Stop();
@@ -578,11 +578,11 @@ namespace FenviVo.Grabber
 
 		/// <summary>
 		/// Due time 0 sends the first ping at once, then every PingFreq ms, or every
-		/// INTERVAL_BEETWEEN_PINGS ms while the client settings could not be read (no server yet).
+		/// INTERVAL_BETWEEN_PINGS ms while the client settings could not be read (no server yet).
 		/// </summary>
 		private bool StartPinger() 
 		{		
-			_tmrKeepAlive = new Timer(new TimerCallback(OnKeepAlive), null, 0, (_settings.ClientSettings.PingFreq > 0) ? _settings.ClientSettings.PingFreq : INTERVAL_BEETWEEN_PINGS);
+			_tmrKeepAlive = new Timer(new TimerCallback(OnKeepAlive), null, 0, (_settings.ClientSettings.PingFreq > 0) ? _settings.ClientSettings.PingFreq : INTERVAL_BETWEEN_PINGS);
 			return true;
 		}
 
