@@ -99,8 +99,8 @@ namespace FenviVo.Grabber
 				}
 				catch (Exception e)
 				{
-					Logger.WriteLog(String.Format("FileFrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
-					Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+					Logger.WriteLog(String.Format("FileFrameEncoder: {0}", e.Message), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
+					Logger.WriteLog(e.StackTrace, Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, e.Message));
 				}
 			}
@@ -115,7 +115,7 @@ namespace FenviVo.Grabber
 		/// <returns>True on success, False otherwise.</returns>
 		public bool SetMedia(String device, ePlayerCommand command, long position)
 		{
-			Logger.WriteLog(String.Format("FILE READER received: {0}/{1}", command, position), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+			Logger.WriteLog(String.Format("FILE READER received: {0}/{1}", command, position), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 
 			lock (_lock)
 			{
@@ -130,13 +130,13 @@ namespace FenviVo.Grabber
 							// starts at 1. A position past the end goes negative, and the ulong
 							// cast then makes it huge, so it passes the test.
 							_reader.CurrentFrame = ((ulong)((long)_reader.FramesCount - position) / (ulong)_reader.FrameRate > 10) ? (ulong)position : 1;
-                            Logger.WriteLog(String.Format("FILE READER started"), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+                            Logger.WriteLog(String.Format("FILE READER started"), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 							return true;
 						}
 						return false;
                     case ePlayerCommand.stop:
 						_reader.Stop();
-						Logger.WriteLog(String.Format("FILE READER stopped"), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+						Logger.WriteLog(String.Format("FILE READER stopped"), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						return true;
 					case ePlayerCommand.pause:
 						// Pause stops the reader just as stop does, so the next play or seek
@@ -147,7 +147,7 @@ namespace FenviVo.Grabber
 						if (_reader.IsActive) 
 						{
 							_reader.CurrentFrame = ((ulong)((long)_reader.FramesCount - position) / (ulong)_reader.FrameRate > 10) ? (ulong)position : 1;
-							Logger.WriteLog(String.Format("FILE READER set pos: {0}", _reader.CurrentFrame), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+							Logger.WriteLog(String.Format("FILE READER set pos: {0}", _reader.CurrentFrame), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 							return true;
 						}
 						else
@@ -157,7 +157,7 @@ namespace FenviVo.Grabber
 							if (_reader.Start(device))
 							{
 								_reader.CurrentFrame = 1;
-								Logger.WriteLog(String.Format("FILE READER started and set pos: {0}", _reader.CurrentFrame), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+								Logger.WriteLog(String.Format("FILE READER started and set pos: {0}", _reader.CurrentFrame), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 								return true;
 							}
 							return false;

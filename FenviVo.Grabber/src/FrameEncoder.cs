@@ -202,12 +202,12 @@ namespace FenviVo.Grabber
 							ret = _server.Init();
 							if (!ret)
 							{
-								Logger.WriteLog(String.Format("FrameEncoder failed to bind to TCP port {0}", ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+								Logger.WriteLog(String.Format("FrameEncoder failed to bind to TCP port {0}", ep.Port), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 								// Stop clears _clients and every handle, so a failed bind or
 								// connect leaves nothing half-initialised and ret stays false.
 								Stop();
 							}
-							else Logger.WriteLog(String.Format("FrameEncoder started in server mode on port {0}", ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+							else Logger.WriteLog(String.Format("FrameEncoder started in server mode on port {0}", ep.Port), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						}
 						else
 						{
@@ -225,14 +225,14 @@ namespace FenviVo.Grabber
 							ret = _commHandler.Init();
 							if (!ret)
 							{
-								Logger.WriteLog(String.Format("FrameEncoder failed to connect to {0}", ep), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+								Logger.WriteLog(String.Format("FrameEncoder failed to connect to {0}", ep), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 								Stop();
 							}
 							else
 							{
 								//announce presence to proxy
 								_commHandler.Send(new CamIDReport(eOriginatorType.broadcaster, _owner.Guid, _user, _owner.Profile.Alias).Serialize());
-								Logger.WriteLog(String.Format("FrameEncoder started in client mode on {0}", ep), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+								Logger.WriteLog(String.Format("FrameEncoder started in client mode on {0}", ep), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 							}
 						}
 						break;
@@ -247,12 +247,12 @@ namespace FenviVo.Grabber
 						ret = _commHandler.Init();
 						if (!ret)
 						{
-							Logger.WriteLog(String.Format("FrameEncoder failed to bind to port {0}", ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+							Logger.WriteLog(String.Format("FrameEncoder failed to bind to port {0}", ep.Port), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 							Stop();
 						}
 						else
 						{
-							Logger.WriteLog(String.Format("FrameEncoder started in {0} mode on port {1}", (serverMode ? "server" : "client"), ep.Port), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+							Logger.WriteLog(String.Format("FrameEncoder started in {0} mode on port {1}", (serverMode ? "server" : "client"), ep.Port), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 							// The fourth argument is the packet length. UDP uses 256 here, while
 							// the TCP paths use 65535.
 							_clients.Add(Util.IP2Hash(ep), new FrameEncoderClient(ep, _quality, _owner.Parent.Settings.ClientSettings.StreamFrameSize, 256));//we have to set small packet size in UDP mode!
@@ -286,8 +286,8 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception e)
 			{
-				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
-				Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 				NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, e.Message));
 				Stop();			    
 			}
@@ -449,8 +449,8 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception e)
 			{
-				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
-				Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+				Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 			}
 
 			return false;
@@ -499,7 +499,7 @@ namespace FenviVo.Grabber
 					
 					if (buf.Equals(IntPtr.Zero))
 					{
-						Logger.WriteLog(String.Format("FrameEncoder: failed to grab a frame from {0}", _device), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+						Logger.WriteLog(String.Format("FrameEncoder: failed to grab a frame from {0}", _device), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 						NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, String.Format("Failed to grab a frame from {0}", _device)));
 					}
 
@@ -562,8 +562,8 @@ namespace FenviVo.Grabber
 						}
 						catch(Exception e)
 						{
-							Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
-							Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+							Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
+							Logger.WriteLog(e.StackTrace, Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 						}
 						return;
 					}
@@ -574,8 +574,8 @@ namespace FenviVo.Grabber
 				}
 				catch (Exception e)
 				{
-					Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
-					Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+					Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
+					Logger.WriteLog(e.StackTrace, Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 					NotifyStateEventListeners(new GrabberStateEventArgs(eGrabberMode.mobile, eGrabberState.error, e.Message));
 				}
 				finally
@@ -586,8 +586,8 @@ namespace FenviVo.Grabber
 					}
 					catch(Exception e)
 					{
-						Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
-						Logger.WriteLog(e.StackTrace, (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+						Logger.WriteLog(String.Format("FrameEncoder: {0}", e.Message), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
+						Logger.WriteLog(e.StackTrace, Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 					}
 				}
 			}
@@ -618,7 +618,7 @@ namespace FenviVo.Grabber
 									// breaks at once. Clients after the removed one miss this
 									// frame.
 									_clients.Remove(client.Hash);
-									Logger.WriteLog(String.Format("FrameEncoder: removed client {0}", client.RemoteEP), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+									Logger.WriteLog(String.Format("FrameEncoder: removed client {0}", client.RemoteEP), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 									ch.UnInit();
 									break;
 								}
@@ -635,7 +635,7 @@ namespace FenviVo.Grabber
 							if (!client.HandleFrame(b, timestamp, _commHandler) && !IsClientMode())
 							{
 								_clients.Remove(client.Hash);
-								Logger.WriteLog(String.Format("FrameEncoder: removed client {0} due its internal error", client.RemoteEP), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+								Logger.WriteLog(String.Format("FrameEncoder: removed client {0} due its internal error", client.RemoteEP), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 								break;
 							}
 						}
@@ -673,7 +673,7 @@ namespace FenviVo.Grabber
 					if (c == null) return;
 					break;
 				case (ushort)NetMessage.ID_PAUSE_BROADCAST:
-					Logger.WriteLog(String.Format("FrameEncoder: received PAUSE_BROADCAST from {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+					Logger.WriteLog(String.Format("FrameEncoder: received PAUSE_BROADCAST from {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					PauseBroadcast pause = new PauseBroadcast(e.Data);
 					if (!pause.IsValid) return;
 					FrameEncoderClient cl1 = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
@@ -681,7 +681,7 @@ namespace FenviVo.Grabber
 					cl1.Paused = true;
 					break;
 				case (ushort)NetMessage.ID_RESUME_BROADCAST:
-					Logger.WriteLog(String.Format("FrameEncoder: received RESUME_BROADCAST from {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+					Logger.WriteLog(String.Format("FrameEncoder: received RESUME_BROADCAST from {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					ResumeBroadcast resume = new ResumeBroadcast(e.Data);
 					if (!resume.IsValid) return;
 					FrameEncoderClient cl2 = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
@@ -689,7 +689,7 @@ namespace FenviVo.Grabber
 					cl2.Paused = false;
 					break;
 				case (ushort)NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
-					Logger.WriteLog(String.Format("FrameEncoder: received END_OF_VIDEO_SESSION from {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+					Logger.WriteLog(String.Format("FrameEncoder: received END_OF_VIDEO_SESSION from {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					MobileEndOfVideoSession end = new MobileEndOfVideoSession (e.Data);
 					if (!end.IsValid) return;
 					ulong id = Util.IP2Hash(e.RemoteEndPoint);
@@ -701,14 +701,14 @@ namespace FenviVo.Grabber
 							// client mode and in UDP mode only the table entry is removed.
 							if (eTransport.tcp.Equals(_transport) && _server != null && _server.GetCommHandler(e.RemoteEndPoint) != null) _server.GetCommHandler(e.RemoteEndPoint).UnInit();
 							_clients.Remove(id);
-							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						}
 					}
 					break;
 				case (ushort)NetMessage.ID_CAM_CONNECTION_REQUEST:
 					CamConnReq cc = new CamConnReq(e.Data);
 					if (!cc.IsValid) return;
-					Logger.WriteLog(String.Format("FrameEncoder: received CAM_CONNECTION_REQUEST ({0}) from {1}", cc, e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+					Logger.WriteLog(String.Format("FrameEncoder: received CAM_CONNECTION_REQUEST ({0}) from {1}", cc, e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					// The request is accepted only for this grabber's own GUID.
 					if (cc.Guid.Equals(_owner.Guid))
 					{
@@ -719,7 +719,7 @@ namespace FenviVo.Grabber
 							{
 								FrameEncoderClient client = new FrameEncoderClient(e.RemoteEndPoint, _quality, _owner.Parent.Settings.ClientSettings.StreamFrameSize, cc.PacketLength);
 								_clients.Add(hash, client);
-								Logger.WriteLog(String.Format("FrameEncoder added client {0}", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+								Logger.WriteLog(String.Format("FrameEncoder added client {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 							}
 							else 
 							{	
@@ -733,7 +733,7 @@ namespace FenviVo.Grabber
 					}
 					else
 					{
-						Logger.WriteLog(String.Format("FrameEncoder refused to add client {0} due to invalid cam GUID", (object)e.RemoteEndPoint), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+						Logger.WriteLog(String.Format("FrameEncoder refused to add client {0} due to invalid cam GUID", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						// The refusal goes through the requester's own handle, as the reply above does.
 						if (GetCommHandler(e.RemoteEndPoint) != null) GetCommHandler(e.RemoteEndPoint).SendTo(new CamConnResp(eOriginatorType.broadcaster, "Requested cam not found.").Serialize(), e.RemoteEndPoint);
 					}
@@ -769,7 +769,7 @@ namespace FenviVo.Grabber
 		/// <param name="e">Event argument.</param>
 		protected void OnErrorEvent(object sender, ErrorEventArgs e)
 		{
-			Logger.WriteLog(e.ToString(), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_ERROR);
+			Logger.WriteLog(e.ToString(), Logger.LOG_HARDWARE | Logger.LOG_ERROR);
 		}
 
 		/// <summary>
@@ -790,7 +790,7 @@ namespace FenviVo.Grabber
 						if (!_clients.ContainsKey(hash))
 						{
 							_clients.Add(hash, new FrameEncoderClient((IPEndPoint)e.Data, _quality, _owner.Parent.Settings.ClientSettings.StreamFrameSize, 65535));
-							Logger.WriteLog(String.Format("FrameEncoder added client {0}", e.Data), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+							Logger.WriteLog(String.Format("FrameEncoder added client {0}", e.Data), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						}
 					}
 					break;
@@ -801,7 +801,7 @@ namespace FenviVo.Grabber
 						if (_clients.ContainsKey(id))
 						{
 							_clients.Remove(id);
-							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", e.Data), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", e.Data), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						}
 					}
 					break;
@@ -815,7 +815,7 @@ namespace FenviVo.Grabber
 		/// <param name="e">Event arguments.</param>
 		protected void NotifyStateEventListeners(GrabberStateEventArgs e)
 		{
-			Logger.WriteLog(String.Format("FrameEncoder: {0}", e), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+			Logger.WriteLog(String.Format("FrameEncoder: {0}", e), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 			// Handlers run on the caller's thread, which is often a timer thread holding _lock.
 			if (StateEventHandler != null) StateEventHandler(this, e);
 		}
@@ -858,7 +858,7 @@ namespace FenviVo.Grabber
 				// The new value is copied into the existing instance, so clients created with
 				// _quality see the change.
 				_quality.Update(value);
-				Logger.WriteLog(String.Format("FrameEncoder: updated quality: {0}", _quality), (ulong)Logger.LOG_HARDWARE | (ulong)Logger.LOG_INTERNAL);
+				Logger.WriteLog(String.Format("FrameEncoder: updated quality: {0}", _quality), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 			}
 		}
 

@@ -156,8 +156,8 @@ namespace FenviVo.Grabber
 				}
 				catch (Exception exc)
 				{
-					Logger.WriteLog(exc.Message, (uint) Logger.LOG_ERROR);
-					Logger.WriteLog(exc.StackTrace, (uint) Logger.LOG_ERROR);
+					Logger.WriteLog(exc.Message, Logger.LOG_ERROR);
+					Logger.WriteLog(exc.StackTrace, Logger.LOG_ERROR);
 				}
 			}
 
@@ -226,8 +226,8 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(exc.Message, (uint) Logger.LOG_ERROR);
-				Logger.WriteLog(exc.StackTrace, (uint) Logger.LOG_ERROR);
+				Logger.WriteLog(exc.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(exc.StackTrace, Logger.LOG_ERROR);
 			}
 
 			return bRes;
@@ -242,8 +242,8 @@ namespace FenviVo.Grabber
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(exc.Message, (uint) Logger.LOG_ERROR);
-				Logger.WriteLog(exc.StackTrace, (uint) Logger.LOG_ERROR);
+				Logger.WriteLog(exc.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(exc.StackTrace, Logger.LOG_ERROR);
 			}
 			return bRes;
 		}
