@@ -673,7 +673,7 @@ namespace FenviVo.Grabber
 					if (c == null) return;
 					break;
 				case (ushort)NetMessage.ID_PAUSE_BROADCAST:
-					Logger.WriteLog(String.Format("FrameEncoder: received PAUSE_BROADCAST from {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
+					Logger.WriteLog(String.Format("FrameEncoder: received PAUSE_BROADCAST from {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					PauseBroadcast pause = new PauseBroadcast(e.Data);
 					if (!pause.IsValid) return;
 					FrameEncoderClient cl1 = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
@@ -681,7 +681,7 @@ namespace FenviVo.Grabber
 					cl1.Paused = true;
 					break;
 				case (ushort)NetMessage.ID_RESUME_BROADCAST:
-					Logger.WriteLog(String.Format("FrameEncoder: received RESUME_BROADCAST from {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
+					Logger.WriteLog(String.Format("FrameEncoder: received RESUME_BROADCAST from {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					ResumeBroadcast resume = new ResumeBroadcast(e.Data);
 					if (!resume.IsValid) return;
 					FrameEncoderClient cl2 = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
@@ -689,7 +689,7 @@ namespace FenviVo.Grabber
 					cl2.Paused = false;
 					break;
 				case (ushort)NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
-					Logger.WriteLog(String.Format("FrameEncoder: received END_OF_VIDEO_SESSION from {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
+					Logger.WriteLog(String.Format("FrameEncoder: received END_OF_VIDEO_SESSION from {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					MobileEndOfVideoSession end = new MobileEndOfVideoSession (e.Data);
 					if (!end.IsValid) return;
 					ulong id = Util.IP2Hash(e.RemoteEndPoint);
@@ -701,7 +701,7 @@ namespace FenviVo.Grabber
 							// client mode and in UDP mode only the table entry is removed.
 							if (eTransport.tcp.Equals(_transport) && _server != null && _server.GetCommHandler(e.RemoteEndPoint) != null) _server.GetCommHandler(e.RemoteEndPoint).UnInit();
 							_clients.Remove(id);
-							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
+							Logger.WriteLog(String.Format("FrameEncoder removed client {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						}
 					}
 					break;
@@ -719,7 +719,7 @@ namespace FenviVo.Grabber
 							{
 								FrameEncoderClient client = new FrameEncoderClient(e.RemoteEndPoint, _quality, _owner.Parent.Settings.ClientSettings.StreamFrameSize, cc.PacketLength);
 								_clients.Add(hash, client);
-								Logger.WriteLog(String.Format("FrameEncoder added client {0}", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
+								Logger.WriteLog(String.Format("FrameEncoder added client {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 							}
 							else 
 							{	
@@ -733,7 +733,7 @@ namespace FenviVo.Grabber
 					}
 					else
 					{
-						Logger.WriteLog(String.Format("FrameEncoder refused to add client {0} due to invalid cam GUID", (object)e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
+						Logger.WriteLog(String.Format("FrameEncoder refused to add client {0} due to invalid cam GUID", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 						// The refusal goes through the requester's own handle, as the reply above does.
 						if (GetCommHandler(e.RemoteEndPoint) != null) GetCommHandler(e.RemoteEndPoint).SendTo(new CamConnResp(eOriginatorType.broadcaster, "Requested cam not found.").Serialize(), e.RemoteEndPoint);
 					}

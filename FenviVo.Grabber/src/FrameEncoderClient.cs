@@ -192,7 +192,7 @@ namespace FenviVo.Grabber
 					}
 					else
 					{
-						ok = commHandler.SendTo(new MobileMediaFrame(eOriginatorType.media_server, timestamp, (byte)1, (byte)1, eFrameFormat.jpeg, oms.GetBuffer(), 0, (int)oms.Length).Serialize(), _endpoint);
+						ok = commHandler.SendTo(new MobileMediaFrame(eOriginatorType.media_server, timestamp, 1, 1, eFrameFormat.jpeg, oms.GetBuffer(), 0, (int)oms.Length).Serialize(), _endpoint);
 
 						if (!ok)
 						{

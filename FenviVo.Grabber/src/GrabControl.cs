@@ -481,7 +481,7 @@ namespace FenviVo.Grabber
 		/// </summary>
 		public void StartScheduledTasks()
 		{
-			_tmrScheduler = new System.Timers.Timer((int)SCHEDULE_TIMER_INTERVAL);
+			_tmrScheduler = new System.Timers.Timer(SCHEDULE_TIMER_INTERVAL);
 			_tmrScheduler.Elapsed += new System.Timers.ElapsedEventHandler(OnSchedulerEvent);
 			_tmrScheduler.AutoReset = true;
 			_tmrScheduler.Enabled = true;
@@ -517,7 +517,7 @@ namespace FenviVo.Grabber
 			{
 				if(SCHEDULE_TIMER_INTERVAL != ((System.Timers.Timer)source).Interval)
 				{
-					((System.Timers.Timer)source).Interval = (int)SCHEDULE_TIMER_INTERVAL;
+					((System.Timers.Timer)source).Interval = SCHEDULE_TIMER_INTERVAL;
 				}
 				Schedule();
 			}
@@ -618,7 +618,7 @@ namespace FenviVo.Grabber
 					}
 
 					// compute RTT
-					d = System.Math.Abs(Util.SystemDateTimeTicksToMs((_lastPingReply.Ticks - DateTime.Now.Subtract(new TimeSpan(0, 0, (int)(_settings.ClientSettings.PingFreq/SCHEDULE_TIMER_INTERVAL))).Ticks)/2));
+					d = System.Math.Abs(Util.SystemDateTimeTicksToMs((_lastPingReply.Ticks - DateTime.Now.Subtract(new TimeSpan(0, 0, _settings.ClientSettings.PingFreq/SCHEDULE_TIMER_INTERVAL)).Ticks)/2));
 					NotifyConnectivityListeners(new FenviVo.Net.ConnectivityEventArgs(d));
 				}
 			}
