@@ -38,13 +38,13 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;
 		}
 
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
         protected void StartControlTimer(Int64 dueTime, Int64 period) {
@@ -166,7 +166,7 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;				
             _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
@@ -181,7 +181,7 @@ namespace FenviVo.Grabber {
             // Stops resending once the state is left, because the same instance is reused on the
             // next entry.
             StopControlTimer();
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
@@ -269,14 +269,14 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;				
             _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
 		}
 
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
@@ -347,7 +347,7 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;
             // Scheduled work is stopped while there is no server connection.
@@ -357,7 +357,7 @@ namespace FenviVo.Grabber {
 		}
 
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
 		public override void HandleNetEvent(object sender, NetEventArgs e) {

@@ -228,8 +228,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 0x1);
-				Logger.WriteLog(ex.StackTrace, 0x1);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 		}
 
@@ -248,8 +248,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 0x1);
-				Logger.WriteLog(ex.StackTrace, 0x1);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 		}
 		

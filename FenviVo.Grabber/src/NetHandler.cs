@@ -135,7 +135,7 @@ namespace FenviVo.Grabber
 
 		/// <summary>
 		/// Returns false without sending when there is no channel or no server address; messages
-		/// with ID 1 are not logged.
+		/// with ID_PING are not logged.
 		/// </summary>
 		public bool SendMessageToPresenceServer(NetMessage msg)
 		{
@@ -144,9 +144,9 @@ namespace FenviVo.Grabber
 			if(_presenceServerHandler != null && _settings.PresenceServer.IP != null && _settings.PresenceServer.IP.Length > 0)
 			{
 				res = _presenceServerHandler.SendTo(msg.Serialize(), _settings.PresenceServer.IP[_settings.PresenceServer.IP.Length - 1]);
-				if(1 != msg.ID)
+				if(NetMessage.ID_PING != msg.ID)
 				{
-					Logger.WriteLog(String.Format("<NetHandler> {0} {1} to {2}", res ? "sent" : "failed to sent", msg, _settings.PresenceServer.IP[_settings.PresenceServer.IP.Length - 1]), 0x2);
+					Logger.WriteLog(String.Format("<NetHandler> {0} {1} to {2}", res ? "sent" : "failed to sent", msg, _settings.PresenceServer.IP[_settings.PresenceServer.IP.Length - 1]), Logger.LOG_NET_OUT);
 				}
 			}
 
