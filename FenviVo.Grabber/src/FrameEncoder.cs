@@ -392,8 +392,8 @@ namespace FenviVo.Grabber
 		protected void StartFileCapturer()
 		{
 			// Colons in the ISO timestamp are replaced with dots because ':' is not allowed in
-			// Windows file names. The second argument is 5, the same value as FRAME_RATE.
-			_capturer.Start(String.Format("{0}\\{1} {2}.lsm", _owner.Profile.CaptureDir, _owner.Profile.Alias, Util.DateTimeToISO(DateTime.Now).Replace(":", ".")), 5);
+			// Windows file names.
+			_capturer.Start(String.Format("{0}\\{1} {2}.lsm", _owner.Profile.CaptureDir, _owner.Profile.Alias, Util.DateTimeToISO(DateTime.Now).Replace(":", ".")), FRAME_RATE);
 		}
 
 		#endregion //Protected methods
