@@ -77,7 +77,7 @@ namespace FenviVo.Grabber {
 
             switch (NetMessage.ExtractID(e.Data)) {
             // generic
-            case (ushort)NetMessage.ID_PING_REPLY:
+            case NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
@@ -99,7 +99,7 @@ namespace FenviVo.Grabber {
                 }
                 break;
 
-            case (ushort)NetMessage.ID_GRABBER_STATUS_REQ:
+            case NetMessage.ID_GRABBER_STATUS_REQ:
                 // Status requests are ignored until the external address is known.
                 if (_app.ExternalIP != null) {
                     GrabberStatusReq request = new GrabberStatusReq(e.Data);
@@ -112,7 +112,7 @@ namespace FenviVo.Grabber {
                 }
                 break;
 
-            case (ushort)NetMessage.ID_EXTERNAL_IP_RESP:
+            case NetMessage.ID_EXTERNAL_IP_RESP:
                 ExternalIpResp resp = new ExternalIpResp(e.Data);
 
                 if (resp.IsValid) {
@@ -191,7 +191,7 @@ namespace FenviVo.Grabber {
 
 			switch (NetMessage.ExtractID(e.Data)) {
 			// generic
-			case (ushort)NetMessage.ID_PING_REPLY:
+			case NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
@@ -201,7 +201,7 @@ namespace FenviVo.Grabber {
                 }
 				break;
 
-            case (ushort)NetMessage.ID_AUTHENTICATION_RESP:
+            case NetMessage.ID_AUTHENTICATION_RESP:
                 AuthenticationResp resp = new AuthenticationResp(e.Data);
 
                 if (resp.IsValid && 

@@ -176,7 +176,7 @@ namespace FenviVo.Grabber
 		{
 			switch (NetMessage.ExtractID(e.Data))
 			{
-				case (ushort)NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
+				case NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
 					// The reader stops before the base class removes the client, so playback ends
 					// along with the session.
 					lock (_lock) _reader.Stop();

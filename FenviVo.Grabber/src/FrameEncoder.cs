@@ -664,7 +664,7 @@ namespace FenviVo.Grabber
 		{
 			switch (NetMessage.ExtractID(e.Data))
 			{
-				case (ushort)NetMessage.ID_MOBILE_MEDIA_FRAME_ACK:	
+				case NetMessage.ID_MOBILE_MEDIA_FRAME_ACK:	
 					MobileMediaFrameAck ack = new MobileMediaFrameAck(e.Data);
 					if (!ack.IsValid) return;
 					// Clients are identified by the hash of their remote endpoint. Unknown senders
@@ -672,7 +672,7 @@ namespace FenviVo.Grabber
 					FrameEncoderClient c = (FrameEncoderClient)_clients[Util.IP2Hash(e.RemoteEndPoint)];
 					if (c == null) return;
 					break;
-				case (ushort)NetMessage.ID_PAUSE_BROADCAST:
+				case NetMessage.ID_PAUSE_BROADCAST:
 					Logger.WriteLog(String.Format("FrameEncoder: received PAUSE_BROADCAST from {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					PauseBroadcast pause = new PauseBroadcast(e.Data);
 					if (!pause.IsValid) return;
@@ -680,7 +680,7 @@ namespace FenviVo.Grabber
 					if (cl1 == null) return;
 					cl1.Paused = true;
 					break;
-				case (ushort)NetMessage.ID_RESUME_BROADCAST:
+				case NetMessage.ID_RESUME_BROADCAST:
 					Logger.WriteLog(String.Format("FrameEncoder: received RESUME_BROADCAST from {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					ResumeBroadcast resume = new ResumeBroadcast(e.Data);
 					if (!resume.IsValid) return;
@@ -688,7 +688,7 @@ namespace FenviVo.Grabber
 					if (cl2 == null) return;
 					cl2.Paused = false;
 					break;
-				case (ushort)NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
+				case NetMessage.ID_MOBILE_END_OF_VIDEO_SESSION:
 					Logger.WriteLog(String.Format("FrameEncoder: received END_OF_VIDEO_SESSION from {0}", e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);
 					MobileEndOfVideoSession end = new MobileEndOfVideoSession (e.Data);
 					if (!end.IsValid) return;
@@ -705,7 +705,7 @@ namespace FenviVo.Grabber
 						}
 					}
 					break;
-				case (ushort)NetMessage.ID_CAM_CONNECTION_REQUEST:
+				case NetMessage.ID_CAM_CONNECTION_REQUEST:
 					CamConnReq cc = new CamConnReq(e.Data);
 					if (!cc.IsValid) return;
 					Logger.WriteLog(String.Format("FrameEncoder: received CAM_CONNECTION_REQUEST ({0}) from {1}", cc, e.RemoteEndPoint), Logger.LOG_HARDWARE | Logger.LOG_INTERNAL);

@@ -212,7 +212,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-                case (ushort)NetMessage.ID_GRABBER_ACTIVATION_REQ:
+                case NetMessage.ID_GRABBER_ACTIVATION_REQ:
                     {
                         GrabberActivationReq req = new GrabberActivationReq(e.Data);
                         if (req.IsValid)
@@ -261,7 +261,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-                case (ushort)NetMessage.ID_MOBILE_GRABBER_ACTIVATION_REQ:
+                case NetMessage.ID_MOBILE_GRABBER_ACTIVATION_REQ:
                     {
                         MobileGrabberActivationReq req = new MobileGrabberActivationReq(e.Data);
                         if (req.IsValid)
@@ -305,7 +305,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-				case (ushort)NetMessage.ID_SET_GRABBER_PARAM_REQ:
+				case NetMessage.ID_SET_GRABBER_PARAM_REQ:
 					{
 						SetGrabberParamReq req = new SetGrabberParamReq(e.Data);
 						if (req.IsValid)
@@ -329,7 +329,7 @@ namespace FenviVo.Grabber
 					}
 					break;
 
-                case (ushort)NetMessage.ID_GRABBER_ACTIVATION_ALLOWED_RESP:
+                case NetMessage.ID_GRABBER_ACTIVATION_ALLOWED_RESP:
                     {
                         GrabberActivationAllowedResp resp = new GrabberActivationAllowedResp(e.Data);
                         if (resp.IsValid)
@@ -361,7 +361,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-                case (ushort)NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_REQ:
+                case NetMessage.ID_MOBILE_SET_MEDIA_STREAM_QUALITY_REQ:
                     {
                         MobileSetMediaStreamQualityReq req = new MobileSetMediaStreamQualityReq(e.Data);
                         if (req.IsValid)
@@ -380,7 +380,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-                case (ushort)NetMessage.ID_EXTERNAL_IP_RESP:
+                case NetMessage.ID_EXTERNAL_IP_RESP:
                     {
                         ExternalIpResp req = new ExternalIpResp(e.Data);
                         if (req.IsValid)
@@ -396,7 +396,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 				
-				case (ushort)NetMessage.ID_MOBILE_CAPTURED_FILES_INFO_REQ:
+				case NetMessage.ID_MOBILE_CAPTURED_FILES_INFO_REQ:
 					{
 						MobileCapturedFilesInfoReq req = new MobileCapturedFilesInfoReq(e.Data);
 						if (req.IsValid)
@@ -481,7 +481,7 @@ namespace FenviVo.Grabber
 					}
 					break;
 
-				case (ushort)NetMessage.ID_MOBILE_ARCHIVE_PLAYER_CMD_REQ:
+				case NetMessage.ID_MOBILE_ARCHIVE_PLAYER_CMD_REQ:
 					{
 						MobileArchivePlayerCmdReq req = new MobileArchivePlayerCmdReq(e.Data);
 						if (req.IsValid)

@@ -58,7 +58,7 @@ namespace FenviVo.Grabber
 
             switch (NetMessage.ExtractID(e.Data))
             {
-                case (ushort)NetMessage.ID_PING_REPLY:
+                case NetMessage.ID_PING_REPLY:
                     {
                         PingReply resp = new PingReply(e.Data);
                         if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.presence_server)
@@ -102,7 +102,7 @@ namespace FenviVo.Grabber
                     }
                     break;
 
-                case (ushort)NetMessage.ID_AUTHENTICATION_RESP:
+                case NetMessage.ID_AUTHENTICATION_RESP:
                     {
                         AuthenticationResp resp = new AuthenticationResp(e.Data);
                         if (resp.IsValid && resp.OriginatorType == Common.eOriginatorType.presence_server)
