@@ -465,9 +465,8 @@ namespace FenviVo.Grabber
 		private int GenerateRandomPort()
 		{
 			Random random = new Random(DateTime.Now.Millisecond);
-			int randomValue = random.Next(30000, 65000);
 
-			return randomValue;
+			return random.Next(30000, 65000);
 		}
 
 		private void OnFrameEncoderStateChanged(object sender, GrabberStateEventArgs e)

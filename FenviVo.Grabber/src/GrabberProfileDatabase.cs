@@ -101,51 +101,50 @@ namespace FenviVo.Grabber
 				{
 					XmlElement pnode = doc.CreateElement(NODE_GRABBER_PROFILE);
 					doc.DocumentElement.AppendChild(pnode);
-					XmlNode gp = pnode;
 
 					XmlElement gpc = doc.CreateElement(NODE_ALIAS);
 					gpc.InnerText = profile.Alias;
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_MIN_FREE_DRIVE_SPACE_MB);
 					gpc.InnerText = profile.MinFreeDriveSpaceMB.ToString();
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_SAVE_CAPTURE);
 					gpc.InnerText = profile.SaveCapture.ToString();
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_CAPTURE_DIR);
 					gpc.InnerText = profile.CaptureDir;
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_PUBLIC);
 					gpc.InnerText = profile.Public.ToString();
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_MODE);
 					gpc.InnerText = ((byte)profile.Mode).ToString();
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_ID);
 					gpc.InnerText = profile.ID.ToString();
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_GRABBER);
 					gpc.InnerText = profile.Grabber;
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_ON);
 					gpc.InnerText = Util.DateTimeToISO(profile.On);
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_OFF);
 					gpc.InnerText = Util.DateTimeToISO(profile.Off);
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 
 					gpc = doc.CreateElement(NODE_ALWAYS_ON);
 					gpc.InnerText = profile.AlwaysOn.ToString();
-					gp.AppendChild(gpc);
+					pnode.AppendChild(gpc);
 				}
 				
 				XmlTextWriter xmlWriter = new XmlTextWriter(_file, System.Text.Encoding.UTF8);
