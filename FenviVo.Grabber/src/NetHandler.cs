@@ -22,12 +22,12 @@ namespace FenviVo.Grabber
 		private object _netEventLock = null;
 		private object _errorEventLock = null;
 
-		public NetHandler(Settings settings, NetEventHandler netEventHandler, ErrorEventHandler errorEventhandler)
+		public NetHandler(Settings settings, NetEventHandler netEventHandler, ErrorEventHandler errorEventHandler)
 		{
 			_netEventLock = new object();
 			_errorEventLock = new object();
 			_netEventHandler = netEventHandler;
-			_errorEventHandler = errorEventhandler;
+			_errorEventHandler = errorEventHandler;
 			_settings = settings;
 		}
 
