@@ -363,7 +363,7 @@ namespace FenviVo.Grabber
 			ArrayList	statusRepresentation = new ArrayList();
 			foreach(Grabber grabber in grabbers)
 			{
-				if(grabber.ID != -1)
+				if(grabber.ID != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID)
 				{
 					statusRepresentation.Add(
 						new GrabberStatus(
@@ -396,7 +396,7 @@ namespace FenviVo.Grabber
 		/// </summary>
 		public void DistributeGrabberStatus(Grabber g)
 		{
-			if(g.ID != -1)
+			if(g.ID != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID)
 			{
 				ArrayList statusRepresentation = new ArrayList();
 				statusRepresentation.Add(

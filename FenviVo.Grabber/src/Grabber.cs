@@ -102,7 +102,7 @@ namespace FenviVo.Grabber
 			_profile = profile;
 			_parent = parent;
 
-			_frameEncoder = (id != -1) ? new FrameEncoder(this) : new FileFrameEncoder(this);
+			_frameEncoder = (id != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID) ? new FrameEncoder(this) : new FileFrameEncoder(this);
 			_frameEncoder.StateEventHandler += new GrabberStateEventHandler(OnFrameEncoderStateChanged);
 			if (!_frameEncoder.GetType().Equals(typeof(FileFrameEncoder)))
 			{
@@ -472,7 +472,7 @@ namespace FenviVo.Grabber
 		private void OnFrameEncoderStateChanged(object sender, GrabberStateEventArgs e)
 		{
 			// An error always triggers a stop, plus a queued restart when the event asks for one.
-			if (ID != -1 || e.State == eGrabberState.error)
+			if (ID != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID || e.State == eGrabberState.error)
 				NotifyStateEventListeners(e);
 
 			if (eGrabberState.error.Equals(e.State))

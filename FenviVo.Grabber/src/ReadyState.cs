@@ -408,7 +408,7 @@ namespace FenviVo.Grabber
 							foreach (Grabber grabber in _app.Grabbers.Values)
 							{
 								//Archived clips also have to be included from Master Camera! 
-								if (grabber.ID == -1)	
+								if (grabber.ID == SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID)	
 								{
 									// GrabberStatus is built by copying a freshly built status;
 									// the error description is filled only when the device is in
@@ -495,7 +495,7 @@ namespace FenviVo.Grabber
 							// Look up the file in the capture folders
 							foreach (Grabber grabber in _app.Grabbers.Values)
 							{
-								if (grabber.ID != -1)
+								if (grabber.ID != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID)
 								{
 									try
 									{
@@ -532,7 +532,7 @@ namespace FenviVo.Grabber
 								Grabber archiveDevice = null;
 								foreach (Grabber grabber in _app.Grabbers.Values)
 								{
-									if (grabber.ID == -1)
+									if (grabber.ID == SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID)
 									{
 										archiveDevice = grabber;
 										break;
@@ -570,7 +570,7 @@ namespace FenviVo.Grabber
         void StartArchiveDevice()
         {
             foreach (Grabber grabber in _app.Grabbers.Values)
-                if (-1 == grabber.ID)
+                if (SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID == grabber.ID)
                     grabber.Start(_app.Settings.DirectBroadcast, _app.Settings.MediaTransport, true);
         }
 
