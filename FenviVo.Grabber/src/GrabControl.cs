@@ -765,18 +765,18 @@ namespace FenviVo.Grabber
 			get
 			{
 				bool bRes = false;
-				IPAddress[] dest = Dns.GetHostByName(Dns.GetHostName()).AddressList;
-				IPAddress[] src = new IPAddress[dest.Length + 1];
+				IPAddress[] hostAddresses = Dns.GetHostByName(Dns.GetHostName()).AddressList;
+				IPAddress[] localAddresses = new IPAddress[hostAddresses.Length + 1];
 
-				for(int i = 0; i < dest.Length; i++)
+				for(int i = 0; i < hostAddresses.Length; i++)
 				{
-					src[i] = dest[i];
+					localAddresses[i] = hostAddresses[i];
 				}
-				src[src.Length-1] = IPAddress.Parse("127.0.0.1");
+				localAddresses[localAddresses.Length-1] = IPAddress.Parse("127.0.0.1");
 
-				for(int i = 0; i < src.Length && !bRes; i++)
+				for(int i = 0; i < localAddresses.Length && !bRes; i++)
 				{
-					bRes = Util.CompareByteArrays(_externalIP.Address.GetAddressBytes(), src[i].GetAddressBytes());
+					bRes = Util.CompareByteArrays(_externalIP.Address.GetAddressBytes(), localAddresses[i].GetAddressBytes());
 				}
 
 				return bRes;			
