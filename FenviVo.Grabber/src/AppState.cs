@@ -38,13 +38,13 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;
 		}
 
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
         protected void StartControlTimer(Int64 dueTime, Int64 period) {
@@ -77,7 +77,7 @@ namespace FenviVo.Grabber {
 
             switch (NetMessage.ExtractID(e.Data)) {
             // generic
-            case (ushort)NetMessage.ID_PING_REPLY:
+            case NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
@@ -99,7 +99,7 @@ namespace FenviVo.Grabber {
                 }
                 break;
 
-            case (ushort)NetMessage.ID_GRABBER_STATUS_REQ:
+            case NetMessage.ID_GRABBER_STATUS_REQ:
                 // Status requests are ignored until the external address is known.
                 if (_app.ExternalIP != null) {
                     GrabberStatusReq request = new GrabberStatusReq(e.Data);
@@ -112,7 +112,7 @@ namespace FenviVo.Grabber {
                 }
                 break;
 
-            case (ushort)NetMessage.ID_EXTERNAL_IP_RESP:
+            case NetMessage.ID_EXTERNAL_IP_RESP:
                 ExternalIpResp resp = new ExternalIpResp(e.Data);
 
                 if (resp.IsValid) {
@@ -166,7 +166,7 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;				
             _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
@@ -181,7 +181,7 @@ namespace FenviVo.Grabber {
             // Stops resending once the state is left, because the same instance is reused on the
             // next entry.
             StopControlTimer();
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
@@ -191,7 +191,7 @@ namespace FenviVo.Grabber {
 
 			switch (NetMessage.ExtractID(e.Data)) {
 			// generic
-			case (ushort)NetMessage.ID_PING_REPLY:
+			case NetMessage.ID_PING_REPLY:
                 PingReply   ping = new PingReply(e.Data);
 
                 if (ping.IsValid && 
@@ -201,7 +201,7 @@ namespace FenviVo.Grabber {
                 }
 				break;
 
-            case (ushort)NetMessage.ID_AUTHENTICATION_RESP:
+            case NetMessage.ID_AUTHENTICATION_RESP:
                 AuthenticationResp resp = new AuthenticationResp(e.Data);
 
                 if (resp.IsValid && 
@@ -269,14 +269,14 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;				
             _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.state, (byte)_state));
 		}
 
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
 		public override void HandleNetEvent(object sender, NetEventArgs e) {
@@ -347,7 +347,7 @@ namespace FenviVo.Grabber {
         }
 
         public override void Init(GrabControl app) {
-            Logger.WriteLog("Entering " + this.ToString(), 8UL);
+            Logger.WriteLog("Entering " + this.ToString(), Logger.LOG_INTERNAL);
 
             _app = app;
             // Scheduled work is stopped while there is no server connection.
@@ -357,7 +357,7 @@ namespace FenviVo.Grabber {
 		}
 
 		public override void UnInit() {
-            Logger.WriteLog("Leaving " + this.ToString(), 8UL);
+            Logger.WriteLog("Leaving " + this.ToString(), Logger.LOG_INTERNAL);
 		}
 
 		public override void HandleNetEvent(object sender, NetEventArgs e) {

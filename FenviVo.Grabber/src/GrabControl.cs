@@ -34,10 +34,10 @@ namespace FenviVo.Grabber
 
 		private const string PROFILE_DB_FILE = "grabprofdb.xml"; // file contains grabbers' profiles
 		
-		private const int INTERVAL_BEETWEEN_PINGS = 2000;
+		private const int INTERVAL_BETWEEN_PINGS = 2000;
 		private const int PRESENCE_SERVER_ABSENCE_TIMEOUT = 5000; // ms
 		private const int SCHEDULE_TIMER_INTERVAL = 1000;
-		private TimeSpan BETWIXT_GRABBERS_START_INTERVAL = new TimeSpan(0,0,5);
+		private TimeSpan BETWEEN_GRABBERS_START_INTERVAL = new TimeSpan(0,0,5);
 
 		private static GrabControl _this = null;
 
@@ -228,8 +228,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 0x1);
-				Logger.WriteLog(ex.StackTrace, 0x1);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 		}
 
@@ -248,8 +248,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception ex)
 			{
-				Logger.WriteLog(ex.Message, 0x1);
-				Logger.WriteLog(ex.StackTrace, 0x1);
+				Logger.WriteLog(ex.Message, Logger.LOG_ERROR);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERROR);
 			}
 		}
 		
@@ -363,7 +363,7 @@ namespace FenviVo.Grabber
 			ArrayList	statusRepresentation = new ArrayList();
 			foreach(Grabber grabber in grabbers)
 			{
-				if(grabber.ID != -1)
+				if(grabber.ID != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID)
 				{
 					statusRepresentation.Add(
 						new GrabberStatus(
@@ -396,7 +396,7 @@ namespace FenviVo.Grabber
 		/// </summary>
 		public void DistributeGrabberStatus(Grabber g)
 		{
-			if(g.ID != -1)
+			if(g.ID != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID)
 			{
 				ArrayList statusRepresentation = new ArrayList();
 				statusRepresentation.Add(
@@ -481,7 +481,7 @@ namespace FenviVo.Grabber
 		/// </summary>
 		public void StartScheduledTasks()
 		{
-			_tmrScheduler = new System.Timers.Timer((int)SCHEDULE_TIMER_INTERVAL);
+			_tmrScheduler = new System.Timers.Timer(SCHEDULE_TIMER_INTERVAL);
 			_tmrScheduler.Elapsed += new System.Timers.ElapsedEventHandler(OnSchedulerEvent);
 			_tmrScheduler.AutoReset = true;
 			_tmrScheduler.Enabled = true;
@@ -517,7 +517,7 @@ namespace FenviVo.Grabber
 			{
 				if(SCHEDULE_TIMER_INTERVAL != ((System.Timers.Timer)source).Interval)
 				{
-					((System.Timers.Timer)source).Interval = (int)SCHEDULE_TIMER_INTERVAL;
+					((System.Timers.Timer)source).Interval = SCHEDULE_TIMER_INTERVAL;
 				}
 				Schedule();
 			}
@@ -535,7 +535,7 @@ namespace FenviVo.Grabber
 				{
 					if(FenviVo.Common.eGrabberState.idle == grabber.State)
 					{
-						if(DateTime.Now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
+						if(DateTime.Now.Subtract(BETWEEN_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
 						{
 							Logger.WriteLog(String.Format("scheduler starts grabber {0}", grabber.Profile.Grabber));
 							grabber.Start(_settings.DirectBroadcast, _settings.MediaTransport, true);
@@ -547,7 +547,7 @@ namespace FenviVo.Grabber
 				{
 					if(FenviVo.Common.eGrabberState.running == grabber.State)
 					{
-						if(DateTime.Now.Subtract(BETWIXT_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
+						if(DateTime.Now.Subtract(BETWEEN_GRABBERS_START_INTERVAL).CompareTo(_lastGrabberStarted) >= 0)
 						{
 							Logger.WriteLog(String.Format("scheduler stops grabber {0}", grabber.Profile.Grabber));
 							grabber.Stop();
@@ -578,11 +578,11 @@ namespace FenviVo.Grabber
 
 		/// <summary>
 		/// Due time 0 sends the first ping at once, then every PingFreq ms, or every
-		/// INTERVAL_BEETWEEN_PINGS ms while the client settings could not be read (no server yet).
+		/// INTERVAL_BETWEEN_PINGS ms while the client settings could not be read (no server yet).
 		/// </summary>
 		private bool StartPinger() 
 		{		
-			_tmrKeepAlive = new Timer(new TimerCallback(OnKeepAlive), null, 0, (_settings.ClientSettings.PingFreq > 0) ? _settings.ClientSettings.PingFreq : INTERVAL_BEETWEEN_PINGS);
+			_tmrKeepAlive = new Timer(new TimerCallback(OnKeepAlive), null, 0, (_settings.ClientSettings.PingFreq > 0) ? _settings.ClientSettings.PingFreq : INTERVAL_BETWEEN_PINGS);
 			return true;
 		}
 
@@ -618,7 +618,7 @@ namespace FenviVo.Grabber
 					}
 
 					// compute RTT
-					d = System.Math.Abs(Util.SystemDateTimeTicksToMs((_lastPingReply.Ticks - DateTime.Now.Subtract(new TimeSpan(0, 0, (int)(_settings.ClientSettings.PingFreq/SCHEDULE_TIMER_INTERVAL))).Ticks)/2));
+					d = System.Math.Abs(Util.SystemDateTimeTicksToMs((_lastPingReply.Ticks - DateTime.Now.Subtract(new TimeSpan(0, 0, _settings.ClientSettings.PingFreq/SCHEDULE_TIMER_INTERVAL)).Ticks)/2));
 					NotifyConnectivityListeners(new FenviVo.Net.ConnectivityEventArgs(d));
 				}
 			}
@@ -765,18 +765,18 @@ namespace FenviVo.Grabber
 			get
 			{
 				bool bRes = false;
-				IPAddress[] dest = Dns.GetHostByName(Dns.GetHostName()).AddressList;
-				IPAddress[] src = new IPAddress[dest.Length + 1];
+				IPAddress[] hostAddresses = Dns.GetHostByName(Dns.GetHostName()).AddressList;
+				IPAddress[] localAddresses = new IPAddress[hostAddresses.Length + 1];
 
-				for(int i = 0; i < dest.Length; i++)
+				for(int i = 0; i < hostAddresses.Length; i++)
 				{
-					src[i] = dest[i];
+					localAddresses[i] = hostAddresses[i];
 				}
-				src[src.Length-1] = IPAddress.Parse("127.0.0.1");
+				localAddresses[localAddresses.Length-1] = IPAddress.Parse("127.0.0.1");
 
-				for(int i = 0; i < src.Length && !bRes; i++)
+				for(int i = 0; i < localAddresses.Length && !bRes; i++)
 				{
-					bRes = Util.CompareByteArrays(_externalIP.Address.GetAddressBytes(), src[i].GetAddressBytes());
+					bRes = Util.CompareByteArrays(_externalIP.Address.GetAddressBytes(), localAddresses[i].GetAddressBytes());
 				}
 
 				return bRes;			

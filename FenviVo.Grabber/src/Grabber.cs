@@ -102,7 +102,7 @@ namespace FenviVo.Grabber
 			_profile = profile;
 			_parent = parent;
 
-			_frameEncoder = (id != -1) ? new FrameEncoder(this) : new FileFrameEncoder(this);
+			_frameEncoder = (id != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID) ? new FrameEncoder(this) : new FileFrameEncoder(this);
 			_frameEncoder.StateEventHandler += new GrabberStateEventHandler(OnFrameEncoderStateChanged);
 			if (!_frameEncoder.GetType().Equals(typeof(FileFrameEncoder)))
 			{
@@ -465,15 +465,14 @@ namespace FenviVo.Grabber
 		private int GenerateRandomPort()
 		{
 			Random random = new Random(DateTime.Now.Millisecond);
-			int randomValue = random.Next(30000, 65000);
 
-			return randomValue;
+			return random.Next(30000, 65000);
 		}
 
 		private void OnFrameEncoderStateChanged(object sender, GrabberStateEventArgs e)
 		{
 			// An error always triggers a stop, plus a queued restart when the event asks for one.
-			if (ID != -1 || e.State == eGrabberState.error)
+			if (ID != SystemDefinitions.FENVIVO_ARCHIVE_DEVICE_ID || e.State == eGrabberState.error)
 				NotifyStateEventListeners(e);
 
 			if (eGrabberState.error.Equals(e.State))
